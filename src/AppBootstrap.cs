@@ -1,0 +1,254 @@
+using System.IO;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+
+/// <summary>
+/// This is the static composition root. Every service is built as a field and then wired in the
+/// static constructor, so the first access to any member builds and wires the whole graph.
+/// </summary>
+internal static class AppBootstrap
+{
+    private static readonly Logger httpService = new NotificationLog();
+    private static readonly ImageLoader clock = new ImageLoader();
+    private static readonly INotifier messenger = new WorkerPool(3);
+    private static readonly INotifier notifier = new NotificationSink();
+
+    private static readonly DeviceStateTracker deviceState = new DeviceStateTracker();
+    private static readonly DataCache dataStore = new DataCache();
+
+    private static readonly LocalizationManager logger = new LocalizationManager();
+    private static readonly SettingsManager settingsRoot = new SettingsManager();
+
+    private static readonly SessionStatisticsReporter conversation = new SessionStatisticsReporter();
+    private static readonly ServerApi apiClient = new ServerApi(AppEnvironment.BaseUrl, "http://203.0.113.10/");
+
+    private static readonly KeyValueStore keyValueStore = new KeyValueStore();
+    private static readonly UpdateManager userProfile = new UpdateManager();
+    private static readonly UserSession mediaPlayer = new UserSession();
+    private static readonly PackStore speechRecognizer = new PackStore();
+
+    private static readonly PublicationLoader audioDevice = new PublicationLoader();
+    private static readonly BrowserTransport dialogState = new BrowserTransport();
+    private static readonly AudioHost audioInput = new AudioHost();
+
+    private static readonly AudioConfig audioConfig = new AudioCapture(16000, 16, 1, 40, 4);
+
+    private static readonly CommandDispatcher commandDispatcher = new CommandDispatcher();
+
+    private static readonly SpeechQueue voiceOutput = new SpeechQueue();
+    private static readonly ClipboardViewModel intentParser = new ClipboardViewModel();
+
+    private static readonly PackDragDropController conversationMemory = new PackDragDropController();
+
+    private static readonly CommandRegistry commandRegistry = new CommandRegistry();
+    private static readonly CommandIndex questionRepository = new CommandIndex();
+    private static readonly CommandProcessor answerRepository = new CommandProcessor();
+    private static readonly VoiceTextTyper skillRegistry = new VoiceTextTyper();
+
+    private static readonly AnswerResponder questionAnswerBot = new AnswerResponder();
+    private static readonly PhraseProcessor transcriptRecorder = new PhraseProcessor();
+    private static readonly IntentRouter intentRouter = new IntentRouter();
+    private static readonly PhraseMatcher requestProcessor = new PhraseMatcher();
+
+    private static readonly ICommandRunner modeManager = new ModeManagerImpl();
+    private static readonly HooksService2 speechFlow = new HooksService2();
+
+    private static readonly ReportSender responseBuilder = new ReportSender();
+    private static readonly ContextTracker contextTracker = new ContextTracker();
+
+    private static readonly BrowserClient sessionManager = new BrowserClient();
+    private static readonly ExecutionContext textFormatter = new PlainTextFormatter();
+    private static readonly ReminderService reminderService = new ReminderService();
+    private static readonly AutoCompleteBehavior timerService = new AutoCompleteBehavior();
+    private static readonly ConfigLoader configLoader = new ConfigLoader();
+    private static readonly DiagnosticsLogger diagnosticsLogger = new DiagnosticsLogger();
+
+    public static Logger HttpService { get => httpService; }
+
+    public static ImageLoader Clock { get => clock; }
+
+    public static INotifier Messenger { get => messenger; }
+
+    public static INotifier Notifier { get => notifier; }
+
+    public static DeviceStateTracker DeviceState { get => deviceState; }
+
+    public static DataCache DataStore { get => dataStore; }
+
+    public static LocalizationManager Logger { get => logger; }
+
+    public static SettingsManager SettingsRoot { get => settingsRoot; }
+
+    public static SessionStatisticsReporter Conversation { get => conversation; }
+
+    public static ServerApi ApiClient { get => apiClient; }
+
+    public static KeyValueStore KeyValueStore { get => keyValueStore; }
+
+    public static UpdateManager UserProfile { get => userProfile; }
+
+    public static UserSession MediaPlayer { get => mediaPlayer; }
+
+    public static PackStore SpeechRecognizer { get => speechRecognizer; }
+
+    public static PublicationLoader AudioDevice { get => audioDevice; }
+
+    public static BrowserTransport DialogState { get => dialogState; }
+
+    public static AudioHost AudioInput { get => audioInput; }
+
+    public static AudioConfig AudioConfig { get => audioConfig; }
+
+    public static CommandDispatcher CommandDispatcher { get => commandDispatcher; }
+
+    public static SpeechQueue VoiceOutput { get => voiceOutput; }
+
+    public static ClipboardViewModel IntentParser { get => intentParser; }
+
+    public static PackDragDropController ConversationMemory { get => conversationMemory; }
+
+    public static CommandRegistry CommandRegistry { get => commandRegistry; }
+
+    public static CommandIndex QuestionRepository { get => questionRepository; }
+
+    public static CommandProcessor AnswerRepository { get => answerRepository; }
+
+    public static VoiceTextTyper SkillRegistry { get => skillRegistry; }
+
+    public static AnswerResponder QuestionAnswerBot { get => questionAnswerBot; }
+
+    public static PhraseProcessor TranscriptRecorder { get => transcriptRecorder; }
+
+    public static IntentRouter IntentRouter { get => intentRouter; }
+
+    public static PhraseMatcher RequestProcessor { get => requestProcessor; }
+
+    public static ICommandRunner ModeManager { get => modeManager; }
+
+    public static HooksService2 SpeechFlow { get => speechFlow; }
+
+    public static ReportSender ResponseBuilder { get => responseBuilder; }
+
+    public static ContextTracker ContextTracker { get => contextTracker; }
+
+    public static BrowserClient SessionManager { get => sessionManager; }
+
+    public static ExecutionContext TextFormatterProperty { get => textFormatter; }
+
+    public static ReminderService ReminderService { get => reminderService; }
+
+    public static AutoCompleteBehavior TimerService { get => timerService; }
+
+    public static ConfigLoader ConfigLoader { get => configLoader; }
+
+    public static DiagnosticsLogger DiagnosticsLogger { get => diagnosticsLogger; }
+
+    /// <summary>
+    /// Order matters here. Several calls read settings subsections such as Device, Data, Speech and
+    /// User at call time, so SettingsRoot.Initialize must run before all of them.
+    /// </summary>
+    static AppBootstrap()
+    {
+        Clock.Initialize(ApiClient, HttpService, AppEnvironment.ImagesFolder);
+
+        KeyValueStore.Initialize(AppEnvironment.ResourcesFolder, ApiClient);
+
+        // Main settings and device settings come from two JSON files in the data folder, with
+        // backups kept in a separate folder.
+        SettingsRoot.Initialize(HttpService, Path.Combine(AppEnvironment.DataFolder, "Save.json"), Path.Combine(AppEnvironment.DataFolder, "DeviceSettings.json"), AppEnvironment.SaveBackupsFolder);
+
+        UserProfile.Initialize(SettingsRoot.Device.Main, ApiClient, Messenger, HttpService);
+
+        // MediaPlayer and SpeechRecognizer refer to each other. MediaPlayer receives the
+        // SpeechRecognizer instance before that instance has been initialized on the next line.
+        MediaPlayer.Initialize(Messenger, SettingsRoot, ApiClient, SpeechRecognizer);
+
+        SpeechRecognizer.Initialize(MediaPlayer, Messenger, ApiClient, SettingsRoot, AppEnvironment.RefreshInterval, HttpService);
+
+        AudioDevice.Configure(MediaPlayer, SpeechRecognizer, Messenger, ApiClient, AppEnvironment.RefreshInterval, HttpService);
+
+        ((NotificationSink)Notifier).Initialize(SettingsRoot, Messenger);
+
+        // Device state is taken from settings, so it must follow SettingsRoot.
+        DeviceState.Initialize(SettingsRoot.Device.State);
+
+        ((PlainTextFormatter)TextFormatterProperty).Initialize(SettingsRoot.Data, VariableRegistry.AllVariables);
+
+        // TimerService attaches to the formatter only after the formatter has been initialized
+        // with the data settings and variables.
+        TimerService.Attach(TextFormatterProperty);
+
+        VoiceOutput.Initialize(ApiClient, SettingsRoot.Recognition, SettingsRoot.Speech, Messenger, Notifier, HttpService);
+
+        AudioInput.Initialize(AudioConfig, new DeviceMonitor(HttpService), SettingsRoot.Device.Audio, Notifier, HttpService);
+
+        // CommandDispatcher needs both the audio input and the speech output, so both are
+        // initialized first.
+        CommandDispatcher.Initialize(AudioInput, AudioConfig, VoiceOutput, SettingsRoot.Speech, SettingsRoot.Recognition, HttpService);
+
+        QuestionRepository.SetPackSource(SettingsRoot.Data);
+
+        IntentParser.Initialize(SettingsRoot, Messenger, HttpService);
+
+        ConversationMemory.SetSettings(SettingsRoot.Data);
+
+        SpeechFlow.Initialize(SettingsRoot.Speech, SettingsRoot.User, SkillRegistry, CommandDispatcher, Notifier, HttpService);
+
+        ResponseBuilder.Initialize(MediaPlayer, HttpService);
+
+        ContextTracker.Initialize(HttpService);
+
+
+        // AnswerRepository receives SkillRegistry and Conversation before either is initialized
+        // below. Keep that in mind before moving these lines.
+        AnswerRepository.Initialize(ModeManager, SettingsRoot, Conversation, DialogState, CommandDispatcher, QuestionRepository, TextFormatterProperty, SkillRegistry, CommandRegistry);
+
+        SkillRegistry.Initialize(CommandDispatcher, SettingsRoot, Conversation);
+
+        // AnswerResponder gets the user settings as its experience settings and the shared
+        // formatter as its execution context.
+        QuestionAnswerBot.Initialize(Conversation, QuestionRepository, VoiceOutput, SettingsRoot.User, TextFormatterProperty, Notifier);
+
+        // The runners are passed in this order: AnswerRepository, then QuestionAnswerBot, then
+        // SkillRegistry.
+        TranscriptRecorder.Initialize(Notifier, RequestProcessor, new ITaskRunner[] { AnswerRepository, QuestionAnswerBot, SkillRegistry });
+
+        // Conversation is initialized only after several services already hold a reference to it.
+        Conversation.Initialize(ApiClient, MediaPlayer, SettingsRoot);
+
+
+        DataStore.Initialize(KeyValueStore, SettingsRoot.Device.WN, HttpService);
+
+        SessionManager.Configure(DialogState, VoiceOutput, HttpService);
+
+        ReminderService.Initialize(ModeManager, SettingsRoot.Data, HttpService);
+
+        // IntentRouter receives ModeManager, whose own initialization needs IntentRouter. That
+        // cycle is why ModeManager is initialized after this call.
+        IntentRouter.Initialize(SessionManager, SettingsRoot, Conversation, VoiceOutput, AnswerRepository, RequestProcessor, TranscriptRecorder, TextFormatterProperty, Notifier, ModeManager);
+
+        ((ModeManagerImpl)ModeManager).Initialize(IntentRouter, TextFormatterProperty, ReminderService);
+
+        // ConfigLoader is wired last because it depends on TranscriptRecorder and ModeManager
+        // being fully set up.
+        ConfigLoader.Initialize(TranscriptRecorder, Notifier, ModeManager, MediaPlayer, ApiClient, SettingsRoot.Main, HttpService);
+    }
+
+    /// <summary>
+    /// Starts four startup jobs on the thread pool in parallel. The returned task completes when
+    /// all four delegates have returned, and a fault in any of them surfaces when that task is
+    /// awaited. Static construction finishes before any job starts, because accessing this class
+    /// triggers it first.
+    /// </summary>
+    public static Task StartBackgroundServices()
+    {
+        return Task.WhenAll(new[]
+        {
+            Task.Run(() => { SpeechFlow.StartHooksAsync(); }),
+            Task.Run(() => { SessionManager.Connect(); }),
+            Task.Run(() => { ConfigLoader.Load(); }),
+            Task.Run(() => { UserProfile.VerifyInstalledVersion(); })
+        });
+    }
+}

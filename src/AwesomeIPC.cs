@@ -1,0 +1,206 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.IO.Pipes;
+using System.Threading;
+using System.Threading.Tasks;
+using StringAction = System.Action<string>;
+
+public abstract class AwesomeIPC : IDisposable
+{
+    public enum STATE { Connecting, Connected, Reconnecting, Disposing, Disposed }
+    private STATE o_state;
+    public STATE State { get => o_state; protected set => o_state = value; }
+    protected bool IsStopping => State == STATE.Disposing || State == STATE.Disposed;
+    
+    private readonly bool ReadOnly;
+    private readonly StringAction ActionOnMessageRecieved;
+    public Action OnConnect, OnStop;
+
+    protected CancellationTokenSource CancelSource = new CancellationTokenSource();
+    protected bool StartingReconnect = false;
+    protected TaskCompletionSource<bool> ReconnecterLock = new TaskCompletionSource<bool>();
+    private readonly ConcurrentQueue<string> MessageQueue = new ConcurrentQueue<string>();
+    protected readonly string sharedValue;
+    
+    protected StreamWriter Writer = null;
+    protected PipeStream Pipe = null;
+    public bool IsConnected => Pipe != null && Pipe.IsConnected;
+
+    protected AwesomeIPC(string name, bool isServerPipe, StringAction onMessageRecieved)
+    {
+        sharedValue = name;
+        ReadOnly = isServerPipe;
+        ActionOnMessageRecieved = onMessageRecieved;
+    }
+
+    protected async Task<bool> _StartReconnect()
+    {
+        // While a reconnect is pending, callers wait for it to finish and get false, so only the
+        // first caller runs the reconnect.
+        if (!ReconnecterLock.Task.IsCompleted)
+        {
+            await ReconnecterLock.Task;
+            return false;
+        }
+
+        //Allow to enter reconnecting loop again
+        ReconnecterLock = new TaskCompletionSource<bool>();
+        return true;
+    }
+
+    public void Dispose()
+    {
+        if (IsStopping) return; //Avoid running twice
+        State = STATE.Disposing;
+        // Completing the lock wakes any sender or reader awaiting a reconnect, so they can observe
+        // the stopping state and return.
+        ReconnecterLock.TrySetResult(false);
+
+        _Dispose();
+        
+        State = STATE.Disposed;
+    }
+
+    // Dispose only pipes to reconnect when needed
+    protected void _Dispose()
+    {
+        // Queued messages are dropped before the pipe goes away, so nothing is written to a
+        // disposed writer.
+        _EmptyMessages();
+
+        CancelSource.Cancel(); // Cancel loops
+        // A cancelled source cannot be reset, so a fresh one is needed for the next connection's
+        // loops.
+        CancelSource = new CancellationTokenSource(); //Reset isCancellationRequest to false
+        OnStop?.Invoke();
+
+        // Draining first lets the peer read what was already written; failures are ignored because
+        // the pipe may already be broken.
+        try { Pipe?.WaitForPipeDrain(); } catch { }
+        try { (Pipe as NamedPipeServerStream)?.Disconnect(); } catch { }
+
+        _DisposeWriter();
+
+        try { Pipe?.Dispose(); } catch { }
+        Pipe = null;
+    }
+
+    protected async void _WatchPipeRead()
+    {
+        try
+        {
+            //No need to use CancellationToken because method automatically ends when pipe closes
+            StreamReader reader = new StreamReader(Pipe);
+
+            //Loop on pipe closing
+            while (State == STATE.Connected)
+            {
+                // ReadLineAsync yields null once the other end closes the pipe, so a null or blank
+                // line is treated as a drop rather than as a message.
+                string messageRecieved = await reader.ReadLineAsync().ConfigureAwait(false);
+                if (string.IsNullOrWhiteSpace(messageRecieved))
+                {
+                    // Only one path may start a reconnect: a send in progress or a reconnect
+                    // already held makes this reader just stop.
+                    if (State == STATE.Connected && !StartingReconnect && await _StartReconnect())
+                    {
+                        // State or a send may have changed while awaiting the lock; the lock is
+                        // then released with false so waiting senders resume.
+                        if (State != STATE.Connected || StartingReconnect)
+                        {
+                            ReconnecterLock.TrySetResult(false);
+                            break; // Stop 
+                        }
+
+                        _Connected();
+                    }
+
+                    break;
+                }
+                // A failing handler must not end the read loop, so its exceptions are swallowed.
+                try { ActionOnMessageRecieved?.Invoke(messageRecieved); } catch { }
+            }
+        }
+        catch { }
+    }
+
+    public async Task SendAsync(string message)
+    {
+        if (IsStopping) return;
+        // The message is queued before any waiting, so a send that finds another send in progress
+        // still gets written by that send's loop.
+        MessageQueue.Enqueue(message);
+        
+        #region Wait until connecting
+        // Only the first concurrent sender drains the queue; later ones just enqueue and return.
+        if (!StartingReconnect)
+        {
+            await ReconnecterLock.Task;
+            
+            if (IsStopping) return;
+            
+            // Only the client side reconnects on send; the server side waits for a peer instead.
+            if (ReadOnly == false && IsConnected == false)
+            {
+                //Start reconnecting loop
+                if (await _StartReconnect()) _Connected();
+            }
+            
+            StartingReconnect = true;
+            
+            try 
+            { 
+                await _ProcessMessages(); 
+            } 
+            finally
+            {
+                // Cleared even when a write throws, otherwise no later send would ever drain the
+                // queue.
+                StartingReconnect = false;
+            }
+        }
+        #endregion
+    }
+
+    //Loop until any message remains in queue. Used to maintain write queue while pipe is reconnecting
+    private async Task _ProcessMessages()
+    {
+        _RefreshPipeWriter();
+
+        // Messages enqueued while this loop runs are picked up too, since it runs until the queue
+        // is empty.
+        while (MessageQueue.TryDequeue(out string message))
+        {
+            if (IsStopping) break;
+            await Writer.WriteLineAsync(message).ConfigureAwait(false);
+            
+            if (IsStopping) break;
+            await Writer.FlushAsync().ConfigureAwait(false);
+        }
+    }
+
+    private void _RefreshPipeWriter()
+    {
+        if (IsStopping) return;
+        
+        // already setup the writer with the active pipe? Return
+        if (Writer != null && Writer.BaseStream == Pipe) return;
+
+        _DisposeWriter();
+        Writer = new StreamWriter(Pipe);
+    }
+    
+    private void _EmptyMessages() { while (MessageQueue.TryDequeue(out _)); }
+    
+    private void _DisposeWriter() { try { Writer?.Dispose(); } catch { } Writer = null; }
+    protected virtual void _Connected() 
+    { 
+        // Cancelling first stops loops tied to the previous connection before handlers run.
+        CancelSource.Cancel();
+        CancelSource = new CancellationTokenSource(); 
+        
+        OnConnect?.Invoke(); //Run custom event after cancel
+    }
+
+}

@@ -1,0 +1,17 @@
+using System.Windows;
+
+using Mikolaitis.WPF.Controls;
+
+/// <summary>
+/// Interaction logic for BrowserFue.xaml
+/// </summary>
+public partial class BrowserFueControl : ViewModelControl
+{
+    /// <summary>
+    /// Holds only the onboarding markup; there is no logic of its own.
+    /// </summary>
+    public BrowserFueControl()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,54 @@
+using System;
+using System.Windows;
+using System.Windows.Input;
+using Jaldenex.Extensions;
+using Ixrelio.Common.Enums;
+
+public static class DragDropHandlers
+{
+	private static class DragDropHandlerCache
+	{
+		public static Action<FrameworkElement, GiveFeedbackEventArgs> CachedGiveFeedback;
+		public static Action<FrameworkElement, MouseButtonEventArgs> CachedMouseDown;
+	}
+
+	/// <summary>
+	/// Created on first access and cached, so every call returns the same delegate instance.
+	/// </summary>
+	public static Action<FrameworkElement, GiveFeedbackEventArgs> GiveFeedbackAction => DragDropHandlerCache.CachedGiveFeedback ?? (DragDropHandlerCache.CachedGiveFeedback = OnGiveFeedback);
+
+	public static Action<FrameworkElement, MouseButtonEventArgs> MouseDownAction => DragDropHandlerCache.CachedMouseDown ?? (DragDropHandlerCache.CachedMouseDown = StartDragOnMouseDown);
+
+	public static void OnGiveFeedback(FrameworkElement element, GiveFeedbackEventArgs e)
+	{
+		// Only Move drags get the grabbing cursor. Handled stops the default drag cursor from
+		// replacing it.
+		if (e.Effects != DragDropEffects.Move)
+			return;
+		Mouse.SetCursor(ResourceExtensions.GetResource<Cursor>("cur_Grabbing"));
+		e.Handled = true;
+	}
+
+	public static void StartDragOnMouseDown(FrameworkElement element, MouseButtonEventArgs e)
+	{
+		var parent = element.Parent as FrameworkElement;
+		// Only the left button starts a drag, and the element needs a FrameworkElement parent.
+		if (e.ChangedButton != MouseButton.Left || parent == null)
+			return;
+		e.Handled = true;
+		element.Cursor = ResourceExtensions.GetResource<Cursor>("cur_Grabbing");
+		try
+		{
+			// Drags the parent with its DataContext as the data. The call returns only when the
+			// drag ends.
+			DragDrop.DoDragDrop(parent, parent.DataContext, DragDropEffects.Move);
+		}
+		catch
+		{
+			AppBootstrap.ErrorReporter.Notify(ResourceExtensions.GetResource("_DragDropFailed"), NotificationType.Error, LogLevel.Normal);
+		}
+		// Cursors are restored whether the drag succeeded or failed.
+		element.Cursor = ResourceExtensions.GetResource<Cursor>("cur_Grab");
+		Mouse.SetCursor(Cursors.Arrow);
+	}
+}

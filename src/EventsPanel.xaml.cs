@@ -1,0 +1,24 @@
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Input;
+using Mikolaitis.WPF.Controls;
+
+public partial class EventsPanel : Div
+{
+	public EventsPanel()
+	{
+		InitializeComponent();
+	}
+
+	protected override async void OnMouseLeave(MouseEventArgs e)
+	{
+		base.OnMouseLeave(e);
+
+		// The panel stays open if the pointer returns within this second.
+		await Task.Delay(1000);
+
+		if (!IsMouseOver) {
+			AppState2.den.IsEventsPanelVisible = false;
+		}
+	}
+}

@@ -1,0 +1,44 @@
+using Mikolaitis;
+using Mikolaitis.Common;
+using Mikolaitis.RotatedResources;
+using System.ComponentModel;
+using System.Windows;
+using System.Windows.Data;
+using System.Windows.Threading;
+
+internal class EventsViewModel : ViewModelBase
+{
+    private readonly ScriptDocument document;
+    private readonly ModelToViewModelCollection<ScheduleParser, EventItemViewModel> events;
+    private readonly ICollectionView eventsView;
+
+    public ModelToViewModelCollection<ScheduleParser, EventItemViewModel> Events
+    {
+        get
+        {
+            return events;
+        }
+    }
+
+    public ICollectionView EventsView
+    {
+        get
+        {
+            return eventsView;
+        }
+    }
+
+    public EventsViewModel()
+    {
+        document = AppBootstrap.SettingsRoot.Data;
+        events = new ModelToViewModelCollection<ScheduleParser, EventItemViewModel>(document.Events, CreateEventItem);
+
+        eventsView = CollectionViewSource.GetDefaultView(Events);
+        EventsView.SortDescriptions.Add(new SortDescription("When", ListSortDirection.Ascending));
+    }
+
+    private static EventItemViewModel CreateEventItem(ScheduleParser model)
+    {
+        return new EventItemViewModel(model);
+    }
+}

@@ -1,0 +1,50 @@
+using Ixrelio.Common;
+using Jaldenex;
+
+/// <summary>
+/// Extensions to be applied to the Array Object
+/// </summary>
+internal static class RangeExtensions {
+    /// <summary>
+    /// Turns a ScreenPoint[] array to string
+    /// </summary>
+    /// <param name="b"></param>
+    /// <returns></returns>
+    public static string ToRangeString(this MouseWindowInfo.ScreenPoint[] b) {
+        // Fewer than two points yields an empty string; otherwise coordinates are joined with
+        // IxrelioConst.Coma as x,y,x,y.
+        if (b == null || b.Length < 2) return "";
+
+        System.Text.StringBuilder sb = new System.Text.StringBuilder();
+        for (int i = 0; i < b.Length; i++) {
+            sb.AppendAll(b[i].cye.ToString(), IxrelioConst.Coma, b[i].sJA.ToString());
+            if (i != b.Length - 1) sb.Append(IxrelioConst.Coma);
+        }
+
+        return sb.ToString();
+    }
+
+    /// <summary>
+    /// Transforms a simple string into a ScreenPoint array
+    /// </summary>
+    /// <param name="b"></param>
+    /// <returns></returns>
+    public static MouseWindowInfo.ScreenPoint[] ParseRanges(this string b) {
+        // Pairs consecutive parts into points: an odd trailing part is ignored, text that is not a
+        // number becomes 0, and fewer than two parts gives null.
+        var splitted = b.Split(new[] { IxrelioConst.Coma });
+
+        if (splitted.Length < 2) return null;
+
+        MouseWindowInfo.ScreenPoint[] result = new MouseWindowInfo.ScreenPoint[splitted.Length / 2];
+
+        for (int i = 0; i < splitted.Length / 2; i++) {
+            int.TryParse(splitted[i * 2], out int xRand);
+            int.TryParse(splitted[i * 2 + 1], out int yRand);
+
+            result[i] = new MouseWindowInfo.ScreenPoint(xRand, yRand);
+        }
+
+        return result;
+    }
+}

@@ -1,0 +1,10 @@
+/// <summary>
+///     Загрузчик ресурсов
+/// </summary>
+internal interface IResourceLoader
+{
+    /// <summary>
+    ///     Загрузить ресурс в виде массива байтов
+    /// </summary>
+    byte[] LoadBytes(string name);
+}

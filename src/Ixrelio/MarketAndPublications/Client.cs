@@ -1,0 +1,257 @@
+using Ixrelio.Common;
+using Ixrelio.Common.Enums;
+using Ixrelio.Common.Many;
+using Ixrelio.Common.Model;
+using Ixrelio.Common.Requests;
+using Ixrelio.Common.Requests.PublishRequest;
+using Mikolaitis;
+using NanoJson;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+
+namespace Ixrelio.MarketAndPublications
+{
+	class Client
+	{
+		public string Site { get; private set; }
+		private readonly string _ipSite;
+		public Guid ID { get; set; }
+		public string Session { get; set; }
+
+		public Client(string site, string ipSite)
+		{
+			Site = site;
+			_ipSite = ipSite;
+		}
+
+		private string _parameters => "userID=" + ID + "&session=" + Session + "&culture=" + GuiDev.CurrentCulture;
+
+		private string qp(string s)
+		{
+			var requestHelper = new WebClientEx(10);
+			var responseString = requestHelper.DownloadString(Site + s);
+			return responseString;
+		}
+
+		public string GetReputationTop()
+		{
+			return qp("getReputationTopUsers");
+		}
+		public string GetDonatedTop()
+		{
+			return qp("getDonatedTopUsers");
+		}
+		public string GetSoundsList()
+		{
+			return qp("SoundsList");
+		}
+
+		public void DownloadSound(string sound)
+		{
+			var wc = new WebClientEx(3);
+			wc.DownloadFile(Site + "sounds/" + Uri.EscapeDataString(sound) + ".mp3", Path.Combine(Global.UserSoundPath, sound + ".mp3"));
+		}
+
+
+		public string GetIsOnline()
+		{
+			return qp("Online?" + _parameters);
+		}
+
+		public void DownloadPack(Guid id)
+		{
+			qp("downloadpack?packID=" + id + "&" + _parameters);
+		}
+
+		public string GetChangelog(int skip, int take)
+		{
+			return qp(string.Format("getchangelog?skip={0}&take={1}&culture={2}", skip, take, GuiDev.CurrentCulture));
+		}
+
+		public string GetImageSiteId(ChangesGuid ids)
+		{
+			var url = Site;
+			switch (ids.Category)
+			{
+				case ImageCategory.Pack:
+					url += "Images/Packs/";
+					break;
+				case ImageCategory.Avatar:
+					url += "UsersData/Avatars/";
+					break;
+				case ImageCategory.Misc:
+					url += "Images/Misc/";
+					break;
+				default:
+					throw new ArgumentOutOfRangeException();
+			}
+			url += ids.Size + "/" + ids.ID.ToShortString() + ".png";
+			return url;
+		}
+
+		public string GetSiteResource(string s)
+		{
+			return Site + "resources/" + s;
+		}
+
+		public string GetAllNecessaryDataOldFormat(string culture)
+		{
+			var content = qp("Data?culture=" + culture);
+			return content;
+		}
+
+		public void UpdateProfile(string socialURL)
+		{
+			qp("UpdateProfile?socialURL=" + socialURL + "&" + _parameters);
+		}
+
+		public void Vote(RatingObject ro, int vote)
+		{
+			if (ro is MarketPack)
+				qp("vote?actionType=1&value=" + vote + "&objectID=" + ro.ID + "&" + _parameters);
+			if (ro is Publication)
+				qp("vote?actionType=2&value=" + vote + "&objectID=" + ro.ID + "&" + _parameters);
+		}
+
+		public string GetProfilePublications(Guid profileUserID, int skip = 0, int take = 10)
+		{
+			return qp("ProfilePublications?profileUserID=" + profileUserID + "&skip=" + skip + "&take=" + take + "&" + _parameters);
+		}
+
+		public string GetPublications(string culture, int skip = 0, int take = 10)
+		{
+			return qp("Publications?skip=" + skip + "&take=" + take + "&userID=" + ID + "&session=" + Session + "&culture=" + culture);
+		}
+
+		public void UploadSave(Stream s, string deviceName)
+		{
+			RequestHelper.PostMultipart(Site + "UploadSave", new Dictionary<string, object>() { { "deviceName", deviceName }, { "userID", ID }, { "session", Session }, { "save", new FormFile { Stream = s, Name = "Save.zip", ContentType = "image/png" } } });
+		}
+
+		public Stream DownloadSave(Guid id)
+		{
+			var url = Site + "DownloadSave?" + "saveID=" + id + "&" + _parameters;
+
+			var stream = new WebClientEx(10).OpenRead(url);
+			return stream;
+		}
+
+		public string PublishPack(PublishRequestPack pack)
+		{
+			using (var cl = new WebClientEx(10))
+			{
+				cl.Headers[HttpRequestHeader.ContentType] = "text/plain";
+				var packString = JsonConvert.SerializeObject(new PublishRequest {Pack = pack, UserID = ID, Session = Session});
+				var answer = cl.UploadString(Site + "publish", packString);
+				return answer;
+			}
+		}
+
+		public string GetUpdates()
+		{
+			try
+			{
+				var u = new Uri(Site + "getUpdates?version=" + Global.VersionFull);
+				var wc = new WebClientEx(3);
+				return wc.DownloadString(u);
+			}
+			catch (WebException ex)
+			{
+				FixSslWebException(ex);
+				throw;
+			}
+		}
+
+		public AuthorizationResponse Authorize(string email, string password, string nickname, int timeout = 10)
+		{
+			try
+			{
+				var site = Site + "Authorize?email=" + Uri.EscapeDataString(email) + "&nickname=" + (nickname == null ? null : Uri.EscapeDataString(nickname)) + "&password=" + password +
+				           "&culture=" + GuiDev.CurrentCulture + "&version=" + Global.VersionFull;
+				var requestHelper = new WebClientEx(timeout);
+				var responseString = requestHelper.DownloadString(site);
+				var a = JsonConvert.DeserializeObject<AuthorizationResponse>(responseString);
+				return a;
+			}
+			catch (WebException ex)
+			{
+				FixSslWebException(ex);
+				throw;
+			}
+		}
+
+		private void FixSslWebException(WebException wex)
+		{
+			if (wex.Status == WebExceptionStatus.NameResolutionFailure || wex.Status == WebExceptionStatus.ProxyNameResolutionFailure)
+			{
+				Site = _ipSite;
+			}
+		}
+
+		public string GetMarketAndPublications(string culture, int skip = 0, int take = 10)
+		{
+			var json = qp("Market?" + "skip=" + skip + "&take=" + take +
+						  "&userID=" + ID + "&session=" + Session + "&culture=" + culture + "&version=" + Global.VersionFull);
+			return json;
+		}
+		public string GetUserProfile(Guid userID)
+		{
+			var userProfile = qp("UserProfile?userID=" + userID);
+			return userProfile;
+		}
+		public string GetMarketPack(Guid packID)
+		{
+			var packString = qp("Pack?packID=" + packID);
+			return packString;
+		}
+		public void SendStatistics(SessionStatistic s)
+		{
+			var statstring = "statistics=" + JsonConvert.SerializeObject(s) + "&" + _parameters;
+			using (var cl = new WebClientEx(3))
+			{
+				cl.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
+				cl.UploadString(Site + "SendStatistics", statstring);
+			}
+		}
+		public EmailResult CheckEmail(string email)
+		{
+			try
+			{
+				var cs = Site + "CheckEmail?" + "email=" + Uri.EscapeUriString(email);
+				var responseString = new WebClientEx(3).DownloadString(cs);
+				return responseString.Equals("true", StringComparison.OrdinalIgnoreCase) ? EmailResult.Free : EmailResult.Busy;
+			}
+			catch
+			{
+				return EmailResult.Error;
+			}
+		}
+		public EmailResult CheckName(string name)
+		{
+			try
+			{
+				var cs = Site + "CheckName?" + "name=" + name;
+				var responseString = new WebClientEx(3).DownloadString(cs);
+				return responseString.Equals("true", StringComparison.OrdinalIgnoreCase) ? EmailResult.Free : EmailResult.Busy;
+			}
+			catch
+			{
+				return EmailResult.Error;
+			}
+		}
+
+		public void SendAvatars(string path, out byte[] big, out byte[] little)
+		{
+			using (var originalImageStream = new FileStream(path, FileMode.Open))
+			using (var avatar = ImageResizeUtil.CropResizeImageStream(originalImageStream, 256))
+			using (var miniAvatar = ImageResizeUtil.CropResizeImageStream(originalImageStream, 64))
+			{
+				RequestHelper.PostMultipart(Site + "SendAvatars", new Dictionary<string, object>() { { "userID", ID }, { "session", Session }, { "avatar", new FormFile { Stream = avatar, Name = "avatar.png", ContentType = "image/png" } }, { "miniavatar", new FormFile { Stream = miniAvatar, Name = "avatar.png", ContentType = "image/png" } } });
+				big = avatar.ToArray();
+				little = miniAvatar.ToArray();
+			}
+		}
+	}
+}

@@ -1,0 +1,43 @@
+using System.IO.MemoryMappedFiles;
+using Jaldenex;
+using Jaldenex.MVVM;
+
+internal class MemoryPipe
+{
+    private readonly string Name;
+    private System.Threading.Mutex Mutexion;
+
+    private MemoryPipe(string name) => Name = name;
+
+    /// <summary>
+    /// Created with initial ownership requested, and kept in a field so it is not collected while
+    /// the instance should stay held.
+    /// </summary>
+    public System.Threading.Mutex Get()
+    {
+        Mutexion = new System.Threading.Mutex(true, Name);
+        return Mutexion;
+    }
+
+    public bool HaveAccess
+    {
+        get
+        {
+            try
+            {
+                using (System.Threading.Mutex myMutex = new System.Threading.Mutex(true, Name))
+                {
+                    // With a zero timeout this returns at once; an abandoned mutex throws and is
+                    // reported as no access.
+                    return myMutex.WaitOne(0, true);
+                }
+            }
+            catch {}
+            return false;
+        }
+    }
+
+    public static MemoryPipe MainFile = new MemoryPipe("Ixrelio");
+    public static MemoryPipe SA = new MemoryPipe("IxrelioHooks");
+    public static MemoryPipe Handler = new MemoryPipe("IxrelioHandler");
+}

@@ -1,0 +1,6 @@
+internal class MouseHookEventArgs
+{
+    public NativeMessages Message { get; set; }
+
+    public MouseButtonType MouseButton { get; set; }
+}

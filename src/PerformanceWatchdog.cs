@@ -1,0 +1,195 @@
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows;
+
+internal static class PerformanceWatchdog
+{
+	public const string ServiceName = "IxrelioHandlerService";
+	public const string PidPrefix = "PID:";
+	public const string EmailPrefix = "EMAIL:";
+
+
+	private static ArgumentPipe<string> argumentPipe;
+	private static Process targetProcess;
+	private static string email;
+
+	// Profiler
+
+	private static PerformanceCounter cpuCounter;
+	private static PerformanceCounter memoryCounter;
+	private static TaskCompletionSource<bool> startupSource;
+
+	private static AppHost host;
+
+
+	public static void Start(AppHost b)
+	{
+		// check args
+		string[] args = Environment.GetCommandLineArgs();
+
+		if (args.Any(c => c == "-cpu"))
+		{
+			NotifyHighCpu(0);
+		}
+		else if (args.Any(c => c == "-memory"))
+		{
+			NotifyHighRam(0);
+		}
+		else
+		{
+			// check if already running instance of App exists
+			EnsureSingleInstance();
+
+			// Single instance
+			argumentPipe = new ArgumentPipe<string>(ServiceName, OnArgument);
+
+			// localization
+			Bootstrap.InitializeLocalization();
+
+			// Profiling
+			InitializeCounters();
+			MonitorUsage();
+		}
+
+		host = b;
+		host.Startup += OnStartup;
+	}
+
+	public static void Shutdown()
+	{
+		try
+		{
+			argumentPipe?.Dispose();
+		}
+		catch
+		{
+		}
+
+		AppHost.Exit();
+	}
+
+	private static void MonitorUsage()
+	{
+		while (!AppState.Current.IsExitRequested || isRunningCommand)
+		{
+			System.Threading.Thread.Sleep(1000);
+			CheckUsage();
+			if (startupSource != null) return;
+		}
+
+		Shutdown();
+	}
+
+	private static void OnStartup(object b, StartupEventArgs c)
+	{
+		startupSource.TrySetResult(true);
+	}
+
+	private static void InitializeCounters()
+	{
+		try
+		{
+			cpuCounter = new PerformanceCounter("Process", "% Processor Time", "Ixrelio", true);
+			cpuCounter.NextValue();
+			memoryCounter = new PerformanceCounter("Process", "Private Bytes", "Ixrelio", true);
+			memoryCounter.NextValue();
+		}
+		catch
+		{
+		}
+	}
+
+	private static void CheckUsage()
+	{
+		try
+		{
+			if (targetProcess == null || cpuCounter == null || memoryCounter == null || targetProcess.HasExited || (DateTime.Now - targetProcess.StartTime).TotalMinutes < 0.05) return;
+
+			double memory = Math.Round(memoryCounter.NextValue() / 1024f / 1024f, 2);
+			if (memory > 1024) NotifyHighRam(memory);
+
+			double cpu = Math.Round(cpuCounter.NextValue() / Environment.ProcessorCount, 2);
+
+			if (cpu > 60)
+			{
+				highCpuTicks++;
+			}
+			else
+			{
+				highCpuTicks = 0;
+			}
+
+			if (highCpuTicks > 30) NotifyHighCpu(cpu);
+		}
+		catch
+		{
+		}
+	}
+
+	private static async void NotifyHighRam(double b)
+	{
+		startupSource = new TaskCompletionSource<bool>();
+		await startupSource.Task;
+
+		await ShowDialogAsync($"{ResourceExtensions.GetResource("_Handler_HighRamUsage")}: {b}MB", CaptureKind.Dump);
+	}
+
+	private static async void NotifyHighCpu(double b)
+	{
+		startupSource = new TaskCompletionSource<bool>();
+		await startupSource.Task;
+
+		await ShowDialogAsync($"{ResourceExtensions.GetResource("_Handler_HighCpuUsage")}: {b}%", CaptureKind.EtwLog);
+	}
+
+	private static async Task ShowDialogAsync(string b, CaptureKind c)
+	{
+		DiagnosticCaptureHandler session = new DiagnosticCaptureHandler(b, email, targetProcess, c);
+		await host.Dispatcher.InvokeAsync(() => new SessionWindow(session).ShowDialog()).Task;
+		SetupManager.RestartApplication();
+	}
+
+	private static int highCpuTicks;
+	private static bool isRunningCommand;
+
+	private static void EnsureSingleInstance()
+	{
+		if (!AppState.SingleInstance.GetMutex().WaitOne(0, true)) Shutdown();
+	}
+
+	private static void OnArgument(string b)
+	{
+		try
+		{
+			if (b.StartsWith(PidPrefix))
+			{
+				AttachProcess(Convert.ToInt32(b.Replace(PidPrefix, "")));
+			}
+			else if (b.StartsWith(EmailPrefix))
+			{
+				email = b.Replace(EmailPrefix, "");
+			}
+			else
+			{
+				RunCommand(b);
+			}
+		}
+		catch
+		{
+		}
+	}
+
+	private static void AttachProcess(int b)
+	{
+		targetProcess = Process.GetProcessById(b);
+	}
+
+	public static void RunCommand(string b)
+	{
+		isRunningCommand = true;
+		ErrorReporter.Send(b);
+		isRunningCommand = false;
+	}
+}

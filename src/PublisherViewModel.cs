@@ -1,0 +1,263 @@
+using Ixrelio.Common.Enums;
+using Ixrelio.Common.Model;
+using Ixrelio.Common.Requests.PublishRequest;
+using Mikolaitis;
+using NanoJson;
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows.Input;
+
+/// <summary>
+/// Compares the local pack with the server copy, shows the changes and publishes them.
+/// PublisherClosedTask completes when the panel closes, with true only after a successful send.
+/// </summary>
+class PublisherViewModel : ViewModelBase
+{
+	/// <summary>
+	/// Возвращает <see cref="Task{TResult}"/>, который выполняется вместе с закрытием публикатора.
+	/// </summary>
+	public Task PublisherClosedTask => m_taskCompletionSource.Task;
+
+	public SettingsManager Settings => m_settings;
+
+	#region Private members.
+
+	readonly BrowserTransport m_model;
+	readonly UserSession m_credentials;
+	readonly INotifier m_notificator;
+	readonly Logger m_errorLogger;
+	readonly SettingsManager m_settings;
+	readonly TaskCompletionSource<bool> m_taskCompletionSource;
+
+	readonly ICommand m_hideCommand;
+	readonly ICommand m_sendCommand;
+
+	bool m_isVisible;
+	bool m_isLoadingVisible;
+
+	PackChanges m_pack;
+
+	#endregion
+
+	public PublisherViewModel()
+	{
+		m_model = AppBootstrap.DialogState;
+		m_credentials = AppBootstrap.MediaPlayer;
+		m_notificator = AppBootstrap.Messenger;
+		m_errorLogger = AppBootstrap.HttpService;
+		m_settings = AppBootstrap.SettingsRoot;
+
+		m_sendCommand = new RelayCommand(SendCurrentPack);
+		m_hideCommand = new RelayCommand(Hide);
+		m_taskCompletionSource = new TaskCompletionSource<bool>();
+
+		m_model.dec += OnPackReceived;
+	}
+
+	void OnPackReceived(object sender, EventArgs e)
+	{
+		HideCommand?.Execute(null);
+	}
+
+	public override void CleanUp()
+	{
+		// Unsubscribes so the model's event no longer keeps this view model alive.
+		m_model.dec -= OnPackReceived;
+		base.CleanUp();
+	}
+
+	/// <summary>
+	/// Returns true only when the panel stays open with changes to review. Returns false for a null
+	/// pack, no changes, an automatic publish, or a failure.
+	/// </summary>
+	public async Task<bool> LoadPackAsync(Pack currentPack)
+	{
+		if (currentPack != null)
+		{
+			// Clears the previous comparison so the view does not show stale changes while
+			// loading.
+			Pack = null;
+
+			IsVisible = true;
+			IsLoadingVisible = true;
+
+			Pack newBundleToPublish;
+
+			try
+			{
+				newBundleToPublish = await Task.Run(() =>
+				{
+					string serverPackJson = AppBootstrap.ApiClient.TlA(currentPack.ID);
+
+					try
+					{
+						Pack serverPack = JsonConvert.DeserializeObject<Pack>(serverPackJson);
+
+						// Commands are sorted within each category, then the categories
+						// themselves, both by Order.
+						foreach (PackCategory category in serverPack.Categories)
+							ObservableCollectionExtensions.Sort(category.Commands, command => command.Order);
+
+						ObservableCollectionExtensions.Sort(serverPack.Categories, category => category.Order);
+
+						return serverPack;
+					}
+					catch
+					{
+						// Any parse or sort failure becomes null, so the comparison runs against a
+						// null server copy.
+						return null;
+					}
+				});
+
+				var changesGetter = new PackChanges(currentPack, newBundleToPublish);
+
+				await Task.Run(() => changesGetter.Zy());
+
+				IsLoadingVisible = false;
+
+				if (changesGetter.ContainsZeroChanges)
+				{
+					IsVisible = false;
+					// SetResult throws if the task already completed; Hide uses TrySetResult for
+					// that reason.
+					m_taskCompletionSource.SetResult(false);
+					m_notificator.Notify(ResourceExtensions.GetResource("_ChangesNotFound"), NotificationType.Warning, 3, null, false);
+					return false;
+				}
+
+				// Above 1000 changes the review panel is skipped and everything is published at
+				// once. False tells the caller nothing is shown.
+				if (changesGetter.ChangesCount > 1000)
+				{
+					changesGetter.cY();
+					Publish(changesGetter.bxh());
+					return false;
+				}
+
+				Pack = changesGetter;
+				// HeaderText is computed from Pack, so its change must be raised by hand.
+				RaisePropertyChangedExplicit("HeaderText");
+				return true;
+			}
+			catch
+			{
+				m_taskCompletionSource.SetResult(false);
+				m_notificator.Notify(ResourceExtensions.GetResource("_ConnectionProblems"), NotificationType.Warning, 3, null, false);
+				IsLoadingVisible = false;
+				return false;
+			}
+		}
+
+		return false;
+	}
+
+	#region Properties.
+
+	public ICommand HideCommand => m_hideCommand;
+	public void Hide()
+	{
+		IsVisible = false;
+		m_taskCompletionSource.TrySetResult(false);
+	}
+
+	public ICommand SendCommand => m_sendCommand;
+	public void SendCurrentPack()
+	{
+		Publish(Pack.bxh());
+	}
+
+	/// <summary>
+	/// async void, so every exception is caught here; none can reach the caller.
+	/// </summary>
+	async void Publish(PublishRequestPack newMessage)
+	{
+		try
+		{
+			IsLoadingVisible = true;
+
+			if (newMessage.IsEmpty)
+			{
+				m_notificator.Notify(ResourceExtensions.GetResource("_NothingSelected"), NotificationType.Error, 3, null, false);
+				// The finally block still hides the loading indicator on this early return.
+				return;
+			}
+
+			Publication[] arrayForSending = await Task.Run(() =>
+			{
+				try
+				{
+					return JsonConvert.DeserializeObject<Publication[]>(AppBootstrap.ApiClient.RlA(newMessage));
+				}
+				catch (Exception ex)
+				{
+					m_errorLogger.PX(ex, LogLevel.Normal);
+					return null;
+				}
+			});
+
+			if (arrayForSending == null)
+				m_notificator.Notify(ResourceExtensions.GetResource("_DataUploadError"), NotificationType.Error, 3, null, false);
+			else
+			{
+				m_notificator.Notify(ResourceExtensions.GetResource("_PublicationSentToTheServer"), NotificationType.Information, 3, null, false);
+
+				// The panel closes and the task completes before the sent publications are handed
+				// to the model.
+				IsVisible = false;
+				m_taskCompletionSource.SetResult(true);
+
+				m_model.y2(m_credentials.User.ID, arrayForSending);
+			}
+		}
+		catch (Exception ex)
+		{
+			m_errorLogger.PX(ex, LogLevel.Normal);
+		}
+		finally
+		{
+			IsLoadingVisible = false;
+		}
+	}
+
+	public bool IsVisible
+	{
+		get => m_isVisible;
+		set
+		{
+			m_isVisible = value;
+
+			// The second tab's title follows the panel's visibility.
+			AppState2.den.Tabs[1].Text = m_isVisible ? "_Publisher" : "_Commands";
+
+			RaisePropertyChanged("IsVisible");
+		}
+	}
+
+	public bool IsLoadingVisible
+	{
+		get => m_isLoadingVisible;
+		set
+		{
+			m_isLoadingVisible = value;
+			RaisePropertyChanged("IsLoadingVisible");
+		}
+	}
+
+	public PackChanges Pack
+	{
+		get => m_pack;
+		set
+		{
+			m_pack = value;
+			RaisePropertyChanged("Pack");
+		}
+	}
+
+	public string HeaderText =>
+			(Pack.ServerModel == null ?
+				ResourceExtensions.GetResource("_PublishNewCollection") :
+				ResourceExtensions.GetResource("_PublishSomeChanges")) + " " + Pack.Model.Name;
+	#endregion
+}

@@ -1,0 +1,20 @@
+using NanoJson;
+
+#region External Classes
+
+/// <summary>
+/// Response envelope; only the mapped members are read from the JSON.
+/// </summary>
+[JsonObject( MemberSerialization.OptIn )]
+internal class RecognitionResponse
+{
+    /// <summary>
+    /// Each result may hold several alternatives.
+    /// </summary>
+    [JsonProperty( "result", false )]
+    public RecognitionResult[] Results { get; set; }
+
+    [JsonProperty( "result_index", false )]
+    public int ResultIndex { get; set; }
+}
+#endregion

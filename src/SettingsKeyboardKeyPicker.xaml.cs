@@ -1,0 +1,17 @@
+using System.Windows;
+using System.Windows.Controls;
+using Mikolaitis.WPF;
+
+/// <summary>
+/// Логика взаимодействия для SettingsKeyboardKeyPicker.xaml
+/// </summary>
+public partial class SettingsKeyboardKeyPicker
+{
+	/// <summary>
+	/// The layout lives in the XAML; nothing is wired here.
+	/// </summary>
+	public SettingsKeyboardKeyPicker()
+	{
+		InitializeComponent();
+	}
+}

@@ -1,0 +1,22 @@
+using NanoJson;
+
+#region Type VersionedName  ----------------------------------------------------
+/// <summary>
+/// Short JSON keys "N" and "V" keep the payload small; renaming them breaks compatibility with
+/// existing data.
+/// </summary>
+[JsonObject(MemberSerialization.OptIn)]
+class VersionedName
+{
+    public VersionedName(string name, int version)
+    {
+        Name = name;
+        Version = version;
+    }
+
+    [JsonProperty("N", false)]
+    public string Name { get; set; }
+    [JsonProperty("V", false)]
+    public int Version { get; set; }
+}
+#endregion

@@ -1,0 +1,112 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+using Mikolaitis.Common;
+
+internal class WorkerQueue<T0, T1> : IDisposable
+{
+    private readonly Func<T0, T1> action;
+    private bool disposed;
+    private readonly Queue<PendingRequest<T0, T1>> queue = new Queue<PendingRequest<T0, T1>>();
+    private readonly SemaphoreSlim signal = new SemaphoreSlim(0);
+
+    public WorkerQueue(string threadName, Func<T0, T1> action)
+    {
+        this.action = action;
+        var thread = new Thread(ProcessLoop);
+        thread.Name = threadName;
+        thread.IsBackground = true;
+        thread.Start();
+    }
+
+    private void ProcessLoop()
+    {
+        while (!disposed)
+        {
+            if (queue.Count == 0)
+            {
+                signal.Wait();
+                continue;
+            }
+
+            ProcessNextSafe();
+        }
+    }
+
+    private void ProcessNextSafe()
+    {
+        try
+        {
+            ProcessNext();
+        }
+        catch (Exception exception)
+        {
+            AppBootstrap.HttpService.Log(exception, LogLevel.Extended);
+        }
+    }
+
+    private void ProcessNext()
+    {
+        PendingRequest<T0, T1> deal = queue.Dequeue();
+
+        try
+        {
+            T1 result = action(deal.Argument);
+            deal.SetResult(result);
+        }
+        catch
+        {
+            deal.SetResult(default(T1));
+            throw;
+        }
+    }
+
+    public T1 Run(T0 args)
+    {
+        PendingRequest<T0, T1> deal = new PendingRequest<T0, T1>(args);
+        queue.Enqueue(deal);
+        signal.Release();
+
+        return deal.ResultTask.Result;
+    }
+
+    public void Dispose()
+    {
+        disposed = true;
+        queue.Clear();
+    }
+}
+
+internal class PendingRequest<T0, T1>
+{
+    private readonly T0 argument;
+
+    public Task<T1> ResultTask
+    {
+        get
+        {
+            return completion.Task;
+        }
+    }
+
+    public T0 Argument
+    {
+        get
+        {
+            return argument;
+        }
+    }
+
+    private readonly TaskCompletionSource<T1> completion = new TaskCompletionSource<T1>();
+
+    public PendingRequest(T0 argument)
+    {
+        this.argument = argument;
+    }
+
+    public void SetResult(T1 result)
+    {
+        completion.SetResult(result);
+    }
+}

@@ -1,0 +1,106 @@
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using Mikolaitis;
+using Mikolaitis.WPF.Controls;
+
+/// <summary>
+/// Интерактивная логика для CommandEditor.xaml
+/// </summary>
+public partial class CommandEditor : Div
+{
+    public CommandEditor()
+    {
+        InitializeComponent();
+    }
+
+    /// <summary>
+    /// Waits 200 ms only while the commands panel is hidden, then does nothing if the pointer has
+    /// already left, so passing over a button does not open its popup.
+    /// </summary>
+    async void OnMouseEnter(object sender, MouseEventArgs e)
+    {
+        ((CommandEditorViewModel)DataContext).ActionWiki = null;
+
+        VectorButton button = (VectorButton)sender;
+
+        if (!CommandsBorder.IsVisible)
+        {
+            await Task.Delay(200);
+        }
+
+        if (!button.IsMouseOver)
+        {
+            return;
+        }
+
+        Behaviours.ClearCurrentPopupWait();
+
+        button.Command.Execute(button.CommandParameter);
+    }
+
+    void OnKeyDownOneCommand(object sender, KeyEventArgs e)
+    {
+        if (e.Key != Key.Back)
+        {
+            return;
+        }
+
+        // Backspace in an empty or whitespace-only box removes that command. Handled is set so the
+        // key is not processed further.
+        if (!(sender is TextBox tb))
+        {
+            return;
+        }
+
+        if (!(tb.DataContext is ListItemViewModel editorCommand))
+        {
+            return;
+        }
+
+        if (!string.IsNullOrWhiteSpace(tb.Text))
+        {
+            return;
+        }
+
+        editorCommand.RemoveCommand.Execute(editorCommand);
+
+        e.Handled = true;
+    }
+
+    async void OnMouseEnterResultPattern(object sender, MouseEventArgs e)
+    {
+        var viewModel = (CommandEditorViewModel)DataContext;
+        var element = (FrameworkElement)sender;
+        var action = (ActionItemViewModel2)element.DataContext;
+
+        // A 40 ms delay filters out pointers merely crossing the item. Help is shown only when
+        // every command of the type has a text resource; otherwise any open help is cleared.
+        await Task.Delay(40);
+
+        if (!element.IsMouseOver)
+        {
+            return;
+        }
+
+        var key = action.Value;
+
+        if (CommandCatalog.CommandsByType.ContainsKey(key) && CommandCatalog.CommandsByType[key].All(e1 => ResourceExtensions.HasResource(e1.TextKey)))
+        {
+            Scroller.ScrollToTop();
+
+            await Task.Delay(40);
+
+            viewModel.ActionWiki = new ActionGroupViewModel(action, delegate
+            {
+                viewModel.ActionWiki = null;
+            });
+        }
+        else
+        {
+            viewModel.ActionWiki = null;
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using Ixrelio.Common.ViewModels;
+using Mikolaitis.WPF.Controls;
+using System.Windows;
+
+/// <summary>
+/// Логика взаимодействия для MarketControl.xaml
+/// </summary>
+public partial class MarketControl : ViewModelScrollViewer
+{
+    /// <summary>
+    /// Has no code-behind logic of its own; behaviour comes from the base class and XAML.
+    /// </summary>
+    public MarketControl()
+    {
+        InitializeComponent();
+    }
+}

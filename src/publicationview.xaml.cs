@@ -1,0 +1,6 @@
+public partial class PublicationView : AutoScrollViewer {
+    public PublicationView() {
+        // Loads the markup; IconPath and PreviewImage stay null until this runs.
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,2 @@
+using System.Windows.Controls; public partial class QaView:Grid {public QaView(){InitializeComponent();}
+}
