@@ -2,7 +2,7 @@ using Ixrelio.Common;
 using Ixrelio.Common.Enums;
 using Ixrelio.Common.Model;
 using Microsoft.Win32;
-using Mikolaitis;
+using Jaldenex;
 using NanoJson;
 using System;
 using System.Collections.Generic;

@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using System.Linq;
 using System.Windows;
-using Mikolaitis.Converters;
+using Jaldenex.Converters;
 
 public class AllNotTrueToVisibilityConverter : OneWayMultiConverter
 {

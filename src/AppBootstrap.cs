@@ -2,6 +2,7 @@ using System.IO;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
+using Ixrelio.Processing.Engine.Commands.Voice.Text.Service;
 
 /// <summary>
 /// This is the static composition root. Every service is built as a field and then wired in the

@@ -2,9 +2,7 @@ using System;
 using System.IO;
 using System.Threading.Tasks;
 using Ixrelio.Common.Enums;
-using NanoAudio.Wave.WaveFormats;
-using NanoAudio.Wave.WaveOutputs;
-using NanoAudio.Wave.WaveStreams;
+using NAudio.Wave;
 
 internal class AudioPlayer {
     /// <summary>
@@ -28,11 +26,11 @@ internal class AudioPlayer {
 
     private readonly ServerApi server_;
 
-    private readonly WaveOut waveOut_ = new WaveOut();
+    private readonly WaveOutEvent waveOut_ = new WaveOutEvent();
 
 
     //-----------------------------------------------------------------------------------------------------------------
-    private void OnPlaybackStopped(object sender, Exception e) {
+    private void OnPlaybackStopped(object sender, StoppedEventArgs e) {
         ReleaseAsync();
     }
 
@@ -119,7 +117,7 @@ internal class AudioPlayer {
             waveStream_ = new WaveFileReader(stream);
         }
         else {
-            waveStream_ = new Mp3FileReader(stream);
+            waveStream_ = new Mp3FileReaderBase(stream, format => new AcmMp3FrameDecompressor(format));
         }
 
         WriteAsync();
@@ -149,7 +147,7 @@ internal class AudioPlayer {
         try {
             // Any name not ending in ".mp3" is opened as WAV; the match is case-sensitive.
             if (fileName.EndsWith(".mp3")) {
-                waveStream_ = new Mp3FileReader(fileName);
+                waveStream_ = new Mp3FileReaderBase(fileName, format => new AcmMp3FrameDecompressor(format));
             }
             else {
                 waveStream_ = new WaveFileReader(fileName);

@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using Mikolaitis.WPF.Controls;
+using Jaldenex.WPF.Controls;
 
 public partial class AuthorizationPage : ViewModelGrid
 {

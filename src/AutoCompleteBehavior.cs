@@ -1,5 +1,5 @@
 using Ixrelio.Common.Model.Interface;
-using Mikolaitis.WPF.Controls;
+using Jaldenex.WPF.Controls;
 using System;
 using System.Collections;
 using System.Collections.Generic;

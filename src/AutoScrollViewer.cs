@@ -1,4 +1,4 @@
-using Mikolaitis.WPF.Controls;
+using Jaldenex.WPF.Controls;
 using System;
 using System.Threading.Tasks;
 using System.Windows;

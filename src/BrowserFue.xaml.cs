@@ -1,6 +1,6 @@
 using System.Windows;
 
-using Mikolaitis.WPF.Controls;
+using Jaldenex.WPF.Controls;
 
 /// <summary>
 /// Interaction logic for BrowserFue.xaml

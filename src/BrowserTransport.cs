@@ -4,7 +4,6 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Ixrelio.Common.Model;
 using Jaldenex;
-using Jaldenex.Extensions;
 using Ixrelio.Common.Enums;
 
 /// <summary>

@@ -12,7 +12,7 @@ using Ixrelio.Common.Enums;
 using Ixrelio.Common.Model;
 using Ixrelio.Common.Model.Interface;
 using Ixrelio.Secure;
-using Mikolaitis;
+using Jaldenex;
 
 /// <summary>
 /// Wraps one command for display. Its collaborators come from AppBootstrap rather than the

@@ -1,4 +1,4 @@
-using Mikolaitis.WPF.Controls;
+using Jaldenex.WPF.Controls;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;

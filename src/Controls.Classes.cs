@@ -1,3 +1,4 @@
+using Ixrelio;
 using Ixrelio.Common.Model;
 using System.Collections.Generic;
 using System.Linq;

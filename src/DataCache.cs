@@ -7,7 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using Mikolaitis;
+using Jaldenex;
 using Microsoft.Win32;
 
 /// <summary>

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using NAudio.Wave;
-using NanoAudio.CoreAudioApi;
-using NanoAudio.CoreAudioApi.Interfaces;
+using NAudio.CoreAudioApi;
+using NAudio.CoreAudioApi.Interfaces;
 
 /// <summary>
 /// Turns endpoint notifications for capture devices into one parameterless DevicesChanged event;
@@ -39,7 +39,7 @@ internal class DeviceMonitor : IMMNotificationClient, IDeviceNotificationClient 
 
 
     //-----------------------------------------------------------------------------------------------------------------
-    public Task<List<NamedEntry>> GetDeviceListAsync() {
+    public Task<List<NamedEntry>> LoadAllAsync() {
         // Device enumeration touches COM and the wave API, so it runs on the thread pool rather
         // than the caller's thread.
         return Task.Run(() => GetDevices());
@@ -48,7 +48,7 @@ internal class DeviceMonitor : IMMNotificationClient, IDeviceNotificationClient 
 
 
     //-----------------------------------------------------------------------------------------------------------------
-    public Task<NamedEntry> GetDefaultDeviceAsync() {
+    public Task<NamedEntry> LoadAsync() {
         return Task.Run(() => GetDefaultDevice());
     }
 
@@ -61,12 +61,12 @@ internal class DeviceMonitor : IMMNotificationClient, IDeviceNotificationClient 
         var result = new List<NamedEntry>();
 
         try {
-            var count = WaveIn.DeviceCount;
+            var count = WaveInEvent.DeviceCount;
             for (var i = 0; i < count; i++) {
-                var capabilities = WaveIn.GetCapabilities(i);
+                var capabilities = WaveInEvent.GetCapabilities(i);
 
                 try {
-                    var enumerateAudioEndPoints = audioDeviceEnumerator_.EnumerateAudioEndPoints(NanoAudio.CoreAudioApi.DataFlow.Capture, DeviceState.Active);
+                    var enumerateAudioEndPoints = audioDeviceEnumerator_.EnumerateAudioEndPoints(NAudio.CoreAudioApi.DataFlow.Capture, DeviceState.Active);
 
                     // Only the first matching endpoint is taken, so each waveIn index adds at most
                     // one entry; with no match the index adds nothing.
@@ -99,7 +99,7 @@ internal class DeviceMonitor : IMMNotificationClient, IDeviceNotificationClient 
         try {
             // Uses the communications role for the default device, which may differ from the
             // console default.
-            var device = audioDeviceEnumerator_.GetDefaultAudioEndpoint(NanoAudio.CoreAudioApi.DataFlow.Capture, Role.Communications);
+            var device = audioDeviceEnumerator_.GetDefaultAudioEndpoint(NAudio.CoreAudioApi.DataFlow.Capture, Role.Communications);
             return new NamedEntry(device.ID, device.FriendlyName);
         }
         catch (Exception error) {
@@ -139,7 +139,7 @@ internal class DeviceMonitor : IMMNotificationClient, IDeviceNotificationClient 
     public void OnDefaultDeviceChanged(DataFlow flow, Role role, string defaultDeviceId) {
         // Default-device changes for playback are ignored; only capture or other flows raise the
         // event.
-        if (flow != NanoAudio.CoreAudioApi.DataFlow.Render) {
+        if (flow != NAudio.CoreAudioApi.DataFlow.Render) {
             DevicesChanged?.Invoke(this, null);
         }
     }

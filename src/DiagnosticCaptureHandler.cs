@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Threading.Tasks;
-using Mikolaitis;
+using Jaldenex;
 using NanoZip;
 
 // ReSharper disable AssignNullToNotNullAttribute

@@ -1,6 +1,6 @@
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Mikolaitis.WPF.Controls;
+using Jaldenex.WPF.Controls;
 
 /// <summary>
 /// Interaction logic for DonationPanel.xaml

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Input;
-using Jaldenex.Extensions;
 using Ixrelio.Common.Enums;
 
 public static class DragDropHandlers

@@ -1,6 +1,4 @@
-using Mikolaitis;
-using Mikolaitis.Common;
-using Mikolaitis.RotatedResources;
+using Jaldenex;
 using System;
 using System.Globalization;
 using System.Threading.Tasks;

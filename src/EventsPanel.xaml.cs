@@ -1,7 +1,7 @@
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
-using Mikolaitis.WPF.Controls;
+using Jaldenex.WPF.Controls;
 
 public partial class EventsPanel : Div
 {

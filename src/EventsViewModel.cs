@@ -1,6 +1,4 @@
-using Mikolaitis;
-using Mikolaitis.Common;
-using Mikolaitis.RotatedResources;
+using Jaldenex;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Data;

@@ -1,4 +1,4 @@
-using Mikolaitis;
+using Jaldenex;
 using System.Windows.Media;
 
 internal static class AccentPalette

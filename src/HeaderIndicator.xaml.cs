@@ -1,4 +1,4 @@
-using Mikolaitis.WPF.Controls;
+using Jaldenex.WPF.Controls;
 using System.Windows;
 
 public partial class HeaderIndicatorView : ViewModelGrid

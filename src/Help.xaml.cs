@@ -6,8 +6,8 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
 using Ixrelio.Common.Model;
-using Mikolaitis;
-using Mikolaitis.WPF.Controls;
+using Jaldenex;
+using Jaldenex.WPF.Controls;
 using NanoJson;
 
 public partial class HelpPage : Div

@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Threading.Tasks;
 using Ixrelio.Common.Enums;
+using Ixrelio.Processing.Engine.Commands.Voice.Text.Service;
 
 internal class HooksService2
 {

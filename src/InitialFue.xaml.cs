@@ -1,4 +1,4 @@
-using Mikolaitis.WPF.Controls;
+using Jaldenex.WPF.Controls;
 
 public partial class InitialFueView : ViewModelControl
 {

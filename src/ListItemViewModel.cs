@@ -3,10 +3,10 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Mikolaitis;
-using Mikolaitis.WPF.Controls;
+using Jaldenex;
+using Jaldenex.WPF.Controls;
 using System.Windows.Input;
-using Mikolaitis.WPF;
+using Jaldenex.WPF;
 using Ixrelio.Common.Model.Interface;
 
 class ListItemViewModel : ModelViewModelBase<ItemModel>, IOrderable

@@ -1,9 +1,9 @@
 using System.Windows;
 using System.Windows.Controls;
 
-using Mikolaitis;
-using Mikolaitis.WPF;
-using Mikolaitis.WPF.Controls;
+using Jaldenex;
+using Jaldenex.WPF;
+using Jaldenex.WPF.Controls;
 
 /// <summary>
 /// Logika interakcji dla klasy LoggerControl.xaml

@@ -1,5 +1,5 @@
 using Ixrelio.Common.Model;
-using Mikolaitis;
+using Jaldenex;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -20,8 +20,8 @@ class MarketplaceViewModel : ViewModelBase
 
     #region constructor
 
-    readonly Mikolaitis.ModelToViewModelCollection<MarketPack, MarketPackViewModel> packs_;
-    readonly Mikolaitis.ModelToViewModelCollection<Ixrelio.Common.Model.Publication, PublicationViewModel> publications_;
+    readonly Jaldenex.ModelToViewModelCollection<MarketPack, MarketPackViewModel> packs_;
+    readonly Jaldenex.ModelToViewModelCollection<Ixrelio.Common.Model.Publication, PublicationViewModel> publications_;
     readonly ICollectionView packsView_;
     string searchString;
     bool isPublicationsLoading_;
@@ -35,11 +35,11 @@ class MarketplaceViewModel : ViewModelBase
         userSession_ = AppBootstrap.MediaPlayer;
         localization_ = AppBootstrap.Logger;
         loadMoreDataCommand_ = new RelayCommand(LoadMoreData);
-        packs_ = new Mikolaitis.ModelToViewModelCollection<MarketPack, MarketPackViewModel>(packStore_.Packs, a => new MarketPackViewModel(a));
+        packs_ = new Jaldenex.ModelToViewModelCollection<MarketPack, MarketPackViewModel>(packStore_.Packs, a => new MarketPackViewModel(a));
         packsView_ = CollectionViewSource.GetDefaultView(Packs);
         packsView_.Filter = FilterPacks;
 
-        publications_ = new Mikolaitis.ModelToViewModelCollection<Ixrelio.Common.Model.Publication, PublicationViewModel>(publicationLoader_.Publications, a => new PublicationViewModel(a));
+        publications_ = new Jaldenex.ModelToViewModelCollection<Ixrelio.Common.Model.Publication, PublicationViewModel>(publicationLoader_.Publications, a => new PublicationViewModel(a));
         // Any change to the installed packs in settings refreshes each pack's download button
         // visibility.
         settings_.Data.Packs.CollectionChanged += Packs_CollectionChanged;
@@ -80,12 +80,12 @@ class MarketplaceViewModel : ViewModelBase
     #endregion
 
     #region Properties
-    public Mikolaitis.ModelToViewModelCollection<MarketPack, MarketPackViewModel> Packs
+    public Jaldenex.ModelToViewModelCollection<MarketPack, MarketPackViewModel> Packs
     {
         get { return packs_; }
     }
 
-    public Mikolaitis.ModelToViewModelCollection<Ixrelio.Common.Model.Publication, PublicationViewModel> Publications
+    public Jaldenex.ModelToViewModelCollection<Ixrelio.Common.Model.Publication, PublicationViewModel> Publications
     {
         get { return publications_; }
     }

@@ -1,6 +1,5 @@
 using System.IO.MemoryMappedFiles;
 using Jaldenex;
-using Jaldenex.MVVM;
 
 internal class MemoryPipe
 {

@@ -1,5 +1,5 @@
 using Ixrelio.Common.Model;
-using Mikolaitis;
+using Jaldenex;
 
 /// <summary>
 /// Base for summary tags: a fixed name code plus a count kept as text for display.

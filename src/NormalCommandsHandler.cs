@@ -6,6 +6,7 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using Ixrelio.Common.Enums;
 using Ixrelio.Common.Model;
+using Ixrelio.Processing.Engine.Commands.Voice.Text.Service;
 using Ixrelio.Secure;
 using Jaldenex;
 using Jaldenex.WPF.Controls;

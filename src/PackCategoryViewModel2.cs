@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Input;
 using Ixrelio.Common.Model;
-using Mikolaitis;
+using Jaldenex;
 
 /// <summary>
 /// One category and its commands, with a text filter over them.

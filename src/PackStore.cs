@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using System.Windows.Threading;
 using Ixrelio.Common.Enums;
 using Ixrelio.Common.Model;
-using Mikolaitis;
+using Jaldenex;
 using NanoJson;
 
 class PackStore

@@ -1,6 +1,6 @@
 using System;
 using System.Globalization;
-using Mikolaitis.Converters;
+using Jaldenex.Converters;
 
 public class PercentageConverter : OneWayMultiConverter
 {

@@ -1,7 +1,7 @@
 using Ixrelio.Common.Enums;
 using Ixrelio.Common.Model;
 using Ixrelio.Common.Requests.PublishRequest;
-using Mikolaitis;
+using Jaldenex;
 using NanoJson;
 using System;
 using System.Linq;

@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Data;
 using System.Windows.Input;
-using Mikolaitis;
+using Jaldenex;
 
 using Ixrelio.Common.Model;
 using Ixrelio.Common.Model.Interface;

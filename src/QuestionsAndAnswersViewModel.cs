@@ -1,5 +1,5 @@
 using Ixrelio.Common.Model;
-using Mikolaitis;
+using Jaldenex;
 using System;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;

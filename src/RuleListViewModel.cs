@@ -1,6 +1,5 @@
 using Ixrelio.Common.Model;
 using Jaldenex;
-using Jaldenex.Settings;
 using Jaldenex.WPF.Controls;
 using System;
 using System.Collections.ObjectModel;

@@ -7,8 +7,8 @@ using System.Windows.Media;
 
 using Ixrelio.Common.Enums;
 
-using Mikolaitis;
-using Mikolaitis.WPF;
+using Jaldenex;
+using Jaldenex.WPF;
 
 /// <summary>
 /// Logika interakcji dla klasy SelectWindowOnScreenDialog.xaml

@@ -1,6 +1,4 @@
 using Ixrelio.Common.Enums;
-using Mikolaitis.Common;
-using Mikolaitis.RotatedResources;
 using System.Windows.Media;
 
 public static class ServiceCatalog

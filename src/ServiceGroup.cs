@@ -1,6 +1,5 @@
 using System;
 using Ixrelio.Common.Enums;
-using Mikolaitis.Common;
 
 public class ServiceGroup
 {

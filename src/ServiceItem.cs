@@ -1,5 +1,4 @@
 using System.Windows.Media;
-using Mikolaitis.Common;
 
 public class ServiceItem
 {

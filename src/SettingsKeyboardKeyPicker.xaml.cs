@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using Mikolaitis.WPF;
+using Jaldenex.WPF;
 
 /// <summary>
 /// Логика взаимодействия для SettingsKeyboardKeyPicker.xaml

@@ -4,11 +4,11 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.Win32;
-using Mikolaitis;
+using Jaldenex;
 using NanoJson;
 
 [JsonObject(MemberSerialization.OptIn)]
-internal class SettingsManager : Mikolaitis.ViewModelBase
+internal class SettingsManager : Jaldenex.ViewModelBase
 {
     private Logger logger;
     private bool isBackupImported;

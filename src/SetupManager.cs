@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using Microsoft.Win32;
-using Mikolaitis;
+using Jaldenex;
 using NanoZip;
 
 internal class SetupManager

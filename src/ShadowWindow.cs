@@ -1,5 +1,5 @@
 using Ixrelio.Common;
-using Mikolaitis;
+using Jaldenex;
 using System;
 using System.Windows;
 using System.Windows.Input;

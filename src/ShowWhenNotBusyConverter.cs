@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 using System.Windows;
-using Mikolaitis.Converters;
+using Jaldenex.Converters;
 
 public class ShowWhenNotBusyConverter : OneWayMultiConverter
 {

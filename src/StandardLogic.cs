@@ -4,7 +4,7 @@ using System.Linq;
 using Ixrelio.Common;
 using System.Windows.Media;
 using System.Windows.Threading;
-using Mikolaitis;
+using Jaldenex;
 using System.IO;
 using NanoZip;
 // ReSharper disable VirtualMemberCallInConstructor
@@ -203,7 +203,7 @@ class BackupFileManager
     }
 }
 
-internal class SpeechLevelViewModel : Mikolaitis.ViewModelBase
+internal class SpeechLevelViewModel : Jaldenex.ViewModelBase
 {
     private readonly CommandDispatcher _dispatcher;
     private double _microphoneLevel;

@@ -1,7 +1,7 @@
 using Ixrelio.Common.Model;
-using Mikolaitis;
-using Mikolaitis.WPF;
-using Mikolaitis.WPF.Controls;
+using Jaldenex;
+using Jaldenex.WPF;
+using Jaldenex.WPF.Controls;
 using NanoJson;
 using System;
 using System.Windows.Input;

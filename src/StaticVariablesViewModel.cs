@@ -1,6 +1,6 @@
 using Ixrelio.Common.Model;
-using Mikolaitis;
-using Mikolaitis.WPF.Controls;
+using Jaldenex;
+using Jaldenex.WPF.Controls;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

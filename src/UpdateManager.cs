@@ -5,8 +5,7 @@ using System.Net;
 using System.Threading.Tasks;
 using System.Windows;
 using Ixrelio.Common.Enums;
-using Mikolaitis;
-using Mikolaitis.Common;
+using Jaldenex;
 
 // ReSharper disable once CheckNamespace
 class UpdateManager
@@ -308,6 +307,6 @@ class UpdateManager
 
     private static void OpenLatestVersion()
     {
-        Mikolaitis.Try.StartProcess("https://assistant.example");
+        Jaldenex.Try.StartProcess("https://assistant.example");
     }
 }

@@ -6,7 +6,7 @@ using System.Windows.Input;
 using Ixrelio.Common;
 using Ixrelio.Common.Model;
 using Ixrelio.Common.Model.Interface;
-using Mikolaitis;
+using Jaldenex;
 using NanoJson;
 using System.Threading.Tasks;
 

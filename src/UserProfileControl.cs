@@ -1,9 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Effects;
-using Mikolaitis.WPF.Controls;
-using Mikolaitis.WPF.Converter;
-using Mikolaitis.WPF;
+using Jaldenex.WPF.Controls;
+using Jaldenex.WPF;
 
 public partial class UserProfileControl : ViewModelControl
 {

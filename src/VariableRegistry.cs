@@ -1,6 +1,7 @@
 using Ixrelio.Common.Enums;
 using Ixrelio.Common.Model.Interface;
-using Mikolaitis;
+using Ixrelio.Processing.Engine.Commands.Voice.Text.Service;
+using Jaldenex;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

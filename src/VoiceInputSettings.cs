@@ -1,5 +1,5 @@
 using System.Windows.Input;
-using Mikolaitis;
+using Jaldenex;
 using NanoJson;
 
 [JsonObject(MemberSerialization.OptIn)]

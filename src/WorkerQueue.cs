@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using Mikolaitis.Common;
 
 internal class WorkerQueue<T0, T1> : IDisposable
 {

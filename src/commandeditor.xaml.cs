@@ -3,8 +3,8 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Mikolaitis;
-using Mikolaitis.WPF.Controls;
+using Jaldenex;
+using Jaldenex.WPF.Controls;
 
 /// <summary>
 /// Интерактивная логика для CommandEditor.xaml

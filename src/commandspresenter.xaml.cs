@@ -1,4 +1,4 @@
-using Mikolaitis.WPF.Controls;
+using Jaldenex.WPF.Controls;
 
 /// <summary>
 /// Логика взаимодействия для CommandsPresenter.xaml

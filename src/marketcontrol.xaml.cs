@@ -1,5 +1,4 @@
-using Ixrelio.Common.ViewModels;
-using Mikolaitis.WPF.Controls;
+using Jaldenex.WPF.Controls;
 using System.Windows;
 
 /// <summary>

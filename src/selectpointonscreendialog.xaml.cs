@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Input;
 using Ixrelio.Common;
 using Ixrelio.Common.Enums;
-using Mikolaitis;
+using Jaldenex;
 
 public partial class SelectPointOnScreenDialog: Window
 {

@@ -1,4 +1,4 @@
-using Mikolaitis.WPF.Controls;
+using Jaldenex.WPF.Controls;
 using System.Windows.Input;
 
 public partial class SettingsControl : ViewModelGrid

@@ -6,7 +6,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Shapes;
-using Mikolaitis.WPF.Controls;
+using Jaldenex.WPF.Controls;
 
 public partial class WorkspacePanel
 {

@@ -1,6 +1,6 @@
 using Ixrelio.Common.Enums;
 using Ixrelio.Lai;
-using Mikolaitis;
+using Jaldenex;
 using System;
 using System.IO;
 using System.Linq;

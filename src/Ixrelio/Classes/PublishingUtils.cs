@@ -1,5 +1,5 @@
 using Ixrelio.Common.Many;
-using Mikolaitis;
+using Jaldenex;
 using System.Linq;
 
 namespace Ixrelio.Classes

@@ -4,7 +4,7 @@ using Ixrelio.Common.Many;
 using Ixrelio.Common.Model;
 using Ixrelio.Common.Requests;
 using Ixrelio.Common.Requests.PublishRequest;
-using Mikolaitis;
+using Jaldenex;
 using NanoJson;
 using System;
 using System.Collections.Generic;

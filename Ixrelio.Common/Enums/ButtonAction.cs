@@ -1,0 +1,12 @@
+namespace Ixrelio.Common.Enums
+{
+    /// <summary>
+    /// What a key or mouse button step does with the button.
+    /// </summary>
+    public enum ButtonAction
+    {
+        Press,
+        Down,
+        Up
+    }
+}

@@ -1,0 +1,11 @@
+namespace Ixrelio.Common.Enums
+{
+    /// <summary>
+    /// Direction of a mouse scroll step.
+    /// </summary>
+    public enum MouseScrollType
+    {
+        Vertical,
+        Horizontal
+    }
+}

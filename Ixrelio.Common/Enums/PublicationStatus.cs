@@ -1,0 +1,12 @@
+namespace Ixrelio.Common.Enums
+{
+    /// <summary>
+    /// Review state of a publication.
+    /// </summary>
+    public enum PublicationStatus
+    {
+        Pending,
+        Approved,
+        Rejected
+    }
+}
