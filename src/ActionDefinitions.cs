@@ -345,7 +345,7 @@ public static class ActionDefinitions
         }
         catch (Exception ex)
         {
-            AppBootstrap.HttpService.PX(ex + JsonConvert.SerializeObject(u), NotificationType.Error, LogLevel.Extended);
+            AppBootstrap.HttpService.Log(ex + JsonConvert.SerializeObject(u), NotificationType.Error, LogLevel.Extended);
             return JsonConvert.SerializeObject(u);
         }
     }

@@ -427,7 +427,7 @@ internal class ActionItemViewModel : ModelViewModelBase<Ixrelio.Common.Model.Com
           {
             // Any other foreground application cannot be driven this way, so the user is warned
             // and the clipboard is left as it is.
-            AppBootstrap.Notifier.Show(ResourceExtensions.GetResource("_ClickInBrowser"), NotificationType.Warning, 2d, null, false);
+            AppBootstrap.Notifier.Notify(ResourceExtensions.GetResource("_ClickInBrowser"), NotificationType.Warning, 2d, null, false);
             return;
           }
 
@@ -462,7 +462,7 @@ internal class ActionItemViewModel : ModelViewModelBase<Ixrelio.Common.Model.Com
           // hand because it reads the model directly.
           this[3] = RangeExtensions.ToRangeString(scribble.Points.ToArray());
           RaisePropertyChanged(nameof(DotsCount));
-          AppBootstrap.ErrorReporter.Log(this[3], NotificationType.Notify, LogLevel.Extended);
+          AppBootstrap.HttpService.Log(this[3], NotificationType.Notify, LogLevel.Extended);
           break;
         }
         case ActionType.MouseMove: //Move
@@ -490,7 +490,7 @@ internal class ActionItemViewModel : ModelViewModelBase<Ixrelio.Common.Model.Com
     {
       // Exceptions from dialogs or input simulation are logged and not rethrown, because an async
       // void method has no caller that could catch them.
-      AppBootstrap.ErrorReporter.Log(ex, LogLevel.Normal);
+      AppBootstrap.HttpService.Log(ex, LogLevel.Normal);
     }
   }
   #endregion

@@ -68,7 +68,7 @@ internal class AnswerResponder : ITaskRunner
         }
         catch (Exception exception)
         {
-            phrase.CommandInfo.LogException(exception, LogLevel.Normal);
+            phrase.CommandInfo.Log(exception, LogLevel.Normal);
             return false;
         }
     }
@@ -140,7 +140,7 @@ internal class AnswerResponder : ITaskRunner
 
         notifier.Notify(text, Ixrelio.Common.Enums.NotificationType.Info, 3d, null, false);
 
-        phrase.CommandInfo.SetStatus(Ixrelio.Secure.CommandStatus.TalkDone);
+        phrase.CommandInfo.SetCommandStatus(Ixrelio.Secure.CommandStatus.TalkDone);
 
         phrase.CommandInfo.Log(ResourceExtensions.GetResource("_BotAnswered") + ": " + text, Ixrelio.Common.Enums.NotificationType.Info, LogLevel.Normal);
 

@@ -219,7 +219,7 @@ internal static class AppBootstrap
         Conversation.Initialize(ApiClient, MediaPlayer, SettingsRoot);
 
 
-        DataStore.Initialize(KeyValueStore, SettingsRoot.Device.WN, HttpService);
+        DataStore.Initialize(KeyValueStore, SettingsRoot.Device.Progress, HttpService);
 
         SessionManager.Configure(DialogState, VoiceOutput, HttpService);
 

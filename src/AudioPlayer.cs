@@ -45,7 +45,7 @@ internal class AudioPlayer {
             waveStream_?.Dispose();
         }
         catch (Exception error) {
-            logger_.LogError(error, LogLevel.Extended);
+            logger_.Log(error, LogLevel.Extended);
         }
 
         // The owner is told before the output device is disposed, so it should not touch the
@@ -100,7 +100,7 @@ internal class AudioPlayer {
             AppBootstrap.Messenger.Notify(ResourceExtensions.GetResource("SoundFileNotFound") + "\r\n" + fileName, NotificationType.Error, 5d, null, false);
         }
         catch (Exception error) {
-            logger_.LogError(error, LogLevel.Normal);
+            logger_.Log(error, LogLevel.Normal);
         }
 
         // Release the player to free the playback queue.
@@ -135,7 +135,7 @@ internal class AudioPlayer {
             WriteAsync();
         }
         catch (Exception error) {
-            logger_.LogError(error, LogLevel.Extended);
+            logger_.Log(error, LogLevel.Extended);
             ReleaseAsync();
         }
     }
@@ -169,7 +169,7 @@ internal class AudioPlayer {
             waveOut_.Play();
         }
         catch (Exception error) {
-            logger_.LogError(error, LogLevel.Extended);
+            logger_.Log(error, LogLevel.Extended);
             ReleaseAsync();
         }
     }

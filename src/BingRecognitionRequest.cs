@@ -85,7 +85,7 @@ internal class BingRecognitionRequest : SpeechRequestBase {
                     // is cut off and fails to parse.
                     int bytes = responseStream.Read(buffer, 0, buffer.Length);
                     string result = Encoding.UTF8.GetString(buffer, 0, bytes);
-                    this.commandInfo_.LogError(result, NotificationType.Info, LogLevel.Extended);
+                    this.commandInfo_.Log(result, NotificationType.Info, LogLevel.Extended);
                     RecognitionResponse2 recognized = JsonConvert.DeserializeObject<RecognitionResponse2>(result);
                     AppBootstrap.TranscriptRecorder.AddPhrase(new PendingPhrase(recognized.DisplayText, true, this.commandInfo_));
                 }
@@ -97,11 +97,11 @@ internal class BingRecognitionRequest : SpeechRequestBase {
             catch (WebException ex) {
                 // Cancelled or closed connections are normal ends of a session and are not logged.
                 if (ex.Status != WebExceptionStatus.RequestCanceled && ex.Status != WebExceptionStatus.ConnectionClosed) {
-                    this.commandInfo_.LogError(ex, LogLevel.Extended);
+                    this.commandInfo_.Log(ex, LogLevel.Extended);
                 }
             }
             catch (Exception error) {
-                this.commandInfo_.LogError(error, LogLevel.Extended);
+                this.commandInfo_.Log(error, LogLevel.Extended);
             }
         }
         finally {

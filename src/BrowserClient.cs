@@ -149,7 +149,7 @@ class BrowserClient
         {
             EnsureConnected();
 
-            logger.PX("To Browser>" + action, NotificationType.Request, LogLevel.Extended);
+            logger.Log("To Browser>" + action, NotificationType.Request, LogLevel.Extended);
 
             // Created before writing so a fast reply cannot arrive with no task to complete.
             pendingResponse = new TaskCompletionSource<ActionResponse>();
@@ -163,7 +163,7 @@ class BrowserClient
             else
                 pipe.Dispose();
         }
-        catch (Exception ex) { logger.PX(ex, LogLevel.Extended); }
+        catch (Exception ex) { logger.Log(ex, LogLevel.Extended); }
 
         return null;
     }
@@ -206,7 +206,7 @@ class BrowserClient
                 }
 
                 // Logs at most the first 100 characters.
-                logger.PX("From Browser>" + (text.Length < 100 ? text : text.Remove(100)), NotificationType.Request, LogLevel.Extended);
+                logger.Log("From Browser>" + (text.Length < 100 ? text : text.Remove(100)), NotificationType.Request, LogLevel.Extended);
                 // SetResult throws if the task is already completed, such as a second reply to one
                 // request; the catch below logs it.
                 pendingResponse.SetResult(response);
@@ -216,14 +216,14 @@ class BrowserClient
             switch (response.Action)
             {
                 case "Read":
-                    logger.PX("From Browser> Read: " + response.Response, NotificationType.Request, LogLevel.Extended);
+                    logger.Log("From Browser> Read: " + response.Response, NotificationType.Request, LogLevel.Extended);
                     // Blocks this handler until playback ends, so the reply is spoken in full
                     // before the handler returns.
                     speechQueue.SynthesizeAndPlayAsync(response.Response).Wait();
                     return;
 
                 default:
-                    logger.PX($"From Browser> Read: {response.Action} {response.URL}", NotificationType.Request, LogLevel.Extended);
+                    logger.Log($"From Browser> Read: {response.Action} {response.URL}", NotificationType.Request, LogLevel.Extended);
                     transport.z2(response);
                     await Task.Delay(100);
                     break;
@@ -232,7 +232,7 @@ class BrowserClient
             // Forwards the message a second time after the delay when no editor is set.
             if (transport.Editor is null) transport.z2(response);
         }
-        catch (Exception ex) { logger.PX(ex, LogLevel.Normal); }
+        catch (Exception ex) { logger.Log(ex, LogLevel.Normal); }
     }
     BrowserTransport transport;
     SpeechQueue speechQueue;
@@ -279,10 +279,10 @@ class BrowserClient
                 string port = browserServiceNames[currentBrowser];
                 pipe = new ArgumentPipe<ActionResponse>(port, OnBrowserMessage);
 
-                logger.PX("Connected to browser", NotificationType.Request, LogLevel.Verbose);
+                logger.Log("Connected to browser", NotificationType.Request, LogLevel.Verbose);
             }
         }
-        catch (Exception ex) { logger.PX(ex, LogLevel.Normal); }
+        catch (Exception ex) { logger.Log(ex, LogLevel.Normal); }
     }
 
     /// <summary>

@@ -47,7 +47,7 @@ internal class ClipboardViewModel : ViewModelBase
         var strTranslation = ResourceExtensions.GetResource(strResource);
 
         _Popup.Notify(strTranslation, NotificationType.Normal, 3, null, false);
-        _MessageBox.PX(strTranslation, NotificationType.Information, LogLevel.Normal);
+        _MessageBox.Log(strTranslation, NotificationType.Information, LogLevel.Normal);
     }
 
 
@@ -245,7 +245,7 @@ internal class ClipboardViewModel : ViewModelBase
         }
         catch (Exception ex)
         {
-            this._MessageBox.PX(ex, LogLevel.Normal);
+            this._MessageBox.Log(ex, LogLevel.Normal);
         }
 
 
@@ -341,7 +341,7 @@ internal class ClipboardViewModel : ViewModelBase
         {
             var strTranslation = ResourceExtensions.GetResource("_CommandImportFail");
             this._Popup.Notify(strTranslation, NotificationType.Normal, 3, null, false);
-            this._MessageBox.PX(strTranslation, NotificationType.Error, LogLevel.Normal);
+            this._MessageBox.Log(strTranslation, NotificationType.Error, LogLevel.Normal);
         }
     }
     /// <summary>
@@ -368,7 +368,7 @@ internal class ClipboardViewModel : ViewModelBase
         {
             var strTranslation = ResourceExtensions.GetResource("_CommandImportFail");
             this._Popup.Notify(strTranslation, NotificationType.Normal, 3, null, false);
-            this._MessageBox.PX(strTranslation, NotificationType.Error, LogLevel.Normal);
+            this._MessageBox.Log(strTranslation, NotificationType.Error, LogLevel.Normal);
         }
     }
 

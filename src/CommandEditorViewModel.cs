@@ -166,8 +166,8 @@ internal class CommandEditorViewModel : ViewModelBase
 		// The actions are run from an array of models taken at this point.
 		CommandAction[] actionModels = Actions.Select(action => action.Model).ToArray();
 		
-		RecordingSession session = AppBootstrap.DiagnosticsLogger.rhA();
-		session.ahA(RecordingStatus.LaunchedManually);
+		RecordingSession session = AppBootstrap.DiagnosticsLogger.CreateRecordingSession();
+		session.SetStatus(RecordingStatus.LaunchedManually);
 		
 		commandRunner.ExecuteCommands(actionModels, session);
 	}

@@ -39,7 +39,7 @@ class CommandTemplateSelector : DataTemplateSelector
 		}
 		catch (Exception e)
 		{
-			AppBootstrap.ErrorReporter.ReportException(e, LogLevel.Normal);
+			AppBootstrap.HttpService.Log(e, LogLevel.Normal);
 		}
 
 		return null;

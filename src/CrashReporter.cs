@@ -66,8 +66,8 @@ class CrashReporter
         if ((text.Contains("TargetInvocationException") || text.Contains("TypeInitializationException")) && (text.Contains("FileNotFoundException") || text.Contains("FileLoadException") || text.Contains("DllNotFoundException")) && (text.Contains("PublicKeyToken=") || text.Contains(".dll")))
             {
             string message = ResourceExtensions.GetResource("_NETFrameworkCorrupted");
-            AppBootstrap.Messenger.vE(message, NotificationType.Error, 2);
-            AppBootstrap.Notifier.vE(message, NotificationType.Error, 2);
+            AppBootstrap.Messenger.Notify(message, NotificationType.Error, 2);
+            AppBootstrap.Notifier.Notify(message, NotificationType.Error, 2);
             return;
             }
         if (error is COMException && text.Contains("DUCE.Channel.SyncFlush"))
@@ -91,8 +91,8 @@ class CrashReporter
                 {
                     {
                     string message = ResourceExtensions.GetResource("_OutOfMemoryException");
-                    AppBootstrap.Messenger.vE(message, NotificationType.Error, 2);
-                    AppBootstrap.Notifier.vE(message, NotificationType.Error, 2);
+                    AppBootstrap.Messenger.Notify(message, NotificationType.Error, 2);
+                    AppBootstrap.Notifier.Notify(message, NotificationType.Error, 2);
                     await Task.Delay(2000);
                     }
                 }
@@ -105,8 +105,8 @@ class CrashReporter
                 {
                     {
                     string message = ResourceExtensions.GetResource("_DiskIsFull");
-                    AppBootstrap.Messenger.vE(message, NotificationType.Error, 2);
-                    AppBootstrap.Notifier.vE(message, NotificationType.Error, 2);
+                    AppBootstrap.Messenger.Notify(message, NotificationType.Error, 2);
+                    AppBootstrap.Notifier.Notify(message, NotificationType.Error, 2);
                     await Task.Delay(2000);
                     }
                 }
@@ -129,8 +129,8 @@ class CrashReporter
         {
         try
             {
-            AppBootstrap.HttpService.PX(ResourceExtensions.GetResource("_UnknownErrorOccuredAndSentToServer") + ": " + error, NotificationType.Error, LogLevel.Normal);
-            AppBootstrap.Messenger.vE(ResourceExtensions.GetResource("_UnknownErrorOccuredAndSentToServer"), NotificationType.Error, 10, null, false);
+            AppBootstrap.HttpService.Log(ResourceExtensions.GetResource("_UnknownErrorOccuredAndSentToServer") + ": " + error, NotificationType.Error, LogLevel.Normal);
+            AppBootstrap.Messenger.Notify(ResourceExtensions.GetResource("_UnknownErrorOccuredAndSentToServer"), NotificationType.Error, 10, null, false);
             }
         catch { }
         }
@@ -220,7 +220,7 @@ class CrashReporter
         try
             {
             string text = Environment.NewLine + "Log:" + Environment.NewLine;
-            foreach (NotificationLogEntry entry in AppBootstrap.HttpService.qX.TakeLast(50))
+            foreach (NotificationLogEntry entry in AppBootstrap.HttpService.Logs.TakeLast(50))
                 text += entry.Text + Environment.NewLine;
             return text;
             }

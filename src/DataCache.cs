@@ -150,7 +150,7 @@ internal class DataCache
             }
             catch (Exception e)
             {
-                _log.PX(e, LogLevel.Normal);
+                _log.Log(e, LogLevel.Normal);
             }
         });
     }
@@ -180,7 +180,7 @@ internal class DataCache
             }
             catch (Exception e)
             {
-                _log.PX(e, LogLevel.Normal);
+                _log.Log(e, LogLevel.Normal);
             }
         });
     }
@@ -208,7 +208,7 @@ internal class DataCache
             }
             catch (Exception e)
             {
-                _log.PX(e, LogLevel.Normal);
+                _log.Log(e, LogLevel.Normal);
             }
         });
     }
@@ -297,7 +297,7 @@ internal class DataCache
 
         catch (Exception e)
         {
-            _log.PX(e, LogLevel.Normal);
+            _log.Log(e, LogLevel.Normal);
             return false;
         }
     }

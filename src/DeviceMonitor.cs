@@ -79,14 +79,14 @@ internal class DeviceMonitor : IMMNotificationClient, IDeviceNotificationClient 
                     // A failed lookup for one index adds a system-default entry with a null ID, so
                     // the list can hold several such entries.
                     result.Add(new NamedEntry(null, ResourceExtensions.GetResource("Use System Default")));
-                    logger_.LogError(error, LogLevel.Extended);
+                    logger_.Log(error, LogLevel.Extended);
                 }
             }
         }
         catch (Exception error) {
             // Any outer failure still returns the entries collected so far, possibly an empty
             // list.
-            logger_.LogError(error, LogLevel.Extended);
+            logger_.Log(error, LogLevel.Extended);
         }
 
         return result;
@@ -103,7 +103,7 @@ internal class DeviceMonitor : IMMNotificationClient, IDeviceNotificationClient 
             return new NamedEntry(device.ID, device.FriendlyName);
         }
         catch (Exception error) {
-            logger_.LogError(error, LogLevel.Extended);
+            logger_.Log(error, LogLevel.Extended);
         }
 
         // Null means no default capture device could be read.

@@ -93,7 +93,7 @@ public partial class HelpPage : Div
         if (_result == null)
         {
             LoadingOverlay.Visibility = Visibility.Collapsed;
-            AppBootstrap.NotificationService.Show(ResourceExtensions.GetResource("_ConnectionProblems"), Ixrelio.Common.Enums.NotificationType.Warning);
+            AppBootstrap.Notifier.Notify(ResourceExtensions.GetResource("_ConnectionProblems"), Ixrelio.Common.Enums.NotificationType.Warning);
             return;
         }
         // An empty page marks the end of the log, and from then on no more requests are made. A
@@ -162,7 +162,7 @@ public partial class HelpPage : Div
         if (_result == null)
         {
             LoadingOverlay.Visibility = Visibility.Collapsed;
-            AppBootstrap.NotificationService.Show(ResourceExtensions.GetResource("_ConnectionProblems"), Ixrelio.Common.Enums.NotificationType.Warning);
+            AppBootstrap.Notifier.Notify(ResourceExtensions.GetResource("_ConnectionProblems"), Ixrelio.Common.Enums.NotificationType.Warning);
             return;
         }
         foreach (var item in _result.OrderByDescending(c => c.Version))

@@ -110,7 +110,7 @@ class ImageLoader
         }
         catch (Exception ex)
         {
-            _errors.HandleError(ex, LogLevel.Extended);
+            _errors.Log(ex, LogLevel.Extended);
         }
     }
 
@@ -224,7 +224,7 @@ class ImageLoader
         }
         catch (Exception exc)
         {
-            _errors.HandleError(exc, LogLevel.Extended);
+            _errors.Log(exc, LogLevel.Extended);
             return null;
         }
     }

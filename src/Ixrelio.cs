@@ -10,7 +10,7 @@ using Jaldenex;
 /// saved files, so renaming one stops existing saves from loading that member.
 /// </summary>
 [JsonObject(MemberSerialization.OptIn)]
-internal class UserProfile : ViewModelBase
+internal class DeviceSettings : ViewModelBase
 {
     [JsonProperty(PropertyName = "M")]
     public MainData Main

@@ -115,7 +115,7 @@ internal class MarketPackViewModel : RatingViewModelBase<MarketPack>
         {
             dc.Text = $"`{Model.Name}` {ResourceExtensions.GetResource( "_DownloadCompleted" )}";
             dc.Type = NotificationType.Success;
-            dc.dde = 3;
+            dc.DisplaySeconds = 3;
             isDownloading = false;
 
             RaisePropertyChanged(
@@ -255,7 +255,7 @@ internal class MarketPackViewModel : RatingViewModelBase<MarketPack>
                     3,
                     null,
                     false );
-                logger.PX(
+                logger.Log(
                     message,
                     NotificationType.Error,
                     LogLevel.Normal );
@@ -274,7 +274,7 @@ internal class MarketPackViewModel : RatingViewModelBase<MarketPack>
                     null,
                     false );
 
-                logger.PX(
+                logger.Log(
                     message,
                     NotificationType.Success,
                     LogLevel.Normal );

@@ -77,7 +77,7 @@ internal class CommandProcessor : ITaskRunner
 
         var result = Phrase = data.Text;
 
-        data.CommandInfo.PX(
+        data.CommandInfo.Log(
             settings.Recognition.RecognitionService.GetName() + " " +
             ResourceExtensions.GetResource("_UnderstoodCommand") + ": <" + result + ">.",
             NotificationType.Normal, LogLevel.Normal);
@@ -89,9 +89,9 @@ internal class CommandProcessor : ITaskRunner
 
         if (editorActive && editor.IsAnyTextHighlighted(result))
         {
-            data.CommandInfo.PX(ResourceExtensions.GetResource("_PhraseHighlightedInEditor"),
+            data.CommandInfo.Log(ResourceExtensions.GetResource("_PhraseHighlightedInEditor"),
                 NotificationType.Message, LogLevel.Normal);
-            data.CommandInfo.AddEvent(CommandStatus.CommandExecuted);
+            data.CommandInfo.SetCommandStatus(CommandStatus.CommandExecuted);
 
             return true;
         }
@@ -100,10 +100,10 @@ internal class CommandProcessor : ITaskRunner
         {
             if (IsRestricted())
             {
-                data.CommandInfo.PX(
+                data.CommandInfo.Log(
                     ResourceExtensions.GetResource("_ExecutionRestricted") + ": " +
                     ActiveProcessInfo.MatchedRestriction, NotificationType.Error, LogLevel.Normal);
-                data.CommandInfo.AddEvent(CommandStatus.SettingsConditionsFailed);
+                data.CommandInfo.SetCommandStatus(CommandStatus.SettingsConditionsFailed);
 
                 return false;
             }
@@ -116,7 +116,7 @@ internal class CommandProcessor : ITaskRunner
             }
             else if (!TryStripKeyword(ref result, data.CommandInfo))
             {
-                data.CommandInfo.AddEvent(CommandStatus.SettingsConditionsFailed);
+                data.CommandInfo.SetCommandStatus(CommandStatus.SettingsConditionsFailed);
 
                 return false;
             }
@@ -162,8 +162,8 @@ internal class CommandProcessor : ITaskRunner
                         {
                             var m = ResourceExtensions.GetResource("_ExecutionRestricted") + ": " +
                                     CommandExtensions.JoinParameters(actions);
-                            data.CommandInfo.PX(m, NotificationType.Error, LogLevel.Normal);
-                            data.CommandInfo.AddEvent(CommandStatus.SettingsConditionsFailed);
+                            data.CommandInfo.Log(m, NotificationType.Error, LogLevel.Normal);
+                            data.CommandInfo.SetCommandStatus(CommandStatus.SettingsConditionsFailed);
 
                             return false;
                         }
@@ -206,7 +206,7 @@ internal class CommandProcessor : ITaskRunner
                     {
                         var m = ResourceExtensions.GetResource("_ExecutionRestricted") + ": " +
                                 CommandExtensions.JoinParameters(actions);
-                        data.CommandInfo.PX(m, NotificationType.Error, LogLevel.Normal);
+                        data.CommandInfo.Log(m, NotificationType.Error, LogLevel.Normal);
 
                         // Unlike the exact-match branch, no SettingsConditionsFailed event is
                         // added here before returning.
@@ -222,11 +222,11 @@ internal class CommandProcessor : ITaskRunner
 
             // Reached only when every candidate was disabled, failed its conditions or failed to
             // execute.
-            data.CommandInfo.AddEvent(CommandStatus.NoCommandsFound);
+            data.CommandInfo.SetCommandStatus(CommandStatus.NoCommandsFound);
         }
         catch (Exception ex)
         {
-            data.CommandInfo.PX(ex, LogLevel.Normal);
+            data.CommandInfo.Log(ex, LogLevel.Normal);
         }
 
         // Unmatched phrases are registered only outside the editor; the exception path also
@@ -276,7 +276,7 @@ internal class CommandProcessor : ITaskRunner
                 }
             }
 
-            sl.PX(
+            sl.Log(
                 ResourceExtensions.GetResource("_PhraseNotStartedWithKeyword") + " " + settings.Speech.CommandStarter,
                 NotificationType.Error, LogLevel.Normal);
             return false;
@@ -288,8 +288,8 @@ internal class CommandProcessor : ITaskRunner
     private bool GetSpecifiedCommand(CommandAction[] actions, IntentRequest speechCallback, bool isTest,
         RecordingSession sl)
     {
-        sl.AddEvent(CommandStatus.ExecutingCommand);
-        sl.PX(ResourceExtensions.GetResource("_CommandDone") + ": " + CommandExtensions.JoinParameters(actions),
+        sl.SetCommandStatus(CommandStatus.ExecutingCommand);
+        sl.Log(ResourceExtensions.GetResource("_CommandDone") + ": " + CommandExtensions.JoinParameters(actions),
             NotificationType.Message, LogLevel.Normal);
 
         // The callback's type is set on the UI thread since it is a UI-bound object; it is set to

@@ -163,7 +163,7 @@ class PackEditorViewModel : ViewModelBase
         {
             // Failures are logged as error notifications and are not rethrown, so the UI keeps
             // running.
-            logger.PX(ex.Message, NotificationType.Error, LogLevel.Normal);
+            logger.Log(ex.Message, NotificationType.Error, LogLevel.Normal);
         }
     }
     private void CopySelectedCommand(object parameter)
@@ -175,7 +175,7 @@ class PackEditorViewModel : ViewModelBase
         }
         catch (Exception ex)
         {
-            logger.PX(ex.Message, NotificationType.Error, LogLevel.Normal);
+            logger.Log(ex.Message, NotificationType.Error, LogLevel.Normal);
         }
     }
     private void CutSelectedCommand()
@@ -187,7 +187,7 @@ class PackEditorViewModel : ViewModelBase
         }
         catch (Exception ex)
         {
-            logger.PX(ex.Message, NotificationType.Error, LogLevel.Normal);
+            logger.Log(ex.Message, NotificationType.Error, LogLevel.Normal);
         }
     }
     private void AddNewCategory()

@@ -137,7 +137,7 @@ class PackViewModel : ModelViewModelBase<Pack>
     }
     catch (Exception ex)
     {
-      AppBootstrap.HttpService.LogException(ex);
+      AppBootstrap.HttpService.Log(ex);
     }
   }
 

@@ -351,7 +351,7 @@ internal sealed class PacksViewModel : ViewModelBase
         {
             // Paste failures are only logged, so a failed paste leaves the screen unchanged and
             // raises no notice.
-            this.logger.PX(ex.Message, NotificationType.None, LogLevel.Normal);
+            this.logger.Log(ex.Message, NotificationType.None, LogLevel.Normal);
         }
     }
 

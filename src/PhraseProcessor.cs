@@ -122,7 +122,7 @@ internal class PhraseProcessor : IStateStore
         {
             wE.Text = b.Text;
             wE.Type = NotificationType.Typing;
-            wE.Duration += 1.0;
+            wE.DisplaySeconds += 1.0;
         }
 
         // After a final phrase the next phrase starts a new notification.

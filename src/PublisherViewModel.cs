@@ -192,7 +192,7 @@ class PublisherViewModel : ViewModelBase
 				}
 				catch (Exception ex)
 				{
-					m_errorLogger.PX(ex, LogLevel.Normal);
+					m_errorLogger.Log(ex, LogLevel.Normal);
 					return null;
 				}
 			});
@@ -213,7 +213,7 @@ class PublisherViewModel : ViewModelBase
 		}
 		catch (Exception ex)
 		{
-			m_errorLogger.PX(ex, LogLevel.Normal);
+			m_errorLogger.Log(ex, LogLevel.Normal);
 		}
 		finally
 		{

@@ -110,11 +110,11 @@ class RatingViewModelBase<T> : ModelViewModelBase<T> where T : RatingObject
         }
         catch (WebException webEx)
         {
-            errorHandler.HandleError(webEx, LogLevel.Extended);
+            errorHandler.Log(webEx, LogLevel.Extended);
         }
         catch (Exception ex)
         {
-            errorHandler.HandleError(ex, LogLevel.Extended);
+            errorHandler.Log(ex, LogLevel.Extended);
         }
     }
 
@@ -140,11 +140,11 @@ class RatingViewModelBase<T> : ModelViewModelBase<T> where T : RatingObject
         }
         catch (WebException webEx)
         {
-            errorHandler.HandleError(webEx, LogLevel.Extended);
+            errorHandler.Log(webEx, LogLevel.Extended);
         }
         catch (Exception ex)
         {
-            errorHandler.HandleError(ex, LogLevel.Extended);
+            errorHandler.Log(ex, LogLevel.Extended);
         }
     }
 }

@@ -24,7 +24,7 @@ internal class RecognitionSession : IDisposable, dH
         }
         catch (Exception ex)
         {
-            AppBootstrap.ErrorReporter.PX(ex, LogLevel.Normal);
+            AppBootstrap.HttpService.Log(ex, LogLevel.Normal);
         }
     }
 
@@ -51,7 +51,7 @@ internal class RecognitionSession : IDisposable, dH
         }
         catch (Exception ex)
         {
-            AppBootstrap.ErrorReporter.PX(ex, LogLevel.Normal);
+            AppBootstrap.HttpService.Log(ex, LogLevel.Normal);
         }
     }
 

@@ -2,7 +2,7 @@ using Ixrelio.Common.Enums;
 using NanoJson;
 
 [JsonObject(MemberSerialization.OptIn)]
-internal class RecognitionSettings : e3
+internal class RecognitionSettings : SettingsSection
 {
     private VoiceService recognitionService;
     /// <summary>

@@ -32,7 +32,7 @@ internal class RecordedAudioRecognizer : IDisposable, dH
         }
         catch (Exception ex)
         {
-            AppBootstrap.ErrorReporter.PX(ex, LogLevel.Normal);
+            AppBootstrap.HttpService.Log(ex, LogLevel.Normal);
         }
     }
 
@@ -131,7 +131,7 @@ internal class RecordedAudioRecognizer : IDisposable, dH
         }
         catch (Exception e)
         {
-            this.session.PX(e, LogLevel.Normal);
+            this.session.Log(e, LogLevel.Normal);
         }
         finally
         {

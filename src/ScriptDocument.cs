@@ -7,7 +7,7 @@ using NanoJson;
 /// existing files.
 /// </summary>
 [JsonObject(MemberSerialization.OptIn)]
-class ScriptDocument : e3
+class ScriptDocument : SettingsSection
 {
     private int _migrationVersion;
     [JsonProperty("B")]

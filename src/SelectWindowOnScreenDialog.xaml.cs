@@ -94,12 +94,12 @@ public partial class SelectWindowOnScreenDialog : Window
         {
             // Any probe failure is shown as a missing UI Automation library and ends the dialog
             // with false.
-            AppBootstrap.Messenger.ShowNotification(ResourceExtensions.GetResource("_UIAutomationDllMissing"), NotificationType.Error, 3d, null, false);
+            AppBootstrap.Messenger.Notify(ResourceExtensions.GetResource("_UIAutomationDllMissing"), NotificationType.Error, 3d, null, false);
             Unsub();
             _tcs.TrySetResult(false);
             Close();
 
-            AppBootstrap.HttpService.ReportException(ex, LogLevel.Normal);
+            AppBootstrap.HttpService.Log(ex, LogLevel.Normal);
         }
         return true;
     }

@@ -21,8 +21,8 @@ internal class SettingsManager : Jaldenex.ViewModelBase
     /// Both roots are created once and filled in place by loading, so bindings to Global and Device
     /// stay valid after a reload.
     /// </summary>
-    private readonly XN global = new XN();
-    private readonly qN device = new qN();
+    private readonly ProgramSettings global = new ProgramSettings();
+    private readonly DeviceSettings device = new DeviceSettings();
 
     public string GlobalSaveFilePath
     {
@@ -58,10 +58,10 @@ internal class SettingsManager : Jaldenex.ViewModelBase
     /// <summary>
     /// This order decides the order of reset and fill across sections.
     /// </summary>
-    private IEnumerable<e3> Settings => new e3[] { Global.Recognition, Global.Speech, Global.TextTyping, Global.User, Global.Data };
+    private IEnumerable<SettingsSection> Settings => new SettingsSection[] { Global.Recognition, Global.Speech, Global.TextTyping, Global.User, Global.Data };
 
-    public XN Global => global;
-    public qN Device => device;
+    public ProgramSettings Global => global;
+    public DeviceSettings Device => device;
     public MainData Main => Device.Main;
     public RecognitionSettings Recognition => Global.Recognition;
     public VoiceInputSettings Speech => Global.Speech;
@@ -117,7 +117,7 @@ internal class SettingsManager : Jaldenex.ViewModelBase
         }
         catch (Exception exception)
         {
-            logger.PX(exception, LogLevel.Normal);
+            logger.Log(exception, LogLevel.Normal);
         }
     }
     public void SaveDeviceSettings()
@@ -139,7 +139,7 @@ internal class SettingsManager : Jaldenex.ViewModelBase
         }
         catch (Exception exception)
         {
-            logger.PX(exception, LogLevel.Normal);
+            logger.Log(exception, LogLevel.Normal);
         }
     }
 
@@ -155,7 +155,6 @@ internal class SettingsManager : Jaldenex.ViewModelBase
 
         // Unlike the device load, exceptions here are not caught and propagate to the caller.
         JsonConvert.PopulateObjectFromFile(GlobalSaveFilePath, Global);
-        viA.sn();
         FillAllMissingDefaults();
         if (isBackupImported)
         {
@@ -190,7 +189,7 @@ internal class SettingsManager : Jaldenex.ViewModelBase
         }
         catch (Exception exception)
         {
-            logger.PX(exception, LogLevel.Normal);
+            logger.Log(exception, LogLevel.Normal);
         }
         return false;
     }

@@ -40,7 +40,7 @@ internal class SettingsViewModel : ViewModelBase
             }
             catch (Exception ex)
             {
-                _logHelper.LogException(ex, LogLevel.Normal);
+                _logHelper.Log(ex, LogLevel.Normal);
                 return null;
             }
         }
@@ -58,7 +58,7 @@ internal class SettingsViewModel : ViewModelBase
             }
             catch (Exception ex)
             {
-                _logHelper.LogException(ex, LogLevel.Normal);
+                _logHelper.Log(ex, LogLevel.Normal);
                 return null;
             }
         }
@@ -139,7 +139,7 @@ internal class SettingsViewModel : ViewModelBase
         }
         catch (Exception ex)
         {
-            _logHelper.LogException(ex, LogLevel.Normal);
+            _logHelper.Log(ex, LogLevel.Normal);
             _notificationHelper.Notify("_Settings_Label_RestoreFail", NotificationType.IllegalAction, 3, null, false);
         }
     }

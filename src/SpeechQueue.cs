@@ -105,7 +105,7 @@ internal sealed class SpeechQueue {
             QueueChanged?.Invoke(null, null);
         }
         catch (Exception error) {
-            logger_.LogError(error, LogLevel.Normal);
+            logger_.Log(error, LogLevel.Normal);
         }
     }
 
@@ -121,7 +121,7 @@ internal sealed class SpeechQueue {
         // Mute is checked first, so muted blank text is passed to the notifier rather than logged
         // as an error.
         if (String.IsNullOrWhiteSpace(text)) {
-            logger_.LogError("enter_the_text_to_play", NotificationType.Error, LogLevel.Normal);
+            logger_.Log("enter_the_text_to_play", NotificationType.Error, LogLevel.Normal);
             return;
         }
 
@@ -132,15 +132,15 @@ internal sealed class SpeechQueue {
             var data = await Task.Run(() => textToSpeech_.LoadBytes(text));
             // Results under 1000 bytes are treated as failed synthesis rather than played.
             if (data.Length < 1000) {
-                logger_.LogError("The synthesized speech is empty", NotificationType.Error, LogLevel.Normal);
+                logger_.Log("The synthesized speech is empty", NotificationType.Error, LogLevel.Normal);
                 return;
             }
 
             GetNewPlayback().PlayBytes(data, textToSpeech_.IsWav);
         }
         catch (Exception error) {
-            logger_.LogError(ResourceExtensions.GetResource("TextToSpeechError"), NotificationType.Error, LogLevel.Normal);
-            logger_.LogError(error, LogLevel.Normal);
+            logger_.Log(ResourceExtensions.GetResource("TextToSpeechError"), NotificationType.Error, LogLevel.Normal);
+            logger_.Log(error, LogLevel.Normal);
         }
     }
 

@@ -28,7 +28,7 @@ internal class SpeechStreamingSession : IDisposable, dH
         }
         catch (Exception ex)
         {
-            AppBootstrap.ErrorReporter.PX(ex, LogLevel.Normal);
+            AppBootstrap.HttpService.Log(ex, LogLevel.Normal);
         }
     }
 
@@ -53,7 +53,7 @@ internal class SpeechStreamingSession : IDisposable, dH
             var info = await client.ConnectAndSendAsync(cts.Token)
                                    .ConfigureAwait(false);
 
-            session.PX(info, NotificationType.Trace, LogLevel.Verbose);
+            session.Log(info, NotificationType.Trace, LogLevel.Verbose);
 
             // Not awaited: receiving runs alongside the send loop below, and both stop on the same
             // cancellation token.
@@ -75,19 +75,19 @@ internal class SpeechStreamingSession : IDisposable, dH
         }
         catch (WebSocketException e)
         {
-            session.PX(e.WebSocketErrorCode.ToString() + Daa.lN(1) + e, NotificationType.Error, LogLevel.Normal);
-            session.AhA(CommandStatus.ErrorConnectingToServer);
+            session.Log(e.WebSocketErrorCode.ToString() + Daa.lN(1) + e, NotificationType.Error, LogLevel.Normal);
+            session.SetCommandStatus(CommandStatus.ErrorConnectingToServer);
         }
         catch (PlatformNotSupportedException)
         {
-            session.PX(ResourceExtensions.GetResource(Daa.lN(3)), NotificationType.Error, LogLevel.Normal);
-            session.AhA(CommandStatus.ErrorConnectingToServer);
+            session.Log(ResourceExtensions.GetResource(Daa.lN(3)), NotificationType.Error, LogLevel.Normal);
+            session.SetCommandStatus(CommandStatus.ErrorConnectingToServer);
         }
         catch (OperationCanceledException) { }
         catch (Exception e)
         {
-            session.PX(e, LogLevel.Normal);
-            session.AhA(CommandStatus.ErrorConnectingToServer);
+            session.Log(e, LogLevel.Normal);
+            session.SetCommandStatus(CommandStatus.ErrorConnectingToServer);
         }
         finally
         {
@@ -119,7 +119,7 @@ internal class SpeechStreamingSession : IDisposable, dH
             {
                 string s = await client.ReceiveTextAsync(token);
 
-                this.session.AhA(CommandStatus.ReceivedResponse);
+                this.session.SetCommandStatus(CommandStatus.ReceivedResponse);
 
                 string obj;
 
@@ -134,7 +134,7 @@ internal class SpeechStreamingSession : IDisposable, dH
                     continue;
                 }
 
-                session.PX(Daa.lN(4) + (obj ?? Daa.lN(5)), NotificationType.Trace, LogLevel.Verbose);
+                session.Log(Daa.lN(4) + (obj ?? Daa.lN(5)), NotificationType.Trace, LogLevel.Verbose);
 
                 // An empty text marks the end of a phrase: the last interim text is sent as final,
                 // once only, because lastText is then cleared.
@@ -163,7 +163,7 @@ internal class SpeechStreamingSession : IDisposable, dH
         catch (OperationCanceledException) { }
         catch (WebSocketException ex)
         {
-            session.PX(Daa.lN(2) + ex.WebSocketErrorCode.ToString(), NotificationType.Error, LogLevel.Normal);
+            session.Log(Daa.lN(2) + ex.WebSocketErrorCode.ToString(), NotificationType.Error, LogLevel.Normal);
 
             // If the socket fails mid-phrase, the last interim text is still sent as final so it
             // is not lost.
@@ -174,7 +174,7 @@ internal class SpeechStreamingSession : IDisposable, dH
         }
         catch (Exception ex)
         {
-            session.PX(ex, LogLevel.Normal);
+            session.Log(ex, LogLevel.Normal);
         }
         finally
         {

@@ -1,7 +1,7 @@
 using NanoJson;
 
 [JsonObject(MemberSerialization.OptIn)]
-internal class TextCorrectionSettings : e3
+internal class TextCorrectionSettings : SettingsSection
 {
     private bool isAutomaticOrphographyEnabled;
     private bool isForceLowerCase;

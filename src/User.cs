@@ -171,7 +171,7 @@ internal class PublicationViewModel : RatingViewModelBase<Ixrelio.Common.Model.P
                 category.IsRemoved = true;
             }
         } catch(System.Exception e) {
-            ErrorHandler.PX( e , LogLevel.Normal );
+            AppBootstrap.HttpService.Log( e , LogLevel.Normal );
         }
     }
     public string Title {
@@ -252,7 +252,7 @@ internal class PublicationViewModel : RatingViewModelBase<Ixrelio.Common.Model.P
         if(this.RequestPack == null) {
             string errorDataProblem = ResourceExtensions.GetResource("_ConnectionProblems");
             this.notifier.Notify( errorDataProblem , Ixrelio.Common.Enums.NotificationType.Error , 3.0 , null , false );
-            this.logger.PX( errorDataProblem , Ixrelio.Common.Enums.NotificationType.Error , LogLevel.Normal );
+            this.logger.Log( errorDataProblem , Ixrelio.Common.Enums.NotificationType.Error , LogLevel.Normal );
             return;
         }
         // ChangesCount above 1000 blocks opening: the notice goes out typed as Success while the
@@ -260,7 +260,7 @@ internal class PublicationViewModel : RatingViewModelBase<Ixrelio.Common.Model.P
         if(RequestPack.ChangesCount > 1000) {
             string errorDataToBig = ResourceExtensions.GetResource("_DataIsToBig");
             this.notifier.Notify( errorDataToBig , Ixrelio.Common.Enums.NotificationType.Success , 3.0 , null , false );
-            this.logger.PX( errorDataToBig , Ixrelio.Common.Enums.NotificationType.Warning , LogLevel.Normal );
+            this.logger.Log( errorDataToBig , Ixrelio.Common.Enums.NotificationType.Warning , LogLevel.Normal );
             return;
         }
         this.transport.SelectedPublication = this;

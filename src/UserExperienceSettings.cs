@@ -1,7 +1,7 @@
 using NanoJson;
 
 [JsonObject(MemberSerialization.OptIn)]
-internal class UserExperienceSettings : e3
+internal class UserExperienceSettings : SettingsSection
 {
     private bool useCommunication;
     private bool isKeyboardInputEnabled;

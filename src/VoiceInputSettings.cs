@@ -3,7 +3,7 @@ using Jaldenex;
 using NanoJson;
 
 [JsonObject(MemberSerialization.OptIn)]
-internal class VoiceInputSettings : e3
+internal class VoiceInputSettings : SettingsSection
 {
     private int textTypingMode;
     private string typingPrograms;

@@ -31,7 +31,7 @@ internal class WordVariationStore
             catch (Exception err)
             {
                 WordVariations = new string[0][];
-                AppBootstrap.HttpService.PX(err, LogLevel.Normal);
+                AppBootstrap.HttpService.Log(err, LogLevel.Normal);
             }
         });
     }

@@ -19,6 +19,7 @@ internal partial class WorkerPool : INotifier
         this._dispatcher = Dispatcher.CurrentDispatcher;
         this._timer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(100) };
         this._timer.Tick += this.OnTimerTick;
+        this._timer.Start();
     }
 
     // Property for notifications
@@ -35,5 +36,20 @@ internal partial class WorkerPool : INotifier
             this._notifications.Add(notification);
         }));
         return notification;
+    }
+
+    // Ages the shown notifications, drops the expired ones and keeps at most the newest
+    // _maxNotificationsCount.
+    private void OnTimerTick(object sender, EventArgs e)
+    {
+        for (int i = this._notifications.Count - 1; i >= 0; i--)
+        {
+            var notification = this._notifications[i];
+            (notification as Notification)?.Advance(this._timer.Interval.TotalSeconds);
+            if (notification.IsExpired || i < this._notifications.Count - this._maxNotificationsCount)
+            {
+                this._notifications.RemoveAt(i);
+            }
+        }
     }
 }

@@ -2,6 +2,7 @@
 // It keeps NanoJson's attributes and JsonConvert calls and hands the work to Newtonsoft.Json:
 // a type marked [JsonObject(MemberSerialization.OptIn)] is written with only its [JsonProperty]
 // members, under the names they give; other types are written as Newtonsoft writes them.
+// Populating fills existing member objects in place and replaces settable collections.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -58,8 +59,7 @@ namespace NanoJson
     {
         private static readonly Newtonsoft.Json.JsonSerializerSettings Settings = new Newtonsoft.Json.JsonSerializerSettings
         {
-            ContractResolver = new NanoContractResolver(),
-            ObjectCreationHandling = Newtonsoft.Json.ObjectCreationHandling.Replace
+            ContractResolver = new NanoContractResolver()
         };
 
         public static string SerializeObject(object value)
@@ -112,6 +112,12 @@ namespace NanoJson
                     property.Writable = member is FieldInfo || ((PropertyInfo)member).SetMethod != null;
                     property.Ignored = false;
                 }
+                // Loading fills existing objects in place (settings sections keep their instances);
+                // a settable collection is replaced, so defaults are not doubled by the loaded items.
+                var isCollection = typeof(System.Collections.IEnumerable).IsAssignableFrom(property.PropertyType) && property.PropertyType != typeof(string);
+                property.ObjectCreationHandling = property.Writable && isCollection
+                    ? Newtonsoft.Json.ObjectCreationHandling.Replace
+                    : Newtonsoft.Json.ObjectCreationHandling.Reuse;
                 return property;
             }
         }

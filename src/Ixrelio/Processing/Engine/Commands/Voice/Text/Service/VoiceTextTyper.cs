@@ -65,37 +65,37 @@ namespace Ixrelio.Processing.Engine.Commands.Voice.Text.Service {
       // Read before the stopwatch is reset below, so this is the pause since recognition last
       // stopped, which drives the punctuation choice.
       long milliseconds = _stopwatch.ElapsedMilliseconds;
-      phrase.CommandInfo.Write(_settings.Recognition.RecognitionService.GetName() + " " +
+      phrase.CommandInfo.Log(_settings.Recognition.RecognitionService.GetName() + " " +
         ResourceExtensions.GetResource("_UnderstoodText") + ": <" + text + ">.",
         NotificationType.Info, LogLevel.Normal);
       if (!_settings.Speech.IsVoiceDialingEnabled) {
-        phrase.CommandInfo.Write("Text typing is disabled in settings", NotificationType.Info,
+        phrase.CommandInfo.Log("Text typing is disabled in settings", NotificationType.Info,
           LogLevel.Normal);
         return false;
       }
       if (IsDialingRestricted()) {
-        phrase.CommandInfo.Write(ResourceExtensions.GetResource("_ExecutionRestricted") +
+        phrase.CommandInfo.Log(ResourceExtensions.GetResource("_ExecutionRestricted") +
           ": " + ActiveProcessInfo.ProcessName, NotificationType.Error, LogLevel.Normal);
-        phrase.CommandInfo.SetFinalStatus(CommandStatus.SettingsConditionsFailed);
+        phrase.CommandInfo.SetCommandStatus(CommandStatus.SettingsConditionsFailed);
         return false;
       }
       switch (_settings.Speech.TextTypingMode) {
         case (int)TextTypingMode.StartedOnlyKeyword:
           if (!TryMatchLeadingKeyword(ref text, phrase.CommandInfo)) {
-            phrase.CommandInfo.SetFinalStatus(CommandStatus.SettingsConditionsFailed);
+            phrase.CommandInfo.SetCommandStatus(CommandStatus.SettingsConditionsFailed);
             return false;
           } break;
         case (int)TextTypingMode.WordEntry:
           if (!TryMatchTrailingKeyword(ref text, request, phrase.CommandInfo)) {
-            phrase.CommandInfo.SetFinalStatus(CommandStatus.SettingsConditionsFailed);
+            phrase.CommandInfo.SetCommandStatus(CommandStatus.SettingsConditionsFailed);
             return false;
           } break;
         case (int)TextTypingMode.OnlyInPrograms:
           if (!_settings.Speech.TypingPrograms.Split(new[] { "/" }).Any(ActiveProcessInfo.
             CheckIfTargetWindowIsActive)) {
-            phrase.CommandInfo.Write(ResourceExtensions.GetResource("_ExecutionRestricted"),
+            phrase.CommandInfo.Log(ResourceExtensions.GetResource("_ExecutionRestricted"),
               NotificationType.Warning, LogLevel.Normal);
-            phrase.CommandInfo.SetFinalStatus(CommandStatus.SettingsConditionsFailed);
+            phrase.CommandInfo.SetCommandStatus(CommandStatus.SettingsConditionsFailed);
             return false;
           } break;
       }
@@ -106,10 +106,10 @@ namespace Ixrelio.Processing.Engine.Commands.Voice.Text.Service {
       var insertionResult = BuildTypedText(text, milliseconds, phrase.CommandInfo);
       string typingMessage = String.IsNullOrWhiteSpace(insertionResult.Item2) ? "" :
         "(" + insertionResult.Item2 + ")";
-      phrase.CommandInfo.Write(ResourceExtensions.GetResource("_TypingText") + ": \"" +
+      phrase.CommandInfo.Log(ResourceExtensions.GetResource("_TypingText") + ": \"" +
         insertionResult.Item1 + "\" " + typingMessage, NotificationType.Trace, LogLevel.Normal);
       SendText(insertionResult.Item1);
-      phrase.CommandInfo.SetFinalStatus(CommandStatus.TextTyped);
+      phrase.CommandInfo.SetCommandStatus(CommandStatus.TextTyped);
       return true;
     }
     
@@ -143,15 +143,15 @@ namespace Ixrelio.Processing.Engine.Commands.Voice.Text.Service {
           AppEnvironment.RunOnUiThread(
             () => _request.Text = keywordTruncated.Substring(keyword.Length),
             DispatcherPriority.Normal);
-          _request.TimeToLive += 5d;
+          _request.DisplaySeconds += 5d;
           text = result; return true;
         }
       }
       // No keyword found: this phrase is held as the pending request and its lifetime extended by
       // 5 so a later end keyword can release it.
       this._request = request;
-      _request.TimeToLive += 5d;
-      session.Write(ResourceExtensions.GetResource("_TextNotEndsWithKeyword") + " " +
+      _request.DisplaySeconds += 5d;
+      session.Log(ResourceExtensions.GetResource("_TextNotEndsWithKeyword") + " " +
         _settings.Speech.TypingKeywords, NotificationType.Warning, LogLevel.Normal);
       return false;
     }
@@ -182,7 +182,7 @@ namespace Ixrelio.Processing.Engine.Commands.Voice.Text.Service {
           return true;
         }
       }
-      session.Write(ResourceExtensions.GetResource("_TextNotStartsWithKeyword") + " " +
+      session.Log(ResourceExtensions.GetResource("_TextNotStartsWithKeyword") + " " +
         _settings.Speech.TypingKeywords, NotificationType.Warning, LogLevel.Normal);
       return false;
     }
@@ -274,7 +274,7 @@ namespace Ixrelio.Processing.Engine.Commands.Voice.Text.Service {
         }
         return new Tuple<string, string>(text, builder.ToString());
       } catch (Exception exception) {
-        session.Write(exception, LogLevel.Normal);
+        session.Log(exception, LogLevel.Normal);
         return new Tuple<string, string>(text, "");
       }
     }

@@ -1,0 +1,119 @@
+using System;
+using System.Diagnostics;
+
+/// <summary>
+/// The process that owns the foreground window, as read by the last Refresh or Capture. Names are
+/// process names without ".exe" ("notepad", "chrome"); settings list them the same way, and a
+/// trailing ".exe" in a setting is ignored.
+/// </summary>
+internal static class ActiveProcessInfo
+{
+    /// <summary>
+    /// Name of the foreground process, or null when there is no foreground window or its process
+    /// cannot be read.
+    /// </summary>
+    public static string ProcessName { get; private set; }
+
+    /// <summary>
+    /// ProcessName in lower case, compared with browser process names such as "chrome" or
+    /// "firefox".
+    /// </summary>
+    public static string activeBrowserName { get; private set; }
+
+    /// <summary>
+    /// The restriction entry that the last successful MatchesRestriction call matched.
+    /// </summary>
+    public static string MatchedRestriction { get; private set; }
+
+    /// <summary>
+    /// Reads the process of the current foreground window.
+    /// </summary>
+    public static void Refresh()
+    {
+        ProcessName = ReadForegroundProcessName();
+        activeBrowserName = ProcessName?.ToLowerInvariant();
+    }
+
+    /// <summary>
+    /// Takes the foreground process as the target of a command run started by hand.
+    /// </summary>
+    public static void Capture()
+    {
+        Refresh();
+    }
+
+    /// <summary>
+    /// Same as Capture.
+    /// </summary>
+    public static void zIA()
+    {
+        Capture();
+    }
+
+    /// <summary>
+    /// True when the foreground process is the given program.
+    /// </summary>
+    public static bool CheckIfTargetWindowIsActive(string program)
+    {
+        return IsForegroundProcess(program);
+    }
+
+    /// <summary>
+    /// True when the foreground process is the given restriction entry; the entry is then kept in
+    /// MatchedRestriction for the message that reports the restriction.
+    /// </summary>
+    public static bool MatchesRestriction(string restriction)
+    {
+        if (!IsForegroundProcess(restriction))
+        {
+            return false;
+        }
+
+        MatchedRestriction = restriction;
+        return true;
+    }
+
+    private static bool IsForegroundProcess(string program)
+    {
+        if (ProcessName == null || string.IsNullOrWhiteSpace(program))
+        {
+            return false;
+        }
+
+        string name = program.Trim();
+        if (name.EndsWith(".exe", StringComparison.OrdinalIgnoreCase))
+        {
+            name = name.Remove(name.Length - 4);
+        }
+
+        return name.Equals(ProcessName, StringComparison.OrdinalIgnoreCase);
+    }
+
+    private static string ReadForegroundProcessName()
+    {
+        int processId = User32.GetProcessId(MouseWindowInfo.GetForegroundWindow());
+
+        // No foreground window gives id 0, which would otherwise be read as the Idle process.
+        if (processId == 0)
+        {
+            return null;
+        }
+
+        try
+        {
+            using (Process process = Process.GetProcessById(processId))
+            {
+                return process.ProcessName;
+            }
+        }
+        catch (ArgumentException)
+        {
+            // The process has exited since its window was read.
+            return null;
+        }
+        catch (InvalidOperationException)
+        {
+            return null;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using NanoJson;
+
+/// <summary>The audio settings of this device: the chosen capture device.</summary>
+[JsonObject(MemberSerialization.OptIn)]
+internal class AudioData
+{
+    [JsonProperty("D", false)]
+    public NamedEntry AudioDevice { get; set; }
+}

@@ -1,0 +1,61 @@
+using System;
+using System.Runtime.InteropServices;
+
+/// <summary>
+/// Finds the monitor a window is on and reads that monitor's rectangle in screen pixels; the
+/// status window uses it to cover the screen beside the taskbar.
+/// </summary>
+internal static class TaskbarNative
+{
+    /// <summary>
+    /// Win32 RECT of a monitor, in screen pixels.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    public struct TaskbarRect
+    {
+        public int Left;
+        public int Top;
+        public int Right;
+        public int Bottom;
+    }
+
+    /// <summary>
+    /// Filled by GetWindowRect: Resolution is the whole monitor rectangle (taskbar included), or
+    /// null when the monitor could not be read.
+    /// </summary>
+    public class TaskbarData
+    {
+        public TaskbarRect? Resolution;
+    }
+
+    [StructLayout(LayoutKind.Sequential)]
+    private struct MONITORINFO
+    {
+        public int cbSize;
+        public TaskbarRect rcMonitor;
+        public TaskbarRect rcWork;
+        public uint dwFlags;
+    }
+
+    /// <summary>
+    /// MonitorFromWindow: the monitor that holds the window, chosen by flags (2 =
+    /// MONITOR_DEFAULTTONEAREST, the nearest monitor when the window is on none).
+    /// </summary>
+    [DllImport("user32.dll", EntryPoint = "MonitorFromWindow")]
+    public static extern IntPtr FindWindow(IntPtr hWnd, int flags);
+
+    [DllImport("user32.dll", CharSet = CharSet.Unicode)]
+    [return: MarshalAs(UnmanagedType.Bool)]
+    private static extern bool GetMonitorInfo(IntPtr hMonitor, ref MONITORINFO lpmi);
+
+    /// <summary>
+    /// Reads the rectangle of the monitor returned by FindWindow into data.Resolution.
+    /// </summary>
+    public static void GetWindowRect(IntPtr monitor, TaskbarData data)
+    {
+        var info = new MONITORINFO();
+        info.cbSize = Marshal.SizeOf(typeof(MONITORINFO));
+
+        data.Resolution = GetMonitorInfo(monitor, ref info) ? info.rcMonitor : (TaskbarRect?)null;
+    }
+}
