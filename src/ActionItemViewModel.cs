@@ -68,8 +68,8 @@ internal class ActionItemViewModel : ModelViewModelBase<Ixrelio.Common.Model.Com
   private ICommand _browseCommand;
   private readonly ICommand _removeCommand;
   private readonly Action<FrameworkElement, DragEventArgs> _dragItem;
-  private readonly Action<FrameworkElement, GiveFeedbackEventArgs> _giveFeedback = DragDropHandlers.GiveFeedback;
-  private readonly Action<FrameworkElement, MouseButtonEventArgs> _startDragDrop = DragDropHandlers.MouseDown;
+  private readonly Action<FrameworkElement, GiveFeedbackEventArgs> _giveFeedback = DragDropHandlers.GiveFeedbackAction;
+  private readonly Action<FrameworkElement, MouseButtonEventArgs> _startDragDrop = DragDropHandlers.MouseDownAction;
   private readonly Action<FrameworkElement, KeyEventArgs> _preview;
   private readonly Key[] _modifierKeys = { Key.LeftCtrl, Key.RightCtrl, Key.LeftAlt, Key.RightAlt, Key.System, Key.LeftShift, Key.RightShift };
   private Thickness _indent = new Thickness(0);
@@ -184,7 +184,7 @@ internal class ActionItemViewModel : ModelViewModelBase<Ixrelio.Common.Model.Com
         var soundName = value;
         // Playback runs on a worker task so a slow or failing sound does not block the UI thread;
         // the local copy is what the lambda captures.
-        Task.Run(() => AppBootstrap.SoundPlayer.PlayTemp(soundName));
+        Task.Run(() => AppBootstrap.VoiceOutput.SpeakText(soundName));
       }
 
       Model.Parameters[index] = value;
@@ -251,7 +251,7 @@ internal class ActionItemViewModel : ModelViewModelBase<Ixrelio.Common.Model.Com
     {
       // Each source is optional: if the service, the user folder or the Windows media folder
       // fails, that source counts as empty and the list is still built from the rest.
-      serviceSounds = JsonConvert.DeserializeObject<string[]>(AppBootstrap.ApiClient.GetSoundsJson());
+      serviceSounds = JsonConvert.DeserializeObject<string[]>(AppBootstrap.ApiClient.GetSoundsList());
     }
     catch
     {

@@ -42,13 +42,6 @@ internal static class ActiveProcessInfo
         Refresh();
     }
 
-    /// <summary>
-    /// Same as Capture.
-    /// </summary>
-    public static void zIA()
-    {
-        Capture();
-    }
 
     /// <summary>
     /// True when the foreground process is the given program.

@@ -61,10 +61,12 @@ internal class AnswerResponder : ITaskRunner
 
             Ixrelio.Common.Model.Question question = FindQuestion(text);
 
-            if (TryAnswer(question, phrase))
-                statistics.IncrementCommunications();
+            // An answered phrase stops the runners after this one, so dictation does not type it.
+            if (!TryAnswer(question, phrase))
+                return false;
 
-            return false;
+            statistics.IncrementCommunications();
+            return true;
         }
         catch (Exception exception)
         {
@@ -121,7 +123,7 @@ internal class AnswerResponder : ITaskRunner
             return false;
 
         // Formatting runs after the pick, so only the chosen alternative is formatted.
-        reply = context.Format(reply);
+        reply = context.Resolve(reply);
 
         return Respond(reply, phrase);
     }

@@ -252,4 +252,15 @@ internal static class AppBootstrap
             Task.Run(() => { UserProfile.VerifyInstalledVersion(); })
         });
     }
+
+    /// <summary>
+    /// The stop path, run when the application exits: stops any speech and saves the device and
+    /// program settings.
+    /// </summary>
+    public static void Stop()
+    {
+        VoiceOutput.StopAll();
+        SettingsRoot.SaveDeviceSettings();
+        SettingsRoot.SaveGlobalSettings();
+    }
 }

@@ -5,4 +5,12 @@ internal interface AudioConfig
     /// </summary>
     void SetProgress(int p0);
     void Cancel();
+
+    /// <summary>The capture format: samples per second, bits per sample and channels.</summary>
+    int SampleRate { get; }
+    int BitsPerSample { get; }
+    int Channels { get; }
+    /// <summary>Length of one capture buffer in milliseconds, and how many buffers the device cycles.</summary>
+    int BufferMilliseconds { get; }
+    int BufferCount { get; }
 }

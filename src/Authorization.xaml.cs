@@ -22,7 +22,7 @@ public partial class AuthorizationPage : ViewModelGrid
 	public void RegisterPasswordSetter()
 	{
 		// The view model can then push a password into the first box.
-		ViewModel.Ve(SetFirstPassword);
+		ViewModel.SetPasswordSetter(SetFirstPassword);
 	}
 
 	private void SetFirstPassword(string password)

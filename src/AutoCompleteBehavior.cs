@@ -70,10 +70,10 @@ internal class AutoCompleteBehavior {
         if (additionalKeysDown.Any(key => key == e.Key) || keyListBoxList == null) return;
         if (!((FrameworkElement)sender).IsKeyboardFocusWithin) return;
         if (e.Key == Key.Up) {
-            keyListBoxList.p();
+            keyListBoxList.SelectPrevious();
             e.Handled = true;
         } else if (e.Key == Key.Down) {
-            keyListBoxList.O();
+            keyListBoxList.SelectNext();
             e.Handled = true;
         }
     }
@@ -86,19 +86,19 @@ internal class AutoCompleteBehavior {
             if (keyListBoxList != null) {
                 // Keys in a different text box than the one the open popup belongs to are left
                 // alone.
-                if (!keyListBoxList.L(textBox)) return;
+                if (!keyListBoxList.IsOwnerTextBox(textBox)) return;
                 // With the US layout, Shift+Oem6 types a closing brace, which ends the token.
                 if (e.Key == Key.Oem6 && Keyboard.Modifiers == ModifierKeys.Shift) {
                     Close();
                 } else if (e.Key == Key.Enter || e.Key == Key.Return) {
-                    keyListBoxList.N();
+                    keyListBoxList.CommitSelection();
                     Close();
                     e.Handled = true;
                 } else if (e.Key == Key.Up) {
-                    keyListBoxList.p();
+                    keyListBoxList.SelectPrevious();
                     e.Handled = true;
                 } else if (e.Key == Key.Down) {
-                    keyListBoxList.O();
+                    keyListBoxList.SelectNext();
                     e.Handled = true;
                 }
             } else {
@@ -115,10 +115,10 @@ internal class AutoCompleteBehavior {
     private static AutoCompleteBehavior instance;
 
     /// <summary>
-    /// Providers are queried again on each call, so the list reflects current variables; the ml
+    /// Providers are queried again on each call, so the list reflects current variables; the
     /// entries from the attached context come last.
     /// </summary>
-    private IEnumerable<IVariable> GetCustomVariables() => customVariablesGetters.SelectMany(getter => getter()).Concat(ixrelioWindow.ml);
+    private IEnumerable<IVariable> GetCustomVariables() => customVariablesGetters.SelectMany(getter => getter()).Concat(ixrelioWindow.Variables);
 
     private void ShowPopup(TextBox textBox) => keyListBoxList = new AutoCompletePopup(this, textBox, GetCustomVariables()) { IsOpen = true};
 
@@ -130,7 +130,7 @@ internal class AutoCompleteBehavior {
 
     void TextEditor_LostFocus(object sender, RoutedEventArgs e) {
         var textBox = (TextBox)sender;
-        if (keyListBoxList?.L(textBox) ?? false) Close();
+        if (keyListBoxList?.IsOwnerTextBox(textBox) ?? false) Close();
     }
 
     void TextEditor_TextChanged(object sender, TextChangedEventArgs e) => UpdateKeyListBoxList((TextBox)sender);
@@ -143,11 +143,11 @@ internal class AutoCompleteBehavior {
         if (!textBox.IsKeyboardFocused) return;
         // An open popup for this box is refiltered, and it closes once the caret leaves the braces
         // or nothing matches.
-        if (keyListBoxList?.L(textBox) ?? false) {
+        if (keyListBoxList?.IsOwnerTextBox(textBox) ?? false) {
             if (IsEnd(textBox)) {
                 Close();
             } else {
-                keyListBoxList.n();
+                keyListBoxList.RefreshFilter();
                 if (keyListBoxList.IsEmpty) Close();
             }
         } else {

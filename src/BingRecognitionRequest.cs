@@ -87,7 +87,7 @@ internal class BingRecognitionRequest : SpeechRequestBase {
                     string result = Encoding.UTF8.GetString(buffer, 0, bytes);
                     this.commandInfo_.Log(result, NotificationType.Info, LogLevel.Extended);
                     RecognitionResponse2 recognized = JsonConvert.DeserializeObject<RecognitionResponse2>(result);
-                    AppBootstrap.TranscriptRecorder.AddPhrase(new PendingPhrase(recognized.DisplayText, true, this.commandInfo_));
+                    AppBootstrap.TranscriptRecorder.Save(new PendingPhrase(recognized.DisplayText, true, this.commandInfo_));
                 }
             }
             catch (TaskCanceledException) {

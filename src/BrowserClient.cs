@@ -69,7 +69,7 @@ class BrowserClient
     public bool OpenUrl(string url)
     {
         // An empty url counts as handled, so callers do not fall back to other ways of opening it.
-        if (IsVoid(url)) return true;
+        if (url.IsVoid()) return true;
 
         // Urls starting with "#" go to the extension without the supported-browser check.
         if (url.StartsWith("#"))
@@ -83,7 +83,7 @@ class BrowserClient
         Send(new BrowserAction() { Action = "OpenUrl", Url = url });
         return true;
     }
-    public bool IsSupportedBrowser => supportedBrowsers.Contains(WIA.activeBrowserName);
+    public bool IsSupportedBrowser => supportedBrowsers.Contains(ActiveProcessInfo.activeBrowserName);
 
 
     public void OpenPopup(string url, string selector)
@@ -153,7 +153,7 @@ class BrowserClient
 
             // Created before writing so a fast reply cannot arrive with no task to complete.
             pendingResponse = new TaskCompletionSource<ActionResponse>();
-            pipe.VHA(action);
+            pipe.Send(action);
             Task.WaitAny(pendingResponse.Task, Task.Delay(timeout));
 
             // On timeout the pipe is disposed, so the next EnsureConnected sees the connection as
@@ -224,13 +224,13 @@ class BrowserClient
 
                 default:
                     logger.Log($"From Browser> Read: {response.Action} {response.URL}", NotificationType.Request, LogLevel.Extended);
-                    transport.z2(response);
+                    transport.InvokeOnDispatcher(response);
                     await Task.Delay(100);
                     break;
             }
 
             // Forwards the message a second time after the delay when no editor is set.
-            if (transport.Editor is null) transport.z2(response);
+            if (transport.Editor is null) transport.InvokeOnDispatcher(response);
         }
         catch (Exception ex) { logger.Log(ex, LogLevel.Normal); }
     }
@@ -252,7 +252,7 @@ class BrowserClient
     { 
         foreach (KeyValuePair<string, WebBrowserType> entry in browserTypesByName)
         {
-            if (WIA.cxr(entry.Key))
+            if (ActiveProcessInfo.CheckIfTargetWindowIsActive(entry.Key))
                 return entry.Value;
         }
         return null;
@@ -264,7 +264,7 @@ class BrowserClient
         {
             var type = DetectBrowser();
             // A null pipe is not treated as lost; it is simply created below.
-            bool isConnectionLost = !(pipe is null) && !pipe.XHA;
+            bool isConnectionLost = !(pipe is null) && !pipe.IsConnected;
             // A null detection keeps the current browser rather than disconnecting.
             bool isBrowserChanged = type.HasValue && type.Value != currentBrowser;
 

@@ -49,6 +49,14 @@ internal partial class BrowserTransport : ViewModelBase
 		// response captured in a DispatchState.
 		AppEnvironment.RunOnUiThread(new Action(new DispatchState { owner = this, item = response }.Dispatch), System.Windows.Threading.DispatcherPriority.Normal);
 	}
+	/// <summary>
+	/// Asks the views to show the publications of a list (a user's ID opens that user's list); the
+	/// publications just sent are passed along, null lets the view load them.
+	/// </summary>
+	public void ShowPublications(Guid listId, Publication[] publications)
+	{
+		PublicationsChanged?.Invoke(this, new PublicationsChangedEventArgs(listId, publications));
+	}
 	public bool NavigateToChangeLog { get => navigateToChangeLog; set => navigateToChangeLog = value; }
 	public PublicationViewModel SelectedPublication
 	{
@@ -155,5 +163,11 @@ internal partial class BrowserTransport : ViewModelBase
         // Fields
 		public BrowserTransport owner;
 		public ActionResponse item;
+
+		// Hands the browser's element pick to the command editor (PacksViewModel).
+		public void Dispatch()
+		{
+			owner.ItemSelected?.Invoke(owner, item);
+		}
 	}
 }

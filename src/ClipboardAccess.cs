@@ -38,21 +38,7 @@ internal static class ClipboardAccess
         SetText(text);
     }
 
-    /// <summary>
-    /// Same as SetText.
-    /// </summary>
-    public static void Qb(string text)
-    {
-        SetText(text);
-    }
 
-    /// <summary>
-    /// Same as GetText.
-    /// </summary>
-    public static string rG()
-    {
-        return GetText();
-    }
 
     private static T RunOnSta<T>(Func<T> action)
     {

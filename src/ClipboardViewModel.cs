@@ -294,7 +294,7 @@ internal class ClipboardViewModel : ViewModelBase
                 Phrases = ixrelioCommand.Phrases,
                 State = CommandState.Copy,
             });
-            ClipboardAccess.Qb(json);
+            ClipboardAccess.SetText(json);
 
             this._ShowNotification("_CommandExported");
         }
@@ -317,7 +317,7 @@ internal class ClipboardViewModel : ViewModelBase
 
         try
         {
-            var json = ClipboardAccess.rG();
+            var json = ClipboardAccess.GetText();
             if (json == null) return;
 
             var command = JsonConvert.DeserializeObject<IxrelioCommand>(json);
@@ -354,7 +354,7 @@ internal class ClipboardViewModel : ViewModelBase
 
         try
         {
-            var json = ClipboardAccess.rG();
+            var json = ClipboardAccess.GetText();
             if (json == null) return;
 
             var command = JsonConvert.DeserializeObject<IxrelioCommand>(json);

@@ -53,8 +53,8 @@ class CommandViewModel : ModelViewModelBase<IxrelioCommand>
 		parent = AppBootstrap.IntentParser;
 		commandRunner = AppBootstrap.ModeManager;
 		var dragDrop = AppBootstrap.ConversationMemory;
-		GiveFeedback = DragDropHandlers.GiveFeedback;
-		StartDragDrop = DragDropHandlers.StartDragDrop;
+		GiveFeedback = DragDropHandlers.GiveFeedbackAction;
+		StartDragDrop = DragDropHandlers.MouseDownAction;
 		// Drops on a command row are handled by the shared conversation-memory object, so that
 		// object holds the drop logic for all rows.
 		DragCommand = dragDrop.HandleCommandDrop;

@@ -28,6 +28,28 @@ class CrashReporter
         SubscribeDomain();
         }
 
+    /// <summary>
+    /// Saves a report of an error caught in one of the helper processes (hooks, browser host,
+    /// setup). It holds no program state, so it never builds AppBootstrap's services.
+    /// </summary>
+    public static void Report(string source, Exception error)
+        {
+        try
+            {
+            reportsFolder = reportsFolder ?? AppEnvironment.CrashReportsFolder;
+            WriteReportFile(source + Environment.NewLine + DescribeException(error, false));
+            }
+        catch { }
+        }
+
+    /// <summary>Saves a ready report and sends it when the report sender is set up.</summary>
+    public static void Send(string report)
+        {
+        reportsFolder = reportsFolder ?? AppEnvironment.CrashReportsFolder;
+        WriteReportFile(report);
+        if (reportSender != null) SendReport(report);
+        }
+
     private static void SubscribeDomain()
         {
         AppDomain domain = AppDomain.CurrentDomain;
@@ -72,7 +94,7 @@ class CrashReporter
             }
         if (error is COMException && text.Contains("DUCE.Channel.SyncFlush"))
             {
-            AppHost.wD(); // WPF bug
+            AppHost.Close(); // WPF bug
             return;
             }
         if (!string.IsNullOrWhiteSpace(report))
@@ -97,7 +119,7 @@ class CrashReporter
                     }
                 }
             catch { }
-            AppHost.wD();
+            AppHost.Close();
             }
         else if (IsDiskFull(error))
             {
@@ -111,7 +133,7 @@ class CrashReporter
                     }
                 }
             catch { }
-            AppHost.WD();
+            AppHost.Exit();
             }
         else
             {
@@ -144,7 +166,7 @@ class CrashReporter
     private static void SaveAndShutdown(string report)
         {
         SaveReport(report);
-        AppHost.wD();
+        AppHost.Close();
         }
 
     private static string GetFocusedElementInfo()
@@ -169,7 +191,7 @@ class CrashReporter
             {
             string focused = GetFocusedElementInfo();
             int selectedTab = AppBootstrap.SettingsRoot.Device.State.SelectedTab;
-            return (AppBootstrap.MediaPlayer.User != null ? (AppBootstrap.MediaPlayer.Email ?? "") : "") + "; SelectedTab: " + selectedTab + "(" + ResourceExtensions.GetResource(AppState2.den.Tabs[selectedTab].Text) + ")" + (focused != null ? "; FocusedElement: " + focused : "");
+            return (AppBootstrap.MediaPlayer.User != null ? (AppBootstrap.MediaPlayer.Email ?? "") : "") + "; SelectedTab: " + selectedTab + "(" + ResourceExtensions.GetResource(AppState2.Instance.Tabs[selectedTab].Text) + ")" + (focused != null ? "; FocusedElement: " + focused : "");
             }
         catch { return ""; }
         }
@@ -265,7 +287,7 @@ class CrashReporter
         {
         try
             {
-            reportSender.Sn(report).Wait();
+            reportSender.SendCrashLog(report).Wait();
             }
         catch { }
         }

@@ -52,13 +52,16 @@ internal class DataCache
     #region FolderCopy
     /// <summary>
     /// Must run before InstallAsync, because the ensure steps and IsManifestUpToDate read all three
-    /// fields.
+    /// fields. Starts InstallAsync in the background, so every start refreshes the data files and
+    /// registers the browser hosts; a failure is only logged.
     /// </summary>
     public void Initialize(KeyValueStore messenger, List<VersionedName> filesToCopy, Logger log)
     {
         _uwServerMessenger = messenger;
         _log = log;
         _filesToCopy = filesToCopy;
+
+        Task.Run(InstallAsync).ContinueWith(t => _log.Log(t.Exception, LogLevel.Normal), TaskContinuationOptions.OnlyOnFaulted);
     }
 
     public async Task InstallAsync()
@@ -74,29 +77,29 @@ internal class DataCache
 
     private async Task EnsureWordVariationsAsync()
     {
-        var wordVariationsFile = _uwServerMessenger.vn(WordVariationsFileName);
+        var wordVariationsFile = _uwServerMessenger.GetFilePath(WordVariationsFileName);
 
-        // IsManifestUpToDate runs first and may add or bump the cache entry as a side effect; oj
-        // is consulted only when the file is already current.
-        bool wordVariationsFileChanged = IsManifestUpToDate(wordVariationsFile) && _uwServerMessenger.oj(WordVariationsFileName);
+        // IsManifestUpToDate runs first and may add or bump the cache entry as a side effect;
+        // FileExists is consulted only when the file is already current.
+        bool wordVariationsFileChanged = IsManifestUpToDate(wordVariationsFile) && _uwServerMessenger.FileExists(WordVariationsFileName);
 
         if (wordVariationsFileChanged)
             return;
 
-        await _uwServerMessenger.Vn(WordVariationsFileName);
+        await _uwServerMessenger.DownloadAsync(WordVariationsFileName);
     }
 
 
     private async Task EnsureLanguagesAsync()
     {
         //Language file
-        var languagesFile = _uwServerMessenger.vn(LanguagesFileName);
-        bool languagesFileChanged = IsManifestUpToDate(languagesFile) && _uwServerMessenger.oj(LanguagesFileName);
+        var languagesFile = _uwServerMessenger.GetFilePath(LanguagesFileName);
+        bool languagesFileChanged = IsManifestUpToDate(languagesFile) && _uwServerMessenger.FileExists(LanguagesFileName);
 
         if (languagesFileChanged)
             return;
 
-        await _uwServerMessenger.Vn(LanguagesFileName);
+        await _uwServerMessenger.DownloadAsync(LanguagesFileName);
     }
 
     private async void RegisterNativeHosts()

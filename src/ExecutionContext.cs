@@ -1,4 +1,5 @@
 using Ixrelio.Common.Model;
+using Ixrelio.Common.Model.Interface;
 using System.Collections.Generic;
 
 internal interface ExecutionContext
@@ -13,4 +14,12 @@ internal interface ExecutionContext
     /// </summary>
     bool TryRun(string[] p0, List<StaticVariable> p1);
     void Reset(string[] p0);
+    /// <summary>
+    /// The command being matched or run.
+    /// </summary>
+    IxrelioCommand CurrentCommand { get; set; }
+    /// <summary>
+    /// Every variable the context knows, offered to autocomplete.
+    /// </summary>
+    IEnumerable<IVariable> Variables { get; }
 }

@@ -17,7 +17,7 @@ internal static class RangeExtensions {
 
         System.Text.StringBuilder sb = new System.Text.StringBuilder();
         for (int i = 0; i < b.Length; i++) {
-            sb.AppendAll(b[i].cye.ToString(), IxrelioConst.Coma, b[i].sJA.ToString());
+            sb.AppendAll(b[i].X.ToString(), IxrelioConst.Coma, b[i].Y.ToString());
             if (i != b.Length - 1) sb.Append(IxrelioConst.Coma);
         }
 

@@ -41,7 +41,7 @@ internal class BrowserFueViewModel : FueStepViewModel
 
     private bool _isControlsVisible = true;
 
-    public BrowserFueViewModel() : base(ResourceExtensions.GetResource("_FUE_Browser_Skip"), () => AppBootstrap.BackgroundService.User.IsBrowserFueCompleted = true)
+    public BrowserFueViewModel() : base(ResourceExtensions.GetResource("_FUE_Browser_Skip"), () => AppBootstrap.SettingsRoot.User.IsBrowserFueCompleted = true)
     {
         Tiles.Add(new BrowserTile(Comand, "o9czyf28mE2wL57xLfR19g".ParseGuid(), "Chrome", ResourceExtensions.GetResource("_Chrome"),
             "https://chrome.google.com/webstore/detail/ixrelio-chromium-extension/kkfnfemdemphdadfolkmoimpeibeiadc"));
@@ -188,7 +188,7 @@ internal class AcceptRulesViewModel : FueStepViewModel
         get { return _cancelCommand; }
     }
 
-    public AcceptRulesViewModel() : base(ResourceExtensions.GetResource("_IAcceptThisRules"), () => AppBootstrap.BackgroundService.User.IsPublisherFUECompleted = true)
+    public AcceptRulesViewModel() : base(ResourceExtensions.GetResource("_IAcceptThisRules"), () => AppBootstrap.SettingsRoot.User.IsPublisherFUECompleted = true)
     {
         _cancelCommand = new RelayCommand(Cansel);
         _speechCommand = new PhraseCheck(ResourceExtensions.GetResource("_Back"), OnBack);
@@ -216,7 +216,7 @@ internal class AcceptRulesViewModel : FueStepViewModel
         // Nulling completeAction means a later CleanUp will not set IsPublisherFUECompleted;
         // cancelling leaves the step unfinished.
         completeAction = null;
-        AppBootstrap.NavigationService.FinishPublisherDiscriminationFUE();
+        AppState2.Instance.FinishPublisherDiscriminationFUE();
     }
 }
 // ReSharper disable once CheckNamespace
@@ -307,7 +307,7 @@ internal class HelloStepViewModel : FueStepViewModel
 
     private bool _isControlsVisible = true;
 
-    public HelloStepViewModel() : base(ResourceExtensions.GetResource("_Hello"), () => AppBootstrap.BackgroundService.User.IsInitialFUECompleted = true)
+    public HelloStepViewModel() : base(ResourceExtensions.GetResource("_Hello"), () => AppBootstrap.SettingsRoot.User.IsInitialFUECompleted = true)
     {
         _settings = AppBootstrap.SettingsRoot;
         _audioHost = AppBootstrap.AudioInput;
@@ -381,13 +381,13 @@ internal class CommandsStepViewModel : FueStepViewModel
             return actions;
         }
     }
-    public CommandsStepViewModel() : base(ResourceExtensions.GetResource("_Well"), () => AppBootstrap.BackgroundService.User.IsCommandsFUECompleted = true) { }
+    public CommandsStepViewModel() : base(ResourceExtensions.GetResource("_Well"), () => AppBootstrap.SettingsRoot.User.IsCommandsFUECompleted = true) { }
 }
 // ReSharper disable once CheckNamespace
 internal class QaStepViewModel : FueStepViewModel
 {
 
-    public QaStepViewModel() : base(ResourceExtensions.GetResource("_Understand"), () => AppBootstrap.BackgroundService.User.IsQAFUECompleted = true) { }
+    public QaStepViewModel() : base(ResourceExtensions.GetResource("_Understand"), () => AppBootstrap.SettingsRoot.User.IsQAFUECompleted = true) { }
 }
 // ReSharper disable once CheckNamespace
 
@@ -517,6 +517,7 @@ internal class CommandDiffViewModel : ModelRemovalViewModel<IxrelioCommand>
     private bool _isOrderDifferent;
 
     public CommandDiffViewModel(IxrelioCommand model) : base(model) { }
+    public CommandDiffViewModel(IxrelioCommand model, IxrelioCommand serverModel) : base(model, serverModel) { }
 
     public bool IsPhrasesDifferent
     {

@@ -33,9 +33,9 @@ public partial class HelpPage : Div
     {
         // This is a one-shot request flag, cleared before awaiting so a second visibility change
         // does not load and scroll again.
-        if (AppBootstrap.NavigationService.NavigateToChangeLog)
+        if (AppBootstrap.DialogState.NavigateToChangeLog)
         {
-            AppBootstrap.NavigationService.NavigateToChangeLog = false;
+            AppBootstrap.DialogState.NavigateToChangeLog = false;
             await LoadChangeLogAsync();
             // Index 1 is the second Section in the XAML; ChangeLogSectionIndex has to match that
             // layout.
@@ -81,7 +81,7 @@ public partial class HelpPage : Div
                 // 2 gives the number of releases shown. For example, 1 version paragraph + 10
                 // release blocks = 11, and 11 / 2 = 5 in integer division, so the next page starts
                 // at 5.
-                string _data = AppBootstrap.ChangeLogService.Read(s.Blocks.Count / 2, 5);
+                string _data = AppBootstrap.ApiClient.GetChangelog(s.Blocks.Count / 2, 5);
                 List<ChangeLog> _json = JsonConvert.DeserializeObject<List<ChangeLog>>(_data);
                 return _json;
             }
@@ -150,7 +150,7 @@ public partial class HelpPage : Div
             {
                 // The first page always starts at offset 0, and FillChangeLogSection pages onward
                 // from there.
-                string _data = AppBootstrap.ChangeLogService.Read(0, 5);
+                string _data = AppBootstrap.ApiClient.GetChangelog(0, 5);
                 List<ChangeLog> _json = JsonConvert.DeserializeObject<List<ChangeLog>>(_data);
                 return _json;
             }

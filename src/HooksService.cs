@@ -13,10 +13,11 @@ internal class HooksService {
     public const string PipeName = "IxrelioHookService";
 
     /// <summary>
-    /// Keys that produce a KK message when they pass through HandleKeyDown.
+    /// Keys that produce a StartSleep message when they pass through HandleKeyDown; the keys in
+    /// endSleepKeys produce EndSleep.
     /// </summary>
-    private static readonly Key[] kkKeys = { Key.Tab, Key.Return };
-    private static readonly Key[] knKeys =
+    private static readonly Key[] startSleepKeys = { Key.Tab, Key.Return };
+    private static readonly Key[] endSleepKeys =
     {
         Key.Oem2, Key.OemPeriod
     };
@@ -27,16 +28,17 @@ internal class HooksService {
     private static ArgumentPipe<MouseKeyBinding> pipe;
 
     public static MouseKeyBinding CurrentState = new MouseKeyBinding();
-    private static readonly NativeMessages[] kkMessages = { NativeMessages.WM_LBUTTONUP };
+    private static readonly NativeMessages[] startSleepMessages = { NativeMessages.WM_LBUTTONUP };
 
     /// <summary>
-    /// Tracks the trigger state, so repeated presses send one MK and only a matching MN after it.
+    /// Tracks the trigger state, so repeated presses send one MouseDown and only a matching MouseUp after it.
     /// </summary>
     private static bool isPressed;
 
     /// <summary>
-    /// The single-instance check runs before any hook is created; any failure tears everything
-    /// down.
+    /// Entry point of the "-hooks" process (AppEnvironment.HooksArgument); it takes no other
+    /// arguments, the trigger binding arrives over the pipe. The single-instance check runs before
+    /// any hook is created; any failure tears everything down.
     /// </summary>
     public static void Start() {
         try {
@@ -66,13 +68,13 @@ internal class HooksService {
     }
 
     /// <summary>
-    /// Shuts down when the state flag is set or a pipe exists whose XHA is false. Exceptions are
-    /// swallowed so the polling loop keeps running.
+    /// Shuts down when the main app is not running or a pipe exists that is not connected.
+    /// Exceptions are swallowed so the polling loop keeps running.
     /// </summary>
     private static void CheckHealth() {
         try {
-            if (AppState.tiA.UiA ||
-                pipe != null && !pipe.XHA) {
+            if (MemoryPipe.MainFile.HaveAccess ||
+                pipe != null && !pipe.IsConnected) {
                 Shutdown();
             }
         }
@@ -83,13 +85,13 @@ internal class HooksService {
     private static void EnsureSingleInstance() {
         // WaitOne(0) does not block: if the handle cannot be taken right away, another instance
         // holds it and this one exits.
-        if (!AppState.S0.siA().WaitOne(0, true)) {
+        if (!MemoryPipe.SA.Get().WaitOne(0, true)) {
             Shutdown();
         }
     }
 
     private static void LogError(Exception lw) {
-        ErrorReporter.Sn("HooksRuntime", lw);
+        CrashReporter.Report("HooksRuntime", lw);
     }
 
     /// <summary>
@@ -101,12 +103,12 @@ internal class HooksService {
             //INTER-PROCESS COMMUNICATION
             messageQueue = new AsyncQueue<HooksMessageType>(OnMessage);
             pipe = new ArgumentPipe<MouseKeyBinding>(PipeName, OnBindingReceived);
-            // A Close message is sent over the pipe at startup.
-            pipe.VHA(HooksMessageType.Close);
+            // The process announces itself at startup; the app answers with the trigger binding.
+            pipe.Send(HooksMessageType.ActivationHotkeyDown);
 
             // Not awaited: the loop yields at its first delay, so Dispatcher.Run is still reached.
             RunHealthCheck();
-            Bootstrap.uIA();
+            MemoryHelper.EmptyWorkingSetAsync();
             Dispatcher.Run();
         }
         catch (Exception lw) {
@@ -138,41 +140,41 @@ internal class HooksService {
 
     /// <summary>
     /// Called by the queue's single consumer, one message at a time. Wait blocks it, so writes
-    /// leave in queue order. Messages are dropped while the pipe's XHA is false.
+    /// leave in queue order. Messages are dropped while the pipe is not connected.
     /// </summary>
     private static void OnMessage(HooksMessageType message) {
         try {
-            if (pipe?.XHA ??
-                false) pipe.VHA(message).Wait();
+            if (pipe?.IsConnected ??
+                false) pipe.Send(message).Wait();
         }
         catch {
         }
     }
 
     /// <summary>
-    /// MK and MN are gated by isPressed; the other listed types always pass and unknown types are
-    /// dropped.
+    /// MouseDown and MouseUp are gated by isPressed; the other listed types always pass and unknown
+    /// types are dropped.
     /// </summary>
     private static bool ShouldSend(HooksMessageType hooksMessageType) {
         switch (hooksMessageType) {
-            case HooksMessageType.MK: {
+            case HooksMessageType.MouseDown: {
                 if (isPressed) return false;
 
                 isPressed = true;
                 return true;
             }
-            case HooksMessageType.MN: {
+            case HooksMessageType.MouseUp: {
                 if (!isPressed) return false;
 
                 isPressed = false;
                 return true;
             }
-            case HooksMessageType.KK:
-            case HooksMessageType.KN:
-            case HooksMessageType.Close:
-            case HooksMessageType.KeyboardRecord:
-            case HooksMessageType.MouseRecord:
-            case HooksMessageType.Threaded:
+            case HooksMessageType.StartSleep:
+            case HooksMessageType.EndSleep:
+            case HooksMessageType.ActivationHotkeyDown:
+            case HooksMessageType.VoiceDialingHotkeyDown:
+            case HooksMessageType.VoiceCommandsHotkeyDown:
+            case HooksMessageType.CommunicationHotkeyDown:
                 return true;
             default:
                 return false;
@@ -180,13 +182,13 @@ internal class HooksService {
     }
 
     /// <summary>
-    /// Sends MK only when the key equals the bound trigger key.
+    /// Sends MouseDown only when the key equals the bound trigger key.
     /// </summary>
     private static void HandleKeyUp(Key key) {
         try {
             if (CurrentState.Key.HasValue) {
                 if (CurrentState.Key.Value == key) {
-                    Send(HooksMessageType.MK);
+                    Send(HooksMessageType.MouseDown);
                 }
             }
         }
@@ -195,34 +197,34 @@ internal class HooksService {
     }
 
     /// <summary>
-    /// One key can raise several messages: for example, Tab bound as the trigger sends both KK and
-    /// MN.
+    /// One key can raise several messages: for example, Tab bound as the trigger sends both
+    /// StartSleep and MouseUp. F12, F11 and F10 toggle dictation, commands and communication.
     /// </summary>
     public static void HandleKeyDown(Key key) {
         try {
-            if (kkKeys.Contains(key)) {
-                Send(HooksMessageType.KK);
+            if (startSleepKeys.Contains(key)) {
+                Send(HooksMessageType.StartSleep);
             }
 
-            if (knKeys.Contains(key)) {
-                Send(HooksMessageType.KN);
+            if (endSleepKeys.Contains(key)) {
+                Send(HooksMessageType.EndSleep);
             }
 
             if (CurrentState.Key != null) {
                 if (CurrentState.Key.Value ==
-                    key) Send(HooksMessageType.MN);
+                    key) Send(HooksMessageType.MouseUp);
             }
 
             if (key == Key.F12) {
-                Send(HooksMessageType.KeyboardRecord);
+                Send(HooksMessageType.VoiceDialingHotkeyDown);
             }
 
             if (key == Key.F11) {
-                Send(HooksMessageType.MouseRecord);
+                Send(HooksMessageType.VoiceCommandsHotkeyDown);
             }
 
             if (key == Key.F10) {
-                Send(HooksMessageType.Threaded);
+                Send(HooksMessageType.CommunicationHotkeyDown);
             }
         }
         catch {
@@ -238,12 +240,12 @@ internal class HooksService {
                 switch (CurrentState.MouseButton.Value) {
                     case MouseButton.Left: {
                         if (msg.Message == NativeMessages.WM_LBUTTONDOWN) {
-                            Send(HooksMessageType.MK);
+                            Send(HooksMessageType.MouseDown);
                             return;
                         }
 
                         if (msg.Message == NativeMessages.WM_LBUTTONUP) {
-                            Send(HooksMessageType.MN);
+                            Send(HooksMessageType.MouseUp);
                             return;
                         }
 
@@ -251,12 +253,12 @@ internal class HooksService {
                     }
                     case MouseButton.Middle: {
                         if (msg.Message == NativeMessages.WM_MBUTTONDOWN) {
-                            Send(HooksMessageType.MK);
+                            Send(HooksMessageType.MouseDown);
                             return;
                         }
 
                         if (msg.Message == NativeMessages.WM_MBUTTONUP) {
-                            Send(HooksMessageType.MN);
+                            Send(HooksMessageType.MouseUp);
                             return;
                         }
 
@@ -264,12 +266,12 @@ internal class HooksService {
                     }
                     case MouseButton.Right: {
                         if (msg.Message == NativeMessages.WM_RBUTTONDOWN) {
-                            Send(HooksMessageType.MK);
+                            Send(HooksMessageType.MouseDown);
                             return;
                         }
 
                         if (msg.Message == NativeMessages.WM_RBUTTONUP) {
-                            Send(HooksMessageType.MN);
+                            Send(HooksMessageType.MouseUp);
                             return;
                         }
 
@@ -278,13 +280,13 @@ internal class HooksService {
                     case MouseButton.XButton1: {
                         if (msg.Message == NativeMessages.WM_XBUTTONDOWN &&
                             msg.MouseButton == MouseButtonType.XButton1) {
-                            Send(HooksMessageType.MK);
+                            Send(HooksMessageType.MouseDown);
                             return;
                         }
 
                         if (msg.Message == NativeMessages.WM_XBUTTONUP &&
                             msg.MouseButton == MouseButtonType.XButton1) {
-                            Send(HooksMessageType.MN);
+                            Send(HooksMessageType.MouseUp);
                             return;
                         }
 
@@ -293,13 +295,13 @@ internal class HooksService {
                     case MouseButton.XButton2: {
                         if (msg.Message == NativeMessages.WM_XBUTTONDOWN &&
                             msg.MouseButton == MouseButtonType.XButton2) {
-                            Send(HooksMessageType.MK);
+                            Send(HooksMessageType.MouseDown);
                             return;
                         }
 
                         if (msg.Message == NativeMessages.WM_XBUTTONUP &&
                             msg.MouseButton == MouseButtonType.XButton2) {
-                            Send(HooksMessageType.MN);
+                            Send(HooksMessageType.MouseUp);
                             return;
                         }
 
@@ -309,9 +311,9 @@ internal class HooksService {
             }
 
             // Reached only when no binding case returned first, so a left-button binding's release
-            // sends MN and not KK.
-            if (kkMessages.Contains(msg.Message)) {
-                Send(HooksMessageType.KK);
+            // sends MouseUp and not StartSleep.
+            if (startSleepMessages.Contains(msg.Message)) {
+                Send(HooksMessageType.StartSleep);
             }
         }
         catch {
@@ -319,7 +321,7 @@ internal class HooksService {
     }
 
     /// <summary>
-    /// Dispose errors are swallowed so AppHost.WD always runs; a null hook skips the disposals
+    /// Dispose errors are swallowed so AppHost.Exit always runs; a null hook skips the disposals
     /// after it.
     /// </summary>
     public static void Shutdown() {
@@ -331,6 +333,6 @@ internal class HooksService {
         catch {
         }
 
-        AppHost.WD();
+        AppHost.Exit();
     }
 }

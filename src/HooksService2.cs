@@ -29,7 +29,7 @@ internal class HooksService2
     {
         while (true)
         {
-            if (AppState.Instance.LiteMode)
+            if (MemoryPipe.SA.HaveAccess)
                 StartHooks();
             await Task.Delay(3000);
         }

@@ -5,9 +5,9 @@ using System;
 /// </summary>
 internal interface IAudioSink : IDisposable
 {
-    void Write(RecordingSession p0);
-    void Flush();
+    void Start(RecordingSession p0);
+    void Write(byte[] p0);
+    void Complete();
     void Stop();
-    void Append(byte[] p0);
-    void Reset();
+    void SendSilence();
 }

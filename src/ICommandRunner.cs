@@ -26,4 +26,18 @@ internal interface ICommandRunner
     ///     Список действий
     /// </param>
     bool RegisterReplyCommands(CommandAction[] actions, RecordingSession session);
+    /// <summary>
+    ///     Проверить условия набора действий перед выполнением
+    /// </summary>
+    /// <param name="actions">
+    ///     Список действий
+    /// </param>
+    bool CheckConditions(CommandAction[] actions, RecordingSession session);
+    /// <summary>
+    ///     Проверить набор действий без выполнения
+    /// </summary>
+    /// <param name="actions">
+    ///     Список действий
+    /// </param>
+    bool TestCommands(CommandAction[] actions, RecordingSession session);
 }

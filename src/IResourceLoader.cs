@@ -7,4 +7,8 @@ internal interface IResourceLoader
     ///     Загрузить ресурс в виде массива байтов
     /// </summary>
     byte[] LoadBytes(string name);
+    /// <summary>
+    ///     Ресурс в формате WAV (иначе MP3)
+    /// </summary>
+    bool IsWav { get; }
 }

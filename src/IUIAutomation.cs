@@ -12,6 +12,11 @@ using System.Runtime.InteropServices;
 [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
 public interface IUIAutomation
 {
+    // Methods that are never called keep their vtable slots, so the called ones stay at their native positions.
+    void CompareElements();
+
+    void CompareRuntimeIds();
+
     [MethodImpl(MethodImplOptions.InternalCall)]
     [return: MarshalAs(UnmanagedType.Interface)]
     IUIAutomationElement GetRootElement();
@@ -24,9 +29,37 @@ public interface IUIAutomation
     [return: MarshalAs(UnmanagedType.Interface)]
     IUIAutomationElement ElementFromPoint([In] tagPOINT pt);
 
+    void GetFocusedElement();
+
+    void GetRootElementBuildCache();
+
+    void ElementFromHandleBuildCache();
+
+    void ElementFromPointBuildCache();
+
+    void GetFocusedElementBuildCache();
+
+    void CreateTreeWalker();
+
+    void get_ControlViewWalker();
+
+    void get_ContentViewWalker();
+
+    void get_RawViewWalker();
+
+    void get_RawViewCondition();
+
+    void get_ControlViewCondition();
+
+    void get_ContentViewCondition();
+
+    void CreateCacheRequest();
+
     [MethodImpl(MethodImplOptions.InternalCall)]
     [return: MarshalAs(UnmanagedType.Interface)]
     IUIAutomationCondition CreateTrueCondition();
+
+    void CreateFalseCondition();
 
     /// <summary>
     /// UnmanagedType.Struct marshals value as a VARIANT, so box the type the property expects.

@@ -11,6 +11,15 @@ using System.Runtime.InteropServices;
 [TypeIdentifier]
 public interface IUIAutomationLegacyIAccessiblePattern
 {
+    // Methods that are never called keep their vtable slots, so the called ones stay at their native positions.
+    void Select();
+
+    void DoDefaultAction();
+
+    void SetValue();
+
+    void get_CurrentChildId();
+
     [DispId(1610678276)]
     string CurrentName
     {
@@ -26,6 +35,18 @@ public interface IUIAutomationLegacyIAccessiblePattern
         [return: MarshalAs(UnmanagedType.BStr)]
         get;
     }
+
+    void get_CurrentDescription();
+
+    void get_CurrentRole();
+
+    void get_CurrentState();
+
+    void get_CurrentHelp();
+
+    void get_CurrentKeyboardShortcut();
+
+    void GetCurrentSelection();
 
     [DispId(1610678284)]
     string CurrentDefaultAction

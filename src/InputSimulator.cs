@@ -339,13 +339,6 @@ internal static class InputSimulator
         });
     }
 
-    /// <summary>
-    /// Same as MoveMouse.
-    /// </summary>
-    public static void sS(int x, int y, MouseMoveType type, MouseMoveTranslation translation)
-    {
-        MoveMouse(x, y, type, translation);
-    }
 
     private static ushort ParseKey(string name)
     {

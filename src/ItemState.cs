@@ -7,5 +7,7 @@ public enum ItemState {
     Sayed,
     Info,
     Success,
-    Error
+    Error,
+    Default,
+    Removing
 }

@@ -192,8 +192,8 @@ class ListItemViewModel : ModelViewModelBase<ItemModel>, IOrderable
         enterPressedCommand_ = new RelayCommand<ListItemViewModel>(enterPressedAction);
         removeCommand_ = new RelayCommand<ListItemViewModel>(deleteItemAction);
 
-        giveFeedback_ = DragDropHandlers.OnStartDragDropFeedback;
-        startDragDrop_ = DragDropHandlers.OnMouseLeftButtonDownDragDrop;
+        giveFeedback_ = DragDropHandlers.GiveFeedbackAction;
+        startDragDrop_ = DragDropHandlers.MouseDownAction;
         dragItem_ = dragItemAction;
         checkDuplicatesAndErrors_ = checkDuplicatesAndErrorsAction;
         // Fills the variation preview for the initial value, since the Value setter is not run by

@@ -23,6 +23,7 @@ public partial class MainWindow : ShadowWindow
     public MainWindow()
     {
         InitializeComponent();
+        DataContext = new TaskbarProgressViewModel();
         // Marks Alt key presses as handled, which stops the default Alt behaviour from reaching
         // the window.
         KeyDown += (s,e) => e.Handled = (e.Key == Key.LeftAlt || e.Key == Key.RightAlt);
@@ -32,10 +33,10 @@ public partial class MainWindow : ShadowWindow
 
     protected override void OnDeactivated(EventArgs e)
     {
-        AppBootstrap.WindowService.Save();
+        AppBootstrap.SettingsRoot.SaveDeviceSettings();
         // This runs on a background thread so deactivation does not wait for it; it runs every
         // time the window loses focus, not only at exit.
-        Task.Run(AppBootstrap.BackgroundService.OnApplicationStop);
+        Task.Run(AppBootstrap.SettingsRoot.SaveGlobalSettings);
         base.OnDeactivated(e);
     }
 

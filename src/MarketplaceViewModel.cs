@@ -165,7 +165,7 @@ class MarketplaceViewModel : ViewModelBase
                 () =>
                 {
                     Messenger.Send(new ReservedMarker());
-                });
+                }, "ShowUsersOnlineCommand");
         }
     }
 

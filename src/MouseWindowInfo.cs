@@ -47,22 +47,6 @@ internal static class MouseWindowInfo
         {
             get { return y; }
         }
-
-        /// <summary>
-        /// Same as X.
-        /// </summary>
-        public int cye
-        {
-            get { return x; }
-        }
-
-        /// <summary>
-        /// Same as Y.
-        /// </summary>
-        public int sJA
-        {
-            get { return y; }
-        }
     }
 
     /// <summary>
@@ -167,27 +151,13 @@ internal static class MouseWindowInfo
         }
     }
 
-    /// <summary>
-    /// Same as GetCursorPosition.
-    /// </summary>
-    public static void aJA(out ScreenPoint point)
-    {
-        GetCursorPosition(out point);
-    }
 
-    /// <summary>
-    /// Same as GetForegroundWindow.
-    /// </summary>
-    public static IntPtr EJA()
-    {
-        return GetForegroundWindow();
-    }
 
     /// <summary>
     /// The top-level window under the cursor, or IntPtr.Zero when there is none (for example when
     /// the cursor position cannot be read).
     /// </summary>
-    public static IntPtr cxw()
+    public static IntPtr GetWindowUnderCursor()
     {
         if (!GetCursorPos(out ScreenPoint point))
         {

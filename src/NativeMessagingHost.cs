@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.Linq;
 using System.Windows;
 using Ixrelio.Common.Enums;
 using Jaldenex;
@@ -12,6 +13,17 @@ static class NativeMessagingHost
     private static NamedPipeServer pipeServer;
 
     /// <summary>
+    /// True when a browser started this process as its native-messaging host (see the manifests
+    /// DataCache writes): Chromium browsers pass the calling extension's origin
+    /// ("chrome-extension://…/"), Firefox the manifest path and the extension id
+    /// (DataCache.ClientGuid). The start then calls Run instead of opening the app.
+    /// </summary>
+    public static bool IsBrowserLaunch(string[] args)
+    {
+        return args.Any(a => a.StartsWith(DataCache.ChromeExtensionOriginPrefix, StringComparison.OrdinalIgnoreCase) || a == DataCache.ClientGuid);
+    }
+
+    /// <summary>
     /// Entry point when a browser starts this process as its native messaging host; the parent
     /// process name selects which pipe to serve.
     /// </summary>
@@ -19,11 +31,11 @@ static class NativeMessagingHost
     {
         try
         {
-            Process parent = ProcessHelper.OIA(Process.GetCurrentProcess().Handle);
+            Process parent = ProcessHelper.GetParentProcess(Process.GetCurrentProcess().Handle);
             string name = parent?.ProcessName;
             // When started through cmd, the real browser is the grandparent process.
             if (name == "cmd")
-                name = ProcessHelper.OIA(parent.Handle)?.ProcessName;
+                name = ProcessHelper.GetParentProcess(parent.Handle)?.ProcessName;
 
             // Unknown or missing parent names fall back to the Chrome pipe.
             WebBrowserType type = name != null && BrowserClient.browserTypesByName.ContainsKey(name)
@@ -37,12 +49,12 @@ static class NativeMessagingHost
         catch (Exception ex) { ReportError(ex); }
 
         // Runs after the session ends or fails, on every path.
-        AppHost.WD();
+        AppHost.Exit();
     }
 
     private static void ReportError(Exception ex)
     {
-        ErrorReporter.Sn("BrowserNativeMessagingRuntime", ex);
+        CrashReporter.Report("BrowserNativeMessagingRuntime", ex);
     }
 
 
@@ -54,22 +66,22 @@ static class NativeMessagingHost
     {
         session = new NativeMessagingSession(ForwardMessage);
         pipeServer = new NamedPipeServer(serviceName, HandleResponse);
-        Bootstrap.uIA();
-        session.axx().Wait();
+        MemoryHelper.EmptyWorkingSetAsync();
+        session.RunAsync().Wait();
     }
 
     private static async void ForwardMessage(string message)
     {
         try
         {
-            // Starts the main app only when the flag is set; otherwise the message goes to the
-            // pipe like any other.
-            if (message == "{\"Response\":\"LaunchIxrelio\"}" && AppState.tiA.UiA)
+            // Starts the main app only when it is not running; otherwise the message goes to the
+            // pipe like any other, and the app brings up its window.
+            if (message == "{\"Response\":\"LaunchIxrelio\"}" && MemoryPipe.MainFile.HaveAccess)
             {
                 Try.StartProcess(AppEnvironment.ExecutablePath);
                 return;
             }
-            await pipeServer.VHA(message);
+            await pipeServer.SendAsync(message);
         }
         catch { }
     }
@@ -80,8 +92,8 @@ static class NativeMessagingHost
         {
             // A message without a brace gets an error reply, but is still handed to the session.
             if (!message.Contains("{"))
-                await pipeServer.VHA("Json parsing error");
-            session.JF(message);
+                await pipeServer.SendAsync("Json parsing error");
+            session.Send(message);
         }
         catch { }
     }

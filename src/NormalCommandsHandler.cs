@@ -87,7 +87,7 @@ internal class CommandProcessor : ITaskRunner
         // flag later blocks editor-modifying commands and suppresses unknown-phrase registration.
         var editorActive = editor != null && AppBootstrap.SettingsRoot.Device.State.SelectedTab == 1;
 
-        if (editorActive && editor.IsAnyTextHighlighted(result))
+        if (editorActive && editor.TryFocusPhrase(result))
         {
             data.CommandInfo.Log(ResourceExtensions.GetResource("_PhraseHighlightedInEditor"),
                 NotificationType.Message, LogLevel.Normal);

@@ -1,12 +1,19 @@
+using System.Windows;
 using System.Windows.Controls;
 
 public partial class NotificationPanel : Grid
 {
     /// <summary>
-    /// Has no code-behind logic; the panel is defined entirely in XAML.
+    /// Shows the toasts of the WorkerPool (AppBootstrap.Messenger) with their buttons.
     /// </summary>
     public NotificationPanel()
     {
         InitializeComponent();
+        DataContext = AppBootstrap.Messenger;
+    }
+
+    private void OnButtonClick(object sender, RoutedEventArgs e)
+    {
+        ((NotificationAction) ((FrameworkElement) sender).DataContext).Click();
     }
 }

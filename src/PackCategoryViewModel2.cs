@@ -76,8 +76,8 @@ class PackCategoryViewModel2 : ModelViewModelBase<PackCategory>
 		this.createSimilarCommandAction = createSimilarCommandAction;
 		this.updateCommandAction = updateCommandAction;
 
-		GiveFeedback = DragDropHandlers.GiveFeedback;
-		StartDragDrop = DragDropHandlers.StartDragDrop;
+		GiveFeedback = DragDropHandlers.GiveFeedbackAction;
+		StartDragDrop = DragDropHandlers.MouseDownAction;
 		DragCategory = dragDrop.HandleCategoryDrop;
 
 		this.commandClicked = commandClicked;

@@ -20,8 +20,8 @@ class PackViewModel : ModelViewModelBase<Pack>
     var clipboard = AppBootstrap.IntentParser;
     var dragDropController = AppBootstrap.ConversationMemory;
 
-    GiveFeedback = DragDropHandlers.GiveFeedback;
-    StartDragDrop = DragDropHandlers.PrimaryButtonDown;
+    GiveFeedback = DragDropHandlers.GiveFeedbackAction;
+    StartDragDrop = DragDropHandlers.MouseDownAction;
     DropPack = dragDropController.HandleCommandToPackDrop;
     DragPack = dragDropController.HandlePackDrop;
     DeleteCommand = new RelayCommand<Pack>(deletePackAction);

@@ -51,7 +51,7 @@ internal sealed class PacksViewModel : ViewModelBase
         this.publishPackCommand = new RelayCommand(this.PublishPack);
         this.addPackCommand = new RelayCommand(this.AddPack);
         this.pasteCommand = new RelayCommand(this.PastePack);
-        this.transport.ded += this.OnActionRequested;
+        this.transport.ItemSelected += this.OnActionRequested;
         // When every pack belongs to a culture other than the current one, the filter would show
         // an empty list, so the view switches to the first pack's culture instead. The Count check
         // keeps Packs[0] in IsFirstPackCulture from throwing on an empty list.
@@ -360,7 +360,7 @@ internal sealed class PacksViewModel : ViewModelBase
         // The opened flag is saved with the device state, so RestoreEditor can reopen the editor
         // at the next start.
         this.Settings.Device.EditorState.IsOpened = true;
-        AppState2.den.Tabs[1].Text = "_Editor";
+        AppState2.Instance.Tabs[1].Text = "_Editor";
         return new CommandEditorViewModel(this.Settings.Device.EditorState, this.SelectedPack, onClosed, this.commandIndex, this.commandRegistry, this.commandRunner, this.autoComplete,
             this.logger);
     }
@@ -370,7 +370,7 @@ internal sealed class PacksViewModel : ViewModelBase
         this.RaisePropertyChangedExplicit("IsFocused");
         this.Editor = null;
         this.Settings.Device.EditorState.IsOpened = false;
-        AppState2.den.Tabs[1].Text = "_Commands";
+        AppState2.Instance.Tabs[1].Text = "_Commands";
     }
 
     public ICommand CreateSameCommand => this.createSameCommand;
@@ -561,7 +561,7 @@ internal sealed class PacksViewModel : ViewModelBase
     /// </summary>
     public override void CleanUp()
     {
-        this.transport.ded -= this.OnActionRequested;
+        this.transport.ItemSelected -= this.OnActionRequested;
         this.Commands.SelectedCommandViewModel = null;
         this.SelectedPackViewModel = null;
         this.PackViewModels?.Dispose();
@@ -626,7 +626,7 @@ internal sealed class PacksViewModel : ViewModelBase
         {
             // Any failure, network or parse, ends in one connection notice. Downloaded packs are
             // appended without checking for duplicates.
-            var packs = NanoJson.JsonConvert.DeserializeObject<Pack[]>(AppBootstrap.ApiClient.dEA(this.Culture.Code));
+            var packs = NanoJson.JsonConvert.DeserializeObject<Pack[]>(AppBootstrap.ApiClient.GetData(this.Culture.Code));
             AppEnvironment.RunOnUiThread(() => this.Settings.Data.Packs.AddRange(packs), DispatcherPriority.Normal);
         }
         catch

@@ -25,7 +25,7 @@ internal static class ProcessHelper
     /// The parent of the process whose handle is given, or null when the parent has exited. Throws
     /// Win32Exception when the process cannot be queried.
     /// </summary>
-    public static Process OIA(IntPtr processHandle)
+    public static Process GetParentProcess(IntPtr processHandle)
     {
         var info = new PROCESS_BASIC_INFORMATION();
         int status = NtQueryInformationProcess(processHandle, ProcessBasicInformation, ref info, Marshal.SizeOf(typeof(PROCESS_BASIC_INFORMATION)), out _);

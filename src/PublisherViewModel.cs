@@ -52,7 +52,7 @@ class PublisherViewModel : ViewModelBase
 		m_hideCommand = new RelayCommand(Hide);
 		m_taskCompletionSource = new TaskCompletionSource<bool>();
 
-		m_model.dec += OnPackReceived;
+		m_model.Changed += OnPackReceived;
 	}
 
 	void OnPackReceived(object sender, EventArgs e)
@@ -63,7 +63,7 @@ class PublisherViewModel : ViewModelBase
 	public override void CleanUp()
 	{
 		// Unsubscribes so the model's event no longer keeps this view model alive.
-		m_model.dec -= OnPackReceived;
+		m_model.Changed -= OnPackReceived;
 		base.CleanUp();
 	}
 
@@ -88,7 +88,7 @@ class PublisherViewModel : ViewModelBase
 			{
 				newBundleToPublish = await Task.Run(() =>
 				{
-					string serverPackJson = AppBootstrap.ApiClient.TlA(currentPack.ID);
+					string serverPackJson = AppBootstrap.ApiClient.GetPack(currentPack.ID);
 
 					try
 					{
@@ -113,7 +113,7 @@ class PublisherViewModel : ViewModelBase
 
 				var changesGetter = new PackChanges(currentPack, newBundleToPublish);
 
-				await Task.Run(() => changesGetter.Zy());
+				await Task.Run(() => changesGetter.CalculateChanges());
 
 				IsLoadingVisible = false;
 
@@ -131,8 +131,8 @@ class PublisherViewModel : ViewModelBase
 				// once. False tells the caller nothing is shown.
 				if (changesGetter.ChangesCount > 1000)
 				{
-					changesGetter.cY();
-					Publish(changesGetter.bxh());
+					changesGetter.SelectAllToRemove();
+					Publish(changesGetter.ToPublishRequest());
 					return false;
 				}
 
@@ -165,7 +165,7 @@ class PublisherViewModel : ViewModelBase
 	public ICommand SendCommand => m_sendCommand;
 	public void SendCurrentPack()
 	{
-		Publish(Pack.bxh());
+		Publish(Pack.ToPublishRequest());
 	}
 
 	/// <summary>
@@ -188,7 +188,7 @@ class PublisherViewModel : ViewModelBase
 			{
 				try
 				{
-					return JsonConvert.DeserializeObject<Publication[]>(AppBootstrap.ApiClient.RlA(newMessage));
+					return JsonConvert.DeserializeObject<Publication[]>(AppBootstrap.ApiClient.PublishPack(newMessage));
 				}
 				catch (Exception ex)
 				{
@@ -208,7 +208,7 @@ class PublisherViewModel : ViewModelBase
 				IsVisible = false;
 				m_taskCompletionSource.SetResult(true);
 
-				m_model.y2(m_credentials.User.ID, arrayForSending);
+				m_model.ShowPublications(m_credentials.User.ID, arrayForSending);
 			}
 		}
 		catch (Exception ex)
@@ -229,7 +229,7 @@ class PublisherViewModel : ViewModelBase
 			m_isVisible = value;
 
 			// The second tab's title follows the panel's visibility.
-			AppState2.den.Tabs[1].Text = m_isVisible ? "_Publisher" : "_Commands";
+			AppState2.Instance.Tabs[1].Text = m_isVisible ? "_Publisher" : "_Commands";
 
 			RaisePropertyChanged("IsVisible");
 		}

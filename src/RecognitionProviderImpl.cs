@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Text;
+using Ixrelio.Common.Enums;
 
 internal class GoogleTextToSpeech : IResourceLoader
 {
@@ -16,13 +17,15 @@ internal class GoogleTextToSpeech : IResourceLoader
         return false;
     }
 
+    public bool IsWav => false;
+
     public string Language => Daa.lN(32) + AppBootstrap.SettingsRoot.Recognition.GoogleRecognitionLanguage;
 
     public byte[] LoadBytes(string text)
     {
-        // A cached result for the same text, value pg and language is returned without any network
+        // A cached result for the same text, service and language is returned without any network
         // request.
-        byte[] cachedMp3 = rg.sg(text, pg, this.Language);
+        byte[] cachedMp3 = VoiceCache.Load(text, VoiceService.Google, this.Language);
 
         if (cachedMp3 != null)
             return cachedMp3;
@@ -46,7 +49,7 @@ internal class GoogleTextToSpeech : IResourceLoader
 
             // Only a successful download is cached; a failure throws before this line, so errors
             // are never stored.
-            rg.Rg(text, mp3, pg, Language);
+            VoiceCache.Store(text, mp3, VoiceService.Google, Language);
 
             return mp3;
         }

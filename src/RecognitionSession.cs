@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 /// Wraps one live recognition request. Start, Write, Finish and Stop share isStopped, so audio
 /// written before Start or after Finish/Stop is dropped.
 /// </summary>
-internal class RecognitionSession : IDisposable, dH
+internal class RecognitionSession : IDisposable, IAudioSink
 {
     private BingRecognitionRequest request;
     private RecordingSession session;
@@ -47,7 +47,7 @@ internal class RecognitionSession : IDisposable, dH
             // first.
             await Task.WhenAny(request.SendAudioAsync(), this.CloseSignal.Task);
 
-            request.xh();
+            request.Complete();
         }
         catch (Exception ex)
         {
@@ -86,7 +86,7 @@ internal class RecognitionSession : IDisposable, dH
     /// <summary>
     /// Stops something.
     /// </summary>
-    public void Finish()
+    public void Complete()
     {
         if (this.isStopped)
             return;
@@ -109,10 +109,10 @@ internal class RecognitionSession : IDisposable, dH
     /// </summary>
     public void SendSilence()
     {
-        // Fifty writes of WG.ZG; each one passes the isStopped check separately.
+        // Fifty writes of AudioSilence.Chunk (2 s); each one passes the isStopped check separately.
         for (int i = 0; i < 50; i++)
         {
-            this.Write(WG.ZG);
+            this.Write(AudioSilence.Chunk);
         }
     }
 }

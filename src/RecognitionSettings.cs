@@ -277,8 +277,8 @@ internal class RecognitionSettings : SettingsSection
         MicrosoftLanguage = "";
         // These take fixed positions from YandexSpeechEngine's arrays, so they need at least three
         // voices and one mood.
-        YandexVoice = YandexSpeechEngine.GH[2];
-        YandexMood = YandexSpeechEngine.hH[0];
+        YandexVoice = YandexSpeechEngine.Voices[2];
+        YandexMood = YandexSpeechEngine.Moods[0];
         // The base reset runs after the fields here are set.
         base.ResetToDefaults();
     }

@@ -6,7 +6,7 @@ using System.Speech.Recognition;
 /// <summary>
 /// Buffers a whole recording in memory and runs offline dictation on it once recording completes.
 /// </summary>
-internal class RecordedAudioRecognizer : IDisposable, dH
+internal class RecordedAudioRecognizer : IDisposable, IAudioSink
 {
     private MemoryStream recording;
     private readonly AsyncQueue<Stream> queue;
@@ -45,7 +45,7 @@ internal class RecordedAudioRecognizer : IDisposable, dH
         this.recording = new MemoryStream();
     }
 
-    public void Write2(byte[] bytes)
+    public void Write(byte[] bytes)
     {
         if (this.isStopped)
             return;
@@ -92,7 +92,7 @@ internal class RecordedAudioRecognizer : IDisposable, dH
     {
         for (int i = 0; i < 50; i++)
         {
-            this.Write2(WG.ZG);
+            this.Write(AudioSilence.Chunk);
         }
     }
 
@@ -124,7 +124,7 @@ internal class RecordedAudioRecognizer : IDisposable, dH
                 if (result == null)
                     return;
 
-                AppBootstrap.TranscriptRecorder.QG(new PendingPhrase(result.Text, true, this.session));
+                AppBootstrap.TranscriptRecorder.Save(new PendingPhrase(result.Text, true, this.session));
             }
 
             stream.Dispose();

@@ -64,7 +64,8 @@ class ServerApi
 		switch (image.Category)
 			{
 			case ImageCategory.Pack: sitePath += "Images/Packs/"; break;
-			case ImageCategory.User: sitePath += "UsersData/Avatars/"; break;
+			case ImageCategory.User:
+			case ImageCategory.Avatar: sitePath += "UsersData/Avatars/"; break;
 			case ImageCategory.Misc: sitePath += "Images/Misc/"; break;
 			default: throw new ArgumentOutOfRangeException();
 			}
@@ -73,6 +74,10 @@ class ServerApi
 		}
 
 	public string GetResourceUrl(string name) => SiteUrl + "resources/" + name;
+
+	public string GetWebSourceUrl(string key) => SiteUrl + "WebSource?key=" + Uri.EscapeDataString(key);
+
+	public string GetWebSourcePhrases(string key) => DownloadString("WebSourcePhrases?key=" + Uri.EscapeDataString(key));
 
 	public string GetData(string culture) => DownloadString("Data?culture=" + culture);
 
@@ -161,7 +166,7 @@ class ServerApi
         try
             {
             string url = SiteUrl + "CheckEmail?email=" + Uri.EscapeDataString(email);
-            return new WebClientEx(3).DownloadString(url).Equals("true", StringComparison.OrdinalIgnoreCase) ? CheckResult.Yes : CheckResult.No;
+            return new WebClientEx(3).DownloadString(url).Equals("true", StringComparison.OrdinalIgnoreCase) ? CheckResult.Valid : CheckResult.Invalid;
             }
         catch
             {
@@ -174,7 +179,7 @@ class ServerApi
         try
             {
             string url = SiteUrl + "CheckName?name=" + name;
-            return new WebClientEx(3).DownloadString(url).Equals("true", StringComparison.OrdinalIgnoreCase) ? CheckResult.Yes : CheckResult.No;
+            return new WebClientEx(3).DownloadString(url).Equals("true", StringComparison.OrdinalIgnoreCase) ? CheckResult.Valid : CheckResult.Invalid;
             }
         catch
             {

@@ -79,7 +79,7 @@ internal class SettingsViewModel : ViewModelBase
 
             Settings.Main.IsDarkMode = value;
 
-            AppEnvironment.MainWindow.OnThemeChanged();
+            AppEnvironment.MainWindow.ReloadContent();
         }
     }
 

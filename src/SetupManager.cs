@@ -166,7 +166,7 @@ internal class SetupManager
         try
         {
             if (!File.Exists(path) && File.Exists(appPath))
-                ShortcutCreator.Create(path, appPath, dir, AppFolderName, appPath);
+                WshShortcut.Create(path, appPath, dir, AppFolderName, appPath);
         }
         catch (Exception ex)
         {
@@ -176,7 +176,7 @@ internal class SetupManager
 
     public static void LogException(Exception ex)
     {
-        ErrorReporter.Report("Setup", ex);
+        CrashReporter.Report("Setup", ex);
     }
 
     public static void RestartApplication()

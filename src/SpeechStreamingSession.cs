@@ -10,7 +10,7 @@ using Ixrelio.Secure;
 /// Streams microphone audio over a web socket. A short delay after Complete keeps the connection
 /// open, so a quick Start can reuse it.
 /// </summary>
-internal class SpeechStreamingSession : IDisposable, dH
+internal class SpeechStreamingSession : IDisposable, IAudioSink
 {
     private CancellationTokenSource cancellation;
     private RecordingSession session;
@@ -145,7 +145,7 @@ internal class SpeechStreamingSession : IDisposable, dH
                         obj = this.lastText;
                         this.lastText = null;
 
-                        AppBootstrap.TranscriptRecorder.QG(new PendingPhrase(obj, true, session));
+                        AppBootstrap.TranscriptRecorder.Save(new PendingPhrase(obj, true, session));
                     }
                 }
                 // The result might be different from the last one
@@ -153,7 +153,7 @@ internal class SpeechStreamingSession : IDisposable, dH
                 {
                     this.phraseId = Guid.NewGuid();
 
-                    AppBootstrap.TranscriptRecorder.QG(new PendingPhrase(this.lastText = obj, false, session)
+                    AppBootstrap.TranscriptRecorder.Save(new PendingPhrase(this.lastText = obj, false, session)
                     {
                         Id = this.phraseId
                     });
@@ -169,7 +169,7 @@ internal class SpeechStreamingSession : IDisposable, dH
             // is not lost.
             if (!string.IsNullOrWhiteSpace(this.lastText))
             {
-                AppBootstrap.TranscriptRecorder.QG(new PendingPhrase(this.lastText, true, session));
+                AppBootstrap.TranscriptRecorder.Save(new PendingPhrase(this.lastText, true, session));
             }
         }
         catch (Exception ex)
@@ -204,7 +204,7 @@ internal class SpeechStreamingSession : IDisposable, dH
     {
         for (int i = 0; i < 50; i++)
         {
-            this.Write(WG.ZG);
+            this.Write(AudioSilence.Chunk);
         }
     }
 

@@ -228,12 +228,12 @@ internal class SpeechLevelViewModel : Jaldenex.ViewModelBase
 
     void DispatcherTimerTick(object sender, EventArgs e)
     {
-        MicrophoneLevel = _dispatcher.TH;
-        SpeakersLevel = _dispatcher.uH;
+        MicrophoneLevel = _dispatcher.MicrophoneLevel;
+        SpeakersLevel = _dispatcher.SpeakersLevel;
         SpeechState = _dispatcher.SpeechState;
-        SilenceLevel = _dispatcher.xH;
-        // The threshold sits WH above whichever of the microphone or silence level is higher.
-        ThresholdLevel = Math.Max(MicrophoneLevel, SilenceLevel) + _dispatcher.WH;
+        SilenceLevel = _dispatcher.SilenceLevel;
+        // The threshold sits SpeechMargin above whichever of the microphone or silence level is higher.
+        ThresholdLevel = Math.Max(MicrophoneLevel, SilenceLevel) + _dispatcher.SpeechMargin;
     }
 
     public override void CleanUp()
@@ -282,7 +282,7 @@ internal class SpeechLevelViewModel : Jaldenex.ViewModelBase
 
     public SolidColorBrush StateBrush
     {
-        get { return IconBuilder.bh(SpeechState); }
+        get { return IconBuilder.GetStateBrush(SpeechState); }
     }
 
     public double SpeakersLevel
@@ -294,8 +294,8 @@ internal class SpeechLevelViewModel : Jaldenex.ViewModelBase
                 return;
 
             _speakersLevel = value;
-            // Exceeding ddj marks the speakers as too loud, which switches the tooltip text.
-            IsSpeakersTooLoud = _speakersLevel > _dispatcher.ddj;
+            // Exceeding SpeakersLimit marks the speakers as too loud, which switches the tooltip text.
+            IsSpeakersTooLoud = _speakersLevel > _dispatcher.SpeakersLimit;
             RaisePropertyChanged("SpeakersLevel");
         }
     }

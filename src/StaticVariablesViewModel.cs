@@ -46,12 +46,12 @@ internal class StaticVariablesViewModel : ViewModelBase
                                // previous key and from a value to the next key, as the callbacks
                                // name them.
                                return new StaticVariableViewModel(model,
-                                                    remove: RemoveKeyValue,
-                                                    keyTab: MoveToPreviousKey,
-                                                    keyShiftTab: MoveToPreviousValue,
-                                                    valueTab: MoveToNextKey,
-                                                    valueShiftTab: MoveToNextValue,
-                                                    exchange: ExchangeKeyValue);
+                                                    removeAction: RemoveKeyValue,
+                                                    selectPrevKeyAction: MoveToPreviousKey,
+                                                    selectPrevValueAction: MoveToPreviousValue,
+                                                    selectNextKeyAction: MoveToNextKey,
+                                                    selectNextValueAction: MoveToNextValue,
+                                                    selectLastKeyCommand: ExchangeKeyValue);
                            });
     }
 

@@ -33,6 +33,36 @@ public partial class StatusWindow : Window
         Instance = new StatusWindow();
     }
 
+    /// <summary>
+    /// Shows the overlay while the UseStatusWindow setting is on and closes it when it is turned
+    /// off. Called once the main window exists, since the overlay follows that window's moves.
+    /// </summary>
+    internal static void Follow(MainData main)
+    {
+        main.PropertyChanged += (s, e) =>
+        {
+            // The setting can change off the UI thread (a command's variable, a typing mode).
+            if (e.PropertyName == nameof(MainData.UseStatusWindow))
+                AppEnvironment.RunOnUiThread(() => Apply(main.UseStatusWindow));
+        };
+        Apply(main.UseStatusWindow);
+    }
+
+    static void Apply(bool useStatusWindow)
+    {
+        if (useStatusWindow)
+        {
+            // A window closed earlier through CloseInstance left closing allowed.
+            AllowClose = false;
+            EnsureInstance();
+            Instance.Show();
+        }
+        else
+        {
+            CloseInstance();
+        }
+    }
+
     public StatusWindow()
     {
         InitializeComponent();
@@ -44,7 +74,7 @@ public partial class StatusWindow : Window
                 e.Cancel = true;
         };
         this.Loaded += StatusWindow_Loaded;
-        AppBootstrap.BackgroundService.Device.Main.PropertyChanged += Main_PropertyChanged;
+        AppBootstrap.SettingsRoot.Device.Main.PropertyChanged += Main_PropertyChanged;
         AppEnvironment.MainWindow.LocationChanged += Location_Changed;
     }
     /// <summary>
@@ -62,7 +92,7 @@ public partial class StatusWindow : Window
     }
     void SetNewLocation()
     {
-        switch ((Ixrelio.Common.Enums.StatusWindowLocation)AppBootstrap.BackgroundService.Device.Main.StatusWindowLocation)
+        switch ((Ixrelio.Common.Enums.StatusWindowLocation)AppBootstrap.SettingsRoot.Device.Main.StatusWindowLocation)
         {
             case Ixrelio.Common.Enums.StatusWindowLocation.TOP:
                 StatusItems.VerticalAlignment = VerticalAlignment.Top;
@@ -96,10 +126,10 @@ public partial class StatusWindow : Window
         {
             // Rectangle values are divided by the main window's DPI to get window units, e.g. Left
             // 2880 at 1.5 gives 1920.
-            Top = (screenResolution.Value.Top / AppEnvironment.MainWindow.DPI) + ((orientation == ScreenEdge.TOP) ? 40 : 0);
-            Left = (screenResolution.Value.Left / AppEnvironment.MainWindow.DPI) + ((orientation == ScreenEdge.LEFT) ? 80 : 0);
-            Width = ((screenResolution.Value.Right - screenResolution.Value.Left) / AppEnvironment.MainWindow.DPI) - ((orientation == ScreenEdge.LEFT || orientation == ScreenEdge.RIGHT) ? 80 : 0);
-            Height = ((screenResolution.Value.Bottom - screenResolution.Value.Top) / AppEnvironment.MainWindow.DPI) - (orientation == ScreenEdge.BOTTOM ? 40 : 0);
+            Top = (screenResolution.Value.Top / AppEnvironment.MainWindow.DpiScale) + ((orientation == ScreenEdge.TOP) ? 40 : 0);
+            Left = (screenResolution.Value.Left / AppEnvironment.MainWindow.DpiScale) + ((orientation == ScreenEdge.LEFT) ? 80 : 0);
+            Width = ((screenResolution.Value.Right - screenResolution.Value.Left) / AppEnvironment.MainWindow.DpiScale) - ((orientation == ScreenEdge.LEFT || orientation == ScreenEdge.RIGHT) ? 80 : 0);
+            Height = ((screenResolution.Value.Bottom - screenResolution.Value.Top) / AppEnvironment.MainWindow.DpiScale) - (orientation == ScreenEdge.BOTTOM ? 40 : 0);
         }
     }
     /// <summary>
@@ -128,7 +158,7 @@ public partial class StatusWindow : Window
         // Any failure in the native lookup falls back to the work-area layout.
         try
         {
-            var handle = TaskbarNative.FindWindow(AppEnvironment.MainWindow.CD, 2);
+            var handle = TaskbarNative.FindWindow(AppEnvironment.MainWindow.WindowHandle, 2);
             if (handle != IntPtr.Zero)
             {
                 var rect = new TaskbarNative.TaskbarData();
@@ -144,7 +174,7 @@ public partial class StatusWindow : Window
     void Main_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
     {
         // Ignores changes before load, since Loaded applies the position anyway.
-        if (e.PropertyName == nameof(AppBootstrap.BackgroundService.Device.Main.StatusWindowLocation) && IsLoaded)
+        if (e.PropertyName == nameof(AppBootstrap.SettingsRoot.Device.Main.StatusWindowLocation) && IsLoaded)
             SetNewLocation();
     }
     public static void CloseInstance()

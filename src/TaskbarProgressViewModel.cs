@@ -21,7 +21,7 @@ class TaskbarProgressViewModel : ViewModelBase
         speechQueue = AppBootstrap.VoiceOutput;
         settings = AppBootstrap.SettingsRoot.Speech;
         mainSettings = AppBootstrap.SettingsRoot.Device.Main;
-        AppBootstrap.CommandDispatcher.ZH += OnProgressChanged;
+        AppBootstrap.CommandDispatcher.StateChanged += OnProgressChanged;
         pauseCommand = new RelayCommand(TogglePause);
     }
 
@@ -67,15 +67,15 @@ class TaskbarProgressViewModel : ViewModelBase
 
     public void UpdateTaskbar(ProgressEventArgs e)
     {
-        Application.Current.Resources["LogoBrush"] = IconBuilder.bh(e);
+        Application.Current.Resources["LogoBrush"] = IconBuilder.GetStateBrush(e);
         // State, Description and Value have no setters used here, so this only makes bindings read
         // them again.
         RaisePropertyChanged(nameof(State), nameof(Description), nameof(Value));
 
         try
         {
-            // The overlay shows the pause icon while speech plays or uH exceeds ddj.
-            DrawingImage overlay = dispatcher.uH > dispatcher.ddj || speechQueue.HasActiveSpeech ? MainWindow.PauseIconSmall : null;
+            // The overlay shows the pause icon while speech plays or the speakers are too loud.
+            DrawingImage overlay = dispatcher.SpeakersLevel > dispatcher.SpeakersLimit || speechQueue.HasActiveSpeech ? MainWindow.PauseIconSmall : null;
             // Assigns only on change to avoid needless taskbar updates.
             if (AppEnvironment.MainWindow.TaskbarItemInfo.Overlay != overlay)
                 AppEnvironment.MainWindow.TaskbarItemInfo.Overlay = overlay;

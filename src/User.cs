@@ -337,7 +337,7 @@ internal class UserViewModel : Jaldenex.ModelViewModelBase<Ixrelio.Common.Model.
         this.imageLoader = AppBootstrap.Clock;
     }
     private void Navigate() {
-        // Navigation is skipped when transport is null, and y2 is passed the user ID.
-        this.transport?.y2( ( (Ixrelio.Common.Model.Interface.IIdentificationObject) base.Model ).ID , null );
+        // Navigation is skipped when transport is null, and ShowPublications is passed the user ID.
+        this.transport?.ShowPublications( ( (Ixrelio.Common.Model.Interface.IIdentificationObject) base.Model ).ID , null );
     }
 }

@@ -15,7 +15,7 @@ internal class WordVariationStore
 
     public static IEnumerable<string> ExpandWordVariations(string phrase)
     {
-        return PhraseSource.kT(phrase, WordVariations);
+        return PhraseSource.ExpandVariations(phrase, WordVariations);
     }
 
     public static Task LoadWordVariationsAsync()

@@ -19,6 +19,38 @@ public partial class WorkspacePanel
 	public WorkspacePanel()
 	{
 		InitializeComponent();
+		// Lazy.Child is no dependency property, so the selected page is put in by hand.
+		LazyContainer.Child = ViewModel.CurrentPage;
+		ViewModel.PropertyChanged += (s, e) =>
+		{
+			if (e.PropertyName == nameof(WorkspaceViewModel.CurrentPage) && LazyContainer.Child != ViewModel.CurrentPage)
+				LazyContainer.Child = ViewModel.CurrentPage;
+		};
+	}
+
+	private void OnTabClick(object sender, MouseButtonEventArgs e)
+	{
+		ViewModel.SelectedTab = (int) ((FrameworkElement) sender).Tag;
+	}
+
+	private void OnDonationClick(object sender, RoutedEventArgs e)
+	{
+		ViewModel.IsDonationPanelVisible = !ViewModel.IsDonationPanelVisible;
+	}
+
+	private void OnGiftsClick(object sender, RoutedEventArgs e)
+	{
+		ViewModel.IsGiftsPanelVisible = !ViewModel.IsGiftsPanelVisible;
+	}
+
+	private void OnHelpClick(object sender, RoutedEventArgs e)
+	{
+		ViewModel.IsHelpPanelVisible = !ViewModel.IsHelpPanelVisible;
+	}
+
+	private void OnEventsClick(object sender, RoutedEventArgs e)
+	{
+		ViewModel.IsEventsPanelVisible = !ViewModel.IsEventsPanelVisible;
 	}
 
 	private async void OnTabMouseEnter(object sender, MouseEventArgs e)
@@ -36,7 +68,7 @@ public partial class WorkspacePanel
 
 	public void StartIdleAnimation()
 	{
-		ViewModel.Bc();
+		ViewModel.OnShown();
 
 		if (LazyContainer.Child is CommunityView communityView)
 		{

@@ -1,22 +1,15 @@
 namespace Ixrelio.Common.Enums
 {
     /// <summary>
-    /// Message passed from the keyboard and mouse hooks to the hook services.
+    /// Message the "-hooks" process (HooksService) sends to the app (HooksService2) over the pipe
+    /// IxrelioHookService.
     /// </summary>
     public enum HooksMessageType
     {
-        Close,
-        Threaded,
         StartSleep,
         EndSleep,
-        KK,
-        KN,
-        MK,
-        MN,
         MouseDown,
         MouseUp,
-        MouseRecord,
-        KeyboardRecord,
         ActivationHotkeyDown,
         CommunicationHotkeyDown,
         VoiceCommandsHotkeyDown,

@@ -312,6 +312,25 @@ namespace Ixrelio.Server
                 return Text("true");
             });
 
+            // ---- web source: phrases typed on a page reach the device with that connect key ----
+            app.MapGet("/WebSource", (HttpContext c) =>
+            {
+                var key = Q(c, "key");
+                if (string.IsNullOrWhiteSpace(key)) return BadRequest("key expected");
+                var phrase = Q(c, "phrase");
+                if (!string.IsNullOrWhiteSpace(phrase))
+                    state.AddWebSourcePhrase(key, phrase.Trim());
+                var page = "<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>Ixrelio</title></head><body>"
+                    + "<form method=\"get\"><input type=\"hidden\" name=\"key\" value=\"" + WebUtility.HtmlEncode(key) + "\">"
+                    + "<input name=\"phrase\" autofocus> <button type=\"submit\">OK</button></form></body></html>";
+                return Results.Text(page, "text/html; charset=utf-8");
+            });
+            app.MapGet("/WebSourcePhrases", (HttpContext c) =>
+            {
+                var key = Q(c, "key");
+                return string.IsNullOrWhiteSpace(key) ? BadRequest("key expected") : Json(state.TakeWebSourcePhrases(key));
+            });
+
             // ---- change log and updates ----
             app.MapGet("/getchangelog", (HttpContext c) =>
                 Results.Text(DataFiles.ChangeLogPage(options.DataFolder, Q(c, "culture"), QInt(c, "skip", 0), QInt(c, "take", 5)), JsonType));

@@ -99,6 +99,8 @@ namespace Ixrelio.Server
         readonly Dictionary<Guid, Dictionary<Guid, int>> votes = new Dictionary<Guid, Dictionary<Guid, int>>();
         readonly Dictionary<Guid, ServerSave> saves = new Dictionary<Guid, ServerSave>();
         readonly List<ServerDump> dumps = new List<ServerDump>();
+        // connect key of a device -> phrases typed on its web-source page, not yet fetched
+        readonly Dictionary<string, List<string>> webSource = new Dictionary<string, List<string>>();
 
         public Func<DateTime> Clock = () => DateTime.UtcNow;
 
@@ -260,13 +262,13 @@ namespace Ixrelio.Server
                 return users.Values.Where(u => u.Donated > 0).OrderByDescending(u => u.Donated).ThenBy(u => u.Name).Take(take).Select(ToUser).ToList();
         }
 
-        public UserProfileAnswer GetProfile(Guid userId)
+        public UserProfile GetProfile(Guid userId)
         {
             lock (gate)
             {
                 if (!users.TryGetValue(userId, out var u)) return null;
                 var user = ToUser(u);
-                return new UserProfileAnswer
+                return new UserProfile
                 {
                     ID = u.ID,
                     Name = u.Name,
@@ -275,9 +277,7 @@ namespace Ixrelio.Server
                     TextDictated = u.Statistics.Sum(s => s.TextDictated),
                     VoiceCommandsDone = u.Statistics.Sum(s => s.VoiceCommandsDone),
                     WebsiteCommandsDone = u.Statistics.Sum(s => s.WebsiteCommandsDone),
-                    CommunicationsDone = u.Statistics.Sum(s => s.CommunicationsDone),
-                    SocialUrl = u.SocialUrl,
-                    RegistrationDate = u.RegistrationDate
+                    CommunicationsDone = u.Statistics.Sum(s => s.CommunicationsDone)
                 };
             }
         }
@@ -319,6 +319,32 @@ namespace Ixrelio.Server
             {
                 dumps.Add(dump);
                 return dumps.Count;
+            }
+        }
+
+        #endregion
+
+        #region web source
+
+        /// <summary>Keeps a phrase typed on the web-source page of a device until the device fetches it.</summary>
+        public void AddWebSourcePhrase(string key, string phrase)
+        {
+            lock (gate)
+            {
+                if (!webSource.TryGetValue(key, out var list))
+                    webSource[key] = list = new List<string>();
+                list.Add(phrase);
+            }
+        }
+
+        /// <summary>The phrases waiting for a device, oldest first; they are handed out once.</summary>
+        public string[] TakeWebSourcePhrases(string key)
+        {
+            lock (gate)
+            {
+                if (!webSource.TryGetValue(key, out var list)) return new string[0];
+                webSource.Remove(key);
+                return list.ToArray();
             }
         }
 

@@ -10,9 +10,6 @@ using Ixrelio.Common.Enums;
 using Ixrelio.Common.Model;
 using Ixrelio.Common.Model.Interface;
 using Ixrelio.Secure;
-using Ixrelio.Processing.Engine.Commands.Interfaces;
-using Ixrelio.Processing.Engine.Main;
-using Ixrelio.Processing.Utilities;
 using Jaldenex;
 
 namespace Ixrelio.Processing.Engine.Commands.Voice.Text.Service {
@@ -45,11 +42,11 @@ namespace Ixrelio.Processing.Engine.Commands.Voice.Text.Service {
       _dispatcher.StateChanged += RecognitionStateChanged;
     }
     /// <summary>
-    /// The stopwatch runs only while the recognizer is stopped, measuring silence between phrases
-    /// rather than wall time.
+    /// The stopwatch runs only while no speech is being prepared or recorded, measuring silence
+    /// between phrases rather than wall time.
     /// </summary>
     private void RecognitionStateChanged(object sender, ProgressEventArgs e) {
-      if (e.RecognizerState == RecognizerState.Stopped) {
+      if (e != ProgressEventArgs.Recording && e != ProgressEventArgs.Preparing) {
         _stopwatch.Start();
       } else {
         _stopwatch.Stop();

@@ -6,12 +6,17 @@ using System.Threading;
 using System.Threading.Tasks;
 using StringAction = System.Action<string>;
 
-public abstract class AwesomeIPC : IDisposable
+/// <summary>
+/// One end of a named pipe carrying one message per line, with a send queue that waits while the
+/// pipe (re)connects. Subclasses open the pipe and override Reconnect: NamedPipeServer, IpcClient
+/// (servers) and ArgumentPipe (client).
+/// </summary>
+public abstract class PipeEndpoint : IDisposable
 {
-    public enum STATE { Connecting, Connected, Reconnecting, Disposing, Disposed }
-    private STATE o_state;
-    public STATE State { get => o_state; protected set => o_state = value; }
-    protected bool IsStopping => State == STATE.Disposing || State == STATE.Disposed;
+    public enum ConnectionState { Connecting, Connected, Reconnecting, Disposing, Disposed }
+    private ConnectionState o_state;
+    public ConnectionState State { get => o_state; protected set => o_state = value; }
+    protected bool IsStopping => State == ConnectionState.Disposing || State == ConnectionState.Disposed;
     
     private readonly bool ReadOnly;
     private readonly StringAction ActionOnMessageRecieved;
@@ -22,12 +27,17 @@ public abstract class AwesomeIPC : IDisposable
     protected TaskCompletionSource<bool> ReconnecterLock = new TaskCompletionSource<bool>();
     private readonly ConcurrentQueue<string> MessageQueue = new ConcurrentQueue<string>();
     protected readonly string sharedValue;
+    /// <summary>The pipe name both ends open.</summary>
+    protected string ID => sharedValue;
+    /// <summary>Completed with true once the peer is connected; senders wait on it.</summary>
+    protected TaskCompletionSource<bool> ConnectionTask => ReconnecterLock;
     
     protected StreamWriter Writer = null;
     protected PipeStream Pipe = null;
+    protected PipeStream pipe { get => Pipe; set => Pipe = value; }
     public bool IsConnected => Pipe != null && Pipe.IsConnected;
 
-    protected AwesomeIPC(string name, bool isServerPipe, StringAction onMessageRecieved)
+    protected PipeEndpoint(string name, bool isServerPipe, StringAction onMessageRecieved)
     {
         sharedValue = name;
         ReadOnly = isServerPipe;
@@ -52,14 +62,14 @@ public abstract class AwesomeIPC : IDisposable
     public void Dispose()
     {
         if (IsStopping) return; //Avoid running twice
-        State = STATE.Disposing;
+        State = ConnectionState.Disposing;
         // Completing the lock wakes any sender or reader awaiting a reconnect, so they can observe
         // the stopping state and return.
         ReconnecterLock.TrySetResult(false);
 
         _Dispose();
         
-        State = STATE.Disposed;
+        State = ConnectionState.Disposed;
     }
 
     // Dispose only pipes to reconnect when needed
@@ -86,7 +96,7 @@ public abstract class AwesomeIPC : IDisposable
         Pipe = null;
     }
 
-    protected async void _WatchPipeRead()
+    protected async void StartReading()
     {
         try
         {
@@ -94,7 +104,7 @@ public abstract class AwesomeIPC : IDisposable
             StreamReader reader = new StreamReader(Pipe);
 
             //Loop on pipe closing
-            while (State == STATE.Connected)
+            while (State == ConnectionState.Connected)
             {
                 // ReadLineAsync yields null once the other end closes the pipe, so a null or blank
                 // line is treated as a drop rather than as a message.
@@ -103,17 +113,17 @@ public abstract class AwesomeIPC : IDisposable
                 {
                     // Only one path may start a reconnect: a send in progress or a reconnect
                     // already held makes this reader just stop.
-                    if (State == STATE.Connected && !StartingReconnect && await _StartReconnect())
+                    if (State == ConnectionState.Connected && !StartingReconnect && await _StartReconnect())
                     {
                         // State or a send may have changed while awaiting the lock; the lock is
                         // then released with false so waiting senders resume.
-                        if (State != STATE.Connected || StartingReconnect)
+                        if (State != ConnectionState.Connected || StartingReconnect)
                         {
                             ReconnecterLock.TrySetResult(false);
                             break; // Stop 
                         }
 
-                        _Connected();
+                        Reconnect();
                     }
 
                     break;
@@ -144,7 +154,7 @@ public abstract class AwesomeIPC : IDisposable
             if (ReadOnly == false && IsConnected == false)
             {
                 //Start reconnecting loop
-                if (await _StartReconnect()) _Connected();
+                if (await _StartReconnect()) Reconnect();
             }
             
             StartingReconnect = true;
@@ -194,7 +204,7 @@ public abstract class AwesomeIPC : IDisposable
     private void _EmptyMessages() { while (MessageQueue.TryDequeue(out _)); }
     
     private void _DisposeWriter() { try { Writer?.Dispose(); } catch { } Writer = null; }
-    protected virtual void _Connected() 
+    protected virtual void Reconnect() 
     { 
         // Cancelling first stops loops tied to the previous connection before handlers run.
         CancelSource.Cancel();

@@ -1,0 +1,124 @@
+using System;
+using System.Threading;
+using System.Windows;
+using System.Windows.Threading;
+using Ixrelio.Secure;
+
+/// <summary>
+/// The start. Main reads the switches and hands each to its owner; without a helper-process switch
+/// it takes the single-instance mutex, loads the resources, builds AppBootstrap's services, shows
+/// MainWindow with its splash and starts the background jobs.
+/// </summary>
+public class App : AppHost
+{
+    /// <summary>How long a restarted instance waits for the old one to release the mutex.</summary>
+    private static readonly TimeSpan RestartWait = TimeSpan.FromSeconds(30);
+
+    /// <summary>Held while the program runs; the hooks and browser-host processes watch it.</summary>
+    private static Mutex instanceMutex;
+
+    private readonly string phrase;
+
+    private App(string phrase)
+    {
+        this.phrase = phrase;
+    }
+
+    [STAThread]
+    public static void Main(string[] args)
+    {
+        AssemblyResolver.Register();
+        AppEnvironment.InitializePaths();
+        AppEnvironment.EnsureFolders();
+        AppEnvironment.DetectEnvironment();
+
+        var switches = new StartSwitches
+        {
+            LocalSite = AppEnvironment.ResetBaseUrl,
+            Log = () => AppEnvironment.IsReady = true,
+            Restarted = () => AppEnvironment.IsLoaded = true,
+            Hooks = HooksService.Start,
+            Handler = RunWatchdog,
+            Uninstall = SetupManager.Uninstall
+        };
+        if (!switches.Run(args))
+            return;
+
+        if (!TakeInstanceMutex())
+            return;
+
+        var app = new App(switches.Phrase);
+        app.LoadResources();
+        app.Run();
+    }
+
+    /// <summary>The performance watchdog runs in its own process, with an application for its dialog.</summary>
+    private static void RunWatchdog()
+    {
+        var app = new App(null) { ShutdownMode = ShutdownMode.OnExplicitShutdown };
+        PerformanceWatchdog.Start(app);
+        app.Run();
+    }
+
+    /// <summary>
+    /// One program instance at a time. A restarted instance waits for the old one to end; a mutex
+    /// left by a killed instance counts as free.
+    /// </summary>
+    private static bool TakeInstanceMutex()
+    {
+        instanceMutex = MemoryPipe.MainFile.Get();
+        try
+        {
+            return instanceMutex.WaitOne(AppEnvironment.IsLoaded ? RestartWait : TimeSpan.Zero);
+        }
+        catch (AbandonedMutexException)
+        {
+            return true;
+        }
+    }
+
+    private void LoadResources()
+    {
+        Bootstrap.InitializeLocalization();
+        Resources.MergedDictionaries.Add(new ThemeDictionary());
+    }
+
+    protected override void OnStartup(StartupEventArgs e)
+    {
+        base.OnStartup(e);
+
+        // The first touch of AppBootstrap builds every service, on this (the UI) thread.
+        AppEnvironment.LogStartup();
+        CrashReporter.Initialize(AppBootstrap.ResponseBuilder, AppEnvironment.CrashReportsFolder, 10);
+
+        var window = new MainWindow();
+        AppEnvironment.MainWindow = window;
+        MainWindow = window;
+        window.Show();
+
+        // The splash is drawn first; the workspace and its pages are built after it.
+        Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
+        {
+            window.AddContentPanel();
+            window.RemoveSplash();
+            AppBootstrap.StartBackgroundServices();
+            if (phrase != null)
+                HandlePhrase(phrase);
+        }));
+    }
+
+    /// <summary>A phrase given with -phrase goes through the phrase processor like a recognized one.</summary>
+    private static void HandlePhrase(string text)
+    {
+        RecordingSession session = AppBootstrap.DiagnosticsLogger.CreateRecordingSession();
+        session.SetStatus(RecordingStatus.ReceivedFromCommandLineArgs);
+        AppBootstrap.TranscriptRecorder.Save(new PendingPhrase(text, true, session));
+    }
+
+    protected override void OnExit(ExitEventArgs e)
+    {
+        AppBootstrap.Stop();
+        instanceMutex?.ReleaseMutex();
+        base.OnExit(e);
+    }
+}
