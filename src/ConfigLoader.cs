@@ -74,23 +74,11 @@ internal class ConfigLoader
     }
 
     /// <summary>
-    /// Fetches the phrases waiting on the server and hands each to the phrase processor; returns
-    /// how many arrived. A failed request is logged and tried again on the next round.
+    /// Hands each phrase waiting on the server to the phrase processor; returns how many arrived.
     /// </summary>
     public int ReceivePhrases()
     {
-        string[] phrases;
-        try
-        {
-            phrases = JsonConvert.DeserializeObject<string[]>(server.GetWebSourcePhrases(mainData.ConnectKey));
-        }
-        catch (Exception e)
-        {
-            logger.Log(e, LogLevel.Verbose);
-            return 0;
-        }
-        if (phrases == null)
-            return 0;
+        var phrases = TakePhrases();
         foreach (var phrase in phrases)
         {
             var recording = new RecordingSession();
@@ -98,5 +86,22 @@ internal class ConfigLoader
             phraseProcessor.Save(new PendingPhrase(phrase, true, recording));
         }
         return phrases.Length;
+    }
+
+    /// <summary>
+    /// The phrases typed on this device's page since the last call (the server hands each out
+    /// once); a failed request is logged, gives none and is tried again on the next round.
+    /// </summary>
+    public string[] TakePhrases()
+    {
+        try
+        {
+            return JsonConvert.DeserializeObject<string[]>(server.GetWebSourcePhrases(mainData.ConnectKey)) ?? new string[0];
+        }
+        catch (Exception e)
+        {
+            logger.Log(e, LogLevel.Verbose);
+            return new string[0];
+        }
     }
 }

@@ -1,0 +1,163 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+using Ixrelio.Common.Enums;
+using NanoJson;
+using Xunit;
+
+/// <summary>
+/// The browser's native-messaging framing and the hook messages between the "-hooks" process and
+/// the app.
+/// </summary>
+public class BridgeTests
+{
+    /// <summary>
+    /// The JSON shape of MouseKeyBinding ("M" mouse button, "K" key); the WPF enums it wraps do not
+    /// load on this machine.
+    /// </summary>
+    [JsonObject(MemberSerialization.OptIn)]
+    public class Binding
+    {
+        [JsonProperty("M")] public int? M { get; set; }
+        [JsonProperty("K")] public int? K { get; set; }
+    }
+
+    private static byte[] Frame(string json)
+    {
+        byte[] body = Encoding.UTF8.GetBytes(json);
+        return BitConverter.GetBytes(body.Length).Concat(body).ToArray();
+    }
+
+    private static async Task<T> Within<T>(Task<T> task)
+    {
+        Assert.Same(task, await Task.WhenAny(task, Task.Delay(5000)));
+        return await task;
+    }
+
+    [Fact]
+    public async Task NativeMessagingSessionReadsLengthPrefixedJsonAndWritesTheSameFraming()
+    {
+        string launch = "{\"Response\":\"LaunchIxrelio\"}";
+        string read = "{\"Action\":\"Read\",\"Response\":\"привет\"}";
+        var input = new MemoryStream(Frame(launch).Concat(Frame(read)).ToArray());
+        var output = new MemoryStream();
+        var received = new ConcurrentQueue<string>();
+        NativeMessagingSession session = null;
+        // Echoes each message back, as the host relays the app's replies to the browser.
+        session = new NativeMessagingSession(input, output, m => { received.Enqueue(m); session.Send(m); });
+
+        await Within(session.RunAsync().ContinueWith(_ => true));
+
+        Assert.Equal(new[] { launch, read }, received);
+        Assert.Equal(input.ToArray(), output.ToArray());
+    }
+
+    [Fact]
+    public async Task NativeMessagingSessionEndsWithoutHandingOnACutMessage()
+    {
+        byte[] cut = Frame("{\"Response\":\"Hello\"}").Take(10).ToArray();
+        int count = 0;
+        var session = new NativeMessagingSession(new MemoryStream(cut), new MemoryStream(), _ => count++);
+
+        await Within(session.RunAsync().ContinueWith(_ => true));
+
+        Assert.Equal(0, count);
+    }
+
+    [Fact]
+    public async Task HookProcessMessagesReachTheAppAndTheAppAnswersWithTheTriggerBinding()
+    {
+        string name = "IxrelioHookServiceTest" + Guid.NewGuid().ToString("N");
+        var appReceived = new BlockingCollection<HooksMessageType>();
+        var bindingReceived = new TaskCompletionSource<Binding>();
+        var binding = new Binding { M = 1 };
+
+        IpcClient<HooksMessageType> app = null;
+        // As HooksService2: the process's announcement is answered with the trigger binding.
+        app = new IpcClient<HooksMessageType>(name, type =>
+        {
+            appReceived.Add(type);
+            if (type == HooksMessageType.ActivationHotkeyDown) app.Send(binding);
+        });
+        var process = new ArgumentPipe<Binding>(name, b => bindingReceived.TrySetResult(b));
+        try
+        {
+            // As HooksService: the announcement at start, then the trigger and a hotkey.
+            await process.Send(HooksMessageType.ActivationHotkeyDown);
+            Binding received = await Within(bindingReceived.Task);
+            await process.Send(HooksMessageType.MouseDown);
+            await process.Send(HooksMessageType.VoiceDialingHotkeyDown);
+
+            Assert.Equal(1, received.M);
+            Assert.Null(received.K);
+            Assert.True(process.IsConnected);
+            var expected = new[] { HooksMessageType.ActivationHotkeyDown, HooksMessageType.MouseDown, HooksMessageType.VoiceDialingHotkeyDown };
+            Assert.Equal(expected, expected.Select(_ => appReceived.TryTake(out var t, 5000) ? t : (HooksMessageType)(-1)));
+        }
+        finally
+        {
+            process.Dispose();
+            app.Dispose();
+        }
+    }
+
+    [Fact]
+    public async Task AppPipeTakesTheNextHookProcessAfterOneExits()
+    {
+        string name = "IxrelioHookServiceTest" + Guid.NewGuid().ToString("N");
+        var appReceived = new BlockingCollection<HooksMessageType>();
+        var app = new IpcClient<HooksMessageType>(name, appReceived.Add);
+        try
+        {
+            var first = new ArgumentPipe<Binding>(name, _ => { });
+            await first.Send(HooksMessageType.MouseDown);
+            Assert.True(appReceived.TryTake(out var t1, 5000));
+            first.Dispose();
+
+            var second = new ArgumentPipe<Binding>(name, _ => { });
+            await Within(second.Send(HooksMessageType.MouseUp).ContinueWith(_ => true));
+            Assert.True(appReceived.TryTake(out var t2, 5000));
+            second.Dispose();
+
+            Assert.Equal(HooksMessageType.MouseDown, t1);
+            Assert.Equal(HooksMessageType.MouseUp, t2);
+        }
+        finally
+        {
+            app.Dispose();
+        }
+    }
+
+    [Fact]
+    public async Task BridgePipeCarriesBrowserActionsAndExtensionMessages()
+    {
+        // The browser client's end (ArgumentPipe<ActionResponse>) against a server end carrying raw
+        // extension JSON lines, as the native-messaging host relays them.
+        string name = "BrowserNativeMessagingTest" + Guid.NewGuid().ToString("N");
+        var hostReceived = new TaskCompletionSource<string>();
+        var clientReceived = new TaskCompletionSource<ActionResponse>();
+        var host = new IpcClient<string>(name, line => hostReceived.TrySetResult(line));
+        var client = new ArgumentPipe<ActionResponse>(name, r => clientReceived.TrySetResult(r));
+        try
+        {
+            await client.Send(new BrowserAction { Action = "GetText", Selector = "#title" });
+            string request = await Within(hostReceived.Task);
+            await host.Send("{\"Action\":\"Click\",\"Selector\":\"#login\",\"URL\":\"http://127.0.0.1/\"}");
+            ActionResponse pick = await Within(clientReceived.Task);
+
+            Assert.Contains("\"Action\":\"GetText\"", request);
+            Assert.Contains("\"Selector\":\"#title\"", request);
+            Assert.Equal("Click", pick.Action);
+            Assert.Equal("#login", pick.Selector);
+            Assert.Equal("http://127.0.0.1/", pick.URL);
+        }
+        finally
+        {
+            client.Dispose();
+            host.Dispose();
+        }
+    }
+}
