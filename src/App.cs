@@ -87,9 +87,10 @@ public class App : AppHost
     {
         base.OnStartup(e);
 
-        // The first touch of AppBootstrap builds every service, on this (the UI) thread.
-        AppEnvironment.LogStartup();
+        // The first touch of AppBootstrap builds every service, here on the UI thread (the
+        // WorkerPool takes this thread's dispatcher), before the maintenance loop can touch it.
         CrashReporter.Initialize(AppBootstrap.ResponseBuilder, AppEnvironment.CrashReportsFolder, 10);
+        AppEnvironment.LogStartup();
 
         var window = new MainWindow();
         AppEnvironment.MainWindow = window;

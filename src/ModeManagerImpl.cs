@@ -321,7 +321,7 @@ internal class ModeManagerImpl : ICommandRunner
                 return true;
 
             case ActionType.Button:
-                InputSimulator.SendMouseButton((ButtonAction)p.GetIntParameter(1), (MouseButton)p.GetIntParameter(0));
+                PressMouseButton((ButtonAction)p.GetIntParameter(1), p.GetIntParameter(0));
                 return true;
 
             case ActionType.MouseMove:
@@ -456,10 +456,7 @@ internal class ModeManagerImpl : ICommandRunner
             case ActionType.TogglePackActivity:
                 var state = (StateSwitchingAction)p.GetIntParameter(1);
                 foreach (var pack in router.Settings.Data.Packs.Where(k => !p.HasParameter(0) || p[0].Split("/").Any(name => name.Trim().Equals(k.Name, StringComparison.OrdinalIgnoreCase))).ToArray())
-                {
-                    bool enabled = state == StateSwitchingAction.Toggle ? !pack.IsEnabled : state == StateSwitchingAction.Enable;
-                    AppEnvironment.RunOnUiThread(() => pack.IsEnabled = enabled);
-                }
+                    SetPackEnabled(pack, state == StateSwitchingAction.Toggle ? !pack.IsEnabled : state == StateSwitchingAction.Enable);
                 return true;
 
             case ActionType.VoiceCommand:
@@ -468,7 +465,7 @@ internal class ModeManagerImpl : ICommandRunner
                 return router.Commands.Run(new PendingPhrase(p[0], true, session), null, false, scope);
 
             case ActionType.JetAim:
-                AppEnvironment.RunOnUiThread(() => new JetAimDialog().ShowDialog());
+                ShowJetAim();
                 return true;
         }
 
@@ -491,6 +488,26 @@ internal class ModeManagerImpl : ICommandRunner
         var speech = router.Speech.SynthesizeAndPlayAsync(text);
         if (wait)
             speech.Wait();
+    }
+
+    // The steps that need WPF types are kept in their own methods, so running the other steps
+    // does not load the WPF assemblies.
+    private static void PressMouseButton(ButtonAction action, int button)
+    {
+        InputSimulator.SendMouseButton(action, (MouseButton)button);
+    }
+
+    /// <summary>
+    /// Packs are bound to the packs list, so they are switched on the UI thread.
+    /// </summary>
+    private static void SetPackEnabled(Pack pack, bool enabled)
+    {
+        AppEnvironment.RunOnUiThread(() => pack.IsEnabled = enabled);
+    }
+
+    private static void ShowJetAim()
+    {
+        AppEnvironment.RunOnUiThread(() => new JetAimDialog().ShowDialog());
     }
 
     private void WaitForSpeechEnd()

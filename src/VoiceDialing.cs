@@ -1,0 +1,12 @@
+using NanoJson;
+
+/// <summary>
+/// The language lists of the speech services, read from Languages.json (refreshed from the server's
+/// resources by DataCache); empty until the file is there.
+/// </summary>
+[JsonObject(MemberSerialization.OptIn)]
+internal class VoiceDialing
+{
+    [JsonProperty("Acapela", false)]
+    public CodeName[] Acapela { get; set; } = new CodeName[0];
+}

@@ -1,0 +1,128 @@
+using System;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using Ixrelio.Common;
+using Ixrelio.Common.Enums;
+using Ixrelio.Common.Model;
+using Jaldenex;
+using Xunit;
+
+/// <summary>
+/// Commands tab (J15–J20) through the services under the view models. PacksViewModel, the editor
+/// and ClipboardViewModel read resources through Application.Current (and AppBootstrap), which
+/// cannot load here, so their jobs are driven through SettingsManager and CommandIndex, created
+/// the way AppBootstrap creates them.
+/// </summary>
+public class CommandsTabServiceTests
+{
+    [Fact]
+    public void PackWithCategoryAndCommandSurvivesSaveAndReload()
+    {
+        var folder = Path.Combine(Path.GetTempPath(), "ixrelio-tests-" + Guid.NewGuid());
+        Directory.CreateDirectory(folder);
+        try
+        {
+            var data = new ScriptDocument();
+
+            // What PacksViewModel.AddPack and CommandEditorViewModel.Save put in the pack.
+            var pack = new Pack { Name = "My pack", Culture = "en-US", IsEnabled = true };
+            var category = new PackCategory { Name = "Common" };
+            var command = new IxrelioCommand { State = CommandState.New };
+            command.Phrases.AddRange(new[] { "open notepad", "start notepad" });
+            command.Actions.Add(new CommandAction(ActionType.Open, new[] { "notepad.exe", "" }));
+            command.Actions.Add(new CommandAction(ActionType.Pause, new[] { "100", "0" }));
+            category.Commands.Add(command);
+            pack.Categories.Add(category);
+            data.Packs.Add(pack);
+
+            // The data section of Save.json, written and filled in place as SettingsManager does it
+            // (the whole file also holds the voice input section, whose key binding needs WPF here).
+            var file = Path.Combine(folder, "Save.json");
+            File.WriteAllText(file, NanoJson.JsonConvert.SerializeObject(data));
+            var reloaded = new ScriptDocument();
+            NanoJson.JsonConvert.PopulateObjectFromFile(file, reloaded);
+
+            var loaded = reloaded.Packs.Single(p => p.ID == pack.ID).Categories.Single().Commands.Single();
+            Assert.Equal(command.ID, loaded.ID);
+            Assert.Equal(new[] { "open notepad", "start notepad" }, loaded.Phrases);
+            Assert.Equal(new[] { ActionType.Open, ActionType.Pause }, loaded.Actions.Select(a => a.Type));
+            Assert.Equal(new[] { "100", "0" }, loaded.Actions[1].Parameters);
+        }
+        finally
+        {
+            Directory.Delete(folder, true);
+        }
+    }
+
+    [Fact]
+    public void EditorPhraseWithVariableIsMatchedAndGivesItsValue()
+    {
+        // CommandEditorViewModel.Save indexes the saved command; ValidatePhrases then finds it.
+        var index = new CommandIndex();
+        var command = new IxrelioCommand();
+        command.Phrases.Add("open site {site}");
+        command.Actions.Add(new CommandAction(ActionType.OpenWebsite, new[] { "https://{site}" }));
+        index.IndexCommand(command);
+
+        Assert.Null(index.GetCommandsByPhrase("open site {site}"));
+        var match = index.GetPhraseMatches("open site example.org").Single();
+        Assert.Same(command, match.Command);
+        var variable = match.GetStaticVariables("open site example.org").Single();
+        Assert.Equal("site", variable.Key);
+        Assert.Equal("example.org", variable.Value);
+
+        // Unindexing before a save replaces the phrases, so an edited command is not found twice.
+        index.UnindexCommand(command);
+        Assert.Empty(index.GetPhraseMatches("open site example.org"));
+    }
+
+    [Fact]
+    public void PhraseWithBracesButNoValidVariableIsRefused()
+    {
+        // ValidatePhrases marks a phrase with braces that hold no variable name as an error.
+        Assert.True(PatternHelper.ContainsPlaceholder("open {site}"));
+        Assert.False(PatternHelper.ContainsPlaceholder("open {}"));
+        Assert.False(PatternHelper.ContainsPlaceholder("   "));
+    }
+
+    [Fact]
+    public void ConnectingAQuestionToAnAnswerMakesTheAnswerReachable()
+    {
+        var index = new CommandIndex();
+        var answer = new Answer { ActionsArray = new System.Collections.Generic.List<CommandAction> { new CommandAction(ActionType.SetResponse, new[] { "Fine, thanks" }) } };
+        var question = new Question { Value = "how are you", IsRoot = true };
+        var pack = new Pack();
+        pack.Answers.Add(answer);
+        pack.Questions.Add(question);
+
+        // QuestionAnswerViewModel connects by adding the answer's ID to the question's Connections.
+        question.Connections = (question.Connections?.GetGuids() ?? new Guid[0]).Union(new[] { answer.ID }).ToArray().GetString();
+        var settings = new ScriptDocument();
+        settings.Packs.Add(pack);
+        index.SetPackSource(settings);
+        index.Initialize().Wait();
+
+        var found = index.GetQuestionsByKey("how are you").Single();
+        Assert.Same(answer, index.GetAnswersById(found.Connections.GetGuids()).Single());
+
+        // Disconnecting takes the ID out again.
+        question.Connections = question.Connections.GetGuids().Where(id => id != answer.ID).GetString();
+        Assert.Empty(index.GetAnswersById(question.Connections.GetGuids()));
+    }
+
+    [Fact]
+    public void ReplacementRulesKeepExactlyOneBlankRule()
+    {
+        var rules = new RuleListViewModel();
+        var packRules = new ObservableCollection<Rule> { new Rule("colour", "color"), new Rule("", ""), new Rule("", "") };
+
+        rules.SetRules(packRules);
+
+        Assert.Equal(2, packRules.Count);
+        Assert.Equal("colour", packRules[0].Word);
+        rules.RuleViewModels[0].RemoveCommand.Execute(null);
+        Assert.Single(packRules);
+        Assert.True(packRules[0].Word.IsVoid());
+    }
+}

@@ -1,0 +1,36 @@
+using System.Collections.ObjectModel;
+using System.Linq;
+using Ixrelio.Common.Model;
+using Xunit;
+
+/// <summary>
+/// Commands tab (J15–J20), on the paths that touch no WPF type. The pack, editor and clipboard view
+/// models read resources through Application.Current and AppBootstrap, so those jobs are driven
+/// through the services under them (see CommandsTabServiceTests in pending-tests).
+/// </summary>
+public class CommandsTabTests
+{
+    [Fact]
+    public void StaticVariablesKeepExactlyOneBlankRowForTyping()
+    {
+        // PacksViewModel creates the tab with new StaticVariablesViewModel() and hands it the
+        // selected pack's Variables.
+        var variables = new StaticVariablesViewModel();
+        var packVariables = new ObservableCollection<StaticVariable> { new StaticVariable("city", "Vilnius") };
+
+        variables.SetVariables(packVariables);
+        Assert.Equal(2, packVariables.Count);
+        Assert.Equal("", packVariables[1].Key);
+        Assert.True(variables.VariableViewModels[0].IsValid);
+        Assert.False(variables.VariableViewModels[1].IsRemoveVisible);
+
+        // Removing the only filled row leaves the blank row alone, not two blanks.
+        variables.VariableViewModels[0].RemoveCommand.Execute(null);
+        Assert.Single(packVariables);
+        Assert.Equal("", packVariables[0].Key);
+
+        // A pack without variables gets a list of its own with the blank row.
+        variables.SetVariables(null);
+        Assert.Single(variables.VariableViewModels);
+    }
+}

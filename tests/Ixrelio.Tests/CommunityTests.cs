@@ -1,0 +1,213 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using Ixrelio.Common.Enums;
+using Ixrelio.Common.Model;
+using NanoJson;
+using Xunit;
+
+/// <summary>
+/// The community jobs (sign-in, publishing, market, votes, statistics, web source) through the
+/// program's services against the server stand-in, started on a loopback port. The view models
+/// take their services from AppBootstrap, so these tests drive the services under them.
+/// </summary>
+public class CommunityTests : IAsyncLifetime
+{
+    Microsoft.AspNetCore.Builder.WebApplication app;
+    string url;
+
+    public Task InitializeAsync()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        url = "http://127.0.0.1:" + port + "/";
+        app = Ixrelio.Server.ServerHost.Start(url);
+        return Task.CompletedTask;
+    }
+
+    public Task DisposeAsync() => app.StopAsync();
+
+    class RecordingNotifier : INotifier
+    {
+        public readonly ConcurrentQueue<NotificationType> Types = new ConcurrentQueue<NotificationType>();
+
+        public IntentRequest Notify(string message, NotificationType type = NotificationType.Normal, double duration = 3.0, NotificationAction[] actions = null, bool keepOpen = false)
+        {
+            Types.Enqueue(type);
+            return null;
+        }
+    }
+
+    class TestLog : Logger
+    {
+        public ConcurrentQueue<NotificationLogEntry> Logs { get; } = new ConcurrentQueue<NotificationLogEntry>();
+        public event EventHandler<NotificationLogEntry> AddedNotification;
+        public void Log(Exception p0, LogLevel p1 = LogLevel.Normal) => Log(p0.Message, NotificationType.Error, p1);
+        public void Log(string p0, NotificationType p1 = default(NotificationType), LogLevel p2 = LogLevel.Normal) => Logs.Enqueue(new NotificationLogEntry(p0, p1, p2));
+    }
+
+    (UserSession session, ServerApi api, SettingsManager settings, RecordingNotifier notifier) NewSession()
+    {
+        var api = new ServerApi(url, url);
+        var settings = new SettingsManager();
+        var notifier = new RecordingNotifier();
+        var session = new UserSession();
+        session.Initialize(notifier, settings, api, null);
+        return (session, api, settings, notifier);
+    }
+
+    static Pack NewPack()
+    {
+        var command = new IxrelioCommand { Order = 0, Phrases = new List<string> { "open notepad" } };
+        command.Actions.Add(new CommandAction(ActionType.Pause, new[] { "100" }));
+        var category = new PackCategory { Name = "Tools", Order = 0 };
+        category.Commands.Add(command);
+        return new Pack
+        {
+            ID = Guid.NewGuid(),
+            Name = "My tools",
+            Categories = new ObservableCollection<PackCategory> { category },
+            Questions = new ObservableCollection<Question>(),
+            Answers = new ObservableCollection<Answer>(),
+            Rules = new ObservableCollection<Rule> { new Rule("pls", "please") },
+            Variables = new ObservableCollection<StaticVariable>()
+        };
+    }
+
+    /// <summary>The publisher's way: compare with the server copy, build the request, publish.</summary>
+    static Publication[] Publish(ServerApi api, Pack pack)
+    {
+        var changes = new PackChanges(pack, JsonConvert.DeserializeObject<Pack>(api.GetPack(pack.ID)));
+        changes.CalculateChanges();
+        Assert.False(changes.ContainsZeroChanges);
+        return JsonConvert.DeserializeObject<Publication[]>(api.PublishPack(changes.ToPublishRequest()));
+    }
+
+    [Fact]
+    public async Task SignedInUserPublishesDownloadsAndVotesOnAPack()
+    {
+        var (session, api, settings, _) = NewSession();
+        Assert.True(await session.RegisterAsync("alice@example.test", "Alice", "secret"));
+        Assert.True(session.IsLoggedIn);
+        Assert.Equal(AppLoadState.Loaded, session.LoadState);
+        Assert.Equal("Alice", session.User.Name);
+        Assert.Equal("alice@example.test", settings.Main.LastProfileEmail);
+
+        // An unknown pack answers null: the publisher compares against no server copy.
+        var pack = NewPack();
+        var changes = new PackChanges(pack, JsonConvert.DeserializeObject<Pack>(api.GetPack(pack.ID)));
+        changes.CalculateChanges();
+        Assert.Null(changes.ServerModel);
+        Assert.Equal(2, changes.ChangesCount); // the command and the rule
+        Assert.Single(JsonConvert.DeserializeObject<Publication[]>(api.PublishPack(changes.ToPublishRequest())));
+
+        var listed = JsonConvert.DeserializeObject<MarketPack[]>(api.GetMarket(null)).Single(p => p.ID == pack.ID);
+        Assert.Equal("Alice", listed.CreatedBy.Name);
+
+        var downloaded = JsonConvert.DeserializeObject<Pack>(api.GetPack(pack.ID));
+        Assert.Equal(new[] { "open notepad" }, downloaded.Categories.Single().Commands.Single().Phrases);
+        Assert.Equal("please", downloaded.Rules.Single().Replacement);
+        api.DownloadPack(pack.ID);
+
+        // A second change is compared with the server copy: only the changed command goes out.
+        pack.Categories[0].Commands[0].Phrases.Add("start notepad");
+        var update = new PackChanges(pack, downloaded);
+        update.CalculateChanges();
+        Assert.Equal(1, update.ChangesCount);
+        Assert.True(update.Categories.Single().Commands.Single().IsPhrasesDifferent);
+        JsonConvert.DeserializeObject<Publication[]>(api.PublishPack(update.ToPublishRequest()));
+
+        api.Vote(listed, 1);
+        var (bob, bobApi, _, _) = NewSession();
+        Assert.True(await bob.RegisterAsync("bob@example.test", "Bob", "pw"));
+        bobApi.Vote(listed, -1);
+        bobApi.Vote(listed, 1);
+
+        var rated = JsonConvert.DeserializeObject<MarketPack[]>(api.GetMarket(null)).Single(p => p.ID == pack.ID);
+        Assert.Equal(2, rated.Likes);
+        Assert.Equal(0, rated.Dislikes);
+        Assert.Equal(1, rated.Voted);
+        Assert.Equal(1, rated.Downloads);
+        Assert.Equal(2, JsonConvert.DeserializeObject<Pack>(api.GetPack(pack.ID)).Version);
+        Assert.Equal(new[] { "open notepad", "start notepad" }, JsonConvert.DeserializeObject<Pack>(api.GetPack(pack.ID)).Categories.Single().Commands.Single().Phrases);
+    }
+
+    [Fact]
+    public async Task WrongPasswordAndUnknownPackFollowTheErrorPaths()
+    {
+        var (first, _, _, _) = NewSession();
+        Assert.True(await first.RegisterAsync("carol@example.test", "Carol", "right"));
+
+        var (session, api, settings, notifier) = NewSession();
+        Assert.False(await session.SignInAsync("carol@example.test", "wrong"));
+        Assert.False(session.IsLoggedIn);
+        Assert.Equal(AppLoadState.Unloaded, session.LoadState);
+        Assert.Null(settings.Main.LastProfileEmail);
+
+        // The remembered e-mail and password sign in at start.
+        settings.Main.LastProfileEmail = "carol@example.test";
+        settings.Main.LastProfilePassword = "right";
+        var loaded = new TaskCompletionSource<AppLoadState>();
+        var restarted = new UserSession();
+        restarted.LoadStateChanged += (s, state) => { if (state != AppLoadState.Loading) loaded.TrySetResult(state); };
+        restarted.Initialize(notifier, settings, api, null);
+        Assert.Equal(AppLoadState.Loaded, await loaded.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+        Assert.Equal("Carol", restarted.User.Name);
+
+        Assert.Equal("null", api.GetPack(Guid.NewGuid()));
+        Assert.Throws<WebException>(() => api.DownloadPack(Guid.NewGuid()));
+    }
+
+    [Fact]
+    public async Task SessionStatisticsReachTheUserProfile()
+    {
+        var (session, api, settings, _) = NewSession();
+        var reporter = new SessionStatisticsReporter();
+        reporter.Initialize(api, session, settings);
+        reporter.IncrementVoiceCommands();
+        reporter.SubmitSession(); // nobody signed in: nothing is sent
+
+        Assert.True(await session.RegisterAsync("dave@example.test", "Dave", "pw"));
+        reporter.AddTextDictated(7);
+        reporter.SubmitSession();
+
+        var profile = JsonConvert.DeserializeObject<UserProfile>(api.GetUserProfile(session.User.ID));
+        Assert.Equal(1, profile.VoiceCommandsDone);
+        Assert.Equal(7, profile.TextDictated);
+    }
+
+    /// <summary>
+    /// PhraseProcessor.Save touches WPF (DispatcherPriority), so the test stops at the phrases
+    /// ConfigLoader fetches for it.
+    /// </summary>
+    [Fact]
+    public async Task PhraseTypedOnTheWebSourcePageReachesThisDeviceOnly()
+    {
+        var api = new ServerApi(url, url);
+        var main = new MainData();
+        var loader = new ConfigLoader();
+        loader.Initialize(new PhraseProcessor(), new RecordingNotifier(), null, null, api, main, new TestLog());
+
+        var address = loader.ConnectionURL;
+        Assert.StartsWith(url + "WebSource?key=" + main.ConnectKey, address);
+        // The browser side: the page sends the typed phrase to the server.
+        using (var browser = new System.Net.Http.HttpClient())
+        {
+            await browser.GetStringAsync(address + "&phrase=" + Uri.EscapeDataString("open notepad"));
+            Assert.Equal(new[] { "open notepad" }, loader.TakePhrases());
+            Assert.Empty(loader.TakePhrases());
+
+            // A new key leaves the old page unheard.
+            loader.GenerateConnectionKey();
+            await browser.GetStringAsync(address + "&phrase=x");
+            Assert.Empty(loader.TakePhrases());
+        }
+    }
+}

@@ -1,0 +1,41 @@
+using System.Collections.Generic;
+using Xunit;
+
+// Belongs in tests/Ixrelio.Tests/StartTests.cs once AppEnvironment (and so StartSwitches) is in the build.
+public class StartSwitchesTests
+{
+    [Fact]
+    public void SwitchesReachTheirOwnersAndOnlyThePlainStartOpensTheWindow()
+    {
+        var reached = new List<string>();
+        StartSwitches Switches() => new StartSwitches
+        {
+            // The same owners App.Main gives for these three; the helper processes are recorded.
+            LocalSite = AppEnvironment.ResetBaseUrl,
+            Log = () => AppEnvironment.IsReady = true,
+            Restarted = () => AppEnvironment.IsLoaded = true,
+            Hooks = () => reached.Add("hooks"),
+            Handler = () => reached.Add("handler"),
+            Uninstall = () => reached.Add("uninstall")
+        };
+
+        var start = Switches();
+        Assert.True(start.Run(new[] { "-localSite", "-log", "-restarted", "-phrase", "open notepad" }));
+        Assert.Equal(AppEnvironment.LocalSiteUrl, AppEnvironment.BaseUrl);
+        Assert.True(AppEnvironment.IsReady);
+        Assert.True(AppEnvironment.IsLoaded);
+        Assert.Equal("open notepad", start.Phrase);
+        Assert.Empty(reached);
+
+        Assert.False(Switches().Run(new[] { "-hooks" }));
+        Assert.False(Switches().Run(new[] { "-cpu" }));
+        Assert.False(Switches().Run(new[] { "-memory" }));
+        Assert.False(Switches().Run(new[] { "-handler" }));
+        Assert.False(Switches().Run(new[] { "-uninstall" }));
+        Assert.Equal(new[] { "hooks", "handler", "handler", "handler", "uninstall" }, reached);
+
+        var plain = Switches();
+        Assert.True(plain.Run(new string[0]));
+        Assert.Null(plain.Phrase);
+    }
+}

@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using Ixrelio.Server;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+/// <summary>
+/// Stand-alone windows and system jobs: the update check, the crash reporter and the performance
+/// watchdog, against stubs/Server on a loopback port. UpdateManager.StartUpdate and
+/// CrashReporter's building of a report read string resources and AppBootstrap (WPF), so the
+/// layer under them is driven: the check UpdateManager makes (ServerApi.CheckForUpdates, whose
+/// empty answer makes it stop) and the report it sends (CrashReporter.Send through ReportSender).
+/// </summary>
+public class SystemJobsTests
+{
+    static string FreeUrl()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
+        listener.Stop();
+        return url;
+    }
+
+    [Theory]
+    [InlineData("2.0.0.0", true)]        // a newer version is offered
+    [InlineData("1.5.0.0", false)]       // the installed one
+    [InlineData("two point oh", false)]  // an answer that is no version
+    public async Task UpdateCheckDecidesWhetherToDownload(string offered, bool update)
+    {
+        var data = Directory.CreateTempSubdirectory("ixrelio-updates").FullName;
+        Directory.CreateDirectory(Path.Combine(data, "updates"));
+        var archive = new byte[4096];
+        new Random(1).NextBytes(archive);
+        File.WriteAllBytes(Path.Combine(data, "updates", "IxrelioUpdate.zip"), archive);
+        var url = FreeUrl();
+        var app = ServerHost.Start(url, data, new Dictionary<string, string> { ["UpdateVersion"] = offered });
+        try
+        {
+            AppEnvironment.Version = "1.5.0.0";
+            var hash = new ServerApi(url, url).CheckForUpdates();
+
+            Assert.Equal(update, !string.IsNullOrWhiteSpace(hash));
+            if (update)
+            {
+                // UpdateManager then downloads SiteUrl + "updates/" + hash.
+                using (var http = new HttpClient())
+                    Assert.Equal(archive, await http.GetByteArrayAsync(url + "updates/" + hash));
+            }
+        }
+        finally
+        {
+            await app.StopAsync();
+        }
+    }
+
+    [Fact]
+    public async Task CrashReporterSavesAndSendsItsReport()
+    {
+        var url = FreeUrl();
+        var app = ServerHost.Start(url);
+        try
+        {
+            var session = new UserSession();
+            session.Initialize(null, new SettingsManager(), new ServerApi(url, url), null);
+            var sender = new ReportSender();
+            sender.Initialize(session, new NotificationLog());
+            var folder = Directory.CreateTempSubdirectory("ixrelio-crash").FullName;
+            try
+            {
+                CrashReporter.Initialize(sender, folder, 10);
+            }
+            catch (IOException)
+            {
+                // Subscribing to the WPF dispatcher fails to load WPF here; the sender and folder
+                // are set before it.
+            }
+
+            CrashReporter.Send("FATAL System.InvalidOperationException: test crash");
+
+            Assert.Contains("test crash", File.ReadAllText(Assert.Single(Directory.GetFiles(folder))));
+            // The server has the crash report as its first dump: the next one is the second.
+            var state = app.Services.GetRequiredService<ServerState>();
+            Assert.Equal(2, state.AddDump(new ServerDump { Reason = "next" }));
+        }
+        finally
+        {
+            await app.StopAsync();
+        }
+    }
+
+    [Fact]
+    public void WatchdogThresholdsDecideWhenACaptureStarts()
+    {
+        Assert.False(PerformanceWatchdog.IsMemoryHigh(1024));
+        Assert.True(PerformanceWatchdog.IsMemoryHigh(1024.5));
+
+        // 30 busy seconds are tolerated, the 31st in a row asks for a trace.
+        for (int second = 0; second < 30; second++)
+            Assert.False(PerformanceWatchdog.IsCpuHighTooLong(75));
+        Assert.True(PerformanceWatchdog.IsCpuHighTooLong(75));
+
+        // One quiet second starts the count again.
+        Assert.False(PerformanceWatchdog.IsCpuHighTooLong(60));
+        for (int second = 0; second < 30; second++)
+            Assert.False(PerformanceWatchdog.IsCpuHighTooLong(99));
+        Assert.True(PerformanceWatchdog.IsCpuHighTooLong(99));
+    }
+}
