@@ -39,7 +39,8 @@ public class App : AppHost
             Restarted = () => AppEnvironment.IsLoaded = true,
             Hooks = HooksService.Start,
             Handler = RunWatchdog,
-            Uninstall = SetupManager.Uninstall
+            Uninstall = SetupManager.Uninstall,
+            NativeHost = NativeMessagingHost.Run
         };
         if (!switches.Run(args))
             return;
@@ -96,6 +97,7 @@ public class App : AppHost
         AppEnvironment.MainWindow = window;
         MainWindow = window;
         window.Show();
+        StatusWindow.Follow(AppBootstrap.SettingsRoot.Main);
 
         // The splash is drawn first; the workspace and its pages are built after it.
         Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
@@ -103,6 +105,9 @@ public class App : AppHost
             window.AddContentPanel();
             window.RemoveSplash();
             AppBootstrap.StartBackgroundServices();
+            // The data files DataCache keeps: dictation's word variations and the speech services' languages.
+            WordVariationStore.LoadWordVariationsAsync();
+            AppBootstrap.Logger.LoadLanguagesAsync();
             if (phrase != null)
                 HandlePhrase(phrase);
         }));

@@ -260,6 +260,8 @@ internal static class AppBootstrap
     public static void Stop()
     {
         VoiceOutput.StopAll();
+        // Statistics are sent while online only; a failure must not keep the settings from being saved.
+        try { Conversation.SubmitSession(); } catch (System.Exception e) { HttpService.Log(e, LogLevel.Extended); }
         SettingsRoot.SaveDeviceSettings();
         SettingsRoot.SaveGlobalSettings();
     }

@@ -63,10 +63,12 @@ class ServerApi
 		var sitePath = SiteUrl;
 		switch (image.Category)
 			{
-			case ImageCategory.Pack: sitePath += "Images/Packs/"; break;
+			case ImageCategory.Pack:
+			case ImageCategory.Publication: sitePath += "Images/Packs/"; break;
 			case ImageCategory.User:
 			case ImageCategory.Avatar: sitePath += "UsersData/Avatars/"; break;
-			case ImageCategory.Misc: sitePath += "Images/Misc/"; break;
+			case ImageCategory.Misc:
+			case ImageCategory.Browsers: sitePath += "Images/Misc/"; break;
 			default: throw new ArgumentOutOfRangeException();
 			}
 		sitePath += image.Size.ToString() + "/" + image.ID.ToShortString() + ".png";

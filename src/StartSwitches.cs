@@ -20,13 +20,16 @@ internal class StartSwitches
     public Action Handler;
     /// <summary>-uninstall: removes the installed program.</summary>
     public Action Uninstall;
+    /// <summary>Started by a browser as its native messaging host.</summary>
+    public Action NativeHost;
 
     /// <summary>The text after -phrase, handled as a recognized phrase once the program runs; null without the switch.</summary>
     public string Phrase { get; private set; }
 
     /// <summary>
     /// Hands the switches in args to their owners. Returns false when one of the helper processes
-    /// (-hooks, -handler/-cpu/-memory, -uninstall) ran instead of the program, so no window opens.
+    /// (-hooks, -handler/-cpu/-memory, -uninstall, the browser's native host) ran instead of the
+    /// program, so no window opens.
     /// </summary>
     public bool Run(string[] args)
     {
@@ -54,6 +57,11 @@ internal class StartSwitches
         if (args.Contains(AppEnvironment.UninstallArgument))
         {
             Uninstall?.Invoke();
+            return false;
+        }
+        if (NativeMessagingHost.IsBrowserLaunch(args))
+        {
+            NativeHost?.Invoke();
             return false;
         }
         return true;

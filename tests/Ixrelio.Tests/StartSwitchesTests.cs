@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Xunit;
 
-// Belongs in tests/Ixrelio.Tests/StartTests.cs once AppEnvironment (and so StartSwitches) is in the build.
 public class StartSwitchesTests
 {
     [Fact]
@@ -16,7 +15,8 @@ public class StartSwitchesTests
             Restarted = () => AppEnvironment.IsLoaded = true,
             Hooks = () => reached.Add("hooks"),
             Handler = () => reached.Add("handler"),
-            Uninstall = () => reached.Add("uninstall")
+            Uninstall = () => reached.Add("uninstall"),
+            NativeHost = () => reached.Add("native host")
         };
 
         var start = Switches();
@@ -32,7 +32,8 @@ public class StartSwitchesTests
         Assert.False(Switches().Run(new[] { "-memory" }));
         Assert.False(Switches().Run(new[] { "-handler" }));
         Assert.False(Switches().Run(new[] { "-uninstall" }));
-        Assert.Equal(new[] { "hooks", "handler", "handler", "handler", "uninstall" }, reached);
+        Assert.False(Switches().Run(new[] { DataCache.ChromeExtensionOriginPrefix + "abc/" }));
+        Assert.Equal(new[] { "hooks", "handler", "handler", "handler", "uninstall", "native host" }, reached);
 
         var plain = Switches();
         Assert.True(plain.Run(new string[0]));
