@@ -1,0 +1,193 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Ixrelio.Common;
+using Ixrelio.Common.Enums;
+using Ixrelio.Common.Model;
+using Ixrelio.Common.Model.Interface;
+using Ixrelio.Processing.Engine.Commands.Voice.Text.Service;
+using Ixrelio.Secure;
+using Xunit;
+
+[Collection("ScheduleParser clock")]
+public class CommandTests
+{
+    private class FakeNotifier : INotifier
+    {
+        public readonly List<string> Texts = new List<string>();
+
+        public IntentRequest Notify(string message, NotificationType type = NotificationType.Normal, double duration = 3.0, NotificationAction[] actions = null, bool keepOpen = false)
+        {
+            lock (Texts)
+                Texts.Add(message);
+            return new Notification(message, type, duration, actions);
+        }
+    }
+
+    /// <summary>
+    /// The command, dictation and answer services created and initialized as AppBootstrap does,
+    /// with the settings files in a temporary folder and one pack.
+    /// </summary>
+    private class Services
+    {
+        public readonly FakeNotifier Notifier = new FakeNotifier();
+        public readonly SettingsManager Settings = new SettingsManager();
+        public readonly SessionStatisticsReporter Statistics = new SessionStatisticsReporter();
+        public readonly CommandRegistry Registry = new CommandRegistry();
+        public readonly CommandIndex Index = new CommandIndex();
+        public readonly CommandProcessor Processor = new CommandProcessor();
+        public readonly VoiceTextTyper Typer = new VoiceTextTyper();
+        public readonly AnswerResponder Answers = new AnswerResponder();
+        public readonly ExecutionContext Context = new PlainTextFormatter();
+        public readonly ICommandRunner Runner = new ModeManagerImpl();
+
+        public Services(Pack pack)
+        {
+            // The reminder and phrase services start endless background loops; started outside the
+            // test's synchronization context, the test does not wait for them.
+            var context = System.Threading.SynchronizationContext.Current;
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            try { Build(pack); }
+            finally { System.Threading.SynchronizationContext.SetSynchronizationContext(context); }
+        }
+
+        private void Build(Pack pack)
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "IxrelioCommandTests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            Logger log = new NotificationLog();
+            Settings.Initialize(log, Path.Combine(folder, "Save.json"), Path.Combine(folder, "DeviceSettings.json"), folder);
+            Settings.Data.Packs.Add(pack);
+            Settings.Speech.IsMuteVoice = true;
+
+            var speech = new SpeechQueue();
+            var dispatcher = new CommandDispatcher();
+            var reminders = new ReminderService();
+            var router = new IntentRouter();
+
+            ((PlainTextFormatter)Context).Initialize(Settings.Data, new List<IVariable>());
+            speech.Initialize(null, Settings.Recognition, Settings.Speech, Notifier, Notifier, log);
+            Index.SetPackSource(Settings.Data);
+            Processor.Initialize(Runner, Settings, Statistics, new BrowserTransport(), dispatcher, Index, Context, Typer, Registry);
+            Typer.Initialize(dispatcher, Settings, Statistics);
+            Answers.Initialize(Statistics, Index, speech, Settings.User, Context, Notifier);
+            PanelsTests.UseEnglishWords(DateTime.Now);   // the schedule words come from WPF resources otherwise
+            reminders.Initialize(Runner, Settings.Data, log);
+            router.Initialize(null, Settings, Statistics, speech, Processor, new PhraseMatcher(), new PhraseProcessor(), Context, Notifier, Runner);
+            ((ModeManagerImpl)Runner).Initialize(router, Context, reminders);
+            Index.Initialize().Wait();
+        }
+
+        public PendingPhrase Phrase(string text) => new PendingPhrase(text, true, new RecordingSession { Phrase = text });
+    }
+
+    private static IxrelioCommand Command(string phrase, params CommandAction[] actions)
+    {
+        var command = new IxrelioCommand();
+        command.Phrases.Add(phrase);
+        foreach (var action in actions)
+            command.Actions.Add(action);
+        return command;
+    }
+
+    private static Pack CommandPack()
+    {
+        var category = new PackCategory();
+        category.Commands.Add(Command("remember coffee", new CommandAction(ActionType.VariableSsign, new[] { "drink", "coffee", "", "" })));
+        category.Commands.Add(Command("open {app}", new CommandAction(ActionType.Say, new[] { "opening {app}", "True" })));
+        var pack = new Pack();
+        pack.Categories.Add(category);
+        return pack;
+    }
+
+    [Fact]
+    public void KeywordRuleRejectsPhraseWithoutKeywordAndStripsIt()
+    {
+        // CommandProcessor.Run reads the foreground window (user32) before matching, so the rule
+        // it applies first is driven here directly.
+        var services = new Services(CommandPack());
+        var session = new RecordingSession();
+        var phrase = "remember coffee";
+        Assert.True(services.Processor.TryStripKeyword(ref phrase, session));
+        Assert.Equal("remember coffee", phrase);
+
+        services.Settings.Speech.VoiceCommandMode = (int)VoiceCommandMode.UseKeyword;
+        services.Settings.Speech.CommandStarter = "computer/jarvis";
+        Assert.False(services.Processor.TryStripKeyword(ref phrase, session));
+        var prefixOnly = "computerremember coffee";
+        Assert.False(services.Processor.TryStripKeyword(ref prefixOnly, session));
+        var withKeyword = "Jarvis remember coffee";
+        Assert.True(services.Processor.TryStripKeyword(ref withKeyword, session));
+        Assert.Equal("remember coffee", withKeyword);
+    }
+
+    [Fact]
+    public void ConditionStepsPickTheBranchAndLoopsRepeatUntilBreak()
+    {
+        var services = new Services(new Pack());
+        var session = new RecordingSession();
+        CommandAction Step(ActionType type, params string[] parameters) => new CommandAction(type, parameters);
+
+        // count = 0; loop 10 times { count += 1; if count == 3 break }; if count > 2 { result = big } else { result = small }
+        var actions = new[]
+        {
+            Step(ActionType.VariableSsign, "count", "0", "", ""),
+            Step(ActionType.Loop, "10"),
+            Step(ActionType.VariableSsign, "count", "{count}", "1", "1"),
+            Step(ActionType.VariableCondition, "count", "1", "3"),
+            Step(ActionType.Break),
+            Step(ActionType.EndConditionBlock),
+            Step(ActionType.EndConditionBlock),
+            Step(ActionType.VariableCondition, "count", "2", "2"),
+            Step(ActionType.VariableSsign, "result", "big", "", ""),
+            Step(ActionType.ElseCondition),
+            Step(ActionType.VariableSsign, "result", "small", "", ""),
+            Step(ActionType.EndConditionBlock),
+        };
+
+        Assert.True(services.Runner.ExecuteCommands(actions, session));
+        Assert.Equal("3 big", services.Context.Resolve("{count} {result}"));
+        Assert.True(services.Runner.CheckConditions(new[] { Step(ActionType.VariableCondition, "count", "1", "3") }, session));
+    }
+
+    [Fact]
+    public void DictationAppliesReplacementRulesAndPausePunctuation()
+    {
+        var pack = new Pack();
+        pack.Rules.Add(new Rule("smiley face", ":-)"));
+        pack.IsEnabled = true;
+        var services = new Services(pack);
+        services.Settings.TextTyping.IsAutomaticOrphographyEnabled = true;
+        var session = new RecordingSession();
+
+        services.Typer.PreviousText = "hello";
+        Assert.Equal(", world", services.Typer.BuildTypedText("World", 1200, session).Item1);
+        Assert.Equal(". Again", services.Typer.BuildTypedText("again", 2500, session).Item1);
+        Assert.Equal(" :-)", services.Typer.BuildTypedText("smiley face", 100, session).Item1);
+        Assert.Equal("1000,5", services.Typer.BuildTypedText("1 000,5", 100, session).Item1);
+    }
+
+    [Fact]
+    public void QuestionGetsOneOfItsEnabledConnectedAnswers()
+    {
+        var pack = new Pack();
+        var greeting = new Answer();
+        greeting.ActionsArray.Add(new CommandAction(ActionType.Say, new[] { "Hi/Hello" }));
+        var disabled = new Answer { IsEnabled = false };
+        disabled.ActionsArray.Add(new CommandAction(ActionType.Say, new[] { "Go away" }));
+        pack.Answers.Add(greeting);
+        pack.Answers.Add(disabled);
+        pack.Questions.Add(new Question { Value = "Hi there/Hello there", IsRoot = true, Connections = new[] { greeting.ID, disabled.ID }.GetString() });
+        var services = new Services(pack);
+        services.Settings.User.UseCommunication = true;
+
+        var question = services.Phrase("Hello there");
+        Assert.True(services.Answers.Run(question, null));
+        Assert.Equal(CommandStatus.TalkDone, question.CommandInfo.CommandStatus);
+        Assert.Contains(services.Notifier.Texts.Last(), new[] { "Hi", "Hello" });
+        Assert.Same(greeting, services.Answers.CurrentAnswer);
+
+        Assert.False(services.Answers.Run(services.Phrase("what time is it"), null));
+    }
+}

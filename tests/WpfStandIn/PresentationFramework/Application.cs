@@ -1,0 +1,18 @@
+// Test stand-in for WPF's Application (see PresentationFramework.csproj): there is no running
+// application in the tests.
+namespace System.Windows
+{
+    public class Application
+    {
+        public static Application Current => null;
+
+        public ResourceDictionary Resources => null;
+    }
+
+    public class ResourceDictionary
+    {
+        public object this[object key] => null;
+
+        public bool Contains(object key) => false;
+    }
+}
