@@ -505,9 +505,15 @@ internal class ModeManagerImpl : ICommandRunner
         AppEnvironment.RunOnUiThread(() => pack.IsEnabled = enabled);
     }
 
-    private static void ShowJetAim()
+    /// <summary>The grid takes the spoken cell numbers through the phrase matcher while it is open.</summary>
+    private void ShowJetAim()
     {
-        AppEnvironment.RunOnUiThread(() => new JetAimDialog().ShowDialog());
+        AppEnvironment.RunOnUiThread(() =>
+        {
+            var dialog = new JetAimDialog();
+            dialog.BindInputSource(router.Matcher, null);
+            dialog.ShowDialog();
+        });
     }
 
     private void WaitForSpeechEnd()

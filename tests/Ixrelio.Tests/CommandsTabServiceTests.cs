@@ -125,4 +125,45 @@ public class CommandsTabServiceTests
         Assert.Single(packRules);
         Assert.True(packRules[0].Word.IsVoid());
     }
+
+    private class SilentNotifier : INotifier
+    {
+        public IntentRequest Notify(string message, NotificationType type = NotificationType.Normal, double duration = 3.0, NotificationAction[] actions = null, bool keepOpen = false)
+            => new Notification(message, type, duration, actions);
+    }
+
+    [Fact]
+    public void CopiedCommandPastedIntoAnotherCategoryKeepsItsActionsUnderANewId()
+    {
+        var folder = Directory.CreateTempSubdirectory("ixrelio-clipboard").FullName;
+        var settings = new SettingsManager();
+        settings.Initialize(new NotificationLog(), Path.Combine(folder, "Save.json"), Path.Combine(folder, "DeviceSettings.json"), folder);
+        var clipboard = new ClipboardViewModel();
+        clipboard.Initialize(settings, new SilentNotifier(), new NotificationLog());
+
+        var source = new PackCategory { Name = "Source" };
+        var target = new PackCategory { Name = "Target" };
+        var command = new IxrelioCommand();
+        command.Phrases.Add("open mail");
+        command.Actions.Add(new CommandAction(ActionType.Pause, new[] { "100", "0" }));
+        source.Commands.Add(command);
+        var pack = new Pack();
+        pack.Categories.Add(source);
+        pack.Categories.Add(target);
+        settings.Data.Packs.Add(pack);
+
+        clipboard.CopyCommand(command);
+        clipboard.PasteCommandIntoCategory(target);
+        var pasted = target.Commands.Single();
+        Assert.NotEqual(command.ID, pasted.ID);
+        Assert.NotSame(command.Actions[0], pasted.Actions[0]);
+        Assert.Equal(new[] { "100", "0" }, pasted.Actions[0].Parameters);
+        Assert.Same(command, source.Commands.Single());
+
+        // A cut command moves: it leaves its category and keeps its ID.
+        clipboard.CutCommand(command);
+        clipboard.PasteCommandIntoCategory(target);
+        Assert.Empty(source.Commands);
+        Assert.Contains(command, target.Commands);
+    }
 }
