@@ -35,15 +35,6 @@ internal static class ActiveProcessInfo
     }
 
     /// <summary>
-    /// Takes the foreground process as the target of a command run started by hand.
-    /// </summary>
-    public static void Capture()
-    {
-        Refresh();
-    }
-
-
-    /// <summary>
     /// True when the foreground process is the given program.
     /// </summary>
     public static bool CheckIfTargetWindowIsActive(string program)

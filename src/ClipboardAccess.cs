@@ -30,16 +30,6 @@ internal static class ClipboardAccess
         });
     }
 
-    /// <summary>
-    /// Same as SetText.
-    /// </summary>
-    public static void CopyToClipboard(string text)
-    {
-        SetText(text);
-    }
-
-
-
     private static T RunOnSta<T>(Func<T> action)
     {
         if (Thread.CurrentThread.GetApartmentState() == ApartmentState.STA)

@@ -161,7 +161,7 @@ internal class CommandEditorViewModel : ViewModelBase
 
 	private void ExecuteActions()
 	{
-		ActiveProcessInfo.Capture();
+		ActiveProcessInfo.Refresh();
 		
 		// The actions are run from an array of models taken at this point.
 		CommandAction[] actionModels = Actions.Select(action => action.Model).ToArray();

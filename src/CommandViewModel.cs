@@ -93,7 +93,7 @@ class CommandViewModel : ModelViewModelBase<IxrelioCommand>
 
 		view.ShowDialog();
 
-		ActiveProcessInfo.Capture();
+		ActiveProcessInfo.Refresh();
 		var session = AppBootstrap.DiagnosticsLogger.CreateRecordingSession();
 		session.SetStatus(RecordingStatus.LaunchedManually);
 		// Actions is copied to an array before going to a worker thread, so later edits to the

@@ -339,7 +339,6 @@ internal static class InputSimulator
         });
     }
 
-
     private static ushort ParseKey(string name)
     {
         if (name.Length == 0)

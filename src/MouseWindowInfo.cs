@@ -151,8 +151,6 @@ internal static class MouseWindowInfo
         }
     }
 
-
-
     /// <summary>
     /// The top-level window under the cursor, or IntPtr.Zero when there is none (for example when
     /// the cursor position cannot be read).

@@ -190,7 +190,7 @@ namespace Ixrelio.Processing.Engine.Commands.Voice.Text.Service {
       if (_settings.User.IsKeyboardInputEnabled) {
         InputSimulator.InputText(text);
       } else {
-        ClipboardAccess.CopyToClipboard(text);
+        ClipboardAccess.SetText(text);
       }
     }
     /// <summary> Transforms the recognized text before typing (replacement rules,
