@@ -41,6 +41,7 @@ public class CommandTests
         public readonly AnswerResponder Answers = new AnswerResponder();
         public readonly ExecutionContext Context = new PlainTextFormatter();
         public readonly ICommandRunner Runner = new ModeManagerImpl();
+        public PhraseProcessor Phrases;
 
         public Services(Pack pack)
         {
@@ -74,12 +75,25 @@ public class CommandTests
             Answers.Initialize(Statistics, Index, speech, Settings.User, Context, Notifier);
             PanelsTests.UseEnglishWords(DateTime.Now);   // the schedule words come from WPF resources otherwise
             reminders.Initialize(Runner, Settings.Data, log);
-            router.Initialize(null, Settings, Statistics, speech, Processor, new PhraseMatcher(), new PhraseProcessor(), Context, Notifier, Runner);
+            Phrases = new PhraseProcessor();
+            var matcher = new PhraseMatcher();
+            Phrases.Initialize(Notifier, matcher, new ITaskRunner[] { Processor, Answers, Typer });
+            router.Initialize(null, Settings, Statistics, speech, Processor, matcher, Phrases, Context, Notifier, Runner);
             ((ModeManagerImpl)Runner).Initialize(router, Context, reminders);
             Index.Initialize().Wait();
         }
 
         public PendingPhrase Phrase(string text) => new PendingPhrase(text, true, new RecordingSession { Phrase = text });
+
+        /// <summary>Hands a recognized final phrase to PhraseProcessor and waits for its runners to finish.</summary>
+        public RecordingSession Recognize(string text, bool waitsReply = false)
+        {
+            var session = new RecordingSession { WaitsResponseFromAlice = waitsReply };
+            Phrases.Save(new PendingPhrase(text, true, session));
+            for (int i = 0; i < 500 && session.CommandStatus != CommandStatus.CommandExecuted && session.CommandStatus != CommandStatus.NothingDone; i++)
+                System.Threading.Thread.Sleep(10);
+            return session;
+        }
     }
 
     private static IxrelioCommand Command(string phrase, params CommandAction[] actions)
@@ -102,24 +116,39 @@ public class CommandTests
     }
 
     [Fact]
-    public void KeywordRuleRejectsPhraseWithoutKeywordAndStripsIt()
+    public void RecognizedPhraseRunsTheCommandFoundByExactPhraseOrByPhraseWithVariable()
     {
-        // CommandProcessor.Run reads the foreground window (user32) before matching, so the rule
-        // it applies first is driven here directly.
         var services = new Services(CommandPack());
-        var session = new RecordingSession();
-        var phrase = "remember coffee";
-        Assert.True(services.Processor.TryStripKeyword(ref phrase, session));
-        Assert.Equal("remember coffee", phrase);
+
+        var exact = services.Recognize("Remember coffee");
+        Assert.Equal(CommandStatus.CommandExecuted, exact.CommandStatus);
+        Assert.Equal("coffee", services.Context.Resolve("{drink}"));
+
+        // A command waiting for a reply gets the spoken text back instead of the speakers.
+        Assert.Equal(CommandStatus.CommandExecuted, services.Recognize("open notepad", waitsReply: true).CommandStatus);
+        Assert.Equal("opening notepad", services.Processor.Status);
+        Assert.Empty(services.Registry.Phrases);
+    }
+
+    [Fact]
+    public void UnknownPhraseIsRegisteredAndKeywordRuleRejectsPhraseWithoutKeyword()
+    {
+        var services = new Services(CommandPack());
+        services.Settings.Speech.IsVoiceDialingEnabled = false;   // dictation would type the phrase through Windows input
+
+        Assert.Equal(CommandStatus.NothingDone, services.Recognize("make tea").CommandStatus);
+        Assert.Equal("make tea", services.Registry.Phrases.Single().Phrase);
 
         services.Settings.Speech.VoiceCommandMode = (int)VoiceCommandMode.UseKeyword;
         services.Settings.Speech.CommandStarter = "computer/jarvis";
-        Assert.False(services.Processor.TryStripKeyword(ref phrase, session));
-        var prefixOnly = "computerremember coffee";
-        Assert.False(services.Processor.TryStripKeyword(ref prefixOnly, session));
-        var withKeyword = "Jarvis remember coffee";
-        Assert.True(services.Processor.TryStripKeyword(ref withKeyword, session));
-        Assert.Equal("remember coffee", withKeyword);
+        var withoutKeyword = services.Phrase("remember coffee");
+        Assert.False(services.Processor.Run(withoutKeyword, null));
+        Assert.Equal(CommandStatus.SettingsConditionsFailed, withoutKeyword.CommandInfo.CommandStatus);
+        Assert.False(services.Processor.Run(services.Phrase("computerremember coffee"), null));
+        Assert.Equal("{drink}", services.Context.Resolve("{drink}"));
+
+        Assert.Equal(CommandStatus.CommandExecuted, services.Recognize("Jarvis remember coffee").CommandStatus);
+        Assert.Equal("coffee", services.Context.Resolve("{drink}"));
     }
 
     [Fact]

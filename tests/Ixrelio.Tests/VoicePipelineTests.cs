@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using Ixrelio.Common.Enums;
+using Ixrelio.Common.Model;
+using Ixrelio.Secure;
 using Xunit;
 
 public class VoicePipelineTests
@@ -21,6 +24,48 @@ public class VoicePipelineTests
         matcher.AddMatcher(text => throw new InvalidOperationException());
         Assert.True(matcher.HasMatchers);
         Assert.False(matcher.Matches("stop"));
+    }
+
+    private class Notifier : INotifier
+    {
+        public IntentRequest Notify(string message, NotificationType type = NotificationType.Normal, double duration = 3.0, NotificationAction[] actions = null, bool keepOpen = false) => new Notification(message, type, duration, actions);
+    }
+
+    private class Runner : ITaskRunner
+    {
+        public readonly List<string> Phrases = new List<string>();
+
+        public bool Run(PendingPhrase phrase, IntentRequest request, bool force = false, List<StaticVariable> variables = null)
+        {
+            lock (Phrases)
+                Phrases.Add(phrase.Text);
+            return true;
+        }
+    }
+
+    [Fact]
+    public async Task WhileDonePhrasesAreAwaitedOtherPhrasesAreDroppedAndAWaitingCallerTakesThePhrase()
+    {
+        var matcher = new PhraseMatcher();
+        Func<string, bool> isDone = text => text == "done";
+        matcher.AddMatcher(isDone);
+        var runner = new Runner();
+        // The processor's queue loop never ends; started off the test's context, xunit does not wait for it.
+        var processor = await Task.Run(() => new PhraseProcessor());
+        processor.Initialize(new Notifier(), matcher, runner);
+
+        processor.Save(new PendingPhrase("something else", true, new RecordingSession()));
+        var done = new RecordingSession();
+        processor.Save(new PendingPhrase("done", false, done));
+        processor.Save(new PendingPhrase("done", true, done));
+        Assert.Equal(NotificationType.Normal, done.Notification.Type);
+
+        matcher.RemoveMatcher(isDone);
+        var waiting = processor.LoadAsync();
+        processor.Save(new PendingPhrase("reply text", true, new RecordingSession()));
+        Assert.Equal("reply text", (await waiting).Text);
+        await Task.Delay(100);
+        Assert.Empty(runner.Phrases);
     }
 
     private static byte[] Tone(int amplitude)

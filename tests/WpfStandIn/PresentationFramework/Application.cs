@@ -7,6 +7,19 @@ namespace System.Windows
         public static Application Current => null;
 
         public ResourceDictionary Resources => null;
+
+        public event System.Windows.Threading.DispatcherUnhandledExceptionEventHandler DispatcherUnhandledException;
+    }
+
+    public class Window : System.Windows.Threading.DispatcherObject
+    {
+    }
+
+    public struct Thickness
+    {
+        public Thickness(double uniformLength)
+        {
+        }
     }
 
     public class ResourceDictionary

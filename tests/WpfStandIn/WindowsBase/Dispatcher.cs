@@ -1,0 +1,30 @@
+// Test stand-in for WPF's dispatcher (see WindowsBase.csproj): the tests create no window, so
+// nothing is dispatched and these members are only named.
+namespace System.Windows.Threading
+{
+    public enum DispatcherPriority
+    {
+        Invalid = -1, Inactive, SystemIdle, ApplicationIdle, ContextIdle, Background, Input, Loaded, Render, DataBind, Normal, Send
+    }
+
+    public class Dispatcher
+    {
+        public System.Threading.Thread Thread => null;
+
+        public void Invoke(Action callback, DispatcherPriority priority) => callback();
+    }
+
+    public class DispatcherObject
+    {
+        public Dispatcher Dispatcher => null;
+    }
+
+    public class DispatcherUnhandledExceptionEventArgs : EventArgs
+    {
+        public Exception Exception => null;
+
+        public bool Handled { get; set; }
+    }
+
+    public delegate void DispatcherUnhandledExceptionEventHandler(object sender, DispatcherUnhandledExceptionEventArgs e);
+}
