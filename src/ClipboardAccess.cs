@@ -51,7 +51,7 @@ internal static class ClipboardAccess
                 error = ex;
             }
         });
-        thread.SetApartmentState(ApartmentState.STA);
+        thread.TrySetApartmentState(ApartmentState.STA);
         thread.IsBackground = true;
         thread.Start();
         thread.Join();

@@ -9,50 +9,39 @@ using Jaldenex;
 using Xunit;
 
 /// <summary>
-/// Commands tab (J15–J20) through the services under the view models. PacksViewModel, the editor
-/// and ClipboardViewModel read resources through Application.Current (and AppBootstrap), which
-/// cannot load here, so their jobs are driven through SettingsManager and CommandIndex, created
-/// the way AppBootstrap creates them.
+/// Commands tab (J15–J20) through the services under the view models. PacksViewModel and the editor
+/// go through AppBootstrap, which cannot start here, so their jobs are driven through
+/// SettingsManager and CommandIndex, created the way AppBootstrap creates them.
 /// </summary>
 public class CommandsTabServiceTests
 {
     [Fact]
     public void PackWithCategoryAndCommandSurvivesSaveAndReload()
     {
-        var folder = Path.Combine(Path.GetTempPath(), "ixrelio-tests-" + Guid.NewGuid());
-        Directory.CreateDirectory(folder);
-        try
-        {
-            var data = new ScriptDocument();
+        var folder = Directory.CreateTempSubdirectory("ixrelio-packs").FullName;
+        var settings = new SettingsManager();
+        settings.Initialize(new NotificationLog(), Path.Combine(folder, "Save.json"), Path.Combine(folder, "DeviceSettings.json"), folder);
 
-            // What PacksViewModel.AddPack and CommandEditorViewModel.Save put in the pack.
-            var pack = new Pack { Name = "My pack", Culture = "en-US", IsEnabled = true };
-            var category = new PackCategory { Name = "Common" };
-            var command = new IxrelioCommand { State = CommandState.New };
-            command.Phrases.AddRange(new[] { "open notepad", "start notepad" });
-            command.Actions.Add(new CommandAction(ActionType.Open, new[] { "notepad.exe", "" }));
-            command.Actions.Add(new CommandAction(ActionType.Pause, new[] { "100", "0" }));
-            category.Commands.Add(command);
-            pack.Categories.Add(category);
-            data.Packs.Add(pack);
+        // What PacksViewModel.AddPack and CommandEditorViewModel.Save put in the pack.
+        var pack = new Pack { Name = "My pack", Culture = "en-US", IsEnabled = true };
+        var category = new PackCategory { Name = "Common" };
+        var command = new IxrelioCommand { State = CommandState.New };
+        command.Phrases.AddRange(new[] { "open notepad", "start notepad" });
+        command.Actions.Add(new CommandAction(ActionType.Open, new[] { "notepad.exe", "" }));
+        command.Actions.Add(new CommandAction(ActionType.Pause, new[] { "100", "0" }));
+        category.Commands.Add(command);
+        pack.Categories.Add(category);
+        settings.Data.Packs.Add(pack);
+        Assert.True(settings.SaveGlobalSettings());
 
-            // The data section of Save.json, written and filled in place as SettingsManager does it
-            // (the whole file also holds the voice input section, whose key binding needs WPF here).
-            var file = Path.Combine(folder, "Save.json");
-            File.WriteAllText(file, NanoJson.JsonConvert.SerializeObject(data));
-            var reloaded = new ScriptDocument();
-            NanoJson.JsonConvert.PopulateObjectFromFile(file, reloaded);
-
-            var loaded = reloaded.Packs.Single(p => p.ID == pack.ID).Categories.Single().Commands.Single();
-            Assert.Equal(command.ID, loaded.ID);
-            Assert.Equal(new[] { "open notepad", "start notepad" }, loaded.Phrases);
-            Assert.Equal(new[] { ActionType.Open, ActionType.Pause }, loaded.Actions.Select(a => a.Type));
-            Assert.Equal(new[] { "100", "0" }, loaded.Actions[1].Parameters);
-        }
-        finally
-        {
-            Directory.Delete(folder, true);
-        }
+        var reloaded = new SettingsManager();
+        reloaded.Initialize(new NotificationLog(), settings.GlobalSaveFilePath, settings.DeviceSaveFilePath, folder);
+        reloaded.LoadGlobalSettings();
+        var loaded = reloaded.Data.Packs.Single(p => p.ID == pack.ID).Categories.Single().Commands.Single();
+        Assert.Equal(command.ID, loaded.ID);
+        Assert.Equal(new[] { "open notepad", "start notepad" }, loaded.Phrases);
+        Assert.Equal(new[] { ActionType.Open, ActionType.Pause }, loaded.Actions.Select(a => a.Type));
+        Assert.Equal(new[] { "100", "0" }, loaded.Actions[1].Parameters);
     }
 
     [Fact]
@@ -165,5 +154,40 @@ public class CommandsTabServiceTests
         clipboard.PasteCommandIntoCategory(target);
         Assert.Empty(source.Commands);
         Assert.Contains(command, target.Commands);
+    }
+
+    [Fact]
+    public void ExportedCommandIsImportedAfterItsTwinAndBadClipboardTextIsRefused()
+    {
+        var folder = Directory.CreateTempSubdirectory("ixrelio-export").FullName;
+        var settings = new SettingsManager();
+        settings.Initialize(new NotificationLog(), Path.Combine(folder, "Save.json"), Path.Combine(folder, "DeviceSettings.json"), folder);
+        var log = new CommunityTests.TestLog();
+        var clipboard = new ClipboardViewModel();
+        clipboard.Initialize(settings, new SilentNotifier(), log);
+
+        var category = new PackCategory();
+        var first = new IxrelioCommand();
+        first.Phrases.Add("open mail");
+        first.Actions.Add(new CommandAction(ActionType.Pause, new[] { "100", "0" }));
+        var last = new IxrelioCommand();
+        category.Commands.Add(first);
+        category.Commands.Add(last);
+        var pack = new Pack();
+        pack.Categories.Add(category);
+        settings.Data.Packs.Add(pack);
+
+        clipboard.ExportCommand(first);
+        clipboard.ImportCommandAfter(first);
+        Assert.Equal(3, category.Commands.Count);
+        var imported = category.Commands[1];
+        Assert.NotEqual(first.ID, imported.ID);
+        Assert.Equal(new[] { "open mail" }, imported.Phrases);
+        Assert.Equal(new[] { "100", "0" }, imported.Actions.Single().Parameters);
+
+        System.Windows.Clipboard.SetText("not a command");
+        clipboard.ImportCommandIntoCategory(category);
+        Assert.Equal(3, category.Commands.Count);
+        Assert.Equal(new[] { NotificationType.Information, NotificationType.Information, NotificationType.Error }, log.Logs.Select(l => l.Type));
     }
 }

@@ -4,9 +4,8 @@ using Ixrelio.Common.Model;
 using Xunit;
 
 /// <summary>
-/// Commands tab (J15–J20), on the paths that touch no WPF type. The pack, editor and clipboard view
-/// models read resources through Application.Current and AppBootstrap, so those jobs are driven
-/// through the services under them (see CommandsTabServiceTests in pending-tests).
+/// Commands tab (J15–J20): the rule and variable lists. The pack and editor view models go through
+/// AppBootstrap, so those jobs are driven through the services under them (CommandsTabServiceTests).
 /// </summary>
 public class CommandsTabTests
 {

@@ -45,7 +45,7 @@ public class CommunityTests : IAsyncLifetime
         }
     }
 
-    class TestLog : Logger
+    internal class TestLog : Logger
     {
         public ConcurrentQueue<NotificationLogEntry> Logs { get; } = new ConcurrentQueue<NotificationLogEntry>();
         public event EventHandler<NotificationLogEntry> AddedNotification;

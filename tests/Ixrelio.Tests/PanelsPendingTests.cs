@@ -80,20 +80,16 @@ public class PanelsPendingTests
         Assert.True(reloaded.Main.IsDarkMode);
         Assert.Equal(2, reloaded.Main.StatusWindowLocation);
 
-        // The whole Save.json also holds the voice input section, whose key binding needs WPF here,
-        // so the user section (with the first-run flags) stands for it.
+        // Saving Save.json also keeps a backup of it.
         settings.User.IsInitialFUECompleted = true;
-        File.WriteAllText(global, JsonConvert.SerializeObject(settings.User));
-        var backup = new BackupFileManager(backups, global, 200);
-        backup.Backup();
+        Assert.True(settings.SaveGlobalSettings());
 
         // A damaged Save.json does not load; the settings page restores the newest backup.
         File.WriteAllText(global, "{\"U\": {");
-        Assert.ThrowsAny<Exception>(() => JsonConvert.PopulateObjectFromFile(global, new UserExperienceSettings()));
-        backup.Restore(Directory.GetFiles(backups).Single());
-        var restored = new UserExperienceSettings();
-        JsonConvert.PopulateObjectFromFile(global, restored);
-        Assert.True(restored.IsInitialFUECompleted);
+        Assert.ThrowsAny<Exception>(() => reloaded.LoadGlobalSettings());
+        new BackupFileManager(backups, global, 200).Restore(Directory.GetFiles(backups).Single());
+        Assert.True(reloaded.LoadGlobalSettings());
+        Assert.True(reloaded.User.IsInitialFUECompleted);
     }
 
     [Fact]

@@ -28,3 +28,11 @@ namespace System.Windows.Threading
 
     public delegate void DispatcherUnhandledExceptionEventHandler(object sender, DispatcherUnhandledExceptionEventArgs e);
 }
+
+namespace System.Windows.Input
+{
+    public enum Key
+    {
+        None, LeftCtrl = 118
+    }
+}
