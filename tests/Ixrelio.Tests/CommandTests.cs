@@ -109,9 +109,10 @@ public class CommandTests
     {
         var category = new PackCategory();
         category.Commands.Add(Command("remember coffee", new CommandAction(ActionType.VariableSsign, new[] { "drink", "coffee", "", "" })));
-        category.Commands.Add(Command("open {app}", new CommandAction(ActionType.Say, new[] { "opening {app}", "True" })));
-        var pack = new Pack();
+        category.Commands.Add(Command("open {app}", new CommandAction(ActionType.Say, new[] { "{verb} {app}", "True" })));
+        var pack = new Pack { IsEnabled = true };
         pack.Categories.Add(category);
+        pack.Variables.Add(new StaticVariable("verb", "opening"));   // the pack's static variable, as the Commands tab sets it
         return pack;
     }
 
