@@ -14,17 +14,6 @@ using Xunit;
 /// </summary>
 public class BridgeTests
 {
-    /// <summary>
-    /// The JSON shape of MouseKeyBinding ("M" mouse button, "K" key); the WPF enums it wraps do not
-    /// load on this machine.
-    /// </summary>
-    [JsonObject(MemberSerialization.OptIn)]
-    public class Binding
-    {
-        [JsonProperty("M")] public int? M { get; set; }
-        [JsonProperty("K")] public int? K { get; set; }
-    }
-
     private static byte[] Frame(string json)
     {
         byte[] body = Encoding.UTF8.GetBytes(json);
@@ -72,8 +61,9 @@ public class BridgeTests
     {
         string name = "IxrelioHookServiceTest" + Guid.NewGuid().ToString("N");
         var appReceived = new BlockingCollection<HooksMessageType>();
-        var bindingReceived = new TaskCompletionSource<Binding>();
-        var binding = new Binding { M = 1 };
+        var bindingReceived = new TaskCompletionSource<MouseKeyBinding>();
+        var binding = new MouseKeyBinding();
+        binding.Bind(System.Windows.Input.MouseButton.Middle);
 
         IpcClient<HooksMessageType> app = null;
         // As HooksService2: the process's announcement is answered with the trigger binding.
@@ -82,17 +72,17 @@ public class BridgeTests
             appReceived.Add(type);
             if (type == HooksMessageType.ActivationHotkeyDown) app.Send(binding);
         });
-        var process = new ArgumentPipe<Binding>(name, b => bindingReceived.TrySetResult(b));
+        var process = new ArgumentPipe<MouseKeyBinding>(name, b => bindingReceived.TrySetResult(b));
         try
         {
             // As HooksService: the announcement at start, then the trigger and a hotkey.
             await process.Send(HooksMessageType.ActivationHotkeyDown);
-            Binding received = await Within(bindingReceived.Task);
+            MouseKeyBinding received = await Within(bindingReceived.Task);
             await process.Send(HooksMessageType.MouseDown);
             await process.Send(HooksMessageType.VoiceDialingHotkeyDown);
 
-            Assert.Equal(1, received.M);
-            Assert.Null(received.K);
+            Assert.Equal(System.Windows.Input.MouseButton.Middle, received.MouseButton);
+            Assert.Null(received.Key);
             Assert.True(process.IsConnected);
             var expected = new[] { HooksMessageType.ActivationHotkeyDown, HooksMessageType.MouseDown, HooksMessageType.VoiceDialingHotkeyDown };
             Assert.Equal(expected, expected.Select(_ => appReceived.TryTake(out var t, 5000) ? t : (HooksMessageType)(-1)));
@@ -112,12 +102,12 @@ public class BridgeTests
         var app = new IpcClient<HooksMessageType>(name, appReceived.Add);
         try
         {
-            var first = new ArgumentPipe<Binding>(name, _ => { });
+            var first = new ArgumentPipe<MouseKeyBinding>(name, _ => { });
             await first.Send(HooksMessageType.MouseDown);
             Assert.True(appReceived.TryTake(out var t1, 5000));
             first.Dispose();
 
-            var second = new ArgumentPipe<Binding>(name, _ => { });
+            var second = new ArgumentPipe<MouseKeyBinding>(name, _ => { });
             await Within(second.Send(HooksMessageType.MouseUp).ContinueWith(_ => true));
             Assert.True(appReceived.TryTake(out var t2, 5000));
             second.Dispose();

@@ -72,15 +72,7 @@ public class SystemJobsTests
             var sender = new ReportSender();
             sender.Initialize(session, new NotificationLog());
             var folder = Directory.CreateTempSubdirectory("ixrelio-crash").FullName;
-            try
-            {
-                CrashReporter.Initialize(sender, folder, 10);
-            }
-            catch (IOException)
-            {
-                // Subscribing to the WPF dispatcher fails to load WPF here; the sender and folder
-                // are set before it.
-            }
+            CrashReporter.Initialize(sender, folder, 10);
 
             CrashReporter.Send("FATAL System.InvalidOperationException: test crash");
 
