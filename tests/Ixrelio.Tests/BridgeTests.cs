@@ -63,7 +63,7 @@ public class BridgeTests
         var appReceived = new BlockingCollection<HooksMessageType>();
         var bindingReceived = new TaskCompletionSource<MouseKeyBinding>();
         var binding = new MouseKeyBinding();
-        binding.Bind(System.Windows.Input.MouseButton.Middle);
+        binding.MouseButtonCode = (int)System.Windows.Input.MouseButton.Middle;
 
         IpcClient<HooksMessageType> app = null;
         // As HooksService2: the process's announcement is answered with the trigger binding.
@@ -82,7 +82,7 @@ public class BridgeTests
             await process.Send(HooksMessageType.VoiceDialingHotkeyDown);
 
             Assert.Equal(System.Windows.Input.MouseButton.Middle, received.MouseButton);
-            Assert.Null(received.Key);
+            Assert.Null(received.KeyCode);
             Assert.True(process.IsConnected);
             var expected = new[] { HooksMessageType.ActivationHotkeyDown, HooksMessageType.MouseDown, HooksMessageType.VoiceDialingHotkeyDown };
             Assert.Equal(expected, expected.Select(_ => appReceived.TryTake(out var t, 5000) ? t : (HooksMessageType)(-1)));
@@ -122,31 +122,38 @@ public class BridgeTests
     }
 
     [Fact]
-    public async Task BridgePipeCarriesBrowserActionsAndExtensionMessages()
+    public async Task BrowserClientGetsTheExtensionsReplyAndHandsElementPicksToTheEditor()
     {
-        // The browser client's end (ArgumentPipe<ActionResponse>) against a server end carrying raw
-        // extension JSON lines, as the native-messaging host relays them.
-        string name = "BrowserNativeMessagingTest" + Guid.NewGuid().ToString("N");
-        var hostReceived = new TaskCompletionSource<string>();
-        var clientReceived = new TaskCompletionSource<ActionResponse>();
-        var host = new IpcClient<string>(name, line => hostReceived.TrySetResult(line));
-        var client = new ArgumentPipe<ActionResponse>(name, r => clientReceived.TrySetResult(r));
+        // The native-messaging host's end of the Chrome pipe, relaying raw extension JSON lines; no
+        // browser window is active here, so the client stays on Chrome.
+        var requests = new BlockingCollection<string>();
+        IpcClient<string> host = null;
+        host = new IpcClient<string>(BrowserClient.browserServiceNames[WebBrowserType.Chrome], line =>
+        {
+            requests.Add(line);
+            host.Send("{\"Response\":\"Title text\"}");
+        });
+        var transport = new BrowserTransport();
+        var picked = new TaskCompletionSource<ActionResponse>();
+        transport.ItemSelected += (sender, response) => picked.TrySetResult(response);
+        var client = new BrowserClient();
+        client.Configure(transport, new SpeechQueue(), new NotificationLog());
         try
         {
-            await client.Send(new BrowserAction { Action = "GetText", Selector = "#title" });
-            string request = await Within(hostReceived.Task);
-            await host.Send("{\"Action\":\"Click\",\"Selector\":\"#login\",\"URL\":\"http://127.0.0.1/\"}");
-            ActionResponse pick = await Within(clientReceived.Task);
-
-            Assert.Contains("\"Action\":\"GetText\"", request);
+            Assert.Equal("Title text", await Task.Run(() => client.OpenElementInView("#title")));
+            Assert.True(requests.TryTake(out var request, 5000));
+            Assert.Contains("\"Action\":\"OpenElementInView\"", request);
             Assert.Contains("\"Selector\":\"#title\"", request);
+
+            await host.Send("{\"Action\":\"Click\",\"Selector\":\"#login\",\"URL\":\"http://127.0.0.1/\"}");
+            ActionResponse pick = await Within(picked.Task);
             Assert.Equal("Click", pick.Action);
             Assert.Equal("#login", pick.Selector);
             Assert.Equal("http://127.0.0.1/", pick.URL);
         }
         finally
         {
-            client.Dispose();
+            client.Disconnect();
             host.Dispose();
         }
     }
