@@ -8,14 +8,11 @@ using NanoJson;
 using Xunit;
 
 /// <summary>
-/// Panels and pages whose classes join the build with AppBootstrap's graph: the reminder service
-/// and the settings behind the settings page and the first-run steps. Uses PanelsTests' word lists.
-/// The settings sections that read string resources (RecognitionSettings, VoiceInputSettings) need
-/// WPF, so SettingsManager.LoadGlobalSettings (which resets them first) is replaced here by the
-/// read it ends with, JsonConvert.PopulateObjectFromFile.
+/// The reminder service and the settings behind the settings page and the first-run steps. Uses
+/// PanelsTests' word lists.
 /// </summary>
 [Collection("ScheduleParser clock")]
-public class PanelsPendingTests
+public class RemindersAndSettingsTests
 {
     class RecordingRunner : ICommandRunner
     {

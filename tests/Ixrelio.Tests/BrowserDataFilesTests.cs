@@ -10,11 +10,9 @@ using Ixrelio.Processing.Engine.Commands.Voice.Text.Service;
 using Xunit;
 
 /// <summary>
-/// The data files of the browser bridge. HooksService2 and BrowserClient name WPF types
-/// (MouseKeyBinding, DispatcherPriority) that do not load here, so BridgeTests drives the pipes
-/// under them.
+/// The data files of the browser bridge.
 /// </summary>
-public class BridgePendingTests
+public class BrowserDataFilesTests
 {
     private static async Task<T> Within<T>(Task<T> task)
     {
