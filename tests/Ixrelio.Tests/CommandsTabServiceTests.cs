@@ -15,12 +15,19 @@ using Xunit;
 /// </summary>
 public class CommandsTabServiceTests
 {
+    /// <summary>Settings files in a folder of their own, as AppBootstrap keeps them in the data folder.</summary>
+    private static SettingsManager NewSettings()
+    {
+        var folder = Directory.CreateTempSubdirectory("ixrelio-settings").FullName;
+        var settings = new SettingsManager();
+        settings.Initialize(new NotificationLog(), Path.Combine(folder, "Save.json"), Path.Combine(folder, "DeviceSettings.json"), folder);
+        return settings;
+    }
+
     [Fact]
     public void PackWithCategoryAndCommandSurvivesSaveAndReload()
     {
-        var folder = Directory.CreateTempSubdirectory("ixrelio-packs").FullName;
-        var settings = new SettingsManager();
-        settings.Initialize(new NotificationLog(), Path.Combine(folder, "Save.json"), Path.Combine(folder, "DeviceSettings.json"), folder);
+        var settings = NewSettings();
 
         // What PacksViewModel.AddPack and CommandEditorViewModel.Save put in the pack.
         var pack = new Pack { Name = "My pack", Culture = "en-US", IsEnabled = true };
@@ -35,7 +42,7 @@ public class CommandsTabServiceTests
         Assert.True(settings.SaveGlobalSettings());
 
         var reloaded = new SettingsManager();
-        reloaded.Initialize(new NotificationLog(), settings.GlobalSaveFilePath, settings.DeviceSaveFilePath, folder);
+        reloaded.Initialize(new NotificationLog(), settings.GlobalSaveFilePath, settings.DeviceSaveFilePath, Path.GetDirectoryName(settings.GlobalSaveFilePath));
         reloaded.LoadGlobalSettings();
         var loaded = reloaded.Data.Packs.Single(p => p.ID == pack.ID).Categories.Single().Commands.Single();
         Assert.Equal(command.ID, loaded.ID);
@@ -124,9 +131,7 @@ public class CommandsTabServiceTests
     [Fact]
     public void CopiedCommandPastedIntoAnotherCategoryKeepsItsActionsUnderANewId()
     {
-        var folder = Directory.CreateTempSubdirectory("ixrelio-clipboard").FullName;
-        var settings = new SettingsManager();
-        settings.Initialize(new NotificationLog(), Path.Combine(folder, "Save.json"), Path.Combine(folder, "DeviceSettings.json"), folder);
+        var settings = NewSettings();
         var clipboard = new ClipboardViewModel();
         clipboard.Initialize(settings, new SilentNotifier(), new NotificationLog());
 
@@ -159,9 +164,7 @@ public class CommandsTabServiceTests
     [Fact]
     public void ExportedCommandIsImportedAfterItsTwinAndBadClipboardTextIsRefused()
     {
-        var folder = Directory.CreateTempSubdirectory("ixrelio-export").FullName;
-        var settings = new SettingsManager();
-        settings.Initialize(new NotificationLog(), Path.Combine(folder, "Save.json"), Path.Combine(folder, "DeviceSettings.json"), folder);
+        var settings = NewSettings();
         var log = new CommunityTests.TestLog();
         var clipboard = new ClipboardViewModel();
         clipboard.Initialize(settings, new SilentNotifier(), log);
