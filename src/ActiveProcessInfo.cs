@@ -1,6 +1,3 @@
-using System;
-using System.Diagnostics;
-
 /// <summary>
 /// The process that owns the foreground window, as read by the last Refresh or Capture. Names are
 /// process names without ".exe" ("notepad", "chrome"); settings list them the same way, and a
@@ -26,11 +23,12 @@ internal static class ActiveProcessInfo
     public static string MatchedRestriction { get; private set; }
 
     /// <summary>
-    /// Reads the process of the current foreground window.
+    /// Reads the process of the current foreground window through WindowsHelper.
     /// </summary>
     public static void Refresh()
     {
-        ProcessName = ReadForegroundProcessName();
+        WindowsHelper.UpdateForegroundProcess();
+        ProcessName = WindowsHelper.ForegroundProcessName == null ? null : WindowsHelper.ForegroundProcessBaseName;
         activeBrowserName = ProcessName?.ToLowerInvariant();
     }
 
@@ -59,45 +57,7 @@ internal static class ActiveProcessInfo
 
     private static bool IsForegroundProcess(string program)
     {
-        if (ProcessName == null || string.IsNullOrWhiteSpace(program))
-        {
-            return false;
-        }
-
-        string name = program.Trim();
-        if (name.EndsWith(".exe", StringComparison.OrdinalIgnoreCase))
-        {
-            name = name.Remove(name.Length - 4);
-        }
-
-        return name.Equals(ProcessName, StringComparison.OrdinalIgnoreCase);
-    }
-
-    private static string ReadForegroundProcessName()
-    {
-        int processId = User32.GetProcessId(MouseWindowInfo.GetForegroundWindow());
-
-        // No foreground window gives id 0, which would otherwise be read as the Idle process.
-        if (processId == 0)
-        {
-            return null;
-        }
-
-        try
-        {
-            using (Process process = Process.GetProcessById(processId))
-            {
-                return process.ProcessName;
-            }
-        }
-        catch (ArgumentException)
-        {
-            // The process has exited since its window was read.
-            return null;
-        }
-        catch (InvalidOperationException)
-        {
-            return null;
-        }
+        return ProcessName != null && !string.IsNullOrWhiteSpace(program)
+            && WindowsHelper.RunningProcessEquals(ProcessName, program.Trim());
     }
 }

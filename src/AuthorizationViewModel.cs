@@ -139,22 +139,24 @@ internal class AuthorizationViewModel : ViewModelBase
     private async void CheckEmailAsync(string value)
     {
         EmailCheck = CheckResult.NotValidated;
-        if (string.IsNullOrWhiteSpace(value))
-            return;
-        var result = await Task.Run(() => server.CheckEmailAvailable(value.Trim()));
-        // An answer for text that has been changed since is dropped.
-        if (value == registrationEmail)
-            EmailCheck = result;
+        EmailCheck = await CheckAsync(value, server.CheckEmailAvailable, () => registrationEmail) ?? EmailCheck;
     }
 
     private async void CheckNameAsync(string value)
     {
         NameCheck = CheckResult.NotValidated;
+        NameCheck = await CheckAsync(value, server.CheckNameAvailable, () => nickname) ?? NameCheck;
+    }
+
+    /// <summary>
+    /// Asks the server about the text; an answer for text that has been changed since is dropped (null).
+    /// </summary>
+    private async Task<CheckResult?> CheckAsync(string value, Func<string, CheckResult> check, Func<string> current)
+    {
         if (string.IsNullOrWhiteSpace(value))
-            return;
-        var result = await Task.Run(() => server.CheckNameAvailable(value.Trim()));
-        if (value == nickname)
-            NameCheck = result;
+            return null;
+        var result = await Task.Run(() => check(value.Trim()));
+        return value == current() ? result : (CheckResult?)null;
     }
 
     private void OnLoadStateChanged(object sender, AppLoadState state)

@@ -14,9 +14,6 @@ internal class ConfigLoader
     public static readonly TimeSpan PollInterval = TimeSpan.FromSeconds(2);
 
     private PhraseProcessor phraseProcessor;
-    private INotifier notifier;
-    private ICommandRunner commandRunner;
-    private UserSession session;
     private ServerApi server;
     private MainData mainData;
     private Logger logger;
@@ -25,9 +22,6 @@ internal class ConfigLoader
     public void Initialize(PhraseProcessor phraseProcessor, INotifier notifier, ICommandRunner commandRunner, UserSession session, ServerApi server, MainData mainData, Logger logger)
     {
         this.phraseProcessor = phraseProcessor;
-        this.notifier = notifier;
-        this.commandRunner = commandRunner;
-        this.session = session;
         this.server = server;
         this.mainData = mainData;
         this.logger = logger;

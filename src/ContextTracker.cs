@@ -1,15 +1,10 @@
 /// <summary>
-/// Holds the logger for the context work of the command pipeline; AppBootstrap wires it with the
-/// main logger.
+/// The context work of the command pipeline; AppBootstrap initializes it with the main logger,
+/// which nothing here reads yet.
 /// </summary>
 internal class ContextTracker
 {
-    private Logger logger;
-
-    public Logger Logger => logger;
-
     public void Initialize(Logger log)
     {
-        logger = log;
     }
 }

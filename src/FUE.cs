@@ -390,7 +390,61 @@ internal class QaStepViewModel : FueStepViewModel
     public QaStepViewModel() : base(ResourceExtensions.GetResource("_Understand"), () => AppBootstrap.SettingsRoot.User.IsQAFUECompleted = true) { }
 }
 // ReSharper disable once CheckNamespace
+internal class NotificationLogEntry
+{
+    private readonly string _text;
+    public string Text
+    {
+        get { return _text; }
+    }
+    private readonly NotificationType _type;
+    public NotificationType Type
+    {
+        get { return _type; }
+    }
+    private readonly LogLevel _level;
+    public LogLevel Level
+    {
+        get { return _level; }
+    }
+    /// <summary>
+    /// The timestamp is fixed when the entry is created. "hh" is the 12-hour clock without AM/PM,
+    /// so 1 PM and 1 AM both show as 01, e.g. "01:05:09.042:  text".
+    /// </summary>
+    public NotificationLogEntry(string text, NotificationType type, LogLevel level)
+    {
+        _text = DateTime.Now.ToString("hh:mm:ss.fff:  ") + text;
+        _type = type;
+        _level = level;
+    }
 
+    public override string ToString()
+    {
+        return Text;
+    }
+    /// <summary>
+    /// Types not listed keep the default foreground of the Run.
+    /// </summary>
+    public System.Windows.Documents.Inline ToInline()
+    {
+        var inline = new System.Windows.Documents.Run(Text);
+
+        switch (Type)
+        {
+            case NotificationType.Information:
+                inline.Foreground = ResourceExtensions.GetResource<System.Windows.Media.SolidColorBrush>("br_LogoBlue");
+                break;
+            case NotificationType.Success:
+                inline.Foreground = ResourceExtensions.GetResource<System.Windows.Media.SolidColorBrush>("br_LogoGreen");
+                break;
+            case NotificationType.Concern:
+                inline.Foreground = ResourceExtensions.GetResource<System.Windows.Media.SolidColorBrush>("br_LogoRed");
+                break;
+        }
+
+        return inline;
+    }
+}
 // ReSharper disable once CheckNamespace
 internal class DonationViewModel : ViewModelBase
 {

@@ -19,11 +19,7 @@ internal class IntentRouter
 
     public PhraseProcessor Phrases { get; private set; }
 
-    public ExecutionContext Context { get; private set; }
-
     public INotifier Notifier { get; private set; }
-
-    public ICommandRunner Runner { get; private set; }
 
     public void Initialize(BrowserClient browser, SettingsManager settings, SessionStatisticsReporter statistics, SpeechQueue speech,
         CommandProcessor commands, PhraseMatcher matcher, PhraseProcessor phrases, ExecutionContext context, INotifier notifier, ICommandRunner runner)
@@ -35,8 +31,6 @@ internal class IntentRouter
         Commands = commands;
         Matcher = matcher;
         Phrases = phrases;
-        Context = context;
         Notifier = notifier;
-        Runner = runner;
     }
 }

@@ -52,30 +52,22 @@ internal class LocalizationManager
             element.ToolTip = toolTipText;
         }));
 
+    private static readonly string currentLanguage = "en-US";
+
     private readonly ObservableCollection<CodeName> uiLanguages = new ObservableCollection<CodeName>() { new CodeName("ru-RU", "Pусский"), new CodeName("en-US", "English"), new CodeName("uk-UA", "Українська") };
 
-    /// <summary>
-    /// The UI language, kept apart from the tooltip property above, so reading it registers no WPF
-    /// property (the server calls read it off the UI thread, and the tests run without WPF).
-    /// </summary>
-    private static class Language
+    static LocalizationManager()
     {
-        public static readonly string Current = Detect();
-
-        private static string Detect()
+        try
         {
-            try
-            {
-                string lang = CultureInfo.CurrentUICulture.Name;
+            string lang = CultureInfo.CurrentUICulture.Name;
 
-                if (lang == "ru-RU" || lang == "be-BY" || lang == "kk-KZ")
-                    return "ru-RU";
-                if (lang == "uk-UA")
-                    return "uk-UA";
-            }
-            catch { }
-            return "en-US";
+            if (lang == "ru-RU" || lang == "be-BY" || lang == "kk-KZ")
+                currentLanguage = "ru-RU";
+            else if (lang == "uk-UA")
+                currentLanguage = "uk-UA";
         }
+        catch { }
     }
 
     private static void ToPlainText(TextBlock toolTipText, String text)
@@ -93,7 +85,7 @@ internal class LocalizationManager
         d.SetValue(ToolTipProperty, v);
     }
 
-    public static string CurrentLanguage => Language.Current;
+    public static string CurrentLanguage => currentLanguage;
 
     public ObservableCollection<CodeName> AvailableLanguages => uiLanguages;
     public VoiceDialing Languages { get; set; }

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
-using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
@@ -19,7 +19,6 @@ using Jaldenex;
 /// </summary>
 internal class ModeManagerImpl : ICommandRunner
 {
-    private static readonly HttpClient http = new HttpClient();
     private static readonly Random random = new Random();
 
     private IntentRouter router;
@@ -381,7 +380,7 @@ internal class ModeManagerImpl : ICommandRunner
                 break;
 
             case ActionType.ProcessSwitch:
-                return SwitchWindow(p[0], (ShowWindowCommandType)p.GetIntParameter(1), p.GetParameterOrNull(2));
+                return SwitchWindow(WindowsHelper.RemoveExtension(p[0].Trim()), (ShowWindowCommandType)p.GetIntParameter(1));
 
             case ActionType.OpenWebsite:
                 if (!router.Browser.OpenUrl(p[0]))
@@ -421,10 +420,10 @@ internal class ModeManagerImpl : ICommandRunner
                 return true;
 
             case ActionType.HttpWebRequest:
-                var request = new HttpRequestMessage(new HttpMethod(((HttpWebRequestMethod)p.GetIntParameter(0)).ToString()), p[1]);
-                var reply = http.Send(request).Content.ReadAsStringAsync().Result;
-                if (saved.HasParameter(2))
-                    context.Run(saved[2], reply, scope);
+                using (var response = Jaldenex.WPF.WebRequestEx.Create(p[1], ((HttpWebRequestMethod)p.GetIntParameter(0)).ToString(), 10000).GetResponse())
+                using (var reader = new StreamReader(response.GetResponseStream()))
+                    if (saved.HasParameter(2))
+                        context.Run(saved[2], reader.ReadToEnd(), scope);
                 return true;
 
             case ActionType.VariableSsign:
@@ -524,11 +523,7 @@ internal class ModeManagerImpl : ICommandRunner
 
     private static Process[] FindProcesses(string name)
     {
-        name = (name ?? "").Trim();
-        if (name.EndsWith(".exe", StringComparison.OrdinalIgnoreCase))
-            name = name.Substring(0, name.Length - 4);
-
-        return Process.GetProcessesByName(name);
+        return Process.GetProcessesByName(WindowsHelper.RemoveExtension((name ?? "").Trim()));
     }
 
     private static void Start(string file, string arguments)
@@ -537,35 +532,20 @@ internal class ModeManagerImpl : ICommandRunner
     }
 
     /// <summary>
-    /// Shows, hides, minimizes or maximizes the main window of the process; a title part, when
-    /// given, picks among its windows.
+    /// Shows, hides, minimizes or maximizes the main window of the process (name without ".exe").
     /// </summary>
-    private static bool SwitchWindow(string processName, ShowWindowCommandType command, string title)
+    private static bool SwitchWindow(string target, ShowWindowCommandType command)
     {
-        var process = FindProcesses(processName).FirstOrDefault(k => k.MainWindowHandle != IntPtr.Zero && (title == null || k.MainWindowTitle.IndexOf(title, StringComparison.OrdinalIgnoreCase) >= 0));
-        if (process == null)
-            return false;
-
-        var handle = process.MainWindowHandle;
         switch (command)
         {
-            case ShowWindowCommandType.Show:
-                var shown = User32.GetWindowPlacement(handle).showCmd;
-                User32.ShowWindowAsync(handle, shown == User32.ShowWindowCommands.Minimized || shown == User32.ShowWindowCommands.MINIMIZED ? User32.ShowWindowCommands.RESTORE : User32.ShowWindowCommands.SHOW);
-                MouseWindowInfo.SetForegroundWindow(handle);
-                break;
             case ShowWindowCommandType.Hide:
-                User32.ShowWindowAsync(handle, User32.ShowWindowCommands.HIDE);
-                break;
+                return WindowsManager.TryShowWindowNormal(target);
             case ShowWindowCommandType.Minimize:
-                User32.ShowWindowAsync(handle, User32.ShowWindowCommands.MINIMIZED);
-                break;
+                return WindowsManager.TryMinimizeWindow(target);
             case ShowWindowCommandType.Maximize:
-                User32.ShowWindowAsync(handle, User32.ShowWindowCommands.MAXIMIZE);
-                MouseWindowInfo.SetForegroundWindow(handle);
-                break;
+                return WindowsManager.TryMaximizeWindow(target);
+            default:
+                return WindowsManager.TryShowWindow(target);
         }
-
-        return true;
     }
 }

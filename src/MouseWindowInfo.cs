@@ -106,15 +106,11 @@ internal static class MouseWindowInfo
     [return: MarshalAs(UnmanagedType.Bool)]
     public static extern bool GetCursorPos(out ScreenPoint lpPoint);
 
-    [DllImport("user32.dll")]
-    public static extern IntPtr GetForegroundWindow();
+    public static IntPtr GetForegroundWindow() => User32.GetForegroundWindow();
 
-    [DllImport("user32.dll", SetLastError = true)]
-    [return: MarshalAs(UnmanagedType.Bool)]
-    public static extern bool SetForegroundWindow(IntPtr hWnd);
+    public static bool SetForegroundWindow(IntPtr hWnd) => User32.SetForegroundWindow(hWnd);
 
-    [DllImport("user32.dll", SetLastError = true)]
-    public static extern IntPtr SetActiveWindow(IntPtr hWnd);
+    public static IntPtr SetActiveWindow(IntPtr hWnd) => User32.SetActiveWindow(hWnd);
 
     [DllImport("user32.dll", SetLastError = true)]
     [return: MarshalAs(UnmanagedType.Bool)]

@@ -21,22 +21,6 @@ internal static class NativeWindowHook
         public MouseWindowInfo.ScreenPoint ptMaxTrackSize;
     }
 
-    [StructLayout(LayoutKind.Sequential)]
-    private struct MONITORINFO
-    {
-        public int cbSize;
-        public MouseWindowInfo.WindowRect rcMonitor;
-        public MouseWindowInfo.WindowRect rcWork;
-        public uint dwFlags;
-    }
-
-    [DllImport("user32.dll")]
-    private static extern IntPtr MonitorFromWindow(IntPtr hWnd, int flags);
-
-    [DllImport("user32.dll", CharSet = CharSet.Unicode)]
-    [return: MarshalAs(UnmanagedType.Bool)]
-    private static extern bool GetMonitorInfo(IntPtr hMonitor, ref MONITORINFO lpmi);
-
     /// <summary>
     /// Hooks the window procedure of a WPF window; call it once the handle exists
     /// (SourceInitialized).
@@ -60,15 +44,15 @@ internal static class NativeWindowHook
 
     private static void SetMaximizedBounds(IntPtr hWnd, IntPtr lParam)
     {
-        IntPtr monitor = MonitorFromWindow(hWnd, MONITOR_DEFAULTTONEAREST);
+        IntPtr monitor = TaskbarNative.FindWindow(hWnd, MONITOR_DEFAULTTONEAREST);
         if (monitor == IntPtr.Zero)
         {
             return;
         }
 
-        var info = new MONITORINFO();
-        info.cbSize = Marshal.SizeOf(typeof(MONITORINFO));
-        if (!GetMonitorInfo(monitor, ref info))
+        var info = new TaskbarNative.TaskbarData();
+        TaskbarNative.GetWindowRect(monitor, info);
+        if (info.WorkArea == null)
         {
             return;
         }
@@ -76,8 +60,9 @@ internal static class NativeWindowHook
         var minMax = Marshal.PtrToStructure<MINMAXINFO>(lParam);
 
         // The maximized position is relative to the monitor, the size is the work area's.
-        minMax.ptMaxPosition = new MouseWindowInfo.ScreenPoint(info.rcWork.Left - info.rcMonitor.Left, info.rcWork.Top - info.rcMonitor.Top);
-        minMax.ptMaxSize = new MouseWindowInfo.ScreenPoint(info.rcWork.Width, info.rcWork.Height);
+        TaskbarNative.TaskbarRect work = info.WorkArea.Value, screen = info.Resolution.Value;
+        minMax.ptMaxPosition = new MouseWindowInfo.ScreenPoint(work.Left - screen.Left, work.Top - screen.Top);
+        minMax.ptMaxSize = new MouseWindowInfo.ScreenPoint(work.Right - work.Left, work.Bottom - work.Top);
 
         Marshal.StructureToPtr(minMax, lParam, false);
     }

@@ -1,5 +1,4 @@
 using System.Collections.ObjectModel;
-using Ixrelio.Common.Model;
 
 /// <summary>
 /// Renumbers the Order of categories, commands and editor phrases by their position in the list,
@@ -8,21 +7,9 @@ using Ixrelio.Common.Model;
 /// </summary>
 internal static class OrderExtensions
 {
-    public static void Order(this ObservableCollection<PackCategory> categories)
+    public static void Order<T>(this ObservableCollection<T> items)
     {
-        for (int i = 0; i < categories.Count; i++)
-            categories[i].Order = i;
-    }
-
-    public static void Order(this ObservableCollection<IxrelioCommand> commands)
-    {
-        for (int i = 0; i < commands.Count; i++)
-            commands[i].Order = i;
-    }
-
-    public static void Order(this ObservableCollection<ItemModel> phrases)
-    {
-        for (int i = 0; i < phrases.Count; i++)
-            phrases[i].Order = i;
+        for (int i = 0; i < items.Count; i++)
+            ((dynamic)items[i]).Order = i;
     }
 }

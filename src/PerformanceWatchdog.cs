@@ -108,41 +108,24 @@ internal static class PerformanceWatchdog
 			if (targetProcess == null || cpuCounter == null || memoryCounter == null || targetProcess.HasExited || (DateTime.Now - targetProcess.StartTime).TotalMinutes < 0.05) return;
 
 			double memory = Math.Round(memoryCounter.NextValue() / 1024f / 1024f, 2);
-			if (IsMemoryHigh(memory)) NotifyHighRam(memory);
+			if (memory > 1024) NotifyHighRam(memory);
 
 			double cpu = Math.Round(cpuCounter.NextValue() / Environment.ProcessorCount, 2);
 
-			if (IsCpuHighTooLong(cpu)) NotifyHighCpu(cpu);
+			if (cpu > 60)
+			{
+				highCpuTicks++;
+			}
+			else
+			{
+				highCpuTicks = 0;
+			}
+
+			if (highCpuTicks > 30) NotifyHighCpu(cpu);
 		}
 		catch
 		{
 		}
-	}
-
-	/// <summary>
-	/// More than 1024 MB of private memory asks for a memory dump at once.
-	/// </summary>
-	internal static bool IsMemoryHigh(double memoryMb)
-	{
-		return memoryMb > 1024;
-	}
-
-	/// <summary>
-	/// Counts the one-second checks in a row with more than 60% of the processor; the 31st asks
-	/// for a trace. One check at or below 60% starts the count again.
-	/// </summary>
-	internal static bool IsCpuHighTooLong(double cpuPercent)
-	{
-		if (cpuPercent > 60)
-		{
-			highCpuTicks++;
-		}
-		else
-		{
-			highCpuTicks = 0;
-		}
-
-		return highCpuTicks > 30;
 	}
 
 	private static async void NotifyHighRam(double b)

@@ -20,12 +20,13 @@ internal static class TaskbarNative
     }
 
     /// <summary>
-    /// Filled by GetWindowRect: Resolution is the whole monitor rectangle (taskbar included), or
-    /// null when the monitor could not be read.
+    /// Filled by GetWindowRect: Resolution is the whole monitor rectangle (taskbar included),
+    /// WorkArea the part without the taskbar; both null when the monitor could not be read.
     /// </summary>
     public class TaskbarData
     {
         public TaskbarRect? Resolution;
+        public TaskbarRect? WorkArea;
     }
 
     [StructLayout(LayoutKind.Sequential)]
@@ -49,13 +50,15 @@ internal static class TaskbarNative
     private static extern bool GetMonitorInfo(IntPtr hMonitor, ref MONITORINFO lpmi);
 
     /// <summary>
-    /// Reads the rectangle of the monitor returned by FindWindow into data.Resolution.
+    /// Reads the rectangles of the monitor returned by FindWindow into data.
     /// </summary>
     public static void GetWindowRect(IntPtr monitor, TaskbarData data)
     {
         var info = new MONITORINFO();
         info.cbSize = Marshal.SizeOf(typeof(MONITORINFO));
 
-        data.Resolution = GetMonitorInfo(monitor, ref info) ? info.rcMonitor : (TaskbarRect?)null;
+        bool read = GetMonitorInfo(monitor, ref info);
+        data.Resolution = read ? info.rcMonitor : (TaskbarRect?)null;
+        data.WorkArea = read ? info.rcWork : (TaskbarRect?)null;
     }
 }

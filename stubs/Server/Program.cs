@@ -271,11 +271,6 @@ namespace Ixrelio.Server
                 if (content == null) return BadRequest("no save sent");
                 return Text(state.AddSave(user, form["deviceName"], content).ID.ToString());
             });
-            app.MapGet("/Saves", (HttpContext c) =>
-            {
-                var user = Auth(c);
-                return user == null ? Unauthorized() : Json(state.ListSaves(user));
-            });
             app.MapGet("/DownloadSave", (HttpContext c) =>
             {
                 var user = Auth(c);
@@ -296,11 +291,6 @@ namespace Ixrelio.Server
                 if (statistic == null) return BadRequest("no statistics sent");
                 state.AddStatistic(user, statistic);
                 return Text("true");
-            });
-            app.MapGet("/Statistics", (HttpContext c) =>
-            {
-                var user = Auth(c);
-                return user == null ? Unauthorized() : Json(state.GetStatistics(user));
             });
             app.MapPost("/UploadDump", async (HttpContext c) =>
             {

@@ -102,8 +102,6 @@ namespace Ixrelio.Server
         // connect key of a device -> phrases typed on its web-source page, not yet fetched
         readonly Dictionary<string, List<string>> webSource = new Dictionary<string, List<string>>();
 
-        public Func<DateTime> Clock = () => DateTime.UtcNow;
-
         #region users
 
         static string Hash(string password)
@@ -148,7 +146,7 @@ namespace Ixrelio.Server
                     if (string.IsNullOrEmpty(known.Session))
                         known.Session = Guid.NewGuid().ToString("N");
                     if (!string.IsNullOrEmpty(culture)) known.Culture = culture;
-                    known.LastSeen = Clock();
+                    known.LastSeen = DateTime.UtcNow;
                     user = known;
                     return AuthorizeOutcome.SignedIn;
                 }
@@ -164,8 +162,8 @@ namespace Ixrelio.Server
                     PasswordHash = Hash(password),
                     Session = Guid.NewGuid().ToString("N"),
                     Culture = culture,
-                    RegistrationDate = Clock(),
-                    LastSeen = Clock()
+                    RegistrationDate = DateTime.UtcNow,
+                    LastSeen = DateTime.UtcNow
                 };
                 users[user.ID] = user;
                 return AuthorizeOutcome.Registered;
@@ -181,15 +179,10 @@ namespace Ixrelio.Server
             {
                 if (!users.TryGetValue(id, out var user) || user.Session != session)
                     return null;
-                user.LastSeen = Clock();
+                user.LastSeen = DateTime.UtcNow;
                 if (!string.IsNullOrEmpty(culture)) user.Culture = culture;
                 return user;
             }
-        }
-
-        public ServerUser FindUser(Guid id)
-        {
-            lock (gate) return users.TryGetValue(id, out var u) ? u : null;
         }
 
         public void UpdateProfile(ServerUser user, string socialUrl)
@@ -236,16 +229,11 @@ namespace Ixrelio.Server
             };
         }
 
-        public User GetUser(ServerUser u)
-        {
-            lock (gate) return ToUser(u);
-        }
-
         public List<User> Online()
         {
             lock (gate)
             {
-                var since = Clock() - OnlineWindow;
+                var since = DateTime.UtcNow - OnlineWindow;
                 return users.Values.Where(u => u.LastSeen >= since).OrderBy(u => u.Name, StringComparer.OrdinalIgnoreCase).Select(ToUser).ToList();
             }
         }
@@ -291,14 +279,9 @@ namespace Ixrelio.Server
             lock (gate) user.Statistics.Add(statistic);
         }
 
-        public List<SessionStatistic> GetStatistics(ServerUser user)
-        {
-            lock (gate) return user.Statistics.Select(Copy).ToList();
-        }
-
         public ServerSave AddSave(ServerUser user, string deviceName, byte[] content)
         {
-            var save = new ServerSave { ID = Guid.NewGuid(), UserID = user.ID, DeviceName = deviceName, Date = Clock(), Size = content.LongLength, Content = content };
+            var save = new ServerSave { ID = Guid.NewGuid(), UserID = user.ID, DeviceName = deviceName, Date = DateTime.UtcNow, Size = content.LongLength, Content = content };
             lock (gate) saves[save.ID] = save;
             return save;
         }
@@ -306,11 +289,6 @@ namespace Ixrelio.Server
         public ServerSave FindSave(ServerUser user, Guid saveId)
         {
             lock (gate) return saves.TryGetValue(saveId, out var s) && s.UserID == user.ID ? s : null;
-        }
-
-        public List<ServerSave> ListSaves(ServerUser user)
-        {
-            lock (gate) return saves.Values.Where(s => s.UserID == user.ID).OrderByDescending(s => s.Date).ToList();
         }
 
         public int AddDump(ServerDump dump)
@@ -427,7 +405,7 @@ namespace Ixrelio.Server
                 foreach (var pack in seed.Where(x => x != null))
                 {
                     if (string.IsNullOrEmpty(pack.Culture)) pack.Culture = culture;
-                    packs[pack.ID] = new ServerPack { Pack = pack, IsDefault = true, Updated = Clock() };
+                    packs[pack.ID] = new ServerPack { Pack = pack, IsDefault = true, Updated = DateTime.UtcNow };
                 }
         }
 
@@ -508,7 +486,7 @@ namespace Ixrelio.Server
                 EnsureCollections(pack);
                 PackChanges.Apply(pack, request);
                 pack.Version++;
-                stored.Updated = Clock();
+                stored.Updated = DateTime.UtcNow;
 
                 var publication = new ServerPublication
                 {
@@ -517,7 +495,7 @@ namespace Ixrelio.Server
                     CreatedBy = user.ID,
                     Culture = pack.Culture,
                     Value = JsonConvert.SerializeObject(request),
-                    CreationDate = Clock()
+                    CreationDate = DateTime.UtcNow
                 };
                 publications.Add(publication);
                 return new[] { ToPublication(publication, user.ID) };
@@ -542,6 +520,14 @@ namespace Ixrelio.Server
     public static class PackChanges
     {
         static IEnumerable<T> Items<T>(IEnumerable<T> list) => list ?? Enumerable.Empty<T>();
+
+        static T FindOrAdd<T>(IList<T> list, Func<T, bool> match, Func<T> create)
+        {
+            var item = list.FirstOrDefault(match);
+            if (item == null)
+                list.Add(item = create());
+            return item;
+        }
 
         static void RemoveWhere<T>(IList<T> list, Func<T, bool> match)
         {
@@ -574,9 +560,7 @@ namespace Ixrelio.Server
 
             foreach (var q in Items(request.Questions))
             {
-                var question = pack.Questions.FirstOrDefault(x => x.ID == q.ID);
-                if (question == null)
-                    pack.Questions.Add(question = new Question { ID = q.ID, IsEnabled = true });
+                var question = FindOrAdd(pack.Questions, x => x.ID == q.ID, () => new Question { ID = q.ID, IsEnabled = true });
                 question.Value = q.Value;
                 question.Connections = q.Connections;
                 question.IsRoot = q.IsRoot;
@@ -584,27 +568,21 @@ namespace Ixrelio.Server
 
             foreach (var a in Items(request.Answers))
             {
-                var answer = pack.Answers.FirstOrDefault(x => x.ID == a.ID);
-                if (answer == null)
-                    pack.Answers.Add(answer = new Answer { ID = a.ID, IsEnabled = true });
+                var answer = FindOrAdd(pack.Answers, x => x.ID == a.ID, () => new Answer { ID = a.ID, IsEnabled = true });
                 answer.Connections = a.Connections;
                 answer.ActionsArray = a.ActionsArray == null ? new List<CommandAction>() : a.ActionsArray.ToList();
             }
 
             foreach (var r in Items(request.Rules))
             {
-                var rule = pack.Rules.FirstOrDefault(x => x.ID == r.ID);
-                if (rule == null)
-                    pack.Rules.Add(rule = new Rule { ID = r.ID });
+                var rule = FindOrAdd(pack.Rules, x => x.ID == r.ID, () => new Rule { ID = r.ID });
                 rule.Word = r.Word;
                 rule.Replacement = r.Replacement;
             }
 
             foreach (var v in Items(request.Variables))
             {
-                var variable = pack.Variables.FirstOrDefault(x => x.ID == v.ID);
-                if (variable == null)
-                    pack.Variables.Add(variable = new StaticVariable { ID = v.ID });
+                var variable = FindOrAdd(pack.Variables, x => x.ID == v.ID, () => new StaticVariable { ID = v.ID });
                 variable.Key = v.Key;
                 variable.Value = v.Value;
             }

@@ -28,4 +28,16 @@ namespace System.Windows
 
         public bool Contains(object key) => false;
     }
+
+    public enum FrameworkPropertyMetadataOptions
+    {
+        None
+    }
+
+    public class FrameworkPropertyMetadata : PropertyMetadata
+    {
+        public FrameworkPropertyMetadata(object defaultValue, FrameworkPropertyMetadataOptions flags, PropertyChangedCallback propertyChangedCallback)
+        {
+        }
+    }
 }

@@ -36,3 +36,28 @@ namespace System.Windows.Input
         None, LeftCtrl = 118
     }
 }
+
+namespace System.Windows
+{
+    // LocalizationManager's attached tooltip property is registered when the class is first used
+    // (its CurrentLanguage is read by the server calls); it is only named here.
+    public class DependencyObject : Threading.DispatcherObject
+    {
+    }
+
+    public struct DependencyPropertyChangedEventArgs
+    {
+        public object NewValue => null;
+    }
+
+    public delegate void PropertyChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e);
+
+    public class PropertyMetadata
+    {
+    }
+
+    public class DependencyProperty
+    {
+        public static DependencyProperty RegisterAttached(string name, Type propertyType, Type ownerType, PropertyMetadata defaultMetadata) => new DependencyProperty();
+    }
+}
