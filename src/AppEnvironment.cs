@@ -85,6 +85,8 @@ internal static class AppEnvironment
     {
         // Switches every later BaseUrl read to the local site; nothing shown switches it back.
         BaseUrl = LocalSiteUrl;
+        // The local site's stand-in also answers the speech services.
+        YandexSpeechEngine.ServiceUrl = AcapelaSpeechEngine.ServiceUrl = LocalSiteUrl;
     }
     /// <summary>
     ///     Путь к файлу исполняемого образа

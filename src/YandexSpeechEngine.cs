@@ -1,9 +1,9 @@
 using System;
+using Jaldenex;
 
 /// <summary>
-/// Stand-in for the Yandex SpeechKit speech output, a paid cloud service that cannot be had here.
-/// It keeps the voice and mood lists the settings offer and reports every synthesis as failed, which
-/// SpeechQueue shows through its own error message.
+/// Speech output through Yandex SpeechKit (VoiceService.Yandex in SpeechQueue): the text is sent with the key,
+/// language, voice and mood of the recognition settings, and the service answers the speech as WAV.
 /// </summary>
 internal class YandexSpeechEngine : IResourceLoader
 {
@@ -13,10 +13,29 @@ internal class YandexSpeechEngine : IResourceLoader
     /// <summary>The SpeechKit emotions; RecognitionSettings defaults to the first.</summary>
     public static readonly string[] Moods = { "neutral", "good", "evil" };
 
-    public bool IsWav => false;
+    /// <summary>The service address; -localSite (AppEnvironment.ResetBaseUrl) points it at the local site.</summary>
+    public static string ServiceUrl = "https://tts.voicetech.yandex.net/";
+
+    private readonly RecognitionSettings settings_;
+
+    public YandexSpeechEngine(RecognitionSettings settings)
+    {
+        settings_ = settings;
+    }
+
+    public bool IsWav => true;
 
     public byte[] LoadBytes(string text)
     {
-        throw new NotSupportedException("Yandex SpeechKit speech output is not available in this build.");
+        var url = ServiceUrl + "generate?format=wav"
+            + "&lang=" + Uri.EscapeDataString(settings_.YandexLanguage ?? "")
+            + "&speaker=" + Uri.EscapeDataString(settings_.YandexVoice ?? "")
+            + "&emotion=" + Uri.EscapeDataString(settings_.YandexMood ?? "")
+            + "&key=" + Uri.EscapeDataString(settings_.YandexSpeechKitKey)
+            + "&text=" + Uri.EscapeDataString(text);
+
+        // An error status (a refused key) throws WebException, which SpeechQueue reports.
+        using (var client = new WebClientEx(10))
+            return client.DownloadData(url);
     }
 }

@@ -99,6 +99,7 @@ namespace Ixrelio.Server
 
             var app = builder.Build();
             Endpoints.Map(app, state, options);
+            SpeechServices.Map(app);
             return app;
         }
 
