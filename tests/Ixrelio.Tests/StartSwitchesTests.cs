@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Xunit;
 
+[Collection("Local site")]   // -localSite also points the speech engines at the local site (SpeechOutputTests)
 public class StartSwitchesTests
 {
     [Fact]
