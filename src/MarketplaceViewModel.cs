@@ -58,7 +58,7 @@ class MarketplaceViewModel : ViewModelBase
 
     void SettingsSheet_SettingsChanged(object sender, EventArgs e)
     {
-        RaisePropertyChanged("Culture", "IsUserLoggedIn");
+        RaisePropertyChanged("Culture", "IsUserLoggedIn", "UsersOnline");
     }
     #endregion
 

@@ -37,12 +37,20 @@ internal class UserListViewModel : ViewModelBase
 
     #endregion
 
+    private readonly Func<ServerApi, string> _source;
+
+    /// <summary>The users online.</summary>
+    public UserListViewModel() : this(api => api.CheckOnline())
+    {
+    }
+
     /// <summary>
     /// Starts loading as soon as the view model is constructed; GetUsers is async void and returns
-    /// at its first await.
+    /// at its first await. The source is the server's list (users online, or a top list).
     /// </summary>
-    public UserListViewModel()
+    public UserListViewModel(Func<ServerApi, string> source)
     {
+        _source = source;
         _requestService = AppBootstrap.ApiClient;
         _logger = AppBootstrap.HttpService;
         GetUsers();
@@ -59,7 +67,8 @@ internal class UserListViewModel : ViewModelBase
             // The server call and the JSON parsing run on a pool thread. After the await, Users is
             // filled on the calling context.
             var users = await Task.Run(() => GetUsersString());
-            Users.AddRange(users.Select(u => new UserViewModel(u)));
+            // Number is the user's place in the list, as the top lists show it.
+            Users.AddRange(users.Select((u, i) => new UserViewModel(u) { Number = (i + 1).ToString() }));
         }
         catch (Exception e)
         {
@@ -74,7 +83,7 @@ internal class UserListViewModel : ViewModelBase
 
     System.Collections.Generic.List<User> GetUsersString()
     {
-        var users = _requestService.CheckOnline();
+        var users = _source(_requestService);
 
         return JsonConvert.DeserializeObject<System.Collections.Generic.List<User>>(users);
     }
