@@ -167,7 +167,7 @@ internal static class AppBootstrap
 
         SpeechRecognizer.Initialize(MediaPlayer, Messenger, ApiClient, SettingsRoot, AppEnvironment.RefreshInterval, HttpService);
 
-        AudioDevice.Configure(MediaPlayer, SpeechRecognizer, Messenger, ApiClient, AppEnvironment.RefreshInterval, HttpService);
+        AudioDevice.Configure(MediaPlayer, SpeechRecognizer, Messenger, ApiClient, AppEnvironment.RefreshInterval, HttpService, DialogState);
 
         ((NotificationSink)Notifier).Initialize(SettingsRoot, Messenger);
 

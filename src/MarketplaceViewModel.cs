@@ -16,6 +16,7 @@ class MarketplaceViewModel : ViewModelBase
     readonly SettingsManager settings_;
     readonly UserSession userSession_;
     readonly LocalizationManager localization_;
+    readonly BrowserTransport transport_;
     #endregion
 
     #region constructor
@@ -46,6 +47,14 @@ class MarketplaceViewModel : ViewModelBase
         // These subscriptions are removed in CleanUp; skipping it keeps this view model alive
         // through the store and settings events.
         packStore_.PacksChanged += SettingsSheet_SettingsChanged;
+        // A user's publications asked for (PublicationLoader lists them) are shown on this tab.
+        transport_ = AppBootstrap.DialogState;
+        transport_.PublicationsChanged += Transport_PublicationsChanged;
+    }
+
+    void Transport_PublicationsChanged(object sender, PublicationsChangedEventArgs e)
+    {
+        AppState2.Instance.SelectedTab = 0;
     }
 
     bool FilterPacks(object b)
@@ -68,6 +77,7 @@ class MarketplaceViewModel : ViewModelBase
     {
         settings_.Data.Packs.CollectionChanged -= Packs_CollectionChanged;
         packStore_.PacksChanged -= SettingsSheet_SettingsChanged;
+        transport_.PublicationsChanged -= Transport_PublicationsChanged;
         Packs.Dispose();
         base.CleanUp();
     }
@@ -124,7 +134,7 @@ class MarketplaceViewModel : ViewModelBase
             packStore_.CurrentFilter = value.Code;
             // Publications for the old language are dropped before packs are reloaded, so the next
             // load-more starts a fresh list.
-            publicationLoader_.Publications.Clear();
+            publicationLoader_.Clear();
             packStore_.RefreshAsync();
             RaisePropertyChanged();
         }

@@ -177,7 +177,10 @@ internal class PublicationLoader
 
     public ObservableCollection<Publication> Publications => publications;
 
-    public void Configure(UserSession userSession, PackStore store, INotifier notifierService, ServerApi api, TimeSpan interval, Logger log)
+    /// <summary>The user whose publications are listed; null lists everyone's in the market's language.</summary>
+    private Guid? listUserId;
+
+    public void Configure(UserSession userSession, PackStore store, INotifier notifierService, ServerApi api, TimeSpan interval, Logger log, BrowserTransport transport)
     {
         packStore = store;
         session = userSession;
@@ -185,6 +188,41 @@ internal class PublicationLoader
         serverApi = api;
         refreshInterval = interval;
         logger = log;
+        transport.PublicationsChanged += OnPublicationsChanged;
+    }
+
+    /// <summary>
+    /// A user's list is asked for (an author's name clicked, or the publications just sent): the
+    /// list shows that user's publications, those sent or else the first page from the server, and
+    /// paging goes on through that user's list.
+    /// </summary>
+    private async void OnPublicationsChanged(object sender, PublicationsChangedEventArgs e)
+    {
+        listUserId = e.ListId;
+        allLoaded = false;
+        Publications.Clear();
+        if (e.Publications == null)
+        {
+            await RefreshAsync();
+            return;
+        }
+        foreach (Publication item in e.Publications)
+        {
+            Publications.Add(item);
+        }
+        lastRefresh = DateTime.Now;
+    }
+
+    /// <summary>Empties the list and goes back to everyone's publications.</summary>
+    public void Clear()
+    {
+        listUserId = null;
+        Publications.Clear();
+    }
+
+    private string GetPage(int skip)
+    {
+        return listUserId.HasValue ? serverApi.GetProfilePublications(listUserId.Value, skip, 10) : serverApi.GetPublications(packStore.CurrentFilter, skip, 10);
     }
 
     private Publication[] LoadFirstPage()
@@ -192,7 +230,7 @@ internal class PublicationLoader
         try
         {
             // Always requests the first ten items from offset 0, whatever is already in the list.
-            return NanoJson.JsonConvert.DeserializeObject<Publication[]>(serverApi.GetPublications(packStore.CurrentFilter, 0, 10));
+            return NanoJson.JsonConvert.DeserializeObject<Publication[]>(GetPage(0));
         }
         catch (Exception ex)
         {
@@ -209,7 +247,7 @@ internal class PublicationLoader
         {
             // The offset is the number of items already held, so with 20 loaded this asks for
             // items 20 to 29 under the current filter.
-            return NanoJson.JsonConvert.DeserializeObject<Publication[]>(serverApi.GetPublications(packStore.CurrentFilter, Publications.Count, 10));
+            return NanoJson.JsonConvert.DeserializeObject<Publication[]>(GetPage(Publications.Count));
         }
         catch (Exception ex)
         {

@@ -210,4 +210,35 @@ public class CommunityTests : IAsyncLifetime
             Assert.Empty(loader.TakePhrases());
         }
     }
+
+    /// <summary>
+    /// A click on an author's name (UserViewModel.Navigate) and a publish ask BrowserTransport for
+    /// a user's publications; PublicationLoader, joined to it as AppBootstrap joins them, lists
+    /// that user's only, and loading more stays in that list.
+    /// </summary>
+    [Fact]
+    public async Task AnAuthorsPublicationsAreListedWhenAsked()
+    {
+        var (erin, erinApi, _, _) = NewSession();
+        Assert.True(await erin.RegisterAsync("erin@example.test", "Erin", "pw"));
+        Publish(erinApi, NewPack());
+        var (frank, frankApi, _, notifier) = NewSession();
+        Assert.True(await frank.RegisterAsync("frank@example.test", "Frank", "pw"));
+        var sent = Publish(frankApi, NewPack());
+
+        var transport = new BrowserTransport();
+        var loader = new PublicationLoader();
+        loader.Configure(frank, new PackStore(), notifier, frankApi, TimeSpan.FromMinutes(1), new TestLog(), transport);
+
+        transport.ShowPublications(erin.User.ID, null);
+        for (int i = 0; i < 200 && loader.Publications.Count == 0; i++)
+            await Task.Delay(50);
+        Assert.Equal(erin.User.ID, Assert.Single(loader.Publications).CreatedBy.ID);
+        await loader.AppendAsync();
+        Assert.Single(loader.Publications);
+
+        // The publisher hands over the publications it has just sent.
+        transport.ShowPublications(frank.User.ID, sent);
+        Assert.Equal(sent[0].ID, Assert.Single(loader.Publications).ID);
+    }
 }
