@@ -30,6 +30,12 @@ internal class EventsViewModel : ViewModelBase
     {
         document = AppBootstrap.SettingsRoot.Data;
         events = new ModelToViewModelCollection<ScheduleParser, EventItemViewModel>(document.Events, CreateEventItem);
+        // Loading the settings (a restore) replaces the saved list; the panel follows the new one.
+        document.PropertyChanged += (s, e) =>
+        {
+            if (e.PropertyName == "Events")
+                events.ReplaceSourceCollection(document.Events);
+        };
 
         eventsView = CollectionViewSource.GetDefaultView(Events);
         EventsView.SortDescriptions.Add(new SortDescription("When", ListSortDirection.Ascending));

@@ -293,16 +293,23 @@ class UpdateManager
         }
     }
 
+    /// <summary>Called from a pool thread; the gift list is bound to the gifts panel, so it changes on the UI thread.</summary>
     private static void AddLastVersionGift(string message)
     {
-        AppBootstrap.SettingsRoot.Device.Gifts.RemoveRange(AppBootstrap.SettingsRoot.Device.Gifts.Where(m => m.Action == ActionKind.OpenChangeLog).ToArray());
-        AppBootstrap.SettingsRoot.Device.Gifts.Add(new CommandResult(message, ActionKind.OpenChangeLog, null));
+        AppEnvironment.RunOnUiThread(() =>
+        {
+            AppBootstrap.SettingsRoot.Device.Gifts.RemoveRange(AppBootstrap.SettingsRoot.Device.Gifts.Where(m => m.Action == ActionKind.OpenChangeLog).ToArray());
+            AppBootstrap.SettingsRoot.Device.Gifts.Add(new CommandResult(message, ActionKind.OpenChangeLog, null));
+        });
     }
 
     public static void AddVkGift()
     {
-        AppBootstrap.SettingsRoot.Device.Gifts.RemoveRange(AppBootstrap.SettingsRoot.Device.Gifts.Where(m => m.Action == ActionKind.OpenExternalUrl).ToArray());
-        AppBootstrap.SettingsRoot.Device.Gifts.Add(new CommandResult(ResourceExtensions.GetResource("_Gift_GoToVK"), ActionKind.OpenExternalUrl, new[] { "https://vk.com/examplegroup", string.Empty }));
+        AppEnvironment.RunOnUiThread(() =>
+        {
+            AppBootstrap.SettingsRoot.Device.Gifts.RemoveRange(AppBootstrap.SettingsRoot.Device.Gifts.Where(m => m.Action == ActionKind.OpenExternalUrl).ToArray());
+            AppBootstrap.SettingsRoot.Device.Gifts.Add(new CommandResult(ResourceExtensions.GetResource("_Gift_GoToVK"), ActionKind.OpenExternalUrl, new[] { "https://vk.com/examplegroup", string.Empty }));
+        });
     }
 
     private static void OpenLatestVersion()

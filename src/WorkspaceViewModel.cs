@@ -40,11 +40,17 @@ internal class WorkspaceViewModel : ViewModelBase
         DonationPanel = new DonationPanel { DataContext = new DonationViewModel() };
 
         selectedTab = state.SelectedTab >= 0 && state.SelectedTab < Tabs.Count ? state.SelectedTab : 1;
-        // A step marks itself done in the settings when it closes; the next one follows.
+        // A step marks itself done in the settings when it closes; the next one follows, built on
+        // the UI thread (a voice close finishes on a pool thread).
         user.PropertyChanged += (s, e) =>
         {
-            FirstRunStep = null;
-            ShowFirstRunStep();
+            if (!e.PropertyName.EndsWith("Completed"))
+                return;
+            AppEnvironment.RunOnUiThread(() =>
+            {
+                FirstRunStep = null;
+                ShowFirstRunStep();
+            });
         };
     }
 
@@ -64,6 +70,7 @@ internal class WorkspaceViewModel : ViewModelBase
             selectedTab = value;
             state.SelectedTab = value;
             RaisePropertyChanged(nameof(SelectedTab), nameof(CurrentPage));
+            ShowFirstRunStep();
         }
     }
 
