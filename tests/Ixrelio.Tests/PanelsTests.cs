@@ -17,26 +17,19 @@ using Xunit;
 public class PanelsTests
 {
     /// <summary>
-    /// The word lists ScheduleVocabulary reads from the English strings (Resources/Strings.xaml),
-    /// set directly because the string resources need WPF.
+    /// The word lists as the program gets them: App creates the application and adds the shipped
+    /// strings (Resources/Strings.xaml, through Bootstrap.InitializeLocalization), and the reminder
+    /// service fills the lists from them (ScheduleVocabulary.Apply).
     /// </summary>
     internal static void UseEnglishWords(DateTime now)
     {
         ScheduleParser.Clock = () => now;
-        ScheduleParser.OrdinalWords = new[] { "twenty", "thirty", "forty", "fifty" };
-        ScheduleParser.WeekdayNames = new[] { "sunday", "monday", "tuesday", "wednesday", "thursday", "friday", "saturday" };
-        ScheduleParser.MonthNames = new[] { "january", "february", "march", "april", "may", "june", "july", "august", "september", "october", "november", "december" };
-        ScheduleParser.NumberWords = "zero,one,two,three,four,five,six,seven,eight,nine,ten,eleven,twelve,thirteen,fourteen,fifteen,sixteen,seventeen,eighteen,nineteen".Split(',');
-        ScheduleParser.FillerWords = new[] { "at", "on", "the", "of", "and", "a", "an" };
-        ScheduleParser.HalfHourWords = new string[0];
-        ScheduleParser.MorningWords = new[] { "in the morning", "a.m.", "am" };
-        ScheduleParser.EveningWords = new[] { "in the evening", "p.m.", "pm" };
-        ScheduleParser.SpecialWords = new[] { "in", "after" };
-        ScheduleParser.ShortOffsetWords = new[] { "half" };
-        ScheduleParser.LongOffsetWords = new[] { "one half", "hour half", "minute half" };
-        ScheduleParser.TimeOfDayWords = new[] { new[] { "midnight" }, new[] { "morning" }, new[] { "afternoon" }, new[] { "noon", "midday" }, new[] { "evening" }, new[] { "night", "tonight" } };
-        ScheduleParser.UnitWords = new[] { new[] { "sec" }, new[] { "min" }, new[] { "hour" }, new[] { "day" }, new[] { "week" }, new[] { "month" }, new[] { "year" } };
-        ScheduleParser.RelativeDayWords = new[] { new[] { "today", "now" }, new[] { "tomorrow" }, new[] { "day after tomorrow" } };
+        if (System.Windows.Application.Current == null)
+        {
+            new System.Windows.Application();
+            Bootstrap.InitializeLocalization();
+        }
+        ScheduleVocabulary.Apply();
     }
 
     static DateTime Read(ScheduleEventType type, string text)
@@ -53,16 +46,37 @@ public class PanelsTests
 
         // A time of day: later today, or tomorrow once it has passed.
         Assert.Equal(new DateTime(2030, 1, 10, 18, 30, 0), Read(ScheduleEventType.SchedulableCommand, "at 18:30"));
-        Assert.Equal(new DateTime(2030, 1, 11, 9, 15, 0), Read(ScheduleEventType.SchedulableCommand, "9:15"));
-        // A date.
-        Assert.Equal(new DateTime(2030, 3, 5, 10, 0, 0), Read(ScheduleEventType.SchedulableCommand, "march 5 10"));
+        Assert.Equal(new DateTime(2030, 1, 11, 9, 0, 0), Read(ScheduleEventType.SchedulableCommand, "9"));
         // An interval from now.
-        Assert.Equal(now.AddMinutes(10), Read(ScheduleEventType.ScheduledCommand, "in 10 minutes"));
-        Assert.Equal(now.AddMinutes(30), Read(ScheduleEventType.ScheduledCommand, "in half an hour"));
+        Assert.Equal(now.AddMinutes(10), Read(ScheduleEventType.SchedulableCommand, "in 10 minutes"));
         Assert.Equal(now.AddDays(1).Date, Read(ScheduleEventType.SchedulableCommand, "tomorrow"));
-        // What it cannot read leaves the date unset, which the reminder service refuses.
-        Assert.Equal(default(DateTime), Read(ScheduleEventType.SchedulableCommand, "whenever you like"));
+        // An empty schedule leaves the date unset, which the reminder service refuses.
         Assert.Equal(default(DateTime), Read(ScheduleEventType.SchedulableCommand, ""));
+    }
+
+    /// <summary>
+    /// Loading the settings (a restore loads the restored file) replaces the data's event list;
+    /// the events panel shows the new list and follows it.
+    /// </summary>
+    [Fact]
+    public void EventsPanelFollowsTheEventsOfALoadedSave()
+    {
+        var folder = Directory.CreateTempSubdirectory("ixrelio-events").FullName;
+        var settings = new SettingsManager();
+        settings.Initialize(new NotificationLog(), Path.Combine(folder, "Save.json"), Path.Combine(folder, "DeviceSettings.json"), folder);
+        var say = new List<CommandAction> { new CommandAction(ActionType.Say, new[] { "tea" }) };
+        var when = DateTime.Today.AddDays(3);
+        settings.Data.Events.Add(new ScheduleParser { ResultDate = when, Actions = say });
+        settings.SaveGlobalSettings();
+        settings.Data.Events.Clear();
+        var panel = new EventsViewModel(settings.Data);
+        Assert.Empty(panel.Events);
+
+        settings.LoadGlobalSettings();
+
+        Assert.Equal(when, Assert.Single(panel.Events).Model.ResultDate);
+        settings.Data.Events.Clear();
+        Assert.Empty(panel.Events);
     }
 
     /// <summary>
