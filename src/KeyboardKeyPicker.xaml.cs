@@ -125,11 +125,12 @@ public partial class KeyboardKeyPicker
 		var button = sender as Button;
 		if (button != null) {
 			button.IsEnabled = false;
-			// Bind mutates the shared instance in place, so SetValue alone would see the same
-			// reference and raise no change.
-			SelectedKey.Bind(button.Tag);
+			// A new binding rather than the shared instance changed in place: SetValue sees the
+			// same reference as no change, and the settings would never hear of the new key.
+			var selectedKey = new MouseKeyBinding();
+			selectedKey.Bind(button.Tag);
 			// The change callback enables every button whose Tag differs from the binding.
-			SelectedKey =  SelectedKey;
+			SelectedKey = selectedKey;
 		}
 	}
 
