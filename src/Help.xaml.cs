@@ -41,6 +41,11 @@ public partial class HelpPage : Div
             // layout.
             DocumentViewer?.Document.Blocks.ElementAt(ChangeLogSectionIndex).BringIntoView();
         }
+        // The first page loads when the panel is first shown; later pages follow the scroll.
+        else if (IsVisible)
+        {
+            await LoadChangeLogAsync();
+        }
     }
 
     private void Help_Unloaded(object sender, RoutedEventArgs e)
