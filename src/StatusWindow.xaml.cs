@@ -66,6 +66,8 @@ public partial class StatusWindow : Window
     public StatusWindow()
     {
         InitializeComponent();
+        // The overlay shows the messenger's toasts (a phrase and its progress) over the screen.
+        DataContext = ((WorkerPool)AppBootstrap.Messenger).Notifications;
 
         // Blocks user or system closes so the overlay stays alive for the whole session.
         this.Closing += (s, e) =>
