@@ -57,6 +57,8 @@ public class App : AppHost
     private static void RunWatchdog()
     {
         var app = new App(null) { ShutdownMode = ShutdownMode.OnExplicitShutdown };
+        // The dialog's reason and states are string resources.
+        app.LoadResources();
         PerformanceWatchdog.Start(app);
         app.Run();
     }
