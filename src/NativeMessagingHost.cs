@@ -45,7 +45,7 @@ static class NativeMessagingHost
         }
         catch (Win32Exception) { MessageBox.Show("Cannot Connect To Browser (Win32 no access)"); }
         catch (InvalidOperationException) { }
-        catch (UnauthorizedAccessException) { MessageBox.Show(ResourceExtensions.GetResource("Cannot Connect To Browser (Named Pipes No Access)")); }
+        catch (UnauthorizedAccessException) { MessageBox.Show("Cannot Connect To Browser (Named Pipes No Access)"); }
         catch (Exception ex) { ReportError(ex); }
 
         // Runs after the session ends or fails, on every path.
