@@ -134,13 +134,13 @@ internal class SettingsViewModel : ViewModelBase
                 Settings.LoadGlobalSettings();
                 // Settings are reloaded only when the import reports success; a false result gives
                 // no notification at all.
-                _notificationHelper.Notify("_Settings_Label_RestoreSuccess", NotificationType.IllegalAction, 3, null, false);
+                _notificationHelper.Notify(ResourceExtensions.GetResource("_Settings_Label_RestoreSuccess"), NotificationType.IllegalAction, 3, null, false);
             }
         }
         catch (Exception ex)
         {
             _logHelper.Log(ex, LogLevel.Normal);
-            _notificationHelper.Notify("_Settings_Label_RestoreFail", NotificationType.IllegalAction, 3, null, false);
+            _notificationHelper.Notify(ResourceExtensions.GetResource("_Settings_Label_RestoreFail"), NotificationType.IllegalAction, 3, null, false);
         }
     }
 
