@@ -72,6 +72,18 @@ namespace System.Windows
 
         public bool Contains(object key) => entries.ContainsKey(key) || MergedDictionaries.Any(d => d.Contains(key));
     }
+
+    public enum FrameworkPropertyMetadataOptions
+    {
+        None
+    }
+
+    public class FrameworkPropertyMetadata : PropertyMetadata
+    {
+        public FrameworkPropertyMetadata(object defaultValue, FrameworkPropertyMetadataOptions flags, PropertyChangedCallback propertyChangedCallback)
+        {
+        }
+    }
 }
 
 namespace System.Windows.Data
@@ -84,18 +96,6 @@ namespace System.Windows.Data
         private class ListView : System.ComponentModel.ICollectionView
         {
             public System.ComponentModel.SortDescriptionCollection SortDescriptions { get; } = new System.ComponentModel.SortDescriptionCollection();
-        }
-    }
-
-    public enum FrameworkPropertyMetadataOptions
-    {
-        None
-    }
-
-    public class FrameworkPropertyMetadata : PropertyMetadata
-    {
-        public FrameworkPropertyMetadata(object defaultValue, FrameworkPropertyMetadataOptions flags, PropertyChangedCallback propertyChangedCallback)
-        {
         }
     }
 }
