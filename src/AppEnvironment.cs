@@ -352,7 +352,7 @@ internal static class AppEnvironment
     {
         var assembly = Assembly.GetExecutingAssembly();
         Version = assembly.GetName().Version.ToString();
-        ExecutablePath = assembly.Location;
+        ExecutablePath = Environment.ProcessPath;
         InstallFolder = Path.GetDirectoryName(ExecutablePath);
         // Plain prefix comparison with the current culture, so a folder such as "Program Files
         // Extra" also matches. Must run after InstallFolder is set.
