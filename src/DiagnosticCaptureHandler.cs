@@ -199,6 +199,7 @@ internal class DiagnosticCaptureHandler : ViewModelBase
 				FileName = profilerPath,
 				Arguments = $"collect \"{capturePath}\" -Zip:false -NoView -LogFile:Log.txt -MaxCollectSec:5 -NoNGenRundown -NoClrRundown",
 				WorkingDirectory = Path.GetTempPath(),
+				UseShellExecute = true,
 				Verb = "runas"
 			});
 			await Task.Run(() => profiler.WaitForExit());

@@ -67,7 +67,7 @@ internal class SetupManager
 
             KillRunningInstances();
 
-            Process.Start(new ProcessStartInfo { Arguments = "/C rmdir /S /Q \"" + programFilesDir + "\"", WindowStyle = ProcessWindowStyle.Hidden, CreateNoWindow = true, FileName = "cmd.exe", Verb = "runas" });
+            Process.Start(new ProcessStartInfo { Arguments = "/C rmdir /S /Q \"" + programFilesDir + "\"", WindowStyle = ProcessWindowStyle.Hidden, CreateNoWindow = true, FileName = "cmd.exe", UseShellExecute = true, Verb = "runas" });
         }
         catch (Win32Exception ex) when (ex.ErrorCode == ERROR_ACCESS_DENIED && ex.NativeErrorCode == ERROR_CANCELLED)
         {
