@@ -50,6 +50,7 @@ public class App : AppHost
 
         var app = new App(switches.Phrase);
         app.LoadResources();
+        SetupManager.EnsureInstallLocation(args);
         app.Run();
     }
 

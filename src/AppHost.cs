@@ -17,13 +17,14 @@ public class AppHost : Application
 
     /// <summary>
     /// Shuts the application down through its dispatcher, so OnExit runs and the settings are
-    /// saved. Without an application (the helper processes) there is nothing to close.
+    /// saved. Before the main window is up (the install check at the start, the helper processes)
+    /// there is nothing to save, and the process ends at once.
     /// </summary>
     public static void Close()
     {
         Application application = Current;
-        if (application == null)
-            return;
+        if (application == null || AppEnvironment.MainWindow == null)
+            Exit();
         application.Dispatcher.Invoke(application.Shutdown);
     }
 
