@@ -54,10 +54,10 @@ public class App : AppHost
         app.Run();
     }
 
-    /// <summary>The performance watchdog runs in its own process, with an application for its dialog.</summary>
+    /// <summary>The performance watchdog runs in its own process, on a plain AppHost for its dialog.</summary>
     private static void RunWatchdog()
     {
-        var app = new App(null) { ShutdownMode = ShutdownMode.OnExplicitShutdown };
+        var app = new AppHost { ShutdownMode = ShutdownMode.OnExplicitShutdown };
         PerformanceWatchdog.Start(app);
         app.Run();
     }

@@ -26,6 +26,9 @@ internal static class PerformanceWatchdog
 
 	public static void Start(AppHost b)
 	{
+		// localization
+		Bootstrap.InitializeLocalization();
+
 		// check args
 		string[] args = Environment.GetCommandLineArgs();
 
@@ -44,9 +47,6 @@ internal static class PerformanceWatchdog
 
 			// Single instance
 			argumentPipe = new ArgumentPipe<string>(ServiceName, OnArgument);
-
-			// localization
-			Bootstrap.InitializeLocalization();
 
 			// Profiling
 			InitializeCounters();
