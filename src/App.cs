@@ -93,6 +93,8 @@ public class App : AppHost
         // WorkerPool takes this thread's dispatcher), before the maintenance loop can touch it.
         CrashReporter.Initialize(AppBootstrap.ResponseBuilder, AppEnvironment.CrashReportsFolder, 10);
         AppEnvironment.LogStartup();
+        PerformanceWatchdog.Serve(AppBootstrap.MediaPlayer);
+        Jaldenex.Try.StartProcess(AppEnvironment.ExecutablePath, AppEnvironment.HandlerArgument);
 
         var window = new MainWindow();
         AppEnvironment.MainWindow = window;

@@ -12,8 +12,8 @@ internal static class PerformanceWatchdog
 
 
 	private static ArgumentPipe<string> argumentPipe;
-	private static Process targetProcess;
-	private static string email;
+	internal static Process targetProcess;
+	internal static string email;
 
 	// Profiler
 
@@ -46,7 +46,7 @@ internal static class PerformanceWatchdog
 			EnsureSingleInstance();
 
 			// Single instance
-			argumentPipe = new ArgumentPipe<string>(ServiceName, OnArgument);
+			Listen();
 
 			// Profiling
 			InitializeCounters();
@@ -55,6 +55,28 @@ internal static class PerformanceWatchdog
 
 		host = b;
 		host.Startup += OnStartup;
+	}
+
+	/// <summary>
+	/// The program's end of the watchdog's pipe, served before the watchdog (-handler) starts: it
+	/// sends this process's id, then the user's e-mail at each sign-in.
+	/// </summary>
+	public static IpcClient<string> Serve(UserSession session)
+	{
+		var pipe = new IpcClient<string>(ServiceName, null);
+		pipe.Send(PidPrefix + Environment.ProcessId);
+		session.LoadStateChanged += (sender, state) =>
+		{
+			if (state == AppLoadState.Loaded)
+				pipe.Send(EmailPrefix + session.Email);
+		};
+		return pipe;
+	}
+
+	/// <summary>The watchdog's end of the pipe: OnArgument reads the program's lines.</summary>
+	internal static void Listen()
+	{
+		argumentPipe = new ArgumentPipe<string>(ServiceName, OnArgument);
 	}
 
 	public static void Shutdown()

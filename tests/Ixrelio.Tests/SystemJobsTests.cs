@@ -88,6 +88,32 @@ public class SystemJobsTests
     }
 
     [Fact]
+    public async Task WatchdogReadsTheProgramsIdAndTheSignedInEmail()
+    {
+        var url = FreeUrl();
+        var app = ServerHost.Start(url);
+        var session = new UserSession();
+        session.Initialize(null, new SettingsManager(), new ServerApi(url, url), null);
+        // As App.OnStartup: the pipe is served before the -handler process connects to it.
+        var pipe = PerformanceWatchdog.Serve(session);
+        try
+        {
+            PerformanceWatchdog.Listen();
+            Assert.True(await session.RegisterAsync("watchdog@example.test", "Watchdog", "secret"));
+
+            for (int i = 0; i < 50 && PerformanceWatchdog.email == null; i++)
+                await Task.Delay(100);
+            Assert.Equal("watchdog@example.test", PerformanceWatchdog.email);
+            Assert.Equal(Environment.ProcessId, PerformanceWatchdog.targetProcess.Id);
+        }
+        finally
+        {
+            pipe.Dispose();
+            await app.StopAsync();
+        }
+    }
+
+    [Fact]
     public void WatchdogThresholdsDecideWhenACaptureStarts()
     {
         Assert.False(PerformanceWatchdog.IsMemoryHigh(1024));
