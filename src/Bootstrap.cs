@@ -21,7 +21,7 @@ internal static class Bootstrap
     /// <summary>Deletes cached images that ImagesCache no longer uses because they are out of date.</summary>
     public static void RunCleanup()
     {
-        foreach (string file in Directory.GetFiles(AppEnvironment.ImagesFolder))
+        foreach (string file in Directory.GetFiles(AppEnvironment.ImagesFolder, "*", SearchOption.AllDirectories))
         {
             if (DateTime.Now - File.GetLastWriteTime(file) > ImageLifetime)
                 Try.DeleteFile(file);

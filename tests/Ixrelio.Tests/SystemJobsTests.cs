@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Threading.Tasks;
+using Ixrelio.Common.Enums;
 using Ixrelio.Server;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
@@ -111,6 +112,23 @@ public class SystemJobsTests
             pipe.Dispose();
             await app.StopAsync();
         }
+    }
+
+    [Fact]
+    public void CleanupRemovesOutdatedImagesFromTheCategoryFolders()
+    {
+        AppEnvironment.ImagesFolder = Directory.CreateTempSubdirectory("ixrelio-images").FullName;
+        string old = new ImageKey(ImageCategory.User, ImageSize.Small, Guid.NewGuid()).BuildFilePath(AppEnvironment.ImagesFolder);
+        string fresh = new ImageKey(ImageCategory.User, ImageSize.Small, Guid.NewGuid()).BuildFilePath(AppEnvironment.ImagesFolder);
+        Directory.CreateDirectory(Path.GetDirectoryName(old));
+        File.WriteAllText(old, "");
+        File.WriteAllText(fresh, "");
+        File.SetLastWriteTime(old, DateTime.Now.AddDays(-6));
+
+        Bootstrap.RunCleanup();
+
+        Assert.False(File.Exists(old));
+        Assert.True(File.Exists(fresh));
     }
 
     [Fact]
