@@ -50,15 +50,16 @@ public class App : AppHost
 
         var app = new App(switches.Phrase);
         app.LoadResources();
+        SetupManager.EnsureInstallLocation(args);
         app.Run();
     }
 
-    /// <summary>The performance watchdog runs in its own process, with an application for its dialog.</summary>
+    /// <summary>The performance watchdog runs in its own process, on a plain AppHost for its dialog.</summary>
     private static void RunWatchdog()
     {
-        var app = new App(null) { ShutdownMode = ShutdownMode.OnExplicitShutdown };
-        // The dialog's reason and states are string resources.
-        app.LoadResources();
+        var app = new AppHost { ShutdownMode = ShutdownMode.OnExplicitShutdown };
+        // The dialog's brushes; PerformanceWatchdog.Start loads its strings.
+        app.Resources.MergedDictionaries.Add(new ThemeDictionary());
         PerformanceWatchdog.Start(app);
         app.Run();
     }
@@ -94,6 +95,8 @@ public class App : AppHost
         // WorkerPool takes this thread's dispatcher), before the maintenance loop can touch it.
         CrashReporter.Initialize(AppBootstrap.ResponseBuilder, AppEnvironment.CrashReportsFolder, 10);
         AppEnvironment.LogStartup();
+        PerformanceWatchdog.Serve(AppBootstrap.MediaPlayer);
+        Jaldenex.Try.StartProcess(AppEnvironment.ExecutablePath, AppEnvironment.HandlerArgument);
 
         var window = new MainWindow();
         AppEnvironment.MainWindow = window;

@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
+using Ixrelio.Common.Enums;
 using Ixrelio.Server;
 using Microsoft.AspNetCore.Builder;
 using Xunit;
@@ -75,4 +76,46 @@ public class SystemJobsTests
         }
     }
 
+    [Fact]
+    public async Task WatchdogReadsTheProgramsIdAndTheSignedInEmail()
+    {
+        var url = FreeUrl();
+        var app = ServerHost.Start(url);
+        var session = new UserSession();
+        session.Initialize(null, new SettingsManager(), new ServerApi(url, url), null);
+        // As App.OnStartup: the pipe is served before the -handler process connects to it.
+        var pipe = PerformanceWatchdog.Serve(session);
+        try
+        {
+            PerformanceWatchdog.Listen();
+            Assert.True(await session.RegisterAsync("watchdog@example.test", "Watchdog", "secret"));
+
+            for (int i = 0; i < 50 && PerformanceWatchdog.email == null; i++)
+                await Task.Delay(100);
+            Assert.Equal("watchdog@example.test", PerformanceWatchdog.email);
+            Assert.Equal(Environment.ProcessId, PerformanceWatchdog.targetProcess.Id);
+        }
+        finally
+        {
+            pipe.Dispose();
+            await app.StopAsync();
+        }
+    }
+
+    [Fact]
+    public void CleanupRemovesOutdatedImagesFromTheCategoryFolders()
+    {
+        AppEnvironment.ImagesFolder = Directory.CreateTempSubdirectory("ixrelio-images").FullName;
+        string old = new ImageKey(ImageCategory.User, ImageSize.Small, Guid.NewGuid()).BuildFilePath(AppEnvironment.ImagesFolder);
+        string fresh = new ImageKey(ImageCategory.User, ImageSize.Small, Guid.NewGuid()).BuildFilePath(AppEnvironment.ImagesFolder);
+        Directory.CreateDirectory(Path.GetDirectoryName(old));
+        File.WriteAllText(old, "");
+        File.WriteAllText(fresh, "");
+        File.SetLastWriteTime(old, DateTime.Now.AddDays(-6));
+
+        Bootstrap.RunCleanup();
+
+        Assert.False(File.Exists(old));
+        Assert.True(File.Exists(fresh));
+    }
 }
