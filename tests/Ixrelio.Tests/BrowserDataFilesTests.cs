@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Threading.Tasks;
 using Ixrelio.Common.Enums;
@@ -32,12 +30,7 @@ public class BrowserDataFilesTests
         AppEnvironment.BrowserFolder = Path.Combine(root, "Browser");
         Directory.CreateDirectory(AppEnvironment.BrowserFolder);
 
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        string url = "http://127.0.0.1:" + port + "/";
-        var server = Ixrelio.Server.ServerHost.Start(url, Path.Combine(root, "server"));
+        var (server, url) = TestServer.Start(Path.Combine(root, "server"));
         try
         {
             var store = new KeyValueStore();

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
-using System.Net.Http;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using Ixrelio.Common.Enums;
 using Ixrelio.Common.Model;
@@ -80,9 +77,8 @@ public class PanelsTests
     }
 
     /// <summary>
-    /// The help page reads the change log through ServerApi.GetChangelog (its culture comes from
-    /// LocalizationManager, a WPF class, so the request is made here as ServerApi makes it) and
-    /// parses it into ChangeLog items.
+    /// The help page reads the change log through ServerApi.GetChangelog and parses it into
+    /// ChangeLog items.
     /// </summary>
     [Fact]
     public async Task ChangeLogReadFromTheServerListsItsReleases()
@@ -91,24 +87,18 @@ public class PanelsTests
         File.WriteAllText(Path.Combine(data, "changelog.json"),
             "[{\"Version\":\"1.2\",\"Date\":\"2030-01-05T00:00:00\",\"ChangeLogItems\":[\"Reminders\",\"Gifts\"]}," +
             "{\"Version\":\"1.1\",\"Date\":\"2029-12-01T00:00:00\",\"ChangeLogItems\":[\"Help page\"]}]");
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
-        listener.Stop();
-        var app = Ixrelio.Server.ServerHost.Start(url, data);
+        var (app, url) = TestServer.Start(data);
         try
         {
-            using (var http = new HttpClient())
-            {
-                var first = JsonConvert.DeserializeObject<List<ChangeLog>>(await http.GetStringAsync(url + "getchangelog?skip=0&take=5&culture=en-US"));
-                var next = JsonConvert.DeserializeObject<List<ChangeLog>>(await http.GetStringAsync(url + "getchangelog?skip=2&take=5&culture=en-US"));
+            var server = new ServerApi(url, url);
+            var first = JsonConvert.DeserializeObject<List<ChangeLog>>(server.GetChangelog(0, 5));
+            var next = JsonConvert.DeserializeObject<List<ChangeLog>>(server.GetChangelog(2, 5));
 
-                Assert.Equal(new[] { "1.2", "1.1" }, first.ConvertAll(c => c.Version));
-                Assert.Equal(new DateTime(2030, 1, 5), first[0].Date);
-                Assert.Equal(new[] { "Reminders", "Gifts" }, first[0].ChangeLogItems);
-                // An empty page tells the help page the log is over.
-                Assert.Empty(next);
-            }
+            Assert.Equal(new[] { "1.2", "1.1" }, first.ConvertAll(c => c.Version));
+            Assert.Equal(new DateTime(2030, 1, 5), first[0].Date);
+            Assert.Equal(new[] { "Reminders", "Gifts" }, first[0].ChangeLogItems);
+            // An empty page tells the help page the log is over.
+            Assert.Empty(next);
         }
         finally
         {

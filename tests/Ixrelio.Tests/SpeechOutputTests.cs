@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using Ixrelio.Common.Enums;
 using Ixrelio.Common.Model;
@@ -26,11 +24,7 @@ public class SpeechOutputTests
     /// <summary>Speaks one reply as AppBootstrap joins SpeechQueue; returns the players started and the log.</summary>
     private static async Task<(int players, NotificationLog log)> Speak(Action<RecognitionSettings> choose)
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
-        listener.Stop();
-        var app = ServerHost.Start(url);
+        var (app, url) = TestServer.Start();
         string yandex = YandexSpeechEngine.ServiceUrl, acapela = AcapelaSpeechEngine.ServiceUrl;
         // What -localSite does, with this test's port in place of the local site's.
         YandexSpeechEngine.ServiceUrl = AcapelaSpeechEngine.ServiceUrl = url;

@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using Ixrelio.Common.Enums;
 using Ixrelio.Server;
-using Microsoft.AspNetCore.Builder;
 using Xunit;
 
 /// <summary>
@@ -18,15 +15,6 @@ using Xunit;
 /// </summary>
 public class SystemJobsTests
 {
-    static string FreeUrl()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
-        listener.Stop();
-        return url;
-    }
-
     [Fact]
     public async Task UpdateCheckFindsTheOfferedUpdate()
     {
@@ -35,8 +23,7 @@ public class SystemJobsTests
         var archive = new byte[4096];
         new Random(1).NextBytes(archive);
         File.WriteAllBytes(Path.Combine(data, "updates", "IxrelioUpdate.zip"), archive);
-        var url = FreeUrl();
-        var app = ServerHost.Start(url, data, new Dictionary<string, string> { ["UpdateVersion"] = "2.0.0.0" });
+        var (app, url) = TestServer.Start(data, new Dictionary<string, string> { ["UpdateVersion"] = "2.0.0.0" });
         try
         {
             AppEnvironment.Version = "1.5.0.0";
@@ -55,8 +42,7 @@ public class SystemJobsTests
     [Fact]
     public async Task CrashReporterSavesAndSendsItsReport()
     {
-        var url = FreeUrl();
-        var app = ServerHost.Start(url);
+        var (app, url) = TestServer.Start();
         try
         {
             var session = new UserSession();
@@ -79,8 +65,7 @@ public class SystemJobsTests
     [Fact]
     public async Task WatchdogReadsTheProgramsIdAndTheSignedInEmail()
     {
-        var url = FreeUrl();
-        var app = ServerHost.Start(url);
+        var (app, url) = TestServer.Start();
         var session = new UserSession();
         session.Initialize(null, new SettingsManager(), new ServerApi(url, url), null);
         // As App.OnStartup: the pipe is served before the -handler process connects to it.
