@@ -1,3 +1,5 @@
+using System.Windows;
+using System.Windows.Input;
 using Jaldenex.WPF.Controls;
 
 /// <summary>
@@ -11,5 +13,18 @@ public partial class CommandsPresenter : ViewModelControl
     public CommandsPresenter()
     {
         InitializeComponent();
+    }
+
+    // The pack rows hand drag and drop to their view model's handlers.
+    void OnGripMouseDown(object sender, MouseButtonEventArgs e) => DragDropHandlers.MouseDownAction((FrameworkElement)sender, e);
+
+    void OnGiveFeedback(object sender, GiveFeedbackEventArgs e) => DragDropHandlers.GiveFeedbackAction((FrameworkElement)sender, e);
+
+    void OnPackDrop(object sender, DragEventArgs e)
+    {
+        var element = (FrameworkElement)sender;
+        var pack = (PackViewModel)element.DataContext;
+        pack.DragPack(element, e);
+        pack.DropPack(element, e);
     }
 }

@@ -23,7 +23,12 @@ namespace Jaldenex
             this.canExecute = canExecute;
         }
 
-        public event EventHandler CanExecuteChanged;
+        // WPF asks again whenever its CommandManager suggests it (focus, input), so a condition re-enables its buttons.
+        public event EventHandler CanExecuteChanged
+        {
+            add { CommandManager.RequerySuggested += value; }
+            remove { CommandManager.RequerySuggested -= value; }
+        }
 
         public bool CanExecute(object parameter)
         {
@@ -54,7 +59,12 @@ namespace Jaldenex
             this.canExecute = canExecute;
         }
 
-        public event EventHandler CanExecuteChanged;
+        // WPF asks again whenever its CommandManager suggests it (focus, input), so a condition re-enables its buttons.
+        public event EventHandler CanExecuteChanged
+        {
+            add { CommandManager.RequerySuggested += value; }
+            remove { CommandManager.RequerySuggested -= value; }
+        }
 
         public bool CanExecute(object parameter)
         {
