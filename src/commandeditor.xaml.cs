@@ -70,6 +70,29 @@ public partial class CommandEditor : Div
         e.Handled = true;
     }
 
+    // Phrase and step rows hand drag and drop and key presses to their view model's handlers.
+    void OnGripMouseDown(object sender, MouseButtonEventArgs e) => DragDropHandlers.MouseDownAction((FrameworkElement)sender, e);
+
+    void OnGiveFeedback(object sender, GiveFeedbackEventArgs e) => DragDropHandlers.GiveFeedbackAction((FrameworkElement)sender, e);
+
+    void OnPhraseDrop(object sender, DragEventArgs e)
+    {
+        var element = (FrameworkElement)sender;
+        ((ListItemViewModel)element.DataContext).DragItem(element, e);
+    }
+
+    void OnActionDrop(object sender, DragEventArgs e)
+    {
+        var element = (FrameworkElement)sender;
+        ((ActionItemViewModel)element.DataContext).DragItem(element, e);
+    }
+
+    void OnActionPreviewKeyDown(object sender, KeyEventArgs e)
+    {
+        var element = (FrameworkElement)sender;
+        ((ActionItemViewModel)element.DataContext).PreviewKeyDown(element, e);
+    }
+
     async void OnMouseEnterResultPattern(object sender, MouseEventArgs e)
     {
         var viewModel = (CommandEditorViewModel)DataContext;
