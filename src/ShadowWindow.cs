@@ -4,6 +4,9 @@ using System;
 using System.Windows;
 using System.Windows.Input;
 
+// The default styles (ShadowWindow's) are in Themes/Generic.xaml of this assembly.
+[assembly: ThemeInfo(ResourceDictionaryLocation.None, ResourceDictionaryLocation.SourceAssembly)]
+
 /// <summary>
 /// Window base with a shadow flag, drag-to-move and bindable window-state commands. The close
 /// command hides the window instead of closing it.
