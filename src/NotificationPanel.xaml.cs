@@ -15,5 +15,7 @@ public partial class NotificationPanel : Grid
     private void OnButtonClick(object sender, RoutedEventArgs e)
     {
         ((NotificationAction) ((FrameworkElement) sender).DataContext).Click();
+        // A button closes its toast (the Tag holds the toast, the buttons list's DataContext).
+        ((IntentRequest) ((FrameworkElement) sender).Tag).Dismiss();
     }
 }
