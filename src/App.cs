@@ -48,7 +48,8 @@ public class App : AppHost
         if (!TakeInstanceMutex())
             return;
 
-        var app = new App(switches.Phrase);
+        // The status overlay refuses to close, so the program ends with its main window.
+        var app = new App(switches.Phrase) { ShutdownMode = ShutdownMode.OnMainWindowClose };
         app.LoadResources();
         app.Run();
     }
@@ -81,7 +82,10 @@ public class App : AppHost
     private void LoadResources()
     {
         Bootstrap.InitializeLocalization();
-        Resources.MergedDictionaries.Add(new ThemeDictionary());
+        var theme = new ThemeDictionary();
+        Resources.MergedDictionaries.Add(theme);
+        // The saved light or dark palette, once OnStartup runs (AppBootstrap is built on the UI thread there).
+        Startup += (s, e) => theme.Load();
     }
 
     protected override void OnStartup(StartupEventArgs e)

@@ -3,8 +3,8 @@ using System.Windows.Media;
 
 /// <summary>
 /// The application's theme resources (brushes, icons, cursors, converters, styles). Load applies
-/// the light or dark palette chosen in the settings; MainWindow.ReloadContent calls it before it
-/// rebuilds the workspace.
+/// the light or dark palette chosen in the settings; the start (App.LoadResources) calls it, and
+/// MainWindow.ReloadContent before it rebuilds the workspace.
 /// </summary>
 public partial class ThemeDictionary : ResourceDictionary
 {
