@@ -109,9 +109,13 @@ public class App : AppHost
             window.AddContentPanel();
             window.RemoveSplash();
             AppBootstrap.StartBackgroundServices();
-            // The data files DataCache keeps: dictation's word variations and the speech services' languages.
-            WordVariationStore.LoadWordVariationsAsync();
-            AppBootstrap.Logger.LoadLanguagesAsync();
+            // The data files DataCache keeps: dictation's word variations and the speech services' languages,
+            // read once DataCache has fetched them (on a first start they are not there before).
+            AppBootstrap.DataStore.Installed.ContinueWith(t =>
+            {
+                WordVariationStore.LoadWordVariationsAsync();
+                AppBootstrap.Logger.LoadLanguagesAsync();
+            });
             if (phrase != null)
                 HandlePhrase(phrase);
         }));

@@ -49,6 +49,9 @@ internal class DataCache
     };
     private KeyValueStore _uwServerMessenger;
 
+    /// <summary>Ends once both data files are fetched or found current (or their fetch failed).</summary>
+    public Task Installed { get; private set; }
+
     #region FolderCopy
     /// <summary>
     /// Must run before InstallAsync, because the ensure steps and IsManifestUpToDate read all three
@@ -61,7 +64,8 @@ internal class DataCache
         _log = log;
         _filesToCopy = filesToCopy;
 
-        Task.Run(InstallAsync).ContinueWith(t => _log.Log(t.Exception, LogLevel.Normal), TaskContinuationOptions.OnlyOnFaulted);
+        Installed = Task.Run(InstallAsync);
+        Installed.ContinueWith(t => _log.Log(t.Exception, LogLevel.Normal), TaskContinuationOptions.OnlyOnFaulted);
     }
 
     public async Task InstallAsync()
