@@ -28,11 +28,14 @@ internal class WorkspaceViewModel : ViewModelBase
         community.ContentHost.Child = new AuthorizationPage { DataContext = new AuthorizationViewModel() };
 
         Tabs.Add(new WorkspaceTab("_Marketplace", new MarketControl { DataContext = new MarketplaceViewModel() }));
-        // Tab 1 is the commands tab; PacksViewModel and PublisherViewModel rename it.
-        Tabs.Add(new WorkspaceTab("_Commands", new CommandsPresenter { DataContext = new PacksViewModel() }));
+        // Tab 1 is the commands tab; PacksViewModel and PublisherViewModel rename it, so the tabs
+        // exist before PacksViewModel, whose constructor reopens an editor left open.
+        var commands = new CommandsPresenter();
+        Tabs.Add(new WorkspaceTab("_Commands", commands));
         Tabs.Add(new WorkspaceTab("_Community", community));
         Tabs.Add(new WorkspaceTab("_Log", new LoggerControl { DataContext = new LogViewModel() }));
         Tabs.Add(new WorkspaceTab("_Settings", new SettingsControl { DataContext = new SettingsViewModel() }));
+        commands.DataContext = new PacksViewModel();
 
         HelpPanel = new HelpPage { DataContext = new HelpViewModel() };
         EventsPanel = new EventsPanel { DataContext = new EventsViewModel() };
