@@ -155,6 +155,7 @@ internal class SettingsManager : Jaldenex.ViewModelBase
 
         // Unlike the device load, exceptions here are not caught and propagate to the caller.
         JsonConvert.PopulateObjectFromFile(GlobalSaveFilePath, Global);
+        UpdateMigrationVersion.Migrate(Data);
         FillAllMissingDefaults();
         if (isBackupImported)
         {

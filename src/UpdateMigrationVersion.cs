@@ -2,110 +2,45 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Cz.JZ;
 using Jaldenex;
 using Ixrelio.Common.Model;
 
-public static class UpdateMigrationVersion
+/// <summary>
+/// The numbered one-time migrations of the loaded data (ScriptDocument.MigrationVersion);
+/// SettingsManager.LoadGlobalSettings runs them.
+/// </summary>
+public static partial class UpdateMigrationVersion
 {
-    public static void Migrate()
+    internal static void Migrate(ScriptDocument data)
     {
-        MigrateProfileLocationToNewVersion();
-        UnduplicateLocalPacks();
-    }
-
-    [Obsolete("Will be obsolete until 2019.2, then remove")]
-    public static void MigrateCredentials()
-    {
-        string FPCredentials = Path.Combine(DirectoryPath.IXRELIO_My, "Credentials.json");
-        if (File.Exists(FPCredentials) == false) return;
-
-        // Any load error is ignored so the old file is still deleted and migration is not retried
-        // on every start.
-        try 
-        {
-            ModelFile<lo> file = new ModelFile<lo>(Path.Combine(DirectoryPath.IXRELIO_My, "Credentials.json"), new lo());
-            if (file.TryLoad())
-            {
-                Device.Main.LastProfileEmail = file.Model.LastProfileEmail;
-                Device.Main.LastProfilePassword = file.Model.LastProfilePassword;
-            }
-        }
-        catch {}
-        
-        Try.DeleteFile(FPCredentials); 
-    }
-
-    [Obsolete("Will be obsolete until 2019.2, then remove")]
-    public static void MigrateVersion()
-    {
-        string FPVersion = Path.Combine(DirectoryPath.IXRELIO_My, "Version.json");
-        if (File.Exists(FPVersion) == false) return;
-
-        try 
-        {
-            ModelFile<string> file = new ModelFile<string>(FPVersion, null);
-            if (file.TryLoad())
-            {
-                Device.Main.Version = file.Model;
-            }
-        }
-        catch {}
-
-        Try.DeleteFile(FPVersion); 
-    }
-
-    [Obsolete("Will be obsolete until 2019.2, then remove")]
-    public static void MigrateFileVersions()
-    {
-        string FPVersions = Path.Combine(DirectoryPath.IXRELIO_My, "FileVersions.json");
-        if (File.Exists(FPVersions) == false) return;
-
-        try 
-        {
-            // A null result leaves gN untouched; a parse failure also skips straight to deleting
-            // the file.
-            List<FileVersionItem> obj = NanoJson.JsonConvert.DeserializeObject<List<FileVersionItem>>(File.ReadAllText(FPVersions));
-            if (obj != null)
-            {
-                // Cleared before filling so gN holds exactly the migrated list, without merging in
-                // existing entries.
-                Device.gN.Clear();
-                foreach (var item in obj) 
-                {
-                    Device.gN.Add(item);
-                }
-            }
-        }
-        catch {}
-
-        Try.DeleteFile(FPVersions); 
+        MigrateProfileLocationToNewVersion(data);
+        UnduplicateLocalPacks(data);
     }
 
      [Obsolete("Will be obsolete until 2019.2, then remove")]
-     private static void UnduplicateLocalPacks()
+     private static void UnduplicateLocalPacks(ScriptDocument data)
     {
         #region Unduplicate Local Packs
         
         // Each step checks and bumps the migration number first, so it runs at most once even if
         // it fails halfway.
-        if (Data.MigrationVersion >= 16) return;
-        Data.MigrationVersion = 16;
+        if (data.MigrationVersion >= 16) return;
+        data.MigrationVersion = 16;
         
         // Despite the name this holds every distinct ID; only IDs with more than one pack lose
         // entries.
-        Guid[] dups = Data.Packs.Select(b => b.ID).Distinct().ToArray();
+        Guid[] dups = data.Packs.Select(b => b.ID).Distinct().ToArray();
 
         for (int j = 0; j < dups.Length; j++)
         {
             Guid tmpGuid = dups[j];
-            Pack[] packs = Data.Packs.Where(b => b.ID == tmpGuid).ToArray();
+            Pack[] packs = data.Packs.Where(b => b.ID == tmpGuid).ToArray();
             if (packs.Length > 1)
             {
                 // Starting at 1 keeps the first pack found for each ID and removes the rest.
                 for (int i = 1; i < packs.Length; i++)
                 {
-                    Data.Packs.Remove(packs[i]);
+                    data.Packs.Remove(packs[i]);
                 }
             }
         }
@@ -114,22 +49,13 @@ public static class UpdateMigrationVersion
     }
      
      [Obsolete("Will be obsolete until 2019.2, then remove")]
-     private static void OnlineFolderFileDelete()
+     private static void MigrateProfileLocationToNewVersion(ScriptDocument data)
      {
-         //Migration to OS
-         if (Cz.JZ.Data.MigrationVersion >= 15) return;
-         Cz.JZ.Data.MigrationVersion = 15;
+         if (data.MigrationVersion >= 14) return;
+         data.MigrationVersion = 14;
     
-         oQ.uQ();
-     }
-    
-     [Obsolete("Will be obsolete until 2019.2, then remove")]
-     private static void MigrateProfileLocationToNewVersion()
-     {
-         if (Cz.JZ.Data.MigrationVersion >= 14) return;
-         Cz.JZ.Data.MigrationVersion = 14;
-    
-         Cz.JZ.Device.Main = Global.Main;
+         // The profile (SettingsManager.Main) lives in DeviceSettings.json alone in this version: Save.json
+         // holds none to move there.
      }
 
 

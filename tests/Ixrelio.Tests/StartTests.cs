@@ -9,7 +9,7 @@ using Xunit;
 public class StartTests
 {
     /// <summary>Files of other program versions, kept out of the build.</summary>
-    static readonly string[] OldFiles = { "akA.cs", "PkA.cs", "JkA.cs", "VoiceTypingController.cs", "UpdateMigrationVersion.cs", "PublicationViewModel.cs", "UserViewModel.cs", "AchievementViewModel.cs", "ErrorLogger.cs", "Client.cs" };
+    static readonly string[] OldFiles = { "akA.cs", "PkA.cs", "JkA.cs", "VoiceTypingController.cs", "UpdateMigrationVersion.2.cs", "PublicationViewModel.cs", "UserViewModel.cs", "AchievementViewModel.cs", "ErrorLogger.cs", "Client.cs" };
 
     /// <summary>System.Windows.Input.MouseButton, a WPF enum that does not load here.</summary>
     static readonly string[] MouseButtonNames = { "Left", "Middle", "Right", "XButton1", "XButton2" };
