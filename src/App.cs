@@ -96,12 +96,20 @@ public class App : AppHost
         // WorkerPool takes this thread's dispatcher), before the maintenance loop can touch it.
         CrashReporter.Initialize(AppBootstrap.ResponseBuilder, AppEnvironment.CrashReportsFolder, 10);
         AppEnvironment.LogStartup();
+        // The saved settings are loaded, and their commands indexed, before any window can save them.
+        bool isLoaded = Bootstrap.LoadSettings(AppBootstrap.SettingsRoot, AppBootstrap.QuestionRepository, AppBootstrap.HttpService);
 
         var window = new MainWindow();
         AppEnvironment.MainWindow = window;
         MainWindow = window;
         window.Show();
         StatusWindow.Follow(AppBootstrap.SettingsRoot.Main);
+        // A Save.json that does not load is kept: the window says so instead of building the workspace.
+        if (!isLoaded)
+        {
+            window.Content = new SettingsLoadFailControl();
+            return;
+        }
 
         // The splash is drawn first; the workspace and its pages are built after it.
         Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>

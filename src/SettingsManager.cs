@@ -17,6 +17,7 @@ internal class SettingsManager : Jaldenex.ViewModelBase
     private string deviceSaveFilePath;
     private bool isSettingsLoadInvoked;
     private Task<bool> currentLoadTask;
+    private bool isGlobalLoadFailed;
     /// <summary>
     /// Both roots are created once and filled in place by loading, so bindings to Global and Device
     /// stay valid after a reload.
@@ -153,9 +154,12 @@ internal class SettingsManager : Jaldenex.ViewModelBase
             return true;
         }
 
-        // Unlike the device load, exceptions here are not caught and propagate to the caller.
+        // Unlike the device load, exceptions here are not caught and propagate to the caller; until
+        // a load succeeds, SaveGlobalSettings keeps the file that did not load.
+        isGlobalLoadFailed = true;
         JsonConvert.PopulateObjectFromFile(GlobalSaveFilePath, Global);
         UpdateMigrationVersion.Migrate(Data);
+        isGlobalLoadFailed = false;
         FillAllMissingDefaults();
         if (isBackupImported)
         {
@@ -170,6 +174,11 @@ internal class SettingsManager : Jaldenex.ViewModelBase
 
     public bool SaveGlobalSettings()
     {
+        if (isGlobalLoadFailed)
+        {
+            return false;
+        }
+
         try
         {
             var json = JsonConvert.SerializeObject(Global);

@@ -27,7 +27,8 @@ public class CommandTests
 
     /// <summary>
     /// The command, dictation and answer services created and initialized as AppBootstrap does,
-    /// with the settings files in a temporary folder and one pack.
+    /// with the settings files in a temporary folder and one pack in Save.json, which the start's
+    /// Bootstrap.LoadSettings loads and indexes.
     /// </summary>
     private class Services
     {
@@ -58,9 +59,13 @@ public class CommandTests
             var folder = Path.Combine(Path.GetTempPath(), "IxrelioCommandTests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             Logger log = new NotificationLog();
-            Settings.Initialize(log, Path.Combine(folder, "Save.json"), Path.Combine(folder, "DeviceSettings.json"), folder);
-            Settings.Data.Packs.Add(pack);
-            Settings.Speech.IsMuteVoice = true;
+            // Save.json as the last run left it: the pack, with the voice muted.
+            var lastRun = new SettingsManager();
+            lastRun.Initialize(log, Path.Combine(folder, "Save.json"), Path.Combine(folder, "DeviceSettings.json"), folder);
+            lastRun.Data.Packs.Add(pack);
+            lastRun.Speech.IsMuteVoice = true;
+            lastRun.SaveGlobalSettings();
+            Settings.Initialize(log, lastRun.GlobalSaveFilePath, lastRun.DeviceSaveFilePath, folder);
 
             var speech = new SpeechQueue();
             var dispatcher = new CommandDispatcher();
@@ -80,7 +85,8 @@ public class CommandTests
             Phrases.Initialize(Notifier, matcher, new ITaskRunner[] { Processor, Answers, Typer });
             router.Initialize(null, Settings, Statistics, speech, Processor, matcher, Phrases, Context, Notifier, Runner);
             ((ModeManagerImpl)Runner).Initialize(router, Context, reminders);
-            Index.Initialize().Wait();
+            Assert.True(Bootstrap.LoadSettings(Settings, Index, log));
+            Assert.True(Index.InitializationTask.Wait(5000));
         }
 
         public PendingPhrase Phrase(string text) => new PendingPhrase(text, true, new RecordingSession { Phrase = text });
@@ -216,7 +222,7 @@ public class CommandTests
         Assert.True(services.Answers.Run(question, null));
         Assert.Equal(CommandStatus.TalkDone, question.CommandInfo.CommandStatus);
         Assert.Contains(services.Notifier.Texts.Last(), new[] { "Hi", "Hello" });
-        Assert.Same(greeting, services.Answers.CurrentAnswer);
+        Assert.Equal(greeting.ID, services.Answers.CurrentAnswer.ID);
 
         Assert.False(services.Answers.Run(services.Phrase("what time is it"), null));
     }

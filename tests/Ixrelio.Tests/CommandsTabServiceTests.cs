@@ -94,10 +94,11 @@ public class CommandsTabServiceTests
 
         // QuestionAnswerViewModel connects by adding the answer's ID to the question's Connections.
         question.Connections = (question.Connections?.GetGuids() ?? new Guid[0]).Union(new[] { answer.ID }).ToArray().GetString();
-        var settings = new ScriptDocument();
-        settings.Packs.Add(pack);
-        index.SetPackSource(settings);
-        index.Initialize().Wait();
+        var settings = NewSettings();
+        index.SetPackSource(settings.Data);
+        Assert.True(Bootstrap.LoadSettings(settings, index, new NotificationLog()));
+        Assert.True(index.InitializationTask.Wait(5000));
+        settings.Data.Packs.Add(pack);   // added after the start, as the Commands tab adds a pack
 
         var found = index.GetQuestionsByKey("how are you").Single();
         Assert.Same(answer, index.GetAnswersById(found.Connections.GetGuids()).Single());

@@ -81,9 +81,12 @@ public class RemindersAndSettingsTests
         settings.User.IsInitialFUECompleted = true;
         Assert.True(settings.SaveGlobalSettings());
 
-        // A damaged Save.json does not load; the settings page restores the newest backup.
+        // A damaged Save.json does not load at the start and no save goes over it; the settings
+        // page restores the newest backup.
         File.WriteAllText(global, "{\"U\": {");
-        Assert.ThrowsAny<Exception>(() => reloaded.LoadGlobalSettings());
+        Assert.False(Bootstrap.LoadSettings(reloaded, new CommandIndex(), new NotificationLog()));
+        Assert.False(reloaded.SaveGlobalSettings());
+        Assert.Equal("{\"U\": {", File.ReadAllText(global));
         new BackupFileManager(backups, global, 200).Restore(Directory.GetFiles(backups).Single());
         Assert.True(reloaded.LoadGlobalSettings());
         Assert.True(reloaded.User.IsInitialFUECompleted);
