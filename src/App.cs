@@ -48,7 +48,8 @@ public class App : AppHost
         if (!TakeInstanceMutex())
             return;
 
-        var app = new App(switches.Phrase);
+        // The status overlay refuses to close, so the program ends with its main window.
+        var app = new App(switches.Phrase) { ShutdownMode = ShutdownMode.OnMainWindowClose };
         app.LoadResources();
         SetupManager.EnsureInstallLocation(args);
         app.Run();
@@ -84,7 +85,10 @@ public class App : AppHost
     private void LoadResources()
     {
         Bootstrap.InitializeLocalization();
-        Resources.MergedDictionaries.Add(new ThemeDictionary());
+        var theme = new ThemeDictionary();
+        Resources.MergedDictionaries.Add(theme);
+        // The saved light or dark palette, once OnStartup runs (AppBootstrap is built on the UI thread there).
+        Startup += (s, e) => theme.Load();
     }
 
     protected override void OnStartup(StartupEventArgs e)
@@ -97,12 +101,20 @@ public class App : AppHost
         AppEnvironment.LogStartup();
         PerformanceWatchdog.Serve(AppBootstrap.MediaPlayer);
         Jaldenex.Try.StartProcess(AppEnvironment.ExecutablePath, AppEnvironment.HandlerArgument);
+        // The saved settings are loaded, and their commands indexed, before any window can save them.
+        bool isLoaded = Bootstrap.LoadSettings(AppBootstrap.SettingsRoot, AppBootstrap.QuestionRepository, AppBootstrap.HttpService);
 
         var window = new MainWindow();
         AppEnvironment.MainWindow = window;
         MainWindow = window;
         window.Show();
         StatusWindow.Follow(AppBootstrap.SettingsRoot.Main);
+        // A Save.json that does not load is kept: the window says so instead of building the workspace.
+        if (!isLoaded)
+        {
+            window.Content = new SettingsLoadFailControl();
+            return;
+        }
 
         // The splash is drawn first; the workspace and its pages are built after it.
         Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
@@ -110,9 +122,13 @@ public class App : AppHost
             window.AddContentPanel();
             window.RemoveSplash();
             AppBootstrap.StartBackgroundServices();
-            // The data files DataCache keeps: dictation's word variations and the speech services' languages.
-            WordVariationStore.LoadWordVariationsAsync();
-            AppBootstrap.Logger.LoadLanguagesAsync();
+            // The data files DataCache keeps: dictation's word variations and the speech services' languages,
+            // read once DataCache has fetched them (on a first start they are not there before).
+            AppBootstrap.DataStore.Installed.ContinueWith(t =>
+            {
+                WordVariationStore.LoadWordVariationsAsync();
+                AppBootstrap.Logger.LoadLanguagesAsync();
+            });
             if (phrase != null)
                 HandlePhrase(phrase);
         }));
