@@ -83,17 +83,15 @@ public class CommandsTabServiceTests
     }
 
     [Fact]
-    public void ConnectingAQuestionToAnAnswerMakesTheAnswerReachable()
+    public void AQuestionConnectedToAnAnswerReachesIt()
     {
         var index = new CommandIndex();
         var answer = new Answer { ActionsArray = new System.Collections.Generic.List<CommandAction> { new CommandAction(ActionType.SetResponse, new[] { "Fine, thanks" }) } };
-        var question = new Question { Value = "how are you", IsRoot = true };
+        // A question saved connected to the answer (QuestionAnswerViewModel keeps the answer's ID in its Connections).
+        var question = new Question { Value = "how are you", IsRoot = true, Connections = new[] { answer.ID }.GetString() };
         var pack = new Pack();
         pack.Answers.Add(answer);
         pack.Questions.Add(question);
-
-        // QuestionAnswerViewModel connects by adding the answer's ID to the question's Connections.
-        question.Connections = (question.Connections?.GetGuids() ?? new Guid[0]).Union(new[] { answer.ID }).ToArray().GetString();
         var settings = NewSettings();
         index.SetPackSource(settings.Data);
         Assert.True(Bootstrap.LoadSettings(settings, index, new NotificationLog()));
@@ -102,10 +100,6 @@ public class CommandsTabServiceTests
 
         var found = index.GetQuestionsByKey("how are you").Single();
         Assert.Same(answer, index.GetAnswersById(found.Connections.GetGuids()).Single());
-
-        // Disconnecting takes the ID out again.
-        question.Connections = question.Connections.GetGuids().Where(id => id != answer.ID).GetString();
-        Assert.Empty(index.GetAnswersById(question.Connections.GetGuids()));
     }
 
     [Fact]

@@ -8,8 +8,8 @@ using Xunit;
 
 public class StartTests
 {
-    /// <summary>Files of other program versions, kept out of the build.</summary>
-    static readonly string[] OldFiles = { "akA.cs", "PkA.cs", "JkA.cs", "VoiceTypingController.cs", "UpdateMigrationVersion.2.cs", "PublicationViewModel.cs", "UserViewModel.cs", "AchievementViewModel.cs", "ErrorLogger.cs", "Client.cs" };
+    /// <summary>Files of other program versions, kept out of the build (the csproj's Compile Remove list).</summary>
+    static readonly string[] OldFiles = XDocument.Load(Path.Combine(FindSrc(), "Ixrelio.csproj")).Descendants("Compile").Select(c => Path.GetFileName((string)c.Attribute("Remove"))).ToArray();
 
     /// <summary>System.Windows.Input.MouseButton, a WPF enum that does not load here.</summary>
     static readonly string[] MouseButtonNames = { "Left", "Middle", "Right", "XButton1", "XButton2" };
