@@ -101,6 +101,8 @@ public class App : AppHost
         AppEnvironment.LogStartup();
         PerformanceWatchdog.Serve(AppBootstrap.MediaPlayer);
         Jaldenex.Try.StartProcess(AppEnvironment.ExecutablePath, AppEnvironment.HandlerArgument);
+        // The index expands phrases with the word variations kept from the last start.
+        WordVariationStore.LoadWordVariationsAsync().Wait();
         // The saved settings are loaded, and their commands indexed, before any window can save them.
         bool isLoaded = Bootstrap.LoadSettings(AppBootstrap.SettingsRoot, AppBootstrap.QuestionRepository, AppBootstrap.HttpService);
 
