@@ -13,7 +13,7 @@ static class CommandCatalog
     private static readonly Dictionary<ActionType, ActionItem[]> commandsByType = Enum.GetValues(typeof(ActionType))
         .Cast<ActionType>()
         .Distinct()
-        .ToDictionary(type => type, type => new[] { new ActionItem(type.ToString()) });
+        .ToDictionary(type => type, type => new[] { new ActionItem(type.TypeName()) });
 
     public static Dictionary<ActionType, ActionItem[]> CommandsByType => commandsByType;
 }

@@ -182,6 +182,19 @@ public class CommandTests
     }
 
     [Fact]
+    public void EveryPaletteAndPredefinedStepSavesReopensAndIsOneTheRunnerKnows()
+    {
+        var types = CommandEditorViewModel.ActionCategories.SelectMany(c => c).Concat(CommandEditorViewModel.PredefinedActions).Select(item => item.Value).ToArray();
+        // InsertAction gives a new step its type's defaults; the command is saved as JSON and reopened.
+        var steps = types.Select(type => new CommandAction(type, ActionDefinitions.GetDefaultParameters(type))).ToArray();
+        var reopened = NanoJson.JsonConvert.DeserializeObject<CommandAction[]>(NanoJson.JsonConvert.SerializeObject(steps));
+
+        Assert.Equal(types, reopened.Select(a => a.Type));
+        Assert.All(reopened, a => Assert.NotEqual(NanoJson.JsonConvert.SerializeObject(a), a.ToDisplayText()));
+        Assert.Equal(42, types.Distinct().Count());   // the palette offers each type of the step table once
+    }
+
+    [Fact]
     public void DictationAppliesReplacementRulesAndPausePunctuation()
     {
         var pack = new Pack();
