@@ -28,6 +28,9 @@ internal static class InputSimulator
     private const uint MOUSEEVENTF_XUP = 0x0100;
     private const uint MOUSEEVENTF_VIRTUALDESK = 0x4000;
     private const uint MOUSEEVENTF_ABSOLUTE = 0x8000;
+    private const uint MOUSEEVENTF_WHEEL = 0x0800;
+    private const uint MOUSEEVENTF_HWHEEL = 0x1000;
+    private const int WHEEL_DELTA = 120;
 
     private const uint XBUTTON1 = 0x0001;
     private const uint XBUTTON2 = 0x0002;
@@ -106,6 +109,9 @@ internal static class InputSimulator
 
     [DllImport("user32.dll")]
     private static extern int GetSystemMetrics(int nIndex);
+
+    [DllImport("user32.dll")]
+    private static extern short GetAsyncKeyState(int vKey);
 
     /// <summary>
     /// Types the text as Unicode characters, so it arrives unchanged whatever the keyboard layout.
@@ -337,6 +343,41 @@ internal static class InputSimulator
         {
             MouseInput(dx, dy, 0, MOUSEEVENTF_MOVE | MOUSEEVENTF_ABSOLUTE | MOUSEEVENTF_VIRTUALDESK)
         });
+    }
+
+    /// <summary>
+    /// Turns the wheel at the cursor by whole notches: a positive count scrolls up (or right), a
+    /// negative one down (or left).
+    /// </summary>
+    public static void ScrollMouse(int notches, MouseScrollType type)
+    {
+        Send(new List<INPUT>
+        {
+            MouseInput(0, 0, unchecked((uint)(notches * WHEEL_DELTA)), type == MouseScrollType.Horizontal ? MOUSEEVENTF_HWHEEL : MOUSEEVENTF_WHEEL)
+        });
+    }
+
+    /// <summary>
+    /// Blocks until a keyboard key goes down that was up when the wait began; the mouse buttons
+    /// (virtual keys below Backspace) do not count.
+    /// </summary>
+    public static void WaitForKeyPress()
+    {
+        var held = new bool[256];
+        for (int key = 8; key < 256; key++)
+            held[key] = GetAsyncKeyState(key) < 0;
+
+        while (true)
+        {
+            System.Threading.Thread.Sleep(20);
+            for (int key = 8; key < 256; key++)
+            {
+                bool down = GetAsyncKeyState(key) < 0;
+                if (down && !held[key])
+                    return;
+                held[key] = down;
+            }
+        }
     }
 
     private static ushort ParseKey(string name)

@@ -324,6 +324,10 @@ internal class ModeManagerImpl : ICommandRunner
                 PressMouseButton((ButtonAction)p.GetIntParameter(1), p.GetIntParameter(0));
                 return true;
 
+            case ActionType.MouseScroll:
+                InputSimulator.ScrollMouse(p.GetIntParameter(1), (MouseScrollType)p.GetIntParameter(0));
+                return true;
+
             case ActionType.MouseMove:
                 var moveType = (MouseMoveType)p.GetIntParameter(2);
                 if (moveType == MouseMoveType.Path)
@@ -376,6 +380,9 @@ internal class ModeManagerImpl : ICommandRunner
                         return true;
                     case PauseType.UntilSpeechEnd:
                         WaitForSpeechEnd();
+                        return true;
+                    case PauseType.UntilKeyPress:
+                        InputSimulator.WaitForKeyPress();
                         return true;
                 }
                 break;
@@ -487,7 +494,11 @@ internal class ModeManagerImpl : ICommandRunner
 
         var speech = router.Speech.SynthesizeAndPlayAsync(text);
         if (wait)
+        {
+            // The task ends once playback has started; the player is then active until the end.
             speech.Wait();
+            WaitForSpeechEnd();
+        }
     }
 
     // The steps that need WPF types are kept in their own methods, so running the other steps
