@@ -17,9 +17,9 @@ internal class CommandIndex
 {
     /// <summary>
     /// Exact phrases go here; phrases with placeholders go to the matcher list instead and are
-    /// tested one by one.
+    /// tested one by one. A phrase is found whatever its case, as the lookups lower-case the spoken text.
     /// </summary>
-    private readonly Dictionary<string, List<IxrelioCommand>> _commands = new Dictionary<string, List<IxrelioCommand>>(10000);
+    private readonly Dictionary<string, List<IxrelioCommand>> _commands = new Dictionary<string, List<IxrelioCommand>>(10000, StringComparer.OrdinalIgnoreCase);
     private readonly Dictionary<string, List<Question>> _chatBotValues = new Dictionary<string, List<Question>>(512);
     private readonly Dictionary<Guid, Answer> _chatBotAnswerValues = new Dictionary<Guid, Answer>(512);
     private readonly List<VariableCommandMatcher> _semanticCommands = new List<VariableCommandMatcher>(256);

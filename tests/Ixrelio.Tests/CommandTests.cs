@@ -110,6 +110,7 @@ public class CommandTests
         var category = new PackCategory();
         category.Commands.Add(Command("remember coffee", new CommandAction(ActionType.VariableSsign, new[] { "drink", "coffee", "", "" })));
         category.Commands.Add(Command("open {app}", new CommandAction(ActionType.Say, new[] { "{verb} {app}", "True" })));
+        category.Commands.Add(Command("Start Calculator", new CommandAction(ActionType.Say, new[] { "calculator", "True" })));   // saved with capitals
         var pack = new Pack { IsEnabled = true };
         pack.Categories.Add(category);
         pack.Variables.Add(new StaticVariable("verb", "opening"));   // the pack's static variable, as the Commands tab sets it
@@ -129,6 +130,16 @@ public class CommandTests
         Assert.Equal(CommandStatus.CommandExecuted, services.Recognize("open notepad", waitsReply: true).CommandStatus);
         Assert.Equal("opening notepad", services.Processor.Status);
         Assert.Empty(services.Registry.Phrases);
+    }
+
+    [Fact]
+    public void PhraseSavedWithCapitalsIsFoundBySpokenPhrase()
+    {
+        var services = new Services(CommandPack());
+        services.Settings.Speech.IsVoiceDialingEnabled = false;   // a phrase not found would be typed as dictation
+
+        Assert.Equal(CommandStatus.CommandExecuted, services.Recognize("start calculator", waitsReply: true).CommandStatus);
+        Assert.Equal("calculator", services.Processor.Status);
     }
 
     [Fact]
