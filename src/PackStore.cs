@@ -242,8 +242,8 @@ class PackStore
 	/// <summary>
 	/// Merges one server category into the local pack. Server commands found locally in any
 	/// category are reconciled by State: Local/Overwriten edits keep the server copy in
-	/// ServerCommand and stay Local, identical ones revert to Remote, and Remote ones are replaced
-	/// outright.
+	/// ServerCommand and offer it (UpdateAvailable), identical ones revert to Remote, and Remote
+	/// ones are replaced outright.
 	/// </summary>
 	private void LoadCategory(PackCategory category, Pack localPack)
 	{
@@ -260,10 +260,11 @@ class PackStore
 					{
 						case CommandState.Overwriten:
 						case CommandState.Local:
+						case CommandState.UpdateAvailable:
 							if (!lcommand.Equals(command))
 							{
 								lcommand.ServerCommand=command;
-								lcommand.State=CommandState.Local;
+								lcommand.State=CommandState.UpdateAvailable;
 								// The locally edited command stays where the user put it, so the
 								// server copy is dropped from the category that is about to be
 								// inserted.
@@ -299,10 +300,11 @@ class PackStore
 					{
 						case CommandState.Overwriten:
 						case CommandState.Local:
+						case CommandState.UpdateAvailable:
 							if (!localcommand.Equals(command))
 							{
 								localcommand.ServerCommand=command;
-								localcommand.State=CommandState.Local;
+								localcommand.State=CommandState.UpdateAvailable;
 							}
 							else
 								localcommand.State=CommandState.Remote;

@@ -5,17 +5,20 @@ namespace Ixrelio.Common.Enums
     /// </summary>
     public enum CommandState
     {
-        Local,
         Remote,
-        New,
+        Local,
         Created,
-        Modified,
         Copy,
-        Starred,
-        NotChecked,
         UpdateAvailable,
         Conflicted,
         Overwriten,
-        RemovedOnServer
+        RemovedOnServer,
+
+        // Other names of the states above. Remote (0, so a command as the server sent it) is the
+        // server's copy, Local the user's edit of it, Created the user's own command.
+        Starred = Remote,
+        NotChecked = Remote,
+        Modified = Local,
+        New = Created
     }
 }
