@@ -123,8 +123,9 @@ class PackEditorViewModel : ViewModelBase
             searchString = value;
             RaisePropertyChanged(nameof(SearchString));
             // Every category view model gets the new filter; the collection is replaced only
-            // through SelectedPack.
-            foreach (var packCategoryViewModel in PackCategoryViewModels)
+            // through SelectedPack, which is first set when the commands tab is shown and then
+            // passes the filter on.
+            foreach (var packCategoryViewModel in PackCategoryViewModels ?? new PackCategoryViewModel2[0].AsEnumerable())
             {
                 packCategoryViewModel.CommandsFilterString = value;
             }
