@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Input;
 using Ixrelio.Common.Enums;
+using Ixrelio.Common.Model;
 
 public static class DragDropHandlers
 {
@@ -38,9 +39,15 @@ public static class DragDropHandlers
 		element.Cursor = ResourceExtensions.GetResource<Cursor>("cur_Grabbing");
 		try
 		{
-			// Drags the parent with its DataContext as the data. The call returns only when the
-			// drag ends.
-			DragDrop.DoDragDrop(parent, parent.DataContext, DragDropEffects.Move);
+			// Drags the parent with its DataContext as the data, and a command or category row
+			// with its model too, which a pack tile takes (HandleCommandToPackDrop). The call
+			// returns only when the drag ends.
+			var data = new DataObject(parent.DataContext);
+			if (parent.DataContext is CommandViewModel command)
+				data.SetData(typeof(IxrelioCommand), command.Model);
+			if (parent.DataContext is PackCategoryViewModel2 category)
+				data.SetData(typeof(PackCategory), category.Model);
+			DragDrop.DoDragDrop(parent, data, DragDropEffects.Move);
 		}
 		catch
 		{

@@ -22,7 +22,8 @@ class PackViewModel : ModelViewModelBase<Pack>
 
     GiveFeedback = DragDropHandlers.GiveFeedbackAction;
     StartDragDrop = DragDropHandlers.MouseDownAction;
-    DropPack = dragDropController.HandleCommandToPackDrop;
+    // The controller reads the pack itself as the drop target's DataContext.
+    DropPack = (element, e) => dragDropController.HandleCommandToPackDrop(new FrameworkElement { DataContext = Model }, e);
     DragPack = dragDropController.HandlePackDrop;
     DeleteCommand = new RelayCommand<Pack>(deletePackAction);
     SelectPackImageCommand = new RelayCommand(SelectPackImage);
