@@ -96,11 +96,13 @@ internal class RecognitionSession : IDisposable, IAudioSink
     }
 
     /// <summary>
-    /// Stops output.
+    /// Drops the recording: the queued audio is discarded and the request aborted, so nothing is
+    /// recognized (Complete, in contrast, sends it).
     /// </summary>
     public void Stop()
     {
         this.isStopped = true;
+        this.request?.Dispose();
         this.CloseSignal.TrySetResult(true);
     }
 
