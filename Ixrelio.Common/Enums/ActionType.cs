@@ -54,6 +54,7 @@ namespace Ixrelio.Common.Enums
         // Other names of the types above: each stands for the executed type that takes the same
         // parameters and picker. They come after every type they stand for, so a type's value is also
         // its position (ActionDefinitions.EnumLabel, TypeName).
+
         // The command editor's action palette and predefined list, by palette category (CommandEditorViewModel)
         DelayEvent = ProcessActive,
         KeyPress = ProcessOpen,
