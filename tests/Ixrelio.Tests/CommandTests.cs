@@ -116,6 +116,7 @@ public class CommandTests
         var category = new PackCategory();
         category.Commands.Add(Command("remember coffee", new CommandAction(ActionType.VariableSsign, new[] { "drink", "coffee", "", "" })));
         category.Commands.Add(Command("open {app}", new CommandAction(ActionType.Say, new[] { "{verb} {app}", "True" })));
+        category.Commands.Add(Command("Start Calculator", new CommandAction(ActionType.Say, new[] { "calculator", "True" })));   // saved with capitals
         var pack = new Pack { IsEnabled = true };
         pack.Categories.Add(category);
         pack.Variables.Add(new StaticVariable("verb", "opening"));   // the pack's static variable, as the Commands tab sets it
@@ -135,6 +136,16 @@ public class CommandTests
         Assert.Equal(CommandStatus.CommandExecuted, services.Recognize("open notepad", waitsReply: true).CommandStatus);
         Assert.Equal("opening notepad", services.Processor.Status);
         Assert.Empty(services.Registry.Phrases);
+    }
+
+    [Fact]
+    public void PhraseSavedWithCapitalsIsFoundBySpokenPhrase()
+    {
+        var services = new Services(CommandPack());
+        services.Settings.Speech.IsVoiceDialingEnabled = false;   // a phrase not found would be typed as dictation
+
+        Assert.Equal(CommandStatus.CommandExecuted, services.Recognize("start calculator", waitsReply: true).CommandStatus);
+        Assert.Equal("calculator", services.Processor.Status);
     }
 
     [Fact]
@@ -185,6 +196,19 @@ public class CommandTests
         Assert.True(services.Runner.ExecuteCommands(actions, session));
         Assert.Equal("3 big", services.Context.Resolve("{count} {result}"));
         Assert.True(services.Runner.CheckConditions(new[] { Step(ActionType.VariableCondition, "count", "1", "3") }, session));
+    }
+
+    [Fact]
+    public void EveryPaletteAndPredefinedStepSavesReopensAndIsOneTheRunnerKnows()
+    {
+        var types = CommandEditorViewModel.ActionCategories.SelectMany(c => c).Concat(CommandEditorViewModel.PredefinedActions).Select(item => item.Value).ToArray();
+        // InsertAction gives a new step its type's defaults; the command is saved as JSON and reopened.
+        var steps = types.Select(type => new CommandAction(type, ActionDefinitions.GetDefaultParameters(type))).ToArray();
+        var reopened = NanoJson.JsonConvert.DeserializeObject<CommandAction[]>(NanoJson.JsonConvert.SerializeObject(steps));
+
+        Assert.Equal(types, reopened.Select(a => a.Type));
+        Assert.All(reopened, a => Assert.NotEqual(NanoJson.JsonConvert.SerializeObject(a), a.ToDisplayText()));
+        Assert.Equal(42, types.Distinct().Count());   // the palette offers each type of the step table once
     }
 
     [Fact]
