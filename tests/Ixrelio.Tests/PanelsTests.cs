@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading;
 using System.Threading.Tasks;
 using Ixrelio.Common.Enums;
 using Ixrelio.Common.Model;
@@ -21,12 +24,40 @@ public class PanelsTests
     internal static void UseEnglishWords(DateTime now)
     {
         ScheduleParser.Clock = () => now;
+        LoadStrings();
+        ScheduleVocabulary.Apply();
+    }
+
+    static void LoadStrings()
+    {
         if (System.Windows.Application.Current == null)
         {
             new System.Windows.Application();
             Bootstrap.InitializeLocalization();
         }
-        ScheduleVocabulary.Apply();
+    }
+
+    /// <summary>
+    /// AppBootstrap's services, built as the start builds them: after the strings, with -localSite
+    /// (the server address on this machine) and the data folders in a folder of the tests' own. No
+    /// dispatcher runs here, so no synchronization context is current while the loops start.
+    /// </summary>
+    internal static void BuildServices()
+    {
+        lock (typeof(PanelsTests))
+        {
+            LoadStrings();
+            AppEnvironment.ResetBaseUrl();
+            var data = Directory.CreateTempSubdirectory("ixrelio-data").FullName;
+            AppEnvironment.DataFolder ??= data;
+            AppEnvironment.SaveBackupsFolder ??= Path.Combine(data, "SaveBackups");
+            AppEnvironment.ImagesFolder ??= Path.Combine(data, "Images");
+            AppEnvironment.ResourcesFolder ??= Path.Combine(data, "Resources");
+            var context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(null);
+            RuntimeHelpers.RunClassConstructor(typeof(AppBootstrap).TypeHandle);
+            SynchronizationContext.SetSynchronizationContext(context);
+        }
     }
 
     static DateTime Read(ScheduleEventType type, string text)
@@ -104,5 +135,32 @@ public class PanelsTests
         {
             await app.StopAsync();
         }
+    }
+
+    /// <summary>
+    /// The log tab: its viewer and scroll host handed over as LoggerControl does when loaded; an
+    /// entry on the program's log appears as a paragraph, and Clear empties the document.
+    /// </summary>
+    [Fact]
+    public async Task LogEntryAppearsInTheLogViewer()
+    {
+        BuildServices();
+        var viewer = new System.Windows.Controls.FlowDocumentScrollViewer { Document = new System.Windows.Documents.FlowDocument() };
+        var log = new LogViewModel();
+        log.FlowDocument = viewer;
+        log.Scroll = Jaldenex.WPF.Controls.UIElementExtensions.GetScrollViewer(viewer);
+        log.RefreshDocument();
+
+        var text = "Log viewer test " + Guid.NewGuid();
+        AppBootstrap.HttpService.Log(text);
+        System.Windows.Documents.Run Shown() => viewer.Document.Blocks.OfType<System.Windows.Documents.Paragraph>()
+            .Select(p => p.Inlines.FirstInline).OfType<System.Windows.Documents.Run>().FirstOrDefault(r => r.Text.EndsWith(text));
+        for (int i = 0; i < 100 && Shown() == null; i++)
+            await Task.Delay(50);
+        Assert.NotNull(Shown());
+
+        log.ClearCommand.Execute(null);
+        Assert.Empty(viewer.Document.Blocks);
+        log.CleanUp();
     }
 }

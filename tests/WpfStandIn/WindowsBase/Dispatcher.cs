@@ -9,9 +9,25 @@ namespace System.Windows.Threading
 
     public class Dispatcher
     {
+        public static Dispatcher CurrentDispatcher => new Dispatcher();
+
         public System.Threading.Thread Thread => null;
 
+        public void Invoke(Action callback) => callback();
+
         public void Invoke(Action callback, DispatcherPriority priority) => callback();
+    }
+
+    /// <summary>No dispatcher runs, so the timer never ticks.</summary>
+    public class DispatcherTimer
+    {
+        public TimeSpan Interval { get; set; }
+
+        public event EventHandler Tick;
+
+        public void Start()
+        {
+        }
     }
 
     public class DispatcherObject
