@@ -39,7 +39,7 @@ public class PanelsTests
 
     /// <summary>
     /// AppBootstrap's services, built as the start builds them: after the strings, with -localSite
-    /// (the server address on this machine) and the data folders in a folder of the tests' own. No
+    /// (TestServer.PointAtLocalSite) and the data folders in a folder of the tests' own. No
     /// dispatcher runs here, so no synchronization context is current while the loops start.
     /// </summary>
     internal static void BuildServices()
@@ -47,7 +47,6 @@ public class PanelsTests
         lock (typeof(PanelsTests))
         {
             LoadStrings();
-            AppEnvironment.ResetBaseUrl();
             var data = Directory.CreateTempSubdirectory("ixrelio-data").FullName;
             AppEnvironment.DataFolder ??= data;
             AppEnvironment.SaveBackupsFolder ??= Path.Combine(data, "SaveBackups");
