@@ -11,17 +11,12 @@ internal class AcapelaSpeechEngine : IResourceLoader
     /// <summary>The service address; -localSite (AppEnvironment.ResetBaseUrl) points it at the local site.</summary>
     public static string ServiceUrl = "https://vaas.acapela-group.com/";
 
-    private readonly RecognitionSettings settings_;
-
-    public AcapelaSpeechEngine(RecognitionSettings settings)
-    {
-        settings_ = settings;
-    }
-
     public bool IsWav => true;
 
     public byte[] LoadBytes(string text)
     {
+        // The settings SpeechQueue checked before it created this engine, read as GoogleTextToSpeech reads them.
+        var settings_ = AppBootstrap.SettingsRoot.Recognition;
         var form = new NameValueCollection
         {
             { "prot_vers", "2" },

@@ -165,7 +165,7 @@ internal sealed class SpeechQueue {
                     this.textToSpeech_ = new GoogleTextToSpeech();
                 }
                 else {
-                    this.textToSpeech_ = new YandexSpeechEngine(this.appSettings_);
+                    this.textToSpeech_ = new YandexSpeechEngine();
                 }
 
                 break;
@@ -175,7 +175,7 @@ internal sealed class SpeechQueue {
                     this.textToSpeech_ = new GoogleTextToSpeech();
                 }
                 else {
-                    this.textToSpeech_ = new AcapelaSpeechEngine(this.appSettings_);
+                    this.textToSpeech_ = new AcapelaSpeechEngine();
                 }
 
                 break;

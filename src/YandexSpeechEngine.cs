@@ -16,17 +16,12 @@ internal class YandexSpeechEngine : IResourceLoader
     /// <summary>The service address; -localSite (AppEnvironment.ResetBaseUrl) points it at the local site.</summary>
     public static string ServiceUrl = "https://tts.voicetech.yandex.net/";
 
-    private readonly RecognitionSettings settings_;
-
-    public YandexSpeechEngine(RecognitionSettings settings)
-    {
-        settings_ = settings;
-    }
-
     public bool IsWav => true;
 
     public byte[] LoadBytes(string text)
     {
+        // The settings SpeechQueue checked before it created this engine, read as GoogleTextToSpeech reads them.
+        var settings_ = AppBootstrap.SettingsRoot.Recognition;
         var url = ServiceUrl + "generate?format=wav"
             + "&lang=" + Uri.EscapeDataString(settings_.YandexLanguage ?? "")
             + "&speaker=" + Uri.EscapeDataString(settings_.YandexVoice ?? "")

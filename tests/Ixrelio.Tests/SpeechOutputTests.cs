@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Ixrelio.Common.Enums;
@@ -21,19 +20,21 @@ public class SpeechOutputTests
         public IntentRequest Notify(string message, NotificationType type = NotificationType.Normal, double duration = 3.0, NotificationAction[] actions = null, bool keepOpen = false) => new Notification(message, type, duration, actions);
     }
 
-    /// <summary>Speaks one reply as AppBootstrap joins SpeechQueue; returns the players started and the log.</summary>
+    /// <summary>
+    /// Speaks one reply as AppBootstrap joins SpeechQueue, with the program's recognition settings
+    /// (which the engines read); returns the players started and the log.
+    /// </summary>
     private static async Task<(int players, NotificationLog log)> Speak(Action<RecognitionSettings> choose)
     {
+        PanelsTests.BuildServices();
         var (app, url) = TestServer.Start();
         string yandex = YandexSpeechEngine.ServiceUrl, acapela = AcapelaSpeechEngine.ServiceUrl;
         // What -localSite does, with this test's port in place of the local site's.
         YandexSpeechEngine.ServiceUrl = AcapelaSpeechEngine.ServiceUrl = url;
         try
         {
-            var folder = Directory.CreateTempSubdirectory("ixrelio-speech").FullName;
             var log = new NotificationLog();
-            var settings = new SettingsManager();
-            settings.Initialize(log, Path.Combine(folder, "Save.json"), Path.Combine(folder, "DeviceSettings.json"), folder);
+            var settings = AppBootstrap.SettingsRoot;
             choose(settings.Recognition);
 
             var speech = new SpeechQueue();
