@@ -138,7 +138,7 @@ public class PanelsTests
 
     /// <summary>
     /// The log tab: its viewer and scroll host handed over as LoggerControl does when loaded; an
-    /// entry on the program's log appears as a paragraph, and Clear empties the document.
+    /// entry on the program's log appears as a paragraph, and Clear takes it out of the document.
     /// </summary>
     [Fact]
     public async Task LogEntryAppearsInTheLogViewer()
@@ -152,14 +152,16 @@ public class PanelsTests
 
         var text = "Log viewer test " + Guid.NewGuid();
         AppBootstrap.HttpService.Log(text);
-        System.Windows.Documents.Run Shown() => viewer.Document.Blocks.OfType<System.Windows.Documents.Paragraph>()
+        // Other services log as they start, on pool threads here (there is no UI thread), so the
+        // document is read from a copy.
+        System.Windows.Documents.Run Shown() => viewer.Document.Blocks.ToArray().OfType<System.Windows.Documents.Paragraph>()
             .Select(p => p.Inlines.FirstInline).OfType<System.Windows.Documents.Run>().FirstOrDefault(r => r.Text.EndsWith(text));
         for (int i = 0; i < 100 && Shown() == null; i++)
             await Task.Delay(50);
         Assert.NotNull(Shown());
 
         log.ClearCommand.Execute(null);
-        Assert.Empty(viewer.Document.Blocks);
+        Assert.Null(Shown());
         log.CleanUp();
     }
 }
