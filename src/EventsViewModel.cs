@@ -27,14 +27,8 @@ internal class EventsViewModel : ViewModelBase
     }
 
     public EventsViewModel()
-        : this(AppBootstrap.SettingsRoot.Data)
     {
-    }
-
-    /// <summary>The events of the given data settings (the program's are AppBootstrap.SettingsRoot's).</summary>
-    public EventsViewModel(ScriptDocument data)
-    {
-        document = data;
+        document = AppBootstrap.SettingsRoot.Data;
         events = new ModelToViewModelCollection<ScheduleParser, EventItemViewModel>(document.Events, CreateEventItem);
         // Loading the settings (a restore) replaces the saved list; the panel follows the new one.
         document.PropertyChanged += (s, e) =>

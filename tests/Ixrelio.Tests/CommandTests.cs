@@ -10,7 +10,7 @@ using Ixrelio.Processing.Engine.Commands.Voice.Text.Service;
 using Ixrelio.Secure;
 using Xunit;
 
-[Collection("ScheduleParser clock")]
+[Collection("Program state")]   // the schedule clock, the local-site addresses and AppBootstrap's settings are shared
 public class CommandTests
 {
     private class FakeNotifier : INotifier

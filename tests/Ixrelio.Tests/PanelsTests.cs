@@ -13,7 +13,7 @@ using Xunit;
 /// <summary>
 /// Panels and pages: the schedules of the reminders panel and the help page's change log.
 /// </summary>
-[Collection("ScheduleParser clock")]
+[Collection("Program state")]   // the schedule clock, the local-site addresses and AppBootstrap's settings are shared
 public class PanelsTests
 {
     /// <summary>
@@ -88,15 +88,14 @@ public class PanelsTests
     [Fact]
     public void EventsPanelFollowsTheEventsOfALoadedSave()
     {
-        var folder = Directory.CreateTempSubdirectory("ixrelio-events").FullName;
-        var settings = new SettingsManager();
-        settings.Initialize(new NotificationLog(), Path.Combine(folder, "Save.json"), Path.Combine(folder, "DeviceSettings.json"), folder);
+        BuildServices();
+        var settings = AppBootstrap.SettingsRoot;
         var say = new List<CommandAction> { new CommandAction(ActionType.Say, new[] { "tea" }) };
         var when = DateTime.Today.AddDays(3);
         settings.Data.Events.Add(new ScheduleParser { ResultDate = when, Actions = say });
         settings.SaveGlobalSettings();
         settings.Data.Events.Clear();
-        var panel = new EventsViewModel(settings.Data);
+        var panel = new EventsViewModel();
         Assert.Empty(panel.Events);
 
         settings.LoadGlobalSettings();

@@ -11,7 +11,7 @@ using Xunit;
 /// The reminder service and the settings behind the settings page and the first-run steps. Uses
 /// PanelsTests' word lists.
 /// </summary>
-[Collection("ScheduleParser clock")]
+[Collection("Program state")]   // the schedule clock, the local-site addresses and AppBootstrap's settings are shared
 public class RemindersAndSettingsTests
 {
     class RecordingRunner : ICommandRunner

@@ -12,7 +12,7 @@ using Xunit;
 /// itself (WaveOut) is Windows only, so a reply counts as played once SpeechQueue starts a player
 /// for the audio it got.
 /// </summary>
-[Collection("Local site")]   // -localSite (StartSwitchesTests) points the engines at the local site too
+[Collection("Program state")]   // the schedule clock, the local-site addresses and AppBootstrap's settings are shared
 public class SpeechOutputTests
 {
     private class Notifier : INotifier

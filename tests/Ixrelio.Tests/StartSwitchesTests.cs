@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Xunit;
 
-[Collection("Local site")]   // -localSite also points the speech engines at the local site (SpeechOutputTests)
+[Collection("Program state")]   // the schedule clock, the local-site addresses and AppBootstrap's settings are shared
 public class StartSwitchesTests
 {
     [Fact]
