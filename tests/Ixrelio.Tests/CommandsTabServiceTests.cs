@@ -52,36 +52,6 @@ public class CommandsTabServiceTests
     }
 
     [Fact]
-    public void ServerChangesReplaceADownloadedCommandAndAreOfferedForAnEditedOne()
-    {
-        // Downloaded commands, as stubs/Server builds them: no state is sent.
-        var kept = new IxrelioCommand { Phrases = { "open mail" } };
-        var edited = new IxrelioCommand { Phrases = { "open news" } };
-        var local = new Pack();
-        local.Categories.Add(new PackCategory());
-        local.Categories[0].Commands.Add(kept);
-        local.Categories[0].Commands.Add(edited);
-
-        // The editor's Save marks a downloaded (Starred) command that the user changed as Modified.
-        Assert.Equal(CommandState.Starred, edited.State);
-        edited.Phrases = new System.Collections.Generic.List<string> { "read the news" };
-        edited.State = CommandState.Modified;
-
-        // The server's newer copy of the category, as PackStore.AddLocalPack merges it.
-        var server = new PackCategory { ID = local.Categories[0].ID };
-        server.Commands.Add(new IxrelioCommand { ID = kept.ID, Phrases = { "open my mail" } });
-        server.Commands.Add(new IxrelioCommand { ID = edited.ID, Phrases = { "open the news" } });
-        typeof(PackStore).GetMethod("LoadCategory", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(new PackStore(), new object[] { server, local });
-
-        var commands = local.Categories.Single().Commands;
-        Assert.Equal("open my mail", commands.Single(c => c.ID == kept.ID).Phrases.Single());
-        var offered = commands.Single(c => c.ID == edited.ID);
-        Assert.Equal(CommandState.UpdateAvailable, offered.State);   // the row offers Update
-        Assert.Equal("read the news", offered.Phrases.Single());
-        Assert.Equal("open the news", offered.ServerCommand.Phrases.Single());
-    }
-
-    [Fact]
     public void EditorPhraseWithVariableIsMatchedAndGivesItsValue()
     {
         // CommandEditorViewModel.Save indexes the saved command; ValidatePhrases then finds it.

@@ -219,4 +219,47 @@ public class CommunityTests : IAsyncLifetime
         transport.ShowPublications(frank.User.ID, sent);
         Assert.Equal(sent[0].ID, Assert.Single(loader.Publications).ID);
     }
+
+    /// <summary>
+    /// An installed pack whose server copy is newer (PackStore.NotifyPackUpdateAsync, as the market
+    /// refresh calls it): a downloaded command takes the server's phrases, one the user edited keeps
+    /// hers and offers the server's (UpdateAvailable).
+    /// </summary>
+    [Fact]
+    public async Task ServerChangesReplaceADownloadedCommandAndAreOfferedForAnEditedOne()
+    {
+        PanelsTests.BuildServices();
+        var (author, api, _, notifier) = NewSession();
+        Assert.True(await author.RegisterAsync("gina@example.test", "Gina", "pw"));
+        var pack = NewPack();
+        pack.Categories[0].Commands.Add(new IxrelioCommand { Order = 1, Phrases = new List<string> { "open news" } });
+        Publish(api, pack);
+
+        var (user, userApi, settings, _) = NewSession();
+        var local = JsonConvert.DeserializeObject<Pack>(userApi.GetPack(pack.ID));
+        settings.Data.Packs.Add(local);
+        var kept = local.Categories[0].Commands[0];
+        var edited = local.Categories[0].Commands[1];
+        Assert.Equal(CommandState.Remote, edited.State);   // as the server sent it
+        edited.Phrases = new List<string> { "read the news" };
+        edited.State = CommandState.Modified;               // the editor's Save
+
+        pack.Categories[0].Commands[0].Phrases = new List<string> { "open my notepad" };
+        pack.Categories[0].Commands[1].Phrases = new List<string> { "open the news" };
+        Publish(api, pack);
+
+        var store = new PackStore();
+        store.Initialize(user, notifier, userApi, settings, TimeSpan.FromMinutes(1), new TestLog());
+        int version = JsonConvert.DeserializeObject<Pack>(userApi.GetPack(pack.ID)).Version;
+        store.NotifyPackUpdateAsync(new MarketPack { ID = pack.ID, Version = version });
+        for (int i = 0; i < 100 && local.Version != version; i++)
+            await Task.Delay(50);
+
+        IxrelioCommand Find(IxrelioCommand command) => local.Categories.SelectMany(c => c.Commands).Single(c => c.ID == command.ID);
+        Assert.Equal("open my notepad", Find(kept).Phrases.Single());
+        edited = Find(edited);
+        Assert.Equal(CommandState.UpdateAvailable, edited.State);   // the row offers Update
+        Assert.Equal("read the news", edited.Phrases.Single());
+        Assert.Equal("open the news", edited.ServerCommand.Phrases.Single());
+    }
 }
