@@ -309,14 +309,6 @@ public static class ActionDefinitions
         Type enumType = typeof(T0);
         return ResourceExtensions.GetResource("_" + enumType.Name + "_" + enumType.GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)[b].Name);
     }
-    /// <summary>
-    /// The name a step type runs under. The enum's other names of a type are declared after all
-    /// the types, so the field at the type's position is its own name, whichever alias set it.
-    /// </summary>
-    public static string TypeName(this ActionType t)
-    {
-        return typeof(ActionType).GetFields(BindingFlags.Static | BindingFlags.Public)[(int)t].Name;
-    }
     public static bool IsConditionAction(this ActionType t)
     {
         return _actionDefinitions[t].Category == ActionCategory.Condition;

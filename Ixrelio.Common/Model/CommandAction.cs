@@ -33,7 +33,7 @@ namespace Ixrelio.Common.Model
         /// </summary>
         public override string ToString()
         {
-            return typeof(ActionType).GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public)[(int)Type].Name + ": " + string.Join(", ", Parameters ?? new string[0]);
+            return Type.TypeName() + ": " + string.Join(", ", Parameters ?? new string[0]);
         }
     }
 }
