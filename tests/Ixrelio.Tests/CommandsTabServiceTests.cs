@@ -117,7 +117,7 @@ public class CommandsTabServiceTests
         Assert.True(packRules[0].Word.IsVoid());
     }
 
-    private class SilentNotifier : INotifier
+    internal class SilentNotifier : INotifier
     {
         public IntentRequest Notify(string message, NotificationType type = NotificationType.Normal, double duration = 3.0, NotificationAction[] actions = null, bool keepOpen = false)
             => new Notification(message, type, duration, actions);

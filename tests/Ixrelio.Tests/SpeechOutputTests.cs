@@ -15,11 +15,6 @@ using Xunit;
 [Collection("Program state")]   // the schedule clock, the local-site addresses and AppBootstrap's settings are shared
 public class SpeechOutputTests
 {
-    private class Notifier : INotifier
-    {
-        public IntentRequest Notify(string message, NotificationType type = NotificationType.Normal, double duration = 3.0, NotificationAction[] actions = null, bool keepOpen = false) => new Notification(message, type, duration, actions);
-    }
-
     /// <summary>
     /// Speaks one reply as AppBootstrap joins SpeechQueue, with the program's recognition settings
     /// (which the engines read); returns the players started and the log.
@@ -38,7 +33,7 @@ public class SpeechOutputTests
             choose(settings.Recognition);
 
             var speech = new SpeechQueue();
-            var notifier = new Notifier();
+            var notifier = new CommandsTabServiceTests.SilentNotifier();
             speech.Initialize(new ServerApi(url, url), settings.Recognition, settings.Speech, notifier, notifier, log);
             int players = 0;
             speech.QueueChanged += (sender, e) => { if (speech.HasActiveSpeech) players++; };

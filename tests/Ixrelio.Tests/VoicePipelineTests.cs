@@ -26,11 +26,6 @@ public class VoicePipelineTests
         Assert.False(matcher.Matches("stop"));
     }
 
-    private class Notifier : INotifier
-    {
-        public IntentRequest Notify(string message, NotificationType type = NotificationType.Normal, double duration = 3.0, NotificationAction[] actions = null, bool keepOpen = false) => new Notification(message, type, duration, actions);
-    }
-
     private class Runner : ITaskRunner
     {
         public readonly List<string> Phrases = new List<string>();
@@ -52,7 +47,7 @@ public class VoicePipelineTests
         var runner = new Runner();
         // The processor's queue loop never ends; started off the test's context, xunit does not wait for it.
         var processor = await Task.Run(() => new PhraseProcessor());
-        processor.Initialize(new Notifier(), matcher, runner);
+        processor.Initialize(new CommandsTabServiceTests.SilentNotifier(), matcher, runner);
 
         processor.Save(new PendingPhrase("something else", true, new RecordingSession()));
         var done = new RecordingSession();
