@@ -82,6 +82,13 @@ internal class CommandProcessor : ITaskRunner
             ResourceExtensions.GetResource("_UnderstoodCommand") + ": <" + result + ">.",
             NotificationType.Normal, LogLevel.Normal);
 
+        // A VoiceCommand step sets SkipKeywordCheck and runs its phrase whatever the switch says.
+        if (!SkipKeywordCheck && !settings.Speech.IsVoiceCommandsEnabled)
+        {
+            data.CommandInfo.Log("Voice commands are disabled in settings", NotificationType.Info, LogLevel.Normal);
+            return false;
+        }
+
         var editor = transport.Editor;
         // The editor path counts as active only when an editor exists and tab 1 is selected; this
         // flag later blocks editor-modifying commands and suppresses unknown-phrase registration.

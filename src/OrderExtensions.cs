@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using Ixrelio.Common.Model;
 
 /// <summary>
 /// Renumbers the Order of categories, commands and editor phrases by their position in the list,
@@ -7,9 +8,21 @@ using System.Collections.ObjectModel;
 /// </summary>
 internal static class OrderExtensions
 {
-    public static void Order<T>(this ObservableCollection<T> items)
+    public static void Order(this ObservableCollection<PackCategory> categories)
     {
-        for (int i = 0; i < items.Count; i++)
-            ((dynamic)items[i]).Order = i;
+        for (int i = 0; i < categories.Count; i++)
+            categories[i].Order = i;
+    }
+
+    public static void Order(this ObservableCollection<IxrelioCommand> commands)
+    {
+        for (int i = 0; i < commands.Count; i++)
+            commands[i].Order = i;
+    }
+
+    public static void Order(this ObservableCollection<ItemModel> phrases)
+    {
+        for (int i = 0; i < phrases.Count; i++)
+            phrases[i].Order = i;
     }
 }

@@ -170,6 +170,22 @@ public class CommandTests
     }
 
     [Fact]
+    public void WithVoiceCommandsOffARecognizedPhraseRunsNothingButAVoiceCommandStepRunsIt()
+    {
+        var services = new Services(CommandPack());
+        services.Settings.Speech.IsVoiceDialingEnabled = false;
+        services.Settings.Speech.IsVoiceCommandsEnabled = false;   // the F11 hotkey's switch
+
+        var spoken = services.Recognize("remember coffee");
+        Assert.Equal(CommandStatus.NothingDone, spoken.CommandStatus);
+        Assert.Contains(spoken.Logs, entry => entry.Text.EndsWith("Voice commands are disabled in settings"));
+        Assert.Equal("{drink}", services.Context.Resolve("{drink}"));
+
+        Assert.True(services.Runner.ExecuteCommands(new[] { new CommandAction(ActionType.VoiceCommand, new[] { "remember coffee" }) }, new RecordingSession()));
+        Assert.Equal("coffee", services.Context.Resolve("{drink}"));
+    }
+
+    [Fact]
     public void ConditionStepsPickTheBranchAndLoopsRepeatUntilBreak()
     {
         var services = new Services(new Pack());

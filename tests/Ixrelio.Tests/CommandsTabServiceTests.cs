@@ -157,6 +157,26 @@ public class CommandsTabServiceTests
     }
 
     [Fact]
+    public void CopiedPackIsPastedAfterItsAnchorAndAnnounced()
+    {
+        var settings = NewSettings();
+        var log = new CommunityTests.TestLog();
+        var clipboard = new ClipboardViewModel();
+        clipboard.Initialize(settings, new SilentNotifier(), log);
+        var first = new Pack { Name = "First" };
+        var last = new Pack { Name = "Last" };
+        settings.Data.Packs.Add(first);
+        settings.Data.Packs.Add(last);
+
+        clipboard.CopyPack(first);
+        clipboard.PastePackAfter(first);
+
+        Assert.Equal(3, settings.Data.Packs.Count);
+        Assert.Same(clipboard.CopiedPack, settings.Data.Packs[1]);
+        Assert.Equal(2, log.Logs.Count);   // "_PackCopied", then "_PackPasted"
+    }
+
+    [Fact]
     public void ExportedCommandIsImportedAfterItsTwinAndBadClipboardTextIsRefused()
     {
         var settings = NewSettings();
