@@ -252,6 +252,13 @@ internal abstract class FueStepViewModel : ViewModelBase
         CleanUp();
         return true;
     }
+
+    /// <summary>Another step replaces this one: its phrases go with it, and it is not marked done.</summary>
+    public void Dismiss()
+    {
+        completeAction = null;
+        CleanUp();
+    }
     /// <summary>
     /// The swallow-all catch means a throwing completeAction or RemovePhrase stops the rest of
     /// cleanup silently; completeAction runs first, so the completion flag is set before the close

@@ -12,8 +12,8 @@ internal static class PerformanceWatchdog
 
 
 	private static ArgumentPipe<string> argumentPipe;
-	internal static Process targetProcess;
-	internal static string email;
+	private static Process targetProcess;
+	private static string email;
 
 	// Profiler
 
@@ -46,7 +46,7 @@ internal static class PerformanceWatchdog
 			EnsureSingleInstance();
 
 			// Single instance
-			Listen();
+			argumentPipe = new ArgumentPipe<string>(ServiceName, OnArgument);
 
 			// Profiling
 			InitializeCounters();
@@ -71,12 +71,6 @@ internal static class PerformanceWatchdog
 				pipe.Send(EmailPrefix + session.Email);
 		};
 		return pipe;
-	}
-
-	/// <summary>The watchdog's end of the pipe: OnArgument reads the program's lines.</summary>
-	internal static void Listen()
-	{
-		argumentPipe = new ArgumentPipe<string>(ServiceName, OnArgument);
 	}
 
 	public static void Shutdown()

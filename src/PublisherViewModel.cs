@@ -208,14 +208,14 @@ class PublisherViewModel : ViewModelBase
 				IsVisible = false;
 				m_taskCompletionSource.SetResult(true);
 
-				m_model.ShowPublications(m_credentials.User.ID, arrayForSending);
-
-				// The author's copy takes the version the server now holds, so the next market
-				// refresh does not merge her own pack back and count a download.
+				// The author's copy takes the version the server now holds before the publications
+				// are shown, so the market refresh does not merge her own pack back and count a download.
 				Pack published = await Task.Run(() => JsonConvert.DeserializeObject<Pack>(AppBootstrap.ApiClient.GetPack(newMessage.ID)));
 				Pack local = m_settings.Data.Packs.FirstOrDefault(p => p.ID == newMessage.ID);
 				if (published != null && local != null)
 					local.Version = published.Version;
+
+				m_model.ShowPublications(m_credentials.User.ID, arrayForSending);
 			}
 		}
 		catch (Exception ex)

@@ -43,14 +43,16 @@ internal class WorkspaceViewModel : ViewModelBase
         DonationPanel = new DonationPanel { DataContext = new DonationViewModel() };
 
         selectedTab = state.SelectedTab >= 0 && state.SelectedTab < Tabs.Count ? state.SelectedTab : 1;
-        // A step marks itself done in the settings when it closes; the next one follows, built on
-        // the UI thread (a voice close finishes on a pool thread).
+        // A step marks itself done in the settings when it closes; the next one replaces it (a
+        // replaced step takes its phrases with it), built on the UI thread (a voice close finishes
+        // on a pool thread).
         user.PropertyChanged += (s, e) =>
         {
             if (!e.PropertyName.EndsWith("Completed"))
                 return;
             AppEnvironment.RunOnUiThread(() =>
             {
+                (FirstRunStep?.DataContext as FueStepViewModel)?.Dismiss();
                 FirstRunStep = null;
                 ShowFirstRunStep();
             });
@@ -125,11 +127,10 @@ internal class WorkspaceViewModel : ViewModelBase
         ShowFirstRunStep();
     }
 
-    /// <summary>The user backed out of the publisher rules: the step closes without being marked done.</summary>
+    /// <summary>The user backed out of the publisher rules: they stay unaccepted and the publisher closes as its Hide does.</summary>
     public void FinishPublisherDiscriminationFUE()
     {
-        if (FirstRunStep?.DataContext is AcceptRulesViewModel)
-            FirstRunStep = null;
+        ((PacksViewModel)Tabs[1].Page.DataContext).Publisher?.Hide();
     }
 
     /// <summary>

@@ -62,6 +62,7 @@ public class CommandTests
             // Save.json as the last run left it: the pack, with the voice muted.
             var lastRun = new SettingsManager();
             lastRun.Initialize(log, Path.Combine(folder, "Save.json"), Path.Combine(folder, "DeviceSettings.json"), folder);
+            lastRun.LoadGlobalSettings();   // no Save.json yet: the defaults
             lastRun.Data.Packs.Add(pack);
             lastRun.Speech.IsMuteVoice = true;
             lastRun.SaveGlobalSettings();

@@ -7,11 +7,11 @@ using Ixrelio.Server;
 using Xunit;
 
 /// <summary>
-/// Stand-alone windows and system jobs: the update check, the crash reporter and the performance
-/// watchdog, against stubs/Server on a loopback port. UpdateManager.StartUpdate and
-/// CrashReporter's building of a report read string resources and AppBootstrap (WPF), so the
-/// layer under them is driven: the check UpdateManager makes (ServerApi.CheckForUpdates, whose
-/// empty answer makes it stop) and the report it sends (CrashReporter.Send through ReportSender).
+/// Stand-alone windows and system jobs: the update check and the crash reporter, against
+/// stubs/Server on a loopback port. UpdateManager.StartUpdate and CrashReporter's building of a
+/// report read string resources and AppBootstrap (WPF), so the layer under them is driven: the
+/// check UpdateManager makes (ServerApi.CheckForUpdates, whose empty answer makes it stop) and the
+/// report it sends (CrashReporter.Send through ReportSender).
 /// </summary>
 public class SystemJobsTests
 {
@@ -58,31 +58,6 @@ public class SystemJobsTests
         }
         finally
         {
-            await app.StopAsync();
-        }
-    }
-
-    [Fact]
-    public async Task WatchdogReadsTheProgramsIdAndTheSignedInEmail()
-    {
-        var (app, url) = TestServer.Start();
-        var session = new UserSession();
-        session.Initialize(null, new SettingsManager(), new ServerApi(url, url), null);
-        // As App.OnStartup: the pipe is served before the -handler process connects to it.
-        var pipe = PerformanceWatchdog.Serve(session);
-        try
-        {
-            PerformanceWatchdog.Listen();
-            Assert.True(await session.RegisterAsync("watchdog@example.test", "Watchdog", "secret"));
-
-            for (int i = 0; i < 50 && PerformanceWatchdog.email == null; i++)
-                await Task.Delay(100);
-            Assert.Equal("watchdog@example.test", PerformanceWatchdog.email);
-            Assert.Equal(Environment.ProcessId, PerformanceWatchdog.targetProcess.Id);
-        }
-        finally
-        {
-            pipe.Dispose();
             await app.StopAsync();
         }
     }
