@@ -198,10 +198,8 @@ internal class AcceptRulesViewModel : FueStepViewModel
     protected virtual bool OnBack()
     {
         CancelCommand?.Execute(null);
-        // Clearing completeAction before CleanUp keeps the step from being marked completed when
-        // the user backs out by voice.
-        completeAction = null;
-        CleanUp();
+        // Dismissed, so the step is not marked completed when the user backs out by voice.
+        Dismiss();
         return true;
     }
 
