@@ -111,16 +111,22 @@ internal class AudioPlayer {
 
     //-----------------------------------------------------------------------------------------------------------------
     public void PlayBytes(byte[] data, bool isWav) {
-        var stream = new MemoryStream(data);
+        try {
+            var stream = new MemoryStream(data);
 
-        if (isWav) {
-            waveStream_ = new WaveFileReader(stream);
-        }
-        else {
-            waveStream_ = new Mp3FileReaderBase(stream, format => new AcmMp3FrameDecompressor(format));
-        }
+            if (isWav) {
+                waveStream_ = new WaveFileReader(stream);
+            }
+            else {
+                waveStream_ = new Mp3FileReaderBase(stream, format => new AcmMp3FrameDecompressor(format));
+            }
 
-        WriteAsync();
+            WriteAsync();
+        }
+        catch (Exception error) {
+            logger_.Log(error, LogLevel.Extended);
+            ReleaseAsync();
+        }
     }
 
 

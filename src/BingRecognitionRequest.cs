@@ -80,11 +80,8 @@ internal class BingRecognitionRequest : SpeechRequestBase {
 
                 // The response is requested only after the upload stream closes.
                 using (var responseStream = this.request_.GetResponse().GetResponseStream()) {
-                    byte[] buffer = new byte[10000];
-                    // Only one read of at most 10000 bytes is made, so a longer or split response
-                    // is cut off and fails to parse.
-                    int bytes = responseStream.Read(buffer, 0, buffer.Length);
-                    string result = Encoding.UTF8.GetString(buffer, 0, bytes);
+                    // Read to the end, so a long reply or one split over several packets arrives whole.
+                    string result = new System.IO.StreamReader(responseStream, Encoding.UTF8).ReadToEnd();
                     this.commandInfo_.Log(result, NotificationType.Info, LogLevel.Extended);
                     RecognitionResponse2 recognized = JsonConvert.DeserializeObject<RecognitionResponse2>(result);
                     AppBootstrap.TranscriptRecorder.Save(new PendingPhrase(recognized.DisplayText, true, this.commandInfo_));

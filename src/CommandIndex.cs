@@ -24,6 +24,11 @@ internal class CommandIndex
     private readonly Dictionary<Guid, Answer> _chatBotAnswerValues = new Dictionary<Guid, Answer>(512);
     private readonly List<VariableCommandMatcher> _semanticCommands = new List<VariableCommandMatcher>(256);
     private readonly TaskCompletionSource<bool> _loadCommandsCompletionSource = new TaskCompletionSource<bool>();
+    /// <summary>
+    /// Held by the first load on its background task and by changes to the pack collection, so a
+    /// pack added meanwhile does not write the tables at the same time.
+    /// </summary>
+    private readonly object _sync = new object();
 
     private ScriptDocument _packHolder;
     private ObservableCollection<Pack> _packs;
@@ -78,8 +83,9 @@ internal class CommandIndex
         if (e.PropertyName != "Packs")
             return;
 
-        // Only command tables are cleared; question and answer entries from the old packs stay,
-        // and old packs keep their handlers.
+        // The old packs leave the index with their handlers before the tables are cleared.
+        foreach (var pack in _packs)
+            PackRemoved(pack);
         _commands.Clear();
         _semanticCommands.Clear();
 
@@ -95,6 +101,7 @@ internal class CommandIndex
 
     private void OnPacksCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
     {
+        lock (_sync)
         switch (e.Action)
         {
             case NotifyCollectionChangedAction.Add:
@@ -106,10 +113,12 @@ internal class CommandIndex
                     foreach (Pack pack in e.OldItems)
                         PackRemoved(pack);
                 break;
-            // A reset carries no old items, so the command tables are emptied wholesale.
+            // A reset carries no old items, so the lookup tables are emptied wholesale.
             case NotifyCollectionChangedAction.Reset:
                 _commands.Clear();
                 _semanticCommands.Clear();
+                _chatBotValues.Clear();
+                _chatBotAnswerValues.Clear();
                 break;
             // Reordering does not change what is indexed.
             case NotifyCollectionChangedAction.Move:
@@ -168,6 +177,8 @@ internal class CommandIndex
             case NotifyCollectionChangedAction.Remove:
                 foreach (Answer answer in e.OldItems)
                     AnswerRemoved(answer);
+                break;
+            case NotifyCollectionChangedAction.Move:
                 break;
             default:
                 throw new NotSupportedException();
@@ -362,7 +373,8 @@ internal class CommandIndex
     {
         // Works on a snapshot so adds on another thread do not break the enumeration.
         foreach (var pack in _packs.ToArray())
-            PackAdded(pack);
+            lock (_sync)
+                PackAdded(pack);
 
         // Only signalled on success; an exception in a pack leaves InitializationTask pending.
         _loadCommandsCompletionSource.SetResult(true);

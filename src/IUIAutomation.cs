@@ -45,7 +45,12 @@ public interface IUIAutomation
 
     void get_ContentViewWalker();
 
-    void get_RawViewWalker();
+    IUIAutomationTreeWalker RawViewWalker
+    {
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        get;
+    }
 
     void get_RawViewCondition();
 

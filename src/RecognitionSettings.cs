@@ -268,13 +268,12 @@ internal class RecognitionSettings : SettingsSection
         // The default language resource may be missing; the null-conditional calls then leave the
         // language null instead of throwing.
         VoiceRssLanguage = ResourceExtensions.GetResource("_Settings_Default_Language")?.ToLower();
+        // Blank first, so a missing resource leaves it empty; the two-letter value then replaces it.
+        MicrosoftLanguage = "";
         // Substring(0, 2) throws if the resource is shorter than two characters.
         MicrosoftLanguage = ResourceExtensions.GetResource("_Settings_Default_Language")?.Substring(0, 2);
         YandexLanguage = ResourceExtensions.GetResource("_Settings_Default_Language");
         ISpeechVoice = "";
-        // This overwrites the two-letter value assigned just above, so after a reset
-        // MicrosoftLanguage is always empty.
-        MicrosoftLanguage = "";
         // These take fixed positions from YandexSpeechEngine's arrays, so they need at least three
         // voices and one mood.
         YandexVoice = YandexSpeechEngine.Voices[2];

@@ -25,9 +25,12 @@ public static class SpeechTokenService {
                 return token;
         }
 
+        // The time and key are recorded only once a token is issued, so a failed request is
+        // retried on the next call instead of the old token being reused.
+        string key = AppBootstrap.SettingsRoot.Recognition.BingSpeechKey;
+        token = IssueTokenAsync(TokenEndpoint, key).Result;
         tokenTime = now;
-        tokenKey = AppBootstrap.SettingsRoot.Recognition.BingSpeechKey;
-        token = IssueTokenAsync(TokenEndpoint, tokenKey).Result;
+        tokenKey = key;
 
         return token;
     }

@@ -66,18 +66,18 @@ internal class VoiceTypingController : LK
 	}
 
 	/// <summary>
-	/// Measures the pause: the stopwatch runs only while speech is detected and holds the
-	/// accumulated time otherwise.
+	/// Measures the pause: the stopwatch stops while speech is detected and runs otherwise, so
+	/// the time spent speaking is not counted.
 	/// </summary>
 	private void OnRecognitionStateChanged( object sender, PG e )
 	{
 		switch ( e )
 		{
 			case PG.SpeechDetected:
-				speechStopwatch.Start();
+				speechStopwatch.Stop();
 				break;
 			default:
-				speechStopwatch.Stop();
+				speechStopwatch.Start();
 				break;
 		}
 	}

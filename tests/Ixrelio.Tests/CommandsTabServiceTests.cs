@@ -83,13 +83,14 @@ public class CommandsTabServiceTests
     }
 
     [Fact]
-    public void AQuestionConnectedToAnAnswerReachesIt()
+    public void AQuestionConnectedToAnAnswerReachesItUntilItsPackGoes()
     {
         var index = new CommandIndex();
         var answer = new Answer { ActionsArray = new System.Collections.Generic.List<CommandAction> { new CommandAction(ActionType.SetResponse, new[] { "Fine, thanks" }) } };
         // A question saved connected to the answer (QuestionAnswerViewModel keeps the answer's ID in its Connections).
         var question = new Question { Value = "how are you", IsRoot = true, Connections = new[] { answer.ID }.GetString() };
         var pack = new Pack();
+        pack.Answers.Add(new Answer());
         pack.Answers.Add(answer);
         pack.Questions.Add(question);
         var settings = NewSettings();
@@ -97,9 +98,19 @@ public class CommandsTabServiceTests
         Assert.True(Bootstrap.LoadSettings(settings, index, new NotificationLog()));
         Assert.True(index.InitializationTask.Wait(5000));
         settings.Data.Packs.Add(pack);   // added after the start, as the Commands tab adds a pack
+        pack.Answers.Move(1, 0);   // the answers reordered
 
         var found = index.GetQuestionsByKey("how are you").Single();
         Assert.Same(answer, index.GetAnswersById(found.Connections.GetGuids()).Single());
+
+        // The packs replaced, and then emptied as a settings load empties them: the pack's question and answer go with it.
+        settings.Data.Packs = new ObservableCollection<Pack>();
+        Assert.Empty(index.GetQuestionsByKey("how are you"));
+        Assert.Empty(index.GetAnswersById(found.Connections.GetGuids()));
+        settings.Data.Packs.Add(pack);
+        Assert.Same(answer, index.GetAnswersById(found.Connections.GetGuids()).Single());
+        settings.Data.Packs.Clear();
+        Assert.Empty(index.GetAnswersById(found.Connections.GetGuids()));
     }
 
     [Fact]
