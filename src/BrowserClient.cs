@@ -40,11 +40,12 @@ class BrowserClient
     {
         get
         {
-            // Caches the selector for one second; the timestamp is reset on every read, so steady
-            // polling faster than once a second keeps returning the old value.
+            // Caches the selector for one second from the time it was fetched.
             if ((DateTime.Now - selectorCheckedAt).TotalSeconds > 1)
+            {
                 cachedSelector = Send(new BrowserAction() { Action = "GetCurrentSelector" }, 500);
-            selectorCheckedAt = DateTime.Now;
+                selectorCheckedAt = DateTime.Now;
+            }
             return cachedSelector;
         }
     }
@@ -56,10 +57,12 @@ class BrowserClient
     {
         get
         {
-            // Same one-second cache as CurrentSelector, also extended by each read.
+            // Same one-second cache as CurrentSelector.
             if ((DateTime.Now - urlCheckedAt).TotalSeconds > 1)
+            {
                 cachedUrl = Send(new BrowserAction() { Action = "GetCurrentUrl" }, 500);
-            urlCheckedAt = DateTime.Now;
+                urlCheckedAt = DateTime.Now;
+            }
             return cachedUrl;
         }
     }

@@ -227,7 +227,7 @@ internal class DataCache
     /// </summary>
     public static void SetRegistryValue(string subKey, string keyName, string keyValueData)
     {
-        var key = Registry.CurrentUser.OpenSubKey(subKey, true);
+        using var key = Registry.CurrentUser.OpenSubKey(subKey, true);
         if (key != null && Equals(key.GetValue(keyName), keyValueData))
             return;
 
@@ -245,13 +245,13 @@ internal class DataCache
                 UseShellExecute = false,
                 CreateNoWindow = true,
             };
-            Process.Start(startInfo);
+            Process.Start(startInfo)?.Dispose();
 
             return;
         }
 
-        key = key ?? Registry.CurrentUser.CreateSubKey(subKey);
-        key?.SetValue(keyName, keyValueData);
+        using var created = key ?? Registry.CurrentUser.CreateSubKey(subKey);
+        created?.SetValue(keyName, keyValueData);
 
     }
 

@@ -44,10 +44,11 @@ internal class HooksService {
         try {
             EnsureSingleInstance();
             keyboardHook = new KeyboardHook();
-            keyboardHook.KeyUp += (_, args) => Task.Run(() => HandleKeyDown(args.Key));
-            keyboardHook.KeyDown += (_, args) => Task.Run(() => HandleKeyUp(args.Key));
+            // Handled in place on the hook's thread, so each press is gated before its release.
+            keyboardHook.KeyUp += (_, args) => HandleKeyDown(args.Key);
+            keyboardHook.KeyDown += (_, args) => HandleKeyUp(args.Key);
             mouseHook = new MouseHook();
-            mouseHook.MouseHookReceived += (_, args) => Task.Run(() => HandleMouse(args));
+            mouseHook.MouseHookReceived += (_, args) => HandleMouse(args);
             Initialize();
         }
         catch (Exception lw) {

@@ -24,11 +24,14 @@ internal class MemoryPipe
         {
             try
             {
-                using (System.Threading.Mutex myMutex = new System.Threading.Mutex(true, Name))
+                using (System.Threading.Mutex myMutex = new System.Threading.Mutex(false, Name))
                 {
                     // With a zero timeout this returns at once; an abandoned mutex throws and is
-                    // reported as no access.
-                    return myMutex.WaitOne(0, true);
+                    // reported as no access. A mutex taken here, abandoned or not, is given back.
+                    try { if (!myMutex.WaitOne(0, true)) return false; }
+                    catch (System.Threading.AbandonedMutexException) { myMutex.ReleaseMutex(); return false; }
+                    myMutex.ReleaseMutex();
+                    return true;
                 }
             }
             catch {}

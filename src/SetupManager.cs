@@ -60,14 +60,16 @@ internal class SetupManager
             Try.DeleteFile(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), ShortcutFileName));
             Try.DeleteFile(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.StartMenu), ShortcutFileName));
             MainData.SetAutostart(false);
-            if (Registry.CurrentUser.OpenSubKey(UninstallRegistryPath) != null)
-                Registry.CurrentUser.DeleteSubKey(UninstallRegistryPath);
+            using (var uninstallKey = Registry.CurrentUser.OpenSubKey(UninstallRegistryPath))
+                if (uninstallKey != null)
+                    Registry.CurrentUser.DeleteSubKey(UninstallRegistryPath);
             Try.DeleteFile(Path.Combine(AppEnvironment.BrowserFolder, Ixrelio.Common.Enums.WebBrowserType.Chrome + "Manifest.json"));
             Try.DeleteFile(Path.Combine(AppEnvironment.BrowserFolder, Ixrelio.Common.Enums.WebBrowserType.Chromium + "Manifest.json"));
 
             KillRunningInstances();
 
-            Process.Start(new ProcessStartInfo { Arguments = "/C rmdir /S /Q \"" + programFilesDir + "\"", WindowStyle = ProcessWindowStyle.Hidden, CreateNoWindow = true, FileName = "cmd.exe", UseShellExecute = true, Verb = "runas" });
+            // The removal waits a few seconds, so this process, run from that folder, has ended first.
+            Process.Start(new ProcessStartInfo { Arguments = "/C timeout /T 3 /NOBREAK >nul & rmdir /S /Q \"" + programFilesDir + "\"", WindowStyle = ProcessWindowStyle.Hidden, CreateNoWindow = true, FileName = "cmd.exe", UseShellExecute = true, Verb = "runas" });
         }
         catch (Win32Exception ex) when (ex.ErrorCode == ERROR_ACCESS_DENIED && ex.NativeErrorCode == ERROR_CANCELLED)
         {
@@ -143,7 +145,7 @@ internal class SetupManager
             CreateShortcutIfMissing(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), ShortcutFileName), appPath, programFilesDir);
             CreateShortcutIfMissing(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.StartMenu), ShortcutFileName), appPath, programFilesDir);
 
-            var regKey = Registry.CurrentUser.CreateSubKey(UninstallRegistryPath);
+            using var regKey = Registry.CurrentUser.CreateSubKey(UninstallRegistryPath);
             regKey.SetValue("DisplayIcon", appPath + ",0");
             regKey.SetValue("DisplayName", AppFolderName);
             regKey.SetValue("DisplayVersion", AppEnvironment.Version);

@@ -38,7 +38,7 @@ public static class WindowsManager {
             } else if (startIfNotFound && procs.Length == 1) {
                 try {
                     Process.Start(proc.MainModule.FileName);
-                    TryShowWindow(target, false);
+                    return TryShowWindow(target, false);
                 } catch { }
             }
         }

@@ -281,7 +281,7 @@ namespace Ixrelio
 				var logFiles = Directory.GetFiles(_folder).Where(x => x.EndsWith(extension3)).OrderBy(x => x).ToArray();
 				if (logFiles.Length > _dayCount - 1)
 				{
-					for (var i = 0; i < logFiles.Length - _dayCount - 1; i++)
+					for (var i = 0; i < logFiles.Length - _dayCount + 1; i++)
 					{
 						Try.DeleteFile(logFiles[i]);
 					}

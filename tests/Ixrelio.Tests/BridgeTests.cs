@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Ixrelio.Common.Enums;
 using NanoJson;
@@ -155,6 +158,63 @@ public class BridgeTests
         {
             client.Disconnect();
             host.Dispose();
+        }
+    }
+
+    [Fact]
+    public async Task BrowserClientFetchesTheUrlAndSelectorAgainWhenPolledFasterThanOnceASecond()
+    {
+        int replies = 0;
+        IpcClient<string> host = null;
+        host = new IpcClient<string>(BrowserClient.browserServiceNames[WebBrowserType.Chrome], line =>
+            host.Send("{\"Response\":\"reply" + Interlocked.Increment(ref replies) + "\"}"));
+        var client = new BrowserClient();
+        client.Configure(new BrowserTransport(), new SpeechQueue(), new NotificationLog());
+        try
+        {
+            Assert.NotNull(await Task.Run(() => client.OpenElementInView("#title")));
+            var (urls, selectors) = await Task.Run(() =>
+            {
+                var u = new HashSet<string>();
+                var s = new HashSet<string>();
+                for (var watch = Stopwatch.StartNew(); watch.ElapsedMilliseconds < 2500; Thread.Sleep(300))
+                {
+                    u.Add(client.CurrentUrl);
+                    s.Add(client.CurrentSelector);
+                }
+                return (u, s);
+            });
+
+            Assert.True(urls.Count(v => v != null) > 1);
+            Assert.True(selectors.Count(v => v != null) > 1);
+        }
+        finally
+        {
+            client.Disconnect();
+            host.Dispose();
+        }
+    }
+
+    [Fact]
+    public void MemoryPipeHaveAccessGivesTheMutexBack()
+    {
+        // A thread holding the mutex through Get reads HaveAccess, then releases its hold.
+        Mutex held = null;
+        var holder = new Thread(() =>
+        {
+            held = MemoryPipe.Handler.Get();
+            _ = MemoryPipe.Handler.HaveAccess;
+            held.ReleaseMutex();
+        });
+        holder.Start();
+        holder.Join();
+        try
+        {
+            Assert.True(MemoryPipe.Handler.HaveAccess);
+        }
+        finally
+        {
+            held.Dispose();
         }
     }
 }
