@@ -268,7 +268,7 @@ internal class RecognitionSettings : SettingsSection
         // The default language resource may be missing; the null-conditional calls then leave the
         // language null instead of throwing.
         VoiceRssLanguage = ResourceExtensions.GetResource("_Settings_Default_Language")?.ToLower();
-        // Blank first, so a missing resource leaves it empty; the two-letter value then replaces it.
+        // Blank first; the two-letter value from the default resource then replaces it.
         MicrosoftLanguage = "";
         // Substring(0, 2) throws if the resource is shorter than two characters.
         MicrosoftLanguage = ResourceExtensions.GetResource("_Settings_Default_Language")?.Substring(0, 2);
