@@ -206,7 +206,8 @@ internal class ActionItemViewModel : ModelViewModelBase<Ixrelio.Common.Model.Com
       //Filling Process combobox
       Processes = Process.GetProcesses().Where(b =>
         {
-          // Processes whose main module cannot be read may have exited; they are still listed.
+          // Only processes with a main window or from WindowsApps are listed; one whose main
+          // module cannot be read may have exited and is left out.
           if (b.ProcessName == "ApplicationFrameHost") return false;
           if (b.MainWindowHandle != IntPtr.Zero) return true;
           try
@@ -217,7 +218,7 @@ internal class ActionItemViewModel : ModelViewModelBase<Ixrelio.Common.Model.Com
           {
             // ignored
           }
-          return true;
+          return false;
         })
         .Select(b => b.ProcessName + ".exe")
         .Distinct()

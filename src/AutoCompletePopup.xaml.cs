@@ -120,7 +120,7 @@ internal partial class AutoCompletePopup
         {
             suggestionList.SelectedIndex = suggestionList.SelectedIndex + 1;
         }
-        if (suggestionList.SelectedIndex > 0) suggestionList.ScrollIntoView(suggestionList.Items[suggestionList.SelectedIndex]);
+        if (suggestionList.SelectedIndex >= 0) suggestionList.ScrollIntoView(suggestionList.Items[suggestionList.SelectedIndex]);
     }
 
     public void SelectPrevious()
@@ -137,7 +137,7 @@ internal partial class AutoCompletePopup
         {
             suggestionList.SelectedIndex = suggestionList.SelectedIndex - 1;
         }
-        if (suggestionList.SelectedIndex > 0) suggestionList.ScrollIntoView(suggestionList.Items[suggestionList.SelectedIndex]);
+        if (suggestionList.SelectedIndex >= 0) suggestionList.ScrollIntoView(suggestionList.Items[suggestionList.SelectedIndex]);
     }
 
     /// <summary>

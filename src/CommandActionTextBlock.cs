@@ -108,6 +108,7 @@ internal class CommandActionTextBlock : TextBlock
     /// </summary>
     private static void AddAction(CommandAction action, InlineCollection inlines, double margin, double fontSize)
     {
+        int firstInline = inlines.Count;
         try
         {
             // The icon is sized two units under the font size so it fits the line height. The
@@ -181,9 +182,9 @@ internal class CommandActionTextBlock : TextBlock
                             int pointCount = getParameter(3).Count(ch => IxrelioConst.Coma.Contains(ch)) / 2 + 1;
                             add(pointCount.ToString(), TextNormalBrush);
                         }
-                        // Types 2 and 0 also name the coordinate translation held in parameter 3;
-                        // other move types omit it.
-                        if (moveType == 2 || moveType == 0)
+                        // Type 0 also names the coordinate translation held in parameter 3; type
+                        // 2 holds its point list there, and other move types omit it.
+                        if (moveType == 0)
                         {
                             add(" " + "_In".GetResource() + " ", TextGrayBrush);
                             add(ActionDefinitions.EnumLabel<MouseMoveTranslation>(getParameter(3)), TextBlueBrush);
@@ -386,7 +387,12 @@ internal class CommandActionTextBlock : TextBlock
             }
         }
         catch (Exception)
-        { inlines.Add(new Run(action.ToString()) { Foreground = TextGrayBrush }); }
+        {
+            // The icon and runs already added for this step are dropped before the fallback text.
+            while (inlines.Count > firstInline)
+                inlines.Remove(inlines.LastInline);
+            inlines.Add(new Run(action.ToString()) { Foreground = TextGrayBrush });
+        }
     }
 
     /// <summary>

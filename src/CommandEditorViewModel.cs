@@ -163,8 +163,10 @@ internal class CommandEditorViewModel : ViewModelBase
 	{
 		ActiveProcessInfo.Refresh();
 		
-		// The actions are run from an array of models taken at this point.
-		CommandAction[] actionModels = Actions.Select(action => action.Model).ToArray();
+		// The actions are run from an array of models taken at this point, on the UI thread that
+		// owns the bound collection.
+		CommandAction[] actionModels = null;
+		AppEnvironment.RunOnUiThread(() => actionModels = Actions.Select(action => action.Model).ToArray());
 		
 		RecordingSession session = AppBootstrap.DiagnosticsLogger.CreateRecordingSession();
 		session.SetStatus(RecordingStatus.LaunchedManually);
@@ -540,7 +542,7 @@ internal class CommandEditorViewModel : ViewModelBase
 		{
 			Value = b,
 			Order = Phrases.Count,
-			State = string.IsNullOrWhiteSpace(b) ? ItemState.New : ItemState.Removing,
+			State = string.IsNullOrWhiteSpace(b) ? ItemState.New : ItemState.Success,
 			IsFocused = c
 		};
 		

@@ -21,10 +21,11 @@ public static class DragDropHandlers
 
 	public static void OnGiveFeedback(FrameworkElement element, GiveFeedbackEventArgs e)
 	{
-		// Only Move drags get the grabbing cursor. Handled stops the default drag cursor from
-		// replacing it.
+		// Only Move drags get the grabbing cursor. Turning off the default cursors and Handled
+		// stop the default drag cursor from replacing it.
 		if (e.Effects != DragDropEffects.Move)
 			return;
+		e.UseDefaultCursors = false;
 		Mouse.SetCursor(ResourceExtensions.GetResource<Cursor>("cur_Grabbing"));
 		e.Handled = true;
 	}

@@ -68,8 +68,9 @@ internal class QuestionAnswerViewModel : ViewModelBase
     async public void LoadCollections(PackViewModel language, ObservableCollection<Ixrelio.Common.Model.Question> questions, ObservableCollection<Ixrelio.Common.Model.Answer> answers)
     {
         // Reloading the same pair of collections is a no-op, so the views, filters and sort orders
-        // set up below are not added a second time.
-        if(_Questions == questions && _Answers == answers)
+        // set up below are not added a second time. The first load always runs, even with null
+        // collections.
+        if(_Questions != null && _Questions == questions && _Answers == answers)
             return;
 
         _Language = language;

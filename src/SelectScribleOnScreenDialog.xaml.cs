@@ -219,6 +219,9 @@ public partial class ScribbleDialog
 
 		if(!DialogResult.HasValue)
 		{
+			// Movement since the last segment is added as the final one.
+			if(moveLastPos > 0)
+				AddLine();
 			DialogResult = true;
 		}
 

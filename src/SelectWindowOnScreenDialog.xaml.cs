@@ -16,8 +16,8 @@ using Jaldenex.WPF;
 public partial class SelectWindowOnScreenDialog : Window
 {
     /// <summary>
-    /// Completes once: false on Escape, on a failed probe or on a right or middle click; true only
-    /// on a left click on the overlay.
+    /// Completes once: false on Escape, on a failed probe, on a right or middle click or when the
+    /// window is closed any other way; true only on a left click on the overlay.
     /// </summary>
     public Task<bool> Result => _tcs.Task;
     private readonly TaskCompletionSource<bool> _tcs = new TaskCompletionSource<bool>();
@@ -32,6 +32,7 @@ public partial class SelectWindowOnScreenDialog : Window
         InitializeComponent();
 
         KeyDown += OnKeyDown;
+        Closed += (sender, e) => _tcs.TrySetResult(false);
     }
     
     private void OnKeyDown(object sender, KeyEventArgs e)

@@ -26,8 +26,9 @@ internal class StaticVariablesViewModel : ViewModelBase
 
     public void SetVariables(ObservableCollection<StaticVariable> newSourceCollection)
     {
-        // Same instance means nothing to rewire, and skips re-adding or trimming blank rows.
-        if (source == newSourceCollection)
+        // Same instance means nothing to rewire, and skips re-adding or trimming blank rows. The
+        // first call always runs, even with a null collection.
+        if (source != null && source == newSourceCollection)
             return;
 
         // A null source is swapped for an empty list, which then gets its single blank row.

@@ -88,13 +88,15 @@ namespace System.Windows
 
 namespace System.Windows.Data
 {
-    /// <summary>The default view of a list: it only holds its sort descriptions.</summary>
+    /// <summary>The default view of a list: it only holds its filter and sort descriptions.</summary>
     public class CollectionViewSource
     {
         public static System.ComponentModel.ICollectionView GetDefaultView(object source) => new ListView();
 
         private class ListView : System.ComponentModel.ICollectionView
         {
+            public Predicate<object> Filter { get; set; }
+
             public System.ComponentModel.SortDescriptionCollection SortDescriptions { get; } = new System.ComponentModel.SortDescriptionCollection();
         }
     }

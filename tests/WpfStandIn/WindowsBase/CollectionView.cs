@@ -1,11 +1,13 @@
-// Test stand-in for WPF's collection view types (see WindowsBase.csproj): a view's sort
-// descriptions, which the program's lists add; nothing is sorted.
+// Test stand-in for WPF's collection view types (see WindowsBase.csproj): a view's filter and
+// sort descriptions, which the program's lists set; nothing is filtered or sorted.
 using System.Collections.ObjectModel;
 
 namespace System.ComponentModel
 {
     public interface ICollectionView
     {
+        Predicate<object> Filter { get; set; }
+
         SortDescriptionCollection SortDescriptions { get; }
     }
 
