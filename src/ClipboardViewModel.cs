@@ -380,8 +380,8 @@ internal class ClipboardViewModel : ViewModelBase
         if (!IsCommandCopied || ixrelioCommand == null) return;
 
         // When moving, the index is read before removal. If source and target share a category and
-        // the cut command sits above the target, removing it shifts the target up one, so the
-        // command lands one slot further down than "right after".
+        // the cut command sits above the target or is the target, removing it shifts the target up
+        // one, so the index is lowered by one and the command still lands right after the target.
         if (this._IsCut)
         {
             var packCategory = Settings.Data.Packs.SelectMany(pack => pack.Categories).FirstOrDefault(category => category.Commands.Contains(ixrelioCommand));
@@ -392,6 +392,10 @@ internal class ClipboardViewModel : ViewModelBase
             if (packCategory != null && copiedCategory != null)
             {
                 var indexOfCommand = packCategory.Commands.IndexOf(ixrelioCommand);
+                if (packCategory == copiedCategory && packCategory.Commands.IndexOf(CopiedCommand) <= indexOfCommand)
+                {
+                    indexOfCommand--;
+                }
                 copiedCategory.Commands.Remove(CopiedCommand);
                 packCategory.Commands.Insert(indexOfCommand + 1, CopiedCommand);
 
@@ -504,7 +508,7 @@ internal class ClipboardViewModel : ViewModelBase
                 {
                     // On a merge only the commands move. The cut category object is then removed
                     // from its old pack, so it is discarded.
-                    var newPackCategory = newPack.Categories.FirstOrDefault(category => category.Name == CopiedCategory.Name);
+                    var newPackCategory = newPack.Categories.FirstOrDefault(category => category != CopiedCategory && category.Name == CopiedCategory.Name);
                     if (newPackCategory == null)
                     {
                         var indexOfNewPackCategory = newPack.Categories.IndexOf(copiedPack);
@@ -517,8 +521,8 @@ internal class ClipboardViewModel : ViewModelBase
                         newPackCategory.Commands.Order();
                     }
                     // If the cut category is pasted into its own pack next to itself, this removal
-                    // takes away the category that was just inserted. A name-merge into itself
-                    // duplicates its commands and then removes the original.
+                    // takes away the category that was just inserted. It never merges into itself by
+                    // name, so its commands stay with it.
                     pack.Categories.Remove(CopiedCategory);
                     pack.Categories.Order();
 
@@ -566,7 +570,7 @@ internal class ClipboardViewModel : ViewModelBase
 
             if (pack != null && copiedPack != null)
             {
-                var newPackCategory = copiedPack.Categories.FirstOrDefault(category => category.Name == CopiedCategory.Name);
+                var newPackCategory = copiedPack.Categories.FirstOrDefault(category => category != CopiedCategory && category.Name == CopiedCategory.Name);
                 if (newPackCategory == null)
                 {
                     var indexOfNewPackCategory = copiedPack.Categories.IndexOf(packCategory);
@@ -622,7 +626,7 @@ internal class ClipboardViewModel : ViewModelBase
 
             if (copiedPack != null)
             {
-                var newPackCategory = pack.Categories.FirstOrDefault(category => category.Name == CopiedCategory.Name);
+                var newPackCategory = pack.Categories.FirstOrDefault(category => category != CopiedCategory && category.Name == CopiedCategory.Name);
                 if (newPackCategory == null)
                 {
                     pack.Categories.Insert(0, CopiedCategory);
@@ -667,6 +671,10 @@ internal class ClipboardViewModel : ViewModelBase
     {
         if (!this.IsPackCopied) return;
 
+        // A pack pasted before is in the list already, so a fresh copy of it is pasted instead of
+        // the same instance a second time.
+        if (Settings.Data.Packs.Contains(this.CopiedPack)) this.CopyPack(this.CopiedPack);
+
         var names = Settings.Data.Packs.Select(item => item.Name).ToArray();
         this.CopiedPack.Name = ResourceExtensions.UniqueName(ResourceExtensions.GetResource("_NewPack"), names);
         // Re-evaluated after renaming and before insertion, so the pack's enabled state matches
@@ -680,8 +688,7 @@ internal class ClipboardViewModel : ViewModelBase
 
         if (pack == null)
         {
-            // Pasting again adds the same CopiedPack instance a second time, because the clipboard
-            // is not cleared here.
+            // The clipboard is not cleared here, so a later paste inserts a fresh copy (see above).
             Settings.Data.Packs.Add(this.CopiedPack);
         }
         else

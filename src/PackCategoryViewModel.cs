@@ -49,6 +49,12 @@ internal class PackCategoryViewModel : NamedCountViewModel
                 foreach (PackCategory item in e.NewItems.Cast<PackCategory>())
                     item.Commands.CollectionChanged += Commands_CollectionChanged;
                 break;
+            case NotifyCollectionChangedAction.Replace:
+                foreach (PackCategory item in e.OldItems.Cast<PackCategory>())
+                    item.Commands.CollectionChanged -= Commands_CollectionChanged;
+                foreach (PackCategory item in e.NewItems.Cast<PackCategory>())
+                    item.Commands.CollectionChanged += Commands_CollectionChanged;
+                break;
             case NotifyCollectionChangedAction.Remove:
             // A Reset usually carries no OldItems, so commands of cleared categories stay
             // subscribed; the null check only avoids a crash.

@@ -408,11 +408,12 @@ internal sealed class PacksViewModel : ViewModelBase
 
     private void RestoreEditor()
     {
-        if (this.Settings.Device.EditorState.IsOpened)
+        // With no pack to select (all were removed) the editor is not reopened, as it needs a pack
+        // to save into.
+        if (this.Settings.Device.EditorState.IsOpened && this.SelectedPack != null)
         {
             this.Editor = this.CreateEditor(this.CloseEditorAndRefresh);
-            // On restore, the category may not be found; FirstOrDefault then passes null. A null
-            // SelectedPack would throw here if the saved state says the editor was open.
+            // On restore, the category may not be found; FirstOrDefault then passes null.
             var packCategory = this.SelectedPack.Categories.FirstOrDefault(this.ContainsSelectedCommand);
             this.Editor.SetCommandContext(this.Commands.SelectedCommand, packCategory);
         }

@@ -154,6 +154,41 @@ public class CommandsTabServiceTests
         clipboard.PasteCommandIntoCategory(target);
         Assert.Empty(source.Commands);
         Assert.Contains(command, target.Commands);
+
+        // Cut and pasted after the last command of its own category, it lands right after it.
+        clipboard.CutCommand(command);
+        clipboard.PasteCommandAfter(pasted);
+        Assert.Equal(new[] { pasted, command }, target.Commands);
+    }
+
+    [Fact]
+    public void CutCategoryPastedInItsOwnPackKeepsItsCommands()
+    {
+        var settings = NewSettings();
+        var clipboard = new ClipboardViewModel();
+        clipboard.Initialize(settings, new SilentNotifier(), new NotificationLog());
+        var first = new PackCategory { Name = "First" };
+        var cut = new PackCategory { Name = "Cut" };
+        var command = new IxrelioCommand();
+        cut.Commands.Add(command);
+        var pack = new Pack();
+        pack.Categories.Add(first);
+        pack.Categories.Add(cut);
+        settings.Data.Packs.Add(pack);
+
+        // After its own command, after the category before it and into its own pack, it does not
+        // merge into itself by name: it stays, once, with its one command.
+        clipboard.CutCategory(cut);
+        clipboard.PasteCategoryAfterCommand(command);
+        Assert.Equal(new[] { first, cut }, pack.Categories);
+        clipboard.CutCategory(cut);
+        clipboard.PasteCategoryAfterCategory(first);
+        Assert.Equal(new[] { first, cut }, pack.Categories);
+        clipboard.CutCategory(cut);
+        clipboard.PasteCategoryIntoPack(pack);
+        Assert.Equal(2, pack.Categories.Count);
+        Assert.Contains(cut, pack.Categories);
+        Assert.Same(command, cut.Commands.Single());
     }
 
     [Fact]
@@ -174,6 +209,13 @@ public class CommandsTabServiceTests
         Assert.Equal(3, settings.Data.Packs.Count);
         Assert.Same(clipboard.CopiedPack, settings.Data.Packs[1]);
         Assert.Equal(2, log.Logs.Count);   // "_PackCopied", then "_PackPasted"
+
+        // Renamed, then pasted again: the new paste is a pack of its own and the first keeps its name.
+        settings.Data.Packs[1].Name = "Renamed";
+        clipboard.PastePackAfter(first);
+        Assert.Equal(4, settings.Data.Packs.Count);
+        Assert.NotSame(settings.Data.Packs[1], settings.Data.Packs[2]);
+        Assert.Equal("Renamed", settings.Data.Packs[2].Name);
     }
 
     [Fact]
