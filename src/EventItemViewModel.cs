@@ -40,7 +40,6 @@ internal class EventItemViewModel : ModelViewModelBase<ScheduleParser>
             TimeSpan countdown = base.Model.ResultDate - ScheduleParser.Clock();
             if (countdown.Days > 0)
             {
-                stopped = true;
                 return When;
             }
 

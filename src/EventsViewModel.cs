@@ -38,7 +38,7 @@ internal class EventsViewModel : ViewModelBase
         };
 
         eventsView = CollectionViewSource.GetDefaultView(Events);
-        EventsView.SortDescriptions.Add(new SortDescription("When", ListSortDirection.Ascending));
+        EventsView.SortDescriptions.Add(new SortDescription("Model.ResultDate", ListSortDirection.Ascending));
     }
 
     private static EventItemViewModel CreateEventItem(ScheduleParser model)

@@ -78,6 +78,8 @@ public partial class HelpPage : Div
         // scroll events near the bottom cannot start a second overlapping page request.
         if (DocumentViewer == null || changeLogIsOver || LoadingOverlay.Visibility == Visibility.Visible || !(DocumentViewer.Document.Blocks.ElementAt(ChangeLogSectionIndex) is Section s)) return;
         LoadingOverlay.Visibility = Visibility.Visible;
+        // Read here on the UI thread: the document's blocks belong to it.
+        int offset = s.Blocks.Count / 2;
         List<ChangeLog> _result = await Task.Run(() =>
         {
             try
@@ -86,7 +88,7 @@ public partial class HelpPage : Div
                 // 2 gives the number of releases shown. For example, 1 version paragraph + 10
                 // release blocks = 11, and 11 / 2 = 5 in integer division, so the next page starts
                 // at 5.
-                string _data = AppBootstrap.ApiClient.GetChangelog(s.Blocks.Count / 2, 5);
+                string _data = AppBootstrap.ApiClient.GetChangelog(offset, 5);
                 List<ChangeLog> _json = JsonConvert.DeserializeObject<List<ChangeLog>>(_data);
                 return _json;
             }
@@ -166,6 +168,8 @@ public partial class HelpPage : Div
         });
         if (_result == null)
         {
+            // The version line goes again, so a retry adds it once.
+            sect.Blocks.Remove(sect.Blocks.LastBlock);
             LoadingOverlay.Visibility = Visibility.Collapsed;
             AppBootstrap.Notifier.Notify(ResourceExtensions.GetResource("_ConnectionProblems"), Ixrelio.Common.Enums.NotificationType.Warning);
             return;

@@ -113,7 +113,7 @@ public partial class JetAimDialog : Window
     private bool DoubleClickCheck(string lytis)
     {
         int rod;
-        if (!int.TryParse(lytis.Replace(" ", "").Replace(",", ""), out rod))
+        if (!int.TryParse(lytis.Replace(" ", "").Replace(",", ""), out rod) || rod < 0)
         {
             return false;
         }

@@ -54,7 +54,8 @@ internal class SettingsViewModel : ViewModelBase
             {
                 // Builds a new synthesizer only to list its voices; any failure is logged and
                 // yields null.
-                return new SpeechSynthesizer().GetInstalledVoices().Select(x => new CodeName(x.VoiceInfo.Culture.Name, x.VoiceInfo.Name)).ToArray();
+                using (var synthesizer = new SpeechSynthesizer())
+                    return synthesizer.GetInstalledVoices().Select(x => new CodeName(x.VoiceInfo.Culture.Name, x.VoiceInfo.Name)).ToArray();
             }
             catch (Exception ex)
             {

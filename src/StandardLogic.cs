@@ -176,22 +176,21 @@ class BackupFileManager
         { }
     }
 
+    /// <summary>
+    /// A failure is thrown to the caller, which reports that the restore failed.
+    /// </summary>
     public void Restore(string fileName)
     {
-        try
+        // Files ending in BackupExtension are decompressed; any other file is copied as-is,
+        // overwriting the settings file.
+        if (fileName.EndsWith(BackupExtension))
         {
-            // Files ending in BackupExtension are decompressed; any other file is copied as-is,
-            // overwriting the settings file.
-            if (fileName.EndsWith(BackupExtension))
-            {
-                Zip.Decompress(fileName, _backupFilePath);
-            }
-            else
-            {
-                File.Copy(fileName, _backupFilePath, true);
-            }
+            Zip.Decompress(fileName, _backupFilePath);
         }
-        catch { }
+        else
+        {
+            File.Copy(fileName, _backupFilePath, true);
+        }
     }
 
     public string CreateBackupPath()

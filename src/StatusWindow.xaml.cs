@@ -184,6 +184,8 @@ public partial class StatusWindow : Window
         if (Instance == null) return;
 
         AllowClose = true;
+        AppBootstrap.SettingsRoot.Device.Main.PropertyChanged -= Instance.Main_PropertyChanged;
+        AppEnvironment.MainWindow.LocationChanged -= Instance.Location_Changed;
         Instance.Close();
         // Cleared after closing so EnsureInstance will build a fresh window.
         Instance = null;

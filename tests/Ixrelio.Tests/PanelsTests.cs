@@ -106,6 +106,49 @@ public class PanelsTests
     }
 
     /// <summary>
+    /// The events panel sorts its events by date, and an event more than a day ahead shows its
+    /// date until it comes within a day, then counts down.
+    /// </summary>
+    [Fact]
+    public async Task EventsPanelListsEventsByDateAndCountsDownOnceWithinADay()
+    {
+        BuildServices();
+        var now = new DateTime(2030, 12, 20, 12, 0, 0);
+        ScheduleParser.Clock = () => now;
+        try
+        {
+            var say = new List<CommandAction> { new CommandAction(ActionType.Say, new[] { "tea" }) };
+            var events = AppBootstrap.SettingsRoot.Data.Events;
+            events.Clear();
+            var panel = new EventsViewModel();
+            var later = new DateTime(2031, 1, 5, 9, 0, 0);
+            var sooner = new DateTime(2030, 12, 22, 9, 0, 0);
+            events.Add(new ScheduleParser { ResultDate = later, Actions = say });
+            events.Add(new ScheduleParser { ResultDate = sooner, Actions = say });
+
+            // The view sorts by the value its sort description names, as WPF's view does.
+            var path = Assert.Single(panel.EventsView.SortDescriptions).PropertyName;
+            object SortValue(object item) => path.Split('.').Aggregate(item, (o, name) => o.GetType().GetProperty(name).GetValue(o));
+            Assert.Equal(new[] { sooner, later }, panel.Events.OrderBy(SortValue).Select(e => e.Model.ResultDate));
+
+            var item = panel.Events.Single(e => e.Model.ResultDate == sooner);
+            Assert.Equal(item.When, item.HowMuch);
+            now = sooner.AddHours(-1);
+            var refreshed = false;
+            item.PropertyChanged += (s, e) => refreshed |= e.PropertyName == "HowMuch";
+            for (int i = 0; i < 30 && !refreshed; i++)
+                await Task.Delay(100);
+            Assert.True(refreshed);
+            Assert.Equal("01:00:00", item.HowMuch);
+            events.Clear();
+        }
+        finally
+        {
+            ScheduleParser.Clock = () => DateTime.Now;
+        }
+    }
+
+    /// <summary>
     /// The help page reads the change log through ServerApi.GetChangelog and parses it into
     /// ChangeLog items.
     /// </summary>

@@ -1,5 +1,5 @@
 // Test stand-in for WPF's collection view types (see WindowsBase.csproj): a view's sort
-// descriptions, which the program's lists add; nothing is sorted.
+// descriptions (the property each names), which the program's lists add; nothing is sorted.
 using System.Collections.ObjectModel;
 
 namespace System.ComponentModel
@@ -17,6 +17,9 @@ namespace System.ComponentModel
     {
         public SortDescription(string propertyName, ListSortDirection direction)
         {
+            PropertyName = propertyName;
         }
+
+        public string PropertyName { get; }
     }
 }
