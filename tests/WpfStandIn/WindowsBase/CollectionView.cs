@@ -1,5 +1,6 @@
 // Test stand-in for WPF's collection view types (see WindowsBase.csproj): a view's filter and
-// sort descriptions, which the program's lists set; nothing is filtered or sorted.
+// sort descriptions (the property each names), which the program's lists set; nothing is filtered
+// or sorted.
 using System.Collections.ObjectModel;
 
 namespace System.ComponentModel
@@ -19,6 +20,9 @@ namespace System.ComponentModel
     {
         public SortDescription(string propertyName, ListSortDirection direction)
         {
+            PropertyName = propertyName;
         }
+
+        public string PropertyName { get; }
     }
 }
