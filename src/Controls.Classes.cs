@@ -124,13 +124,14 @@ internal class PackChanges : ModelRemovalViewModel<Pack>
 		return this.Categories.Where(q => q.IsSelected || q.Commands.Any(qq => qq.IsSelected)).Select(q =>
 		{
 			// Category fields fall back to the server values when only commands were ticked, so a
-			// category listed just for its commands goes out unchanged apart from those commands.
+			// category listed just for its commands goes out unchanged apart from those commands; a
+			// new category has no server values, so it goes out with its own.
 			var r = new Ixrelio.Common.Requests.PublishRequest.PublishRequestCategory()
 			{
 				ID = q.Model.ID,
-				Name = q.IsSelected && (q.ServerModel == null || q.IsNameDifferent) ? q.Model.Name : q.ServerModel.Name,
+				Name = q.ServerModel == null || q.IsSelected && q.IsNameDifferent ? q.Model.Name : q.ServerModel.Name,
 				OldName = q.IsSelected && q.IsNameDifferent ? q.ServerModel?.Name : null,
-				Order = q.IsSelected && (q.ServerModel == null || q.IsOrderDifferent) ? q.Model.Order : q.ServerModel?.Order,
+				Order = q.ServerModel == null || q.IsSelected && q.IsOrderDifferent ? q.Model.Order : q.ServerModel.Order,
 				OldOrder = q.IsSelected && q.IsOrderDifferent ? q.ServerModel?.Order : null,
 				Commands = GetCommandsToUpdate(q.Commands.Where(c => c.IsSelected))
 			};

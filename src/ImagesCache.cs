@@ -151,7 +151,8 @@ class ImageLoader
                 return await GetLocalCopy(localPath).ConfigureAwait(false);
             }
             // LocalPath holds the server URL set in GetImageAsync, despite its name.
-            var image = await new WebClientEx(10).DownloadDataTaskAsync(imageData.LocalPath).ConfigureAwait(false);
+            using var client = new WebClientEx(10);
+            var image = await client.DownloadDataTaskAsync(imageData.LocalPath).ConfigureAwait(false);
             SaveLocalCopy(localPath, image);
             return image;
         }

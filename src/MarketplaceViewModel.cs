@@ -79,6 +79,7 @@ class MarketplaceViewModel : ViewModelBase
         packStore_.PacksChanged -= SettingsSheet_SettingsChanged;
         transport_.PublicationsChanged -= Transport_PublicationsChanged;
         Packs.Dispose();
+        Publications.Dispose();
         base.CleanUp();
     }
 

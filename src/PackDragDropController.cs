@@ -271,9 +271,9 @@ internal class PublicationLoader
         try
         {
             Publication[] array = await Task.Run(() => LoadFirstPage());
-            // A null or empty first page leaves the current list and the refresh time as they are,
-            // so the next call tries again at once.
-            if (array != null && array.Length != 0)
+            // A failed (null) first page leaves the current list and the refresh time as they are,
+            // so the next call tries again at once; an empty one empties the list.
+            if (array != null)
             {
                 Publications.Clear();
                 allLoaded = false;
@@ -282,8 +282,8 @@ internal class PublicationLoader
                     Publications.Add(item);
                 }
 
-                // Set only after a non-empty page, so the throttle counts from the last refresh
-                // that returned items.
+                // Set only after a page came back, so the throttle counts from the last refresh
+                // that succeeded.
                 lastRefresh = DateTime.Now;
             }
         }

@@ -175,12 +175,13 @@ class PackStore
 				{
 					AddLocalPack(LocalPack);
 					// The version is raised only if the merge did not throw, so a failed merge is
-					// retried on a later refresh.
+					// retried on a later refresh, with no download recorded and no notice.
 					LocalPack.Version=ServerPack.Version;
 				}
 				catch (Exception e)
 				{
 					AppLogger.Log(e, LogLevel.Normal);
+					throw;
 				}
 				try
 				{
@@ -205,6 +206,7 @@ class PackStore
 		try
 		{
 			Pack pack = JsonConvert.DeserializeObject<Pack>(Server.GetPack(localPack.ID));
+			bool merged = false;
 			// Local collections are changed on the UI thread, as they may be bound to views.
 			AppEnvironment.RunOnUiThread(()=>
 			{
@@ -230,11 +232,17 @@ class PackStore
 				foreach (var category in localPack.Categories)
 					category.Commands.Sort(a=> a.Order);
 				localPack.Categories.Sort(a=> a.Order);
+				merged = true;
 			}, DispatcherPriority.Normal);
+			// RunOnUiThread logs and swallows a failed merge; it is raised here, as a failed fetch
+			// is, so the caller keeps the old version.
+			if (!merged)
+				throw new InvalidOperationException("The server copy of " + localPack.Name + " was not merged.");
 		}
 		catch (Exception e)
 		{
 			AppLogger.Log(e, LogLevel.Extended);
+			throw;
 		}
 	}
 
@@ -279,7 +287,7 @@ class PackStore
 					}
 			}
 			// Inserting at Order throws if Order exceeds the current category count; the exception
-			// is caught and logged in AddLocalPack.
+			// is logged and AddLocalPack raises the failed merge to its caller.
 			localPack.Categories.Insert(category.Order, category);
 		}
 		else

@@ -120,9 +120,9 @@ class PublisherViewModel : ViewModelBase
 				if (changesGetter.ContainsZeroChanges)
 				{
 					IsVisible = false;
-					// SetResult throws if the task already completed; Hide uses TrySetResult for
-					// that reason.
-					m_taskCompletionSource.SetResult(false);
+					// The task may already have completed (an earlier hide), so TrySetResult, as in
+					// Hide.
+					m_taskCompletionSource.TrySetResult(false);
 					m_notificator.Notify(ResourceExtensions.GetResource("_ChangesNotFound"), NotificationType.Warning, 3, null, false);
 					return false;
 				}
@@ -143,7 +143,7 @@ class PublisherViewModel : ViewModelBase
 			}
 			catch
 			{
-				m_taskCompletionSource.SetResult(false);
+				m_taskCompletionSource.TrySetResult(false);
 				m_notificator.Notify(ResourceExtensions.GetResource("_ConnectionProblems"), NotificationType.Warning, 3, null, false);
 				IsLoadingVisible = false;
 				return false;
@@ -206,7 +206,7 @@ class PublisherViewModel : ViewModelBase
 				// The panel closes and the task completes before the sent publications are handed
 				// to the model.
 				IsVisible = false;
-				m_taskCompletionSource.SetResult(true);
+				m_taskCompletionSource.TrySetResult(true);
 
 				// The author's copy takes the version the server now holds before the publications
 				// are shown, so the market refresh does not merge her own pack back and count a download.

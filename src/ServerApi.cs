@@ -128,8 +128,13 @@ class ServerApi
 		{
 		try
 			{
-			string url = SiteUrl + "Authorize?email=" + Uri.EscapeDataString(email) + "&nickname=" + (nickname == null ? null : Uri.EscapeDataString(nickname)) + "&password=" + (password == null ? null : Uri.EscapeDataString(password)) + "&culture=" + LocalizationManager.CurrentLanguage + "&version=" + AppEnvironment.Version;
-			return JsonConvert.DeserializeObject<AuthorizationResponse>(new WebClientEx(timeout).DownloadString(url));
+			// The password goes in the POST body, not the query, so it stays out of server and proxy logs.
+			string url = SiteUrl + "Authorize?email=" + Uri.EscapeDataString(email) + "&nickname=" + (nickname == null ? null : Uri.EscapeDataString(nickname)) + "&culture=" + LocalizationManager.CurrentLanguage + "&version=" + AppEnvironment.Version;
+			using (var client = new WebClientEx(timeout))
+				{
+				client.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
+				return JsonConvert.DeserializeObject<AuthorizationResponse>(client.UploadString(url, "password=" + (password == null ? null : Uri.EscapeDataString(password))));
+				}
 			}
 		catch (WebException ex)
 			{
@@ -180,7 +185,7 @@ class ServerApi
     	{
         try
             {
-            string url = SiteUrl + "CheckName?name=" + name;
+            string url = SiteUrl + "CheckName?name=" + Uri.EscapeDataString(name);
             return new WebClientEx(3).DownloadString(url).Equals("true", StringComparison.OrdinalIgnoreCase) ? CheckResult.Valid : CheckResult.Invalid;
             }
         catch

@@ -255,11 +255,11 @@ internal class PublicationViewModel : RatingViewModelBase<Ixrelio.Common.Model.P
             this.logger.Log( errorDataProblem , Ixrelio.Common.Enums.NotificationType.Error , LogLevel.Normal );
             return;
         }
-        // ChangesCount above 1000 blocks opening: the notice goes out typed as Success while the
-        // log records a Warning, and SelectedPublication is left unchanged.
+        // ChangesCount above 1000 blocks opening: the notice and the log both record a Warning,
+        // and SelectedPublication is left unchanged.
         if(RequestPack.ChangesCount > 1000) {
             string errorDataToBig = ResourceExtensions.GetResource("_DataIsToBig");
-            this.notifier.Notify( errorDataToBig , Ixrelio.Common.Enums.NotificationType.Success , 3.0 , null , false );
+            this.notifier.Notify( errorDataToBig , Ixrelio.Common.Enums.NotificationType.Warning , 3.0 , null , false );
             this.logger.Log( errorDataToBig , Ixrelio.Common.Enums.NotificationType.Warning , LogLevel.Normal );
             return;
         }

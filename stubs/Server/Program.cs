@@ -149,9 +149,12 @@ namespace Ixrelio.Server
             ServerUser Auth(HttpContext c) => state.Authenticate(Q(c, "userID"), Q(c, "session"), Q(c, "culture"));
 
             // ---- sign-in and users ----
-            app.MapGet("/Authorize", (HttpContext c) =>
+            // The password comes in the form body (ServerApi.Authorize posts it), the rest in the query.
+            app.MapPost("/Authorize", async (HttpContext c) =>
             {
-                var outcome = state.Authorize(Q(c, "email"), Q(c, "password"), Q(c, "nickname"), Q(c, "culture"), out var user);
+                if (!c.Request.HasFormContentType) return BadRequest("form expected");
+                var form = await c.Request.ReadFormAsync();
+                var outcome = state.Authorize(Q(c, "email"), form["password"], Q(c, "nickname"), Q(c, "culture"), out var user);
                 return Authorization.Answer(outcome, user);
             });
             app.MapGet("/CheckEmail", (HttpContext c) => Text(state.IsEmailFree(Q(c, "email")) ? "true" : "false"));

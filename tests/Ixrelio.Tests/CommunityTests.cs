@@ -99,12 +99,15 @@ public class CommunityTests : IAsyncLifetime
         changes.CalculateChanges();
         Assert.Null(changes.ServerModel);
         Assert.Equal(2, changes.ChangesCount); // the command and the rule
+        // The new category unticked, its command ticked: the category goes out with its own name.
+        changes.Categories.Single().IsSelected = false;
         Assert.Single(JsonConvert.DeserializeObject<Publication[]>(api.PublishPack(changes.ToPublishRequest())));
 
         var listed = JsonConvert.DeserializeObject<MarketPack[]>(api.GetMarket(null)).Single(p => p.ID == pack.ID);
         Assert.Equal("Alice", listed.CreatedBy.Name);
 
         var downloaded = JsonConvert.DeserializeObject<Pack>(api.GetPack(pack.ID));
+        Assert.Equal("Tools", downloaded.Categories.Single().Name);
         Assert.Equal(new[] { "open notepad" }, downloaded.Categories.Single().Commands.Single().Phrases);
         Assert.Equal("please", downloaded.Rules.Single().Replacement);
         api.DownloadPack(pack.ID);
@@ -221,6 +224,27 @@ public class CommunityTests : IAsyncLifetime
     }
 
     /// <summary>
+    /// The market's language changes to one nobody has published in: the refresh empties the
+    /// list instead of keeping the old language's publications.
+    /// </summary>
+    [Fact]
+    public async Task PublicationsGoWhenTheNewLanguageHasNone()
+    {
+        var (ivy, api, _, notifier) = NewSession();
+        Assert.True(await ivy.RegisterAsync("ivy@example.test", "Ivy", "pw"));
+        Publish(api, NewPack());
+        var store = new PackStore();
+        var loader = new PublicationLoader();
+        loader.Configure(ivy, store, notifier, api, TimeSpan.Zero, new TestLog(), new BrowserTransport());
+        await loader.RefreshAsync();
+        Assert.Single(loader.Publications);
+
+        store.CurrentFilter = "xx";
+        await loader.RefreshAsync();
+        Assert.Empty(loader.Publications);
+    }
+
+    /// <summary>
     /// An installed pack whose server copy is newer (PackStore.NotifyPackUpdateAsync, as the market
     /// refresh calls it): a downloaded command takes the server's phrases, one the user edited keeps
     /// hers and offers the server's (UpdateAvailable).
@@ -261,5 +285,36 @@ public class CommunityTests : IAsyncLifetime
         Assert.Equal(CommandState.UpdateAvailable, edited.State);   // the row offers Update
         Assert.Equal("read the news", edited.Phrases.Single());
         Assert.Equal("open the news", edited.ServerCommand.Phrases.Single());
+    }
+
+    /// <summary>
+    /// A server copy that cannot be merged (its new category's Order lies past the local
+    /// categories) leaves the local version as it was, so a later refresh tries again.
+    /// </summary>
+    [Fact]
+    public async Task AnUpdateThatFailsToMergeKeepsTheLocalVersion()
+    {
+        PanelsTests.BuildServices();
+        var (author, api, _, notifier) = NewSession();
+        Assert.True(await author.RegisterAsync("jack@example.test", "Jack", "pw"));
+        var pack = NewPack();
+        Publish(api, pack);
+
+        var (user, userApi, settings, _) = NewSession();
+        var local = JsonConvert.DeserializeObject<Pack>(userApi.GetPack(pack.ID));
+        settings.Data.Packs.Add(local);
+        int before = local.Version;
+        var more = new PackCategory { Name = "More", Order = 2 };
+        more.Commands.Add(new IxrelioCommand { Order = 0, Phrases = new List<string> { "open mail" } });
+        pack.Categories.Add(more);
+        Publish(api, pack);
+
+        var log = new TestLog();
+        var store = new PackStore();
+        store.Initialize(user, notifier, userApi, settings, TimeSpan.FromMinutes(1), log);
+        store.NotifyPackUpdateAsync(new MarketPack { ID = pack.ID, Version = JsonConvert.DeserializeObject<Pack>(userApi.GetPack(pack.ID)).Version });
+        for (int i = 0; i < 100 && !log.Logs.Any(l => l.Level == LogLevel.Normal); i++)
+            await Task.Delay(50);
+        Assert.Equal(before, local.Version);
     }
 }

@@ -168,10 +168,12 @@ namespace Ixrelio.MarketAndPublications
 		{
 			try
 			{
-				var site = Site + "Authorize?email=" + Uri.EscapeDataString(email) + "&nickname=" + (nickname == null ? null : Uri.EscapeDataString(nickname)) + "&password=" + password +
+				// The password goes escaped in the POST body, not the query.
+				var site = Site + "Authorize?email=" + Uri.EscapeDataString(email) + "&nickname=" + (nickname == null ? null : Uri.EscapeDataString(nickname)) +
 				           "&culture=" + GuiDev.CurrentCulture + "&version=" + Global.VersionFull;
 				var requestHelper = new WebClientEx(timeout);
-				var responseString = requestHelper.DownloadString(site);
+				requestHelper.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
+				var responseString = requestHelper.UploadString(site, "password=" + (password == null ? null : Uri.EscapeDataString(password)));
 				var a = JsonConvert.DeserializeObject<AuthorizationResponse>(responseString);
 				return a;
 			}
@@ -232,7 +234,7 @@ namespace Ixrelio.MarketAndPublications
 		{
 			try
 			{
-				var cs = Site + "CheckName?" + "name=" + name;
+				var cs = Site + "CheckName?" + "name=" + Uri.EscapeDataString(name);
 				var responseString = new WebClientEx(3).DownloadString(cs);
 				return responseString.Equals("true", StringComparison.OrdinalIgnoreCase) ? EmailResult.Free : EmailResult.Busy;
 			}
