@@ -220,12 +220,30 @@ internal class DiagnosticCaptureHandler : ViewModelBase
 
 	private void CreateDump()
 	{
-		DumpWriter.WriteDump(targetProcess, capturePath, 2);
+		try
+		{
+			DumpWriter.WriteDump(targetProcess, capturePath, 2);
+		}
+		catch (Exception)
+		{
+			// A broken dump is not sent; Send goes on to its cleanup.
+			Try.DeleteFile(capturePath);
+			State = ResourceExtensions.GetResource("_Error");
+		}
 	}
 
 	private void Compress()
 	{
-		Zip.Compress(capturePath, archivePath);
+		try
+		{
+			Zip.Compress(capturePath, archivePath);
+		}
+		catch (Exception)
+		{
+			// A broken archive is not sent; Send goes on to its cleanup.
+			Try.DeleteFile(archivePath);
+			State = ResourceExtensions.GetResource("_Error");
+		}
 	}
 
 	private async Task UploadAsync()

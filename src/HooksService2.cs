@@ -43,7 +43,7 @@ internal class HooksService2
             if (hooksClient == null)
                 hooksClient = new IpcClient<HooksMessageType>("IxrelioHookService", HooksTriggered);
 
-            Process.Start(new ProcessStartInfo(AppEnvironment.ExecutablePath, "-hooks") { UseShellExecute = false });
+            Process.Start(new ProcessStartInfo(AppEnvironment.ExecutablePath, "-hooks") { UseShellExecute = false })?.Dispose();
 
             settings.PropertyChanged -= HooksPropChanged;
             settings.PropertyChanged += HooksPropChanged;
@@ -165,5 +165,7 @@ internal class HooksService2
             hooksClient.Dispose();
         }
         catch { }
+        // StartHooks then serves the pipe anew.
+        hooksClient = null;
     }
 }

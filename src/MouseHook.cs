@@ -8,7 +8,7 @@ internal class MouseHook : IDisposable
     private const Int32 WH_MOUSE_LL = 14;
 
     private static MouseHookProc hookProc;
-    private static IntPtr hookId = IntPtr.Zero;
+    private IntPtr hookId = IntPtr.Zero;
 
     [DllImport("user32.dll", CharSet = CharSet.Auto, SetLastError = true)]
     private static extern IntPtr SetWindowsHookEx(Int32 idHook, MouseHookProc lpfn, IntPtr hMod, UInt32 dwThreadId);

@@ -144,23 +144,22 @@ public abstract class PipeEndpoint : IDisposable
         
         #region Wait until connecting
         // Only the first concurrent sender drains the queue; later ones just enqueue and return.
-        if (!StartingReconnect)
+        // The flag is taken atomically before any waiting, so two senders never drain at once.
+        if (!Interlocked.CompareExchange(ref StartingReconnect, true, false))
         {
-            await ReconnecterLock.Task;
-            
-            if (IsStopping) return;
-            
-            // Only the client side reconnects on send; the server side waits for a peer instead.
-            if (ReadOnly == false && IsConnected == false)
-            {
-                //Start reconnecting loop
-                if (await _StartReconnect()) Reconnect();
-            }
-            
-            StartingReconnect = true;
-            
             try 
             { 
+                await ReconnecterLock.Task;
+                
+                if (IsStopping) return;
+                
+                // Only the client side reconnects on send; the server side waits for a peer instead.
+                if (ReadOnly == false && IsConnected == false)
+                {
+                    //Start reconnecting loop
+                    if (await _StartReconnect()) Reconnect();
+                }
+                
                 await _ProcessMessages(); 
             } 
             finally

@@ -75,6 +75,6 @@ class UpdateDialogViewModel : ViewModelBase
     {
         // A result arriving before any ShowDialogAsync call is ignored, because no source exists
         // yet.
-        this._resultSource?.SetResult(result);
+        this._resultSource?.TrySetResult(result);
     }
 }

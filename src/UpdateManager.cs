@@ -57,6 +57,7 @@ class UpdateManager
         {
             viewmodel = viewModel;
             completion = new TaskCompletionSource<int>();
+            backgroundCheck = false;
             TaskExtensions.FireAndForget(StartUpdate());
 
             return completion.Task;
@@ -173,6 +174,7 @@ class UpdateManager
 
             if (!File.Exists(updatePath) || new FileInfo(updatePath).Length < 52100L)
             {
+                UpdateEnded();
                 return;
             }
 

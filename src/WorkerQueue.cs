@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -7,7 +7,7 @@ internal class WorkerQueue<T0, T1> : IDisposable
 {
     private readonly Func<T0, T1> action;
     private bool disposed;
-    private readonly Queue<PendingRequest<T0, T1>> queue = new Queue<PendingRequest<T0, T1>>();
+    private readonly ConcurrentQueue<PendingRequest<T0, T1>> queue = new ConcurrentQueue<PendingRequest<T0, T1>>();
     private readonly SemaphoreSlim signal = new SemaphoreSlim(0);
 
     public WorkerQueue(string threadName, Func<T0, T1> action)
@@ -47,7 +47,8 @@ internal class WorkerQueue<T0, T1> : IDisposable
 
     private void ProcessNext()
     {
-        PendingRequest<T0, T1> deal = queue.Dequeue();
+        // Dispose may have taken the last request since the count was checked.
+        if (!queue.TryDequeue(out PendingRequest<T0, T1> deal)) return;
 
         try
         {
@@ -73,7 +74,9 @@ internal class WorkerQueue<T0, T1> : IDisposable
     public void Dispose()
     {
         disposed = true;
-        queue.Clear();
+        // Pending requests end with the default result, as a failed one does, so no caller waits forever.
+        while (queue.TryDequeue(out PendingRequest<T0, T1> deal))
+            deal.SetResult(default(T1));
     }
 }
 

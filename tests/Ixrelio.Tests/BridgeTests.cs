@@ -95,6 +95,31 @@ public class BridgeTests
     }
 
     [Fact]
+    public async Task SendsMadeBeforeTheHookProcessConnectsAreWrittenOnceEachInOrder()
+    {
+        string name = "IxrelioHookServiceTest" + Guid.NewGuid().ToString("N");
+        var processReceived = new BlockingCollection<string>();
+        var app = new IpcClient<string>(name, _ => { });
+        // A line longer than the pipe's buffer keeps the first send writing while the others go on.
+        string longLine = new string('a', 1 << 22);
+        var sends = new[] { app.Send(longLine), app.Send("1"), app.Send("2") };
+        var process = new ArgumentPipe<string>(name, processReceived.Add);
+        try
+        {
+            Assert.True(await Within(Task.WhenAll(sends).ContinueWith(t => !t.IsFaulted)));
+            var lines = new[] { 0, 1, 2 }.Select(_ => processReceived.TryTake(out var line, 5000) ? line : null).ToArray();
+
+            Assert.Equal(longLine.Length, lines[0]?.Length);
+            Assert.Equal(new[] { "1", "2" }, lines.Skip(1));
+        }
+        finally
+        {
+            process.Dispose();
+            app.Dispose();
+        }
+    }
+
+    [Fact]
     public async Task AppPipeTakesTheNextHookProcessAfterOneExits()
     {
         string name = "IxrelioHookServiceTest" + Guid.NewGuid().ToString("N");
