@@ -1,6 +1,6 @@
 using System.Windows;
 using Jaldenex;
-using NanoJson;
+using Newtonsoft.Json;
 
 /// <summary>
 /// Exposes an achievement for display; name and description are looked up by the achievement code,

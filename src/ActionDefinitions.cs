@@ -6,7 +6,7 @@ using System.Text;
 using System.Windows.Media;
 using Ixrelio.Common.Enums;
 using Ixrelio.Common.Model;
-using NanoJson;
+using Newtonsoft.Json;
 
 /// <summary>
 /// Per-step-type metadata (icon key, category, default parameters) plus the text, indent and colour

@@ -3,7 +3,7 @@ using Ixrelio.Common.Enums;
 using Ixrelio.Common.Model;
 using Microsoft.Win32;
 using Jaldenex;
-using NanoJson;
+using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

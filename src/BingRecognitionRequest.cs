@@ -5,7 +5,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Ixrelio.Common.Enums;
 using Jaldenex.WPF;
-using NanoJson;
+using Newtonsoft.Json;
 
 internal class BingRecognitionRequest : SpeechRequestBase {
     //-----------------------------------------------------------------------------------------------------------------

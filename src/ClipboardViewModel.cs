@@ -10,7 +10,7 @@ using Ixrelio.Common.Model;
 using Ixrelio.Common.Model.Interface;
 using Ixrelio.Common.Enums;
 
-using NanoJson;
+using Newtonsoft.Json;
 
 /// <summary>
 /// Holds at most one clipboard item, either a command, a category or a pack. It also holds a cut

@@ -1,4 +1,4 @@
-using NanoJson;
+using Newtonsoft.Json;
 
 /// <summary>
 /// Immutable pair serialized as C and N; the display text is the name alone.
@@ -7,12 +7,12 @@ using NanoJson;
 class CodeName {
     private readonly string code;
 
-    [JsonProperty("C", false)]
+    [JsonProperty("C")]
     public string Code => code;
 
     private readonly string name;
 
-    [JsonProperty("N", false)]
+    [JsonProperty("N")]
     public string Name => name;
 
     public CodeName(string code, string name) {

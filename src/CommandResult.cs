@@ -1,4 +1,4 @@
-using NanoJson;
+using Newtonsoft.Json;
 
 [JsonObject(MemberSerialization.OptIn)]
 public class CommandResult {
@@ -20,28 +20,28 @@ public class CommandResult {
     /// Only members with JsonProperty are written, under one-letter names, so renaming a key
     /// changes the JSON format.
     /// </summary>
-    [JsonProperty("M", false)]
+    [JsonProperty("M")]
     public string Message {
         get { return message; }
         set { message = value; }
     }
 
     private bool succeeded;
-    [JsonProperty("N", false)]
+    [JsonProperty("N")]
     public bool Succeeded {
         get { return succeeded; }
         set { succeeded = value; }
     }
 
     private ActionKind action;
-    [JsonProperty("A", false)]
+    [JsonProperty("A")]
     public ActionKind Action {
         get { return action; }
         set { action = value; }
     }
 
     private string[] parameters;
-    [JsonProperty("P", false)]
+    [JsonProperty("P")]
     public string[] Parameters {
         get { return parameters; }
         set { parameters = value; }

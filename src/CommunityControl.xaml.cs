@@ -9,7 +9,7 @@ using System.Windows.Controls.Primitives;
 using Ixrelio.Common.Enums;
 using Ixrelio.Common.Model;
 using Ixrelio.Common.Model.Interface;
-using NanoJson;
+using Newtonsoft.Json;
 
 public partial class CommunityView : ViewModelGrid
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Ixrelio.Secure;
-using NanoJson;
+using Newtonsoft.Json;
 
 /// <summary>
 /// The remote "web source" phrase input: phrases typed on a web page (ConnectionURL, opened in any

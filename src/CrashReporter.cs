@@ -1,6 +1,6 @@
 using Ixrelio.Common.Enums;
 using Jaldenex;
-using NanoJson;
+using Newtonsoft.Json;
 using System;
 using System.IO;
 using System.Linq;

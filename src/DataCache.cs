@@ -1,5 +1,5 @@
 using System.Threading.Tasks;
-using NanoJson;
+using Newtonsoft.Json;
 using Ixrelio.Common;
 using Ixrelio.Common.Enums;
 using System.IO;

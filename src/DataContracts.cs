@@ -1,4 +1,4 @@
-using NanoJson;
+using Newtonsoft.Json;
 
 /// <summary>
 /// Only members marked with JsonProperty are serialized; the names given are the JSON keys.
@@ -6,28 +6,28 @@ using NanoJson;
 [JsonObject(MemberSerialization.OptIn)]
 internal class BrowserAction
 {
-    [JsonProperty("Method", false)]
+    [JsonProperty("Method")]
     public string Method { get; set; }
 
-    [JsonProperty("Action", false)]
+    [JsonProperty("Action")]
     public string Action { get; set; }
 
-    [JsonProperty("Url", false)]
+    [JsonProperty("Url")]
     public string Url { get; set; }
 
-    [JsonProperty("Selector", false)]
+    [JsonProperty("Selector")]
     public string Selector { get; set; }
 
     /// <summary>
     /// The index is carried as a string, not a number, in the JSON.
     /// </summary>
-    [JsonProperty("Index", false)]
+    [JsonProperty("Index")]
     public string Index { get; set; }
 
-    [JsonProperty("Script", false)]
+    [JsonProperty("Script")]
     public string Script { get; set; }
 
-    [JsonProperty("NavigateAction", false)]
+    [JsonProperty("NavigateAction")]
     public string NavigateAction { get; set; }
 
     /// <summary>
@@ -42,18 +42,18 @@ internal class BrowserAction
 [JsonObject(MemberSerialization.OptIn)]
 internal class ActionResponse
 {
-    [JsonProperty("Response", false)]
+    [JsonProperty("Response")]
     public string Response { get; set; }
 
-    [JsonProperty("Action", false)]
+    [JsonProperty("Action")]
     public string Action { get; set; }
 
-    [JsonProperty("Selector", false)]
+    [JsonProperty("Selector")]
     public string Selector { get; set; }
 
     /// <summary>
     /// The key here is upper-case "URL", unlike "Url" in BrowserAction.
     /// </summary>
-    [JsonProperty("URL", false)]
+    [JsonProperty("URL")]
     public string URL { get; set; }
 }

@@ -1,5 +1,5 @@
 using System;
-using NanoJson;
+using Newtonsoft.Json;
 
 /// <summary>
 /// Where the user left the windows of this device: selected tabs, pack, command, scroll and the
@@ -8,21 +8,21 @@ using NanoJson;
 [JsonObject(MemberSerialization.OptIn)]
 internal class DeviceState2
 {
-    [JsonProperty("T", false)]
+    [JsonProperty("T")]
     public int SelectedTab { get; set; }
 
-    [JsonProperty("C", false)]
+    [JsonProperty("C")]
     public string Culture { get; set; }
 
-    [JsonProperty("P", false)]
+    [JsonProperty("P")]
     public Guid? SelectedPackID { get; set; }
 
-    [JsonProperty("M", false)]
+    [JsonProperty("M")]
     public Guid? SelectedCommandID { get; set; }
 
-    [JsonProperty("S", false)]
+    [JsonProperty("S")]
     public double CommandsScroll { get; set; }
 
-    [JsonProperty("X", false)]
+    [JsonProperty("X")]
     public int CommandsSelectedTab { get; set; }
 }

@@ -1,6 +1,6 @@
 using System.Collections.ObjectModel;
 using Ixrelio.Common.Model;
-using NanoJson;
+using Newtonsoft.Json;
 
 /// <summary>
 /// The command editor's unsaved phrases and actions, kept in the device settings so an open editor
@@ -9,12 +9,12 @@ using NanoJson;
 [JsonObject(MemberSerialization.OptIn)]
 internal class EditorData
 {
-    [JsonProperty("O", false)]
+    [JsonProperty("O")]
     public bool IsOpened { get; set; }
 
-    [JsonProperty("P", false)]
+    [JsonProperty("P")]
     public ObservableCollection<ItemModel> Phrases { get; set; } = new ObservableCollection<ItemModel>();
 
-    [JsonProperty("A", false)]
+    [JsonProperty("A")]
     public ObservableCollection<CommandAction> Actions { get; set; } = new ObservableCollection<CommandAction>();
 }

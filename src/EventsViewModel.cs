@@ -30,7 +30,7 @@ internal class EventsViewModel : ViewModelBase
     {
         document = AppBootstrap.SettingsRoot.Data;
         events = new ModelToViewModelCollection<ScheduleParser, EventItemViewModel>(document.Events, CreateEventItem);
-        // Loading the settings (a restore) replaces the saved list; the panel follows the new one.
+        // When the saved list is replaced, the panel follows the new one.
         document.PropertyChanged += (s, e) =>
         {
             if (e.PropertyName == "Events")

@@ -8,7 +8,7 @@ using System.Windows.Media;
 using Ixrelio.Common.Model;
 using Jaldenex;
 using Jaldenex.WPF.Controls;
-using NanoJson;
+using Newtonsoft.Json;
 
 public partial class HelpPage : Div
 {

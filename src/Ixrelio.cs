@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 
-using NanoJson;
+using Newtonsoft.Json;
 
 using Jaldenex;
 

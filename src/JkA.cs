@@ -3,7 +3,7 @@ using System.Windows.Input;
 using Ixrelio.Common.Model;
 using Jaldenex;
 using Jaldenex.WPF.Controls;
-using NanoJson;
+using Newtonsoft.Json;
 
 [JsonObject(MemberSerialization.OptIn)]
 public class JkA : ModelViewModelBase<Rule>

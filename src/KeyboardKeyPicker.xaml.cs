@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Jaldenex.WPF;
-using NanoJson;
+using Newtonsoft.Json;
 
 [JsonObject(MemberSerialization.OptIn)]
 public class MouseKeyBinding {
@@ -13,12 +13,12 @@ public class MouseKeyBinding {
 	/// Only one of "M" and "K" holds a value after Bind; setting either through deserialization
 	/// clears the other, so the key written last wins.
 	/// </summary>
-	[JsonProperty("M", required: false)] public int? MouseButtonCode {
+	[JsonProperty("M")] public int? MouseButtonCode {
 		get => (int?)MouseButton;
 		set => Bind((MouseButton?)value);
 	}
 
-	[JsonProperty("K", required: false)] public int? KeyCode {
+	[JsonProperty("K")] public int? KeyCode {
 		get => (int?)Key;
 		set => Bind((Key?)value);
 	}

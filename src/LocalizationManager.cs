@@ -1,6 +1,6 @@
 using Ixrelio.Common.Model;
 using Jaldenex;
-using NanoJson;
+using Newtonsoft.Json;
 using System;
 using System.Collections.ObjectModel;
 using System.Globalization;

@@ -1,6 +1,6 @@
 using System;
 using Microsoft.Win32;
-using NanoJson;
+using Newtonsoft.Json;
 using Jaldenex;
 
 /// <summary>
@@ -17,17 +17,17 @@ internal class MainData : ViewModelBase
     private int statusWindowLocation;
 
     /// <summary>The version that last ran on this device.</summary>
-    [JsonProperty("V", false)]
+    [JsonProperty("V")]
     public string Version { get; set; }
 
-    [JsonProperty("D", false)]
+    [JsonProperty("D")]
     public bool IsDarkMode
     {
         get => isDarkMode;
         set { isDarkMode = value; RaisePropertyChanged(nameof(IsDarkMode)); }
     }
 
-    [JsonProperty("W", false)]
+    [JsonProperty("W")]
     public bool UseStatusWindow
     {
         get => useStatusWindow;
@@ -35,7 +35,7 @@ internal class MainData : ViewModelBase
     }
 
     /// <summary>A StatusWindowLocation value.</summary>
-    [JsonProperty("L", false)]
+    [JsonProperty("L")]
     public int StatusWindowLocation
     {
         get => statusWindowLocation;
@@ -43,13 +43,13 @@ internal class MainData : ViewModelBase
     }
 
     /// <summary>The key of this device's remote phrase input.</summary>
-    [JsonProperty("K", false)]
+    [JsonProperty("K")]
     public string ConnectKey { get; set; }
 
-    [JsonProperty("E", false)]
+    [JsonProperty("E")]
     public string LastProfileEmail { get; set; }
 
-    [JsonProperty("P", false)]
+    [JsonProperty("P")]
     public string LastProfilePassword { get; set; }
 
     public void ResetToDefaults()

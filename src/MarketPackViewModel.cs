@@ -5,7 +5,7 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
-using NanoJson;
+using Newtonsoft.Json;
 using Ixrelio.Common.Enums;
 using Ixrelio.Common.Model;
 using static Jaldenex.IEnumerableExtensions;

@@ -1,13 +1,13 @@
 using System;
-using NanoJson;
+using Newtonsoft.Json;
 
 [JsonObject(MemberSerialization.OptIn)]
 internal class NamedEntry
 {
-    [JsonProperty("ID", false)]
+    [JsonProperty("ID")]
     public string ID { get; }
 
-    [JsonProperty("N", false)]
+    [JsonProperty("N")]
     public string Name { get; }
 
     // Constructor

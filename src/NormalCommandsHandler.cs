@@ -10,7 +10,7 @@ using Ixrelio.Processing.Engine.Commands.Voice.Text.Service;
 using Ixrelio.Secure;
 using Jaldenex;
 using Jaldenex.WPF.Controls;
-using NanoJson;
+using Newtonsoft.Json;
 
 internal class CommandProcessor : ITaskRunner
 {

@@ -230,7 +230,7 @@ internal class PublicationLoader
         try
         {
             // Always requests the first ten items from offset 0, whatever is already in the list.
-            return NanoJson.JsonConvert.DeserializeObject<Publication[]>(GetPage(0));
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<Publication[]>(GetPage(0));
         }
         catch (Exception ex)
         {
@@ -247,7 +247,7 @@ internal class PublicationLoader
         {
             // The offset is the number of items already held, so with 20 loaded this asks for
             // items 20 to 29 under the current filter.
-            return NanoJson.JsonConvert.DeserializeObject<Publication[]>(GetPage(Publications.Count));
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<Publication[]>(GetPage(Publications.Count));
         }
         catch (Exception ex)
         {

@@ -6,7 +6,7 @@ using System.Windows.Threading;
 using Ixrelio.Common.Enums;
 using Ixrelio.Common.Model;
 using Jaldenex;
-using NanoJson;
+using Newtonsoft.Json;
 
 class PackStore
 {

@@ -11,7 +11,7 @@ using Ixrelio.Common.Enums;
 using Ixrelio.Common.Model;
 using Ixrelio.Common.Model.Interface;
 using Jaldenex;
-using NanoJson;
+using Newtonsoft.Json;
 
 internal sealed class PacksViewModel : ViewModelBase
 {
@@ -627,7 +627,7 @@ internal sealed class PacksViewModel : ViewModelBase
         {
             // Any failure, network or parse, ends in one connection notice. Downloaded packs are
             // appended without checking for duplicates.
-            var packs = NanoJson.JsonConvert.DeserializeObject<Pack[]>(AppBootstrap.ApiClient.GetData(this.Culture.Code));
+            var packs = Newtonsoft.Json.JsonConvert.DeserializeObject<Pack[]>(AppBootstrap.ApiClient.GetData(this.Culture.Code));
             AppEnvironment.RunOnUiThread(() => this.Settings.Data.Packs.AddRange(packs), DispatcherPriority.Normal);
         }
         catch

@@ -1,5 +1,5 @@
 using System;
-using NanoJson;
+using Newtonsoft.Json;
 
 /// <summary>
 /// One message on the typed pipes (ArgumentPipe, IpcClient) is one line: a string goes as it is,

@@ -1,6 +1,6 @@
 using System;
 using System.Windows;
-using NanoJson;
+using Newtonsoft.Json;
 
 #region Using Directives
 

@@ -2,7 +2,7 @@ using Ixrelio.Common.Enums;
 using Ixrelio.Common.Model;
 using Ixrelio.Common.Requests.PublishRequest;
 using Jaldenex;
-using NanoJson;
+using Newtonsoft.Json;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

@@ -1,4 +1,4 @@
-using NanoJson;
+using Newtonsoft.Json;
 
 /// <summary>
 /// One candidate transcript with the service's confidence in it.
@@ -6,9 +6,9 @@ using NanoJson;
 [JsonObject( MemberSerialization.OptIn )]
 internal class RecognitionAlternative
 {
-    [JsonProperty( "transcript", false )]
+    [JsonProperty( "transcript" )]
     public string Transcript { get; set; }
 
-    [JsonProperty( "confidence", false )]
+    [JsonProperty( "confidence" )]
     public double Confidence { get; set; }
 }

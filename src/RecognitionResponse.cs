@@ -1,4 +1,4 @@
-using NanoJson;
+using Newtonsoft.Json;
 
 #region External Classes
 
@@ -11,10 +11,10 @@ internal class RecognitionResponse
     /// <summary>
     /// Each result may hold several alternatives.
     /// </summary>
-    [JsonProperty( "result", false )]
+    [JsonProperty( "result" )]
     public RecognitionResult[] Results { get; set; }
 
-    [JsonProperty( "result_index", false )]
+    [JsonProperty( "result_index" )]
     public int ResultIndex { get; set; }
 }
 #endregion

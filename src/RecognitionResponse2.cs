@@ -1,4 +1,4 @@
-using NanoJson;
+using Newtonsoft.Json;
 
 /// <summary>
 /// Only members marked JsonProperty are read from the recognizer's JSON.

@@ -1,4 +1,4 @@
-using NanoJson;
+using Newtonsoft.Json;
 
 /// <summary>
 /// One recognition result with its alternatives, stability score and final flag.
@@ -6,12 +6,12 @@ using NanoJson;
 [JsonObject( MemberSerialization.OptIn )]
 internal class RecognitionResult
 {
-    [JsonProperty( "alternative", false )]
+    [JsonProperty( "alternative" )]
     public RecognitionAlternative[] Alternatives { get; set; }
 
-    [JsonProperty( "stability", false )]
+    [JsonProperty( "stability" )]
     public double Stability { get; set; }
 
-    [JsonProperty( "final", false )]
+    [JsonProperty( "final" )]
     public bool IsFinal { get; set; }
 }

@@ -1,5 +1,5 @@
 using Ixrelio.Common.Enums;
-using NanoJson;
+using Newtonsoft.Json;
 
 [JsonObject(MemberSerialization.OptIn)]
 internal class RecognitionSettings : SettingsSection

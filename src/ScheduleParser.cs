@@ -4,7 +4,7 @@ using System.Linq;
 using Ixrelio.Common.Enums;
 using Jaldenex;
 using Ixrelio.Common.Model;
-using NanoJson;
+using Newtonsoft.Json;
 
 /// <summary>
 /// Only ResultDate and Actions are serialized, under the keys "D" and "A"; Handle is not saved.
@@ -547,12 +547,12 @@ public class ScheduleParser {
       ParseParameters(new[] { "0", text });
     } catch { }
   }
-  [JsonProperty("D", false)]
+  [JsonProperty("D")]
   public DateTime ResultDate {
     get { return resultDate; }
     set { resultDate = value; }
   }
-  [JsonProperty("A", false)]
+  [JsonProperty("A")]
   public List<CommandAction> Actions {
     get { return actions; }
     set { actions = value; }

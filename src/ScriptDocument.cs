@@ -1,6 +1,6 @@
 using System.Collections.ObjectModel;
 using Ixrelio.Common.Model;
-using NanoJson;
+using Newtonsoft.Json;
 
 /// <summary>
 /// Short JSON names "B", "E" and "M" are the saved file's keys. Renaming them breaks loading of

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using Jaldenex;
-using NanoJson;
+using Newtonsoft.Json;
 using Ixrelio.Common.Requests;
 using Ixrelio.Common.Requests.PublishRequest;
 using Ixrelio.Common.Model;

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.Win32;
 using Jaldenex;
-using NanoJson;
+using Newtonsoft.Json;
 
 [JsonObject(MemberSerialization.OptIn)]
 internal class SettingsManager : Jaldenex.ViewModelBase
@@ -114,7 +114,7 @@ internal class SettingsManager : Jaldenex.ViewModelBase
                 return;
             }
 
-            JsonConvert.PopulateObjectFromFile(DeviceSaveFilePath, Device);
+            JsonConvert.PopulateObject(File.ReadAllText(DeviceSaveFilePath), Device);
         }
         catch (Exception exception)
         {
@@ -157,7 +157,7 @@ internal class SettingsManager : Jaldenex.ViewModelBase
         // Unlike the device load, exceptions here are not caught and propagate to the caller; until
         // a load succeeds, SaveGlobalSettings keeps the file that did not load.
         isGlobalLoadFailed = true;
-        JsonConvert.PopulateObjectFromFile(GlobalSaveFilePath, Global);
+        JsonConvert.PopulateObject(File.ReadAllText(GlobalSaveFilePath), Global);
         UpdateMigrationVersion.Migrate(Data);
         isGlobalLoadFailed = false;
         FillAllMissingDefaults();

@@ -1,7 +1,7 @@
 using System;
 using System.Net;
 
-using NanoJson;
+using Newtonsoft.Json;
 
 static class SimpleSlackMessage {
     /// <summary>

@@ -2,7 +2,7 @@ using System;
 using System.Net.WebSockets;
 using System.Threading;
 using System.Threading.Tasks;
-using NanoJson;
+using Newtonsoft.Json;
 using Ixrelio.Common.Enums;
 using Ixrelio.Secure;
 
@@ -283,7 +283,7 @@ internal class SpeechStreamingSession : IDisposable, IAudioSink
     [JsonObject(MemberSerialization.OptIn)]
     private class ResponseEnvelope
     {
-        [JsonProperty("data", false)]
+        [JsonProperty("data")]
         public ResultPayload Data { get; set; }
     }
 
@@ -292,7 +292,7 @@ internal class SpeechStreamingSession : IDisposable, IAudioSink
     {
         private string text;
 
-        [JsonProperty("text", false)]
+        [JsonProperty("text")]
         public string Text
         {
             get => text;

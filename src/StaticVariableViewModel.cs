@@ -2,7 +2,7 @@ using Ixrelio.Common.Model;
 using Jaldenex;
 using Jaldenex.WPF;
 using Jaldenex.WPF.Controls;
-using NanoJson;
+using Newtonsoft.Json;
 using System;
 using System.Windows.Input;
 

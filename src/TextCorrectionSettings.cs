@@ -1,4 +1,4 @@
-using NanoJson;
+using Newtonsoft.Json;
 
 [JsonObject(MemberSerialization.OptIn)]
 internal class TextCorrectionSettings : SettingsSection

@@ -61,7 +61,7 @@ public static partial class UpdateMigrationVersion
         {
             // A null result leaves gN untouched; a parse failure also skips straight to deleting
             // the file.
-            List<FileVersionItem> obj = NanoJson.JsonConvert.DeserializeObject<List<FileVersionItem>>(File.ReadAllText(FPVersions));
+            List<FileVersionItem> obj = Newtonsoft.Json.JsonConvert.DeserializeObject<List<FileVersionItem>>(File.ReadAllText(FPVersions));
             if (obj != null)
             {
                 // Cleared before filling so gN holds exactly the migrated list, without merging in

@@ -1,4 +1,4 @@
-[NanoJson.JsonObjectAttribute( NanoJson.MemberSerialization.OptIn )]
+[Newtonsoft.Json.JsonObjectAttribute( Newtonsoft.Json.MemberSerialization.OptIn )]
 internal class AchievementViewModel : Jaldenex.ModelViewModelBase<Ixrelio.Common.Model.Interface.IAchievement> {
     public string DateString {
         // The date is prefixed with the localized "_ReceiveDate" label and a colon.
@@ -22,7 +22,7 @@ internal class AchievementViewModel : Jaldenex.ModelViewModelBase<Ixrelio.Common
     }
     public AchievementViewModel(Ixrelio.Common.Model.Interface.IAchievement model) : base( model ) {}
 }
-[NanoJson.JsonObjectAttribute( NanoJson.MemberSerialization.OptIn )]
+[Newtonsoft.Json.JsonObjectAttribute( Newtonsoft.Json.MemberSerialization.OptIn )]
 internal class RecognitionResponse {
     /// <summary>
     /// Results and ResultIndex map the "result" and "result_index" JSON members; only members
@@ -30,18 +30,18 @@ internal class RecognitionResponse {
     /// </summary>
     private RecognitionResult2[] results;
     private int resultIndex;
-    [NanoJson.JsonPropertyAttribute("result", false)]
+    [Newtonsoft.Json.JsonPropertyAttribute("result")]
     public RecognitionResult2[] Results {
         get { return this.results; }
         set { this.results = value; }
     }
-    [NanoJson.JsonPropertyAttribute("result_index", false)]
+    [Newtonsoft.Json.JsonPropertyAttribute("result_index")]
     public int ResultIndex {
         get { return this.resultIndex; }
         set { this.resultIndex = value; }
     }
 }
-[NanoJson.JsonObjectAttribute( NanoJson.MemberSerialization.OptIn )]
+[Newtonsoft.Json.JsonObjectAttribute( Newtonsoft.Json.MemberSerialization.OptIn )]
 internal class RecognitionResult2 {
     private RecognitionAlternative[] alternatives;
     /// <summary>
@@ -50,32 +50,32 @@ internal class RecognitionResult2 {
     /// </summary>
     private double stability;
     private bool isFinal;
-    [NanoJson.JsonPropertyAttribute("alternative", false)]
+    [Newtonsoft.Json.JsonPropertyAttribute("alternative")]
     public RecognitionAlternative[] Alternatives {
         get { return this.alternatives; }
         set { this.alternatives = value; }
     }
-    [NanoJson.JsonPropertyAttribute("stability", false)]
+    [Newtonsoft.Json.JsonPropertyAttribute("stability")]
     public double Stability {
         get { return this.stability; }
         set { this.stability = value; }
     }
-    [NanoJson.JsonPropertyAttribute("final", false)]
+    [Newtonsoft.Json.JsonPropertyAttribute("final")]
     public bool IsFinal {
         get { return this.isFinal; }
         set { this.isFinal = value; }
     }
 }
-[NanoJson.JsonObjectAttribute( NanoJson.MemberSerialization.OptIn )]
+[Newtonsoft.Json.JsonObjectAttribute( Newtonsoft.Json.MemberSerialization.OptIn )]
 internal class RecognitionAlternative {
     private string transcript;
     private double confidence;
-    [NanoJson.JsonPropertyAttribute("transcript", false)]
+    [Newtonsoft.Json.JsonPropertyAttribute("transcript")]
     public string Transcript {
         get { return this.transcript; }
         set { this.transcript = value; }
     }
-    [NanoJson.JsonPropertyAttribute("confidence", false)]
+    [Newtonsoft.Json.JsonPropertyAttribute("confidence")]
     public double Confidence {
         get { return this.confidence; }
         set { this.confidence = value; }
@@ -149,7 +149,7 @@ internal class PublicationViewModel : RatingViewModelBase<Ixrelio.Common.Model.P
             // Any exception here, including from a null Value or a missing removal list, is
             // logged, and RequestPack keeps whatever was already assigned, which may be null or a
             // pack only partly marked.
-            this.RequestPack = NanoJson.JsonConvert.DeserializeObject<Ixrelio.Common.Requests.PublishRequest.PublishRequestPack>( base.Model.Value );
+            this.RequestPack = Newtonsoft.Json.JsonConvert.DeserializeObject<Ixrelio.Common.Requests.PublishRequest.PublishRequestPack>( base.Model.Value );
             // Items listed for removal are flagged IsRemoved so views can tell them apart from
             // kept items; each of the six lists is walked in turn.
             foreach(Ixrelio.Common.Requests.PublishRequest.PublishRequestVariable variable in this.RequestPack.VariablesToRemove) {

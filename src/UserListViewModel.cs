@@ -7,7 +7,7 @@ using Ixrelio.Common;
 using Ixrelio.Common.Model;
 using Ixrelio.Common.Model.Interface;
 using Jaldenex;
-using NanoJson;
+using Newtonsoft.Json;
 using System.Threading.Tasks;
 
 internal class UserListViewModel : ViewModelBase

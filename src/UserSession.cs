@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 using Ixrelio.Common.Enums;
 using Ixrelio.Common.Model;
 using Ixrelio.Common.Requests;
-using NanoJson;
+using Newtonsoft.Json;
 
 /// <summary>
 /// The signed-in user of this device. Signs in through ServerApi.Authorize with the e-mail and

@@ -1,7 +1,7 @@
 using System;
 using Ixrelio.Common.Model;
 using Jaldenex;
-using NanoJson;
+using Newtonsoft.Json;
 
 internal class UsersOnlineViewModel : ViewModelBase
 {

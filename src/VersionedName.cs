@@ -1,4 +1,4 @@
-using NanoJson;
+using Newtonsoft.Json;
 
 #region Type VersionedName  ----------------------------------------------------
 /// <summary>
@@ -14,9 +14,9 @@ class VersionedName
         Version = version;
     }
 
-    [JsonProperty("N", false)]
+    [JsonProperty("N")]
     public string Name { get; set; }
-    [JsonProperty("V", false)]
+    [JsonProperty("V")]
     public int Version { get; set; }
 }
 #endregion

@@ -1,4 +1,4 @@
-using NanoJson;
+using Newtonsoft.Json;
 
 /// <summary>
 /// The language lists of the speech services, read from Languages.json (refreshed from the server's
@@ -7,6 +7,6 @@ using NanoJson;
 [JsonObject(MemberSerialization.OptIn)]
 internal class VoiceDialing
 {
-    [JsonProperty("Acapela", false)]
+    [JsonProperty("Acapela")]
     public CodeName[] Acapela { get; set; } = new CodeName[0];
 }

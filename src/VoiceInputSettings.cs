@@ -1,6 +1,6 @@
 using System.Windows.Input;
 using Jaldenex;
-using NanoJson;
+using Newtonsoft.Json;
 
 [JsonObject(MemberSerialization.OptIn)]
 internal class VoiceInputSettings : SettingsSection

@@ -1,6 +1,6 @@
 using Ixrelio.Common;
 using Microsoft.Win32;
-using NanoJson;
+using Newtonsoft.Json;
 using System.Windows.Controls;
 
 public partial class PublisherView : Grid {

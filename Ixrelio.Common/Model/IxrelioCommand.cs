@@ -5,7 +5,7 @@ using System.Linq;
 using Ixrelio.Common.Enums;
 using Ixrelio.Common.Model.Comparers;
 using Ixrelio.Common.Model.Interface;
-using NanoJson;
+using Newtonsoft.Json;
 
 namespace Ixrelio.Common.Model
 {

@@ -1,4 +1,4 @@
-using NanoJson;
+using Newtonsoft.Json;
 
 namespace Ixrelio.Common.Model
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using NanoJson;
+using Newtonsoft.Json;
 
 namespace Ixrelio.Common.Model
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
-using NanoJson;
+using Newtonsoft.Json;
 
 namespace Ixrelio.Common.Model
 {

@@ -1,6 +1,6 @@
 using System;
 using Ixrelio.Common.Enums;
-using NanoJson;
+using Newtonsoft.Json;
 
 namespace Ixrelio.Common.Model
 {

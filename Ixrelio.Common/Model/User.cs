@@ -1,7 +1,7 @@
 using System;
 using Ixrelio.Common.Enums;
 using Ixrelio.Common.Model.Interface;
-using NanoJson;
+using Newtonsoft.Json;
 
 namespace Ixrelio.Common.Model
 {

@@ -1,5 +1,5 @@
 using System;
-using NanoJson;
+using Newtonsoft.Json;
 
 namespace Ixrelio.Common.Model
 {

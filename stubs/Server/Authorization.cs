@@ -4,7 +4,7 @@
 // which the program's WebClient turns into the WebException its sign-in error path catches.
 using Ixrelio.Common.Requests;
 using Microsoft.AspNetCore.Http;
-using NanoJson;
+using Newtonsoft.Json;
 
 namespace Ixrelio.Server
 {

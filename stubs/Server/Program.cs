@@ -1,7 +1,7 @@
 // Stand-in for the product's web service (its source is not among the project's sources):
 // the HTTP side. Every path the program calls (ServerApi, DiagnosticCaptureHandler,
 // UpdateManager, ImagesCache, the resource loader) is answered here in the shape its caller
-// reads, with the program's own types from Ixrelio.Common written through NanoJson.
+// reads, with the program's own types from Ixrelio.Common written through Newtonsoft.Json.
 // Listens on http://localhost:53875/ (the program's -localSite address) unless --urls or
 // ASPNETCORE_URLS name another loopback address. Settings (command line --Name=value or
 // environment): DataFolder (files served from disk, default packs, change log),
@@ -21,7 +21,7 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using NanoJson;
+using Newtonsoft.Json;
 
 namespace Ixrelio.Server
 {

@@ -11,7 +11,7 @@ using System.Text;
 using Ixrelio.Common.Enums;
 using Ixrelio.Common.Model;
 using Ixrelio.Common.Requests.PublishRequest;
-using NanoJson;
+using Newtonsoft.Json;
 
 namespace Ixrelio.Server
 {

@@ -8,7 +8,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Ixrelio.Common.Enums;
-using NanoJson;
+using Newtonsoft.Json;
 using Xunit;
 
 /// <summary>

@@ -221,10 +221,10 @@ public class CommandTests
         var types = CommandEditorViewModel.ActionCategories.SelectMany(c => c).Concat(CommandEditorViewModel.PredefinedActions).Select(item => item.Value).ToArray();
         // InsertAction gives a new step its type's defaults; the command is saved as JSON and reopened.
         var steps = types.Select(type => new CommandAction(type, ActionDefinitions.GetDefaultParameters(type))).ToArray();
-        var reopened = NanoJson.JsonConvert.DeserializeObject<CommandAction[]>(NanoJson.JsonConvert.SerializeObject(steps));
+        var reopened = Newtonsoft.Json.JsonConvert.DeserializeObject<CommandAction[]>(Newtonsoft.Json.JsonConvert.SerializeObject(steps));
 
         Assert.Equal(types, reopened.Select(a => a.Type));
-        Assert.All(reopened, a => Assert.NotEqual(NanoJson.JsonConvert.SerializeObject(a), a.ToDisplayText()));
+        Assert.All(reopened, a => Assert.NotEqual(Newtonsoft.Json.JsonConvert.SerializeObject(a), a.ToDisplayText()));
         Assert.Equal(42, types.Distinct().Count());   // the palette offers each type of the step table once
     }
 

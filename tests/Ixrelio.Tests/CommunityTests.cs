@@ -6,7 +6,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Ixrelio.Common.Enums;
 using Ixrelio.Common.Model;
-using NanoJson;
+using Newtonsoft.Json;
 using Xunit;
 
 /// <summary>

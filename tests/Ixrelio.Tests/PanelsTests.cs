@@ -7,7 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Ixrelio.Common.Enums;
 using Ixrelio.Common.Model;
-using NanoJson;
+using Newtonsoft.Json;
 using Xunit;
 
 /// <summary>
@@ -82,7 +82,7 @@ public class PanelsTests
     }
 
     /// <summary>
-    /// Loading the settings (a restore loads the restored file) replaces the data's event list;
+    /// Loading the settings (a restore loads the restored file) refills the data's event list;
     /// the events panel shows the new list and follows it.
     /// </summary>
     [Fact]

@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using Ixrelio.Common.Enums;
 using Ixrelio.Common.Model;
-using NanoJson;
+using Newtonsoft.Json;
 using Xunit;
 
 /// <summary>

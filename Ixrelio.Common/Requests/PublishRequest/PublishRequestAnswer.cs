@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Ixrelio.Common.Model;
-using NanoJson;
+using Newtonsoft.Json;
 
 namespace Ixrelio.Common.Requests.PublishRequest
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using NanoJson;
+using Newtonsoft.Json;
 
 namespace Ixrelio.Common.Requests.PublishRequest
 {

@@ -5,7 +5,7 @@ using Ixrelio.Common.Model;
 using Ixrelio.Common.Requests;
 using Ixrelio.Common.Requests.PublishRequest;
 using Jaldenex;
-using NanoJson;
+using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.IO;
