@@ -32,11 +32,11 @@ public partial class JetAimDialog : Window
     /// Phrases are added in BindInputSource and must be removed on close, or they stay live after
     /// the window is gone.
     /// </summary>
-    private PhraseMatcher _veiksmasBand;
+    private PhraseMatcher _phraseMatcher;
     private string _commandLine;
 
-    private readonly PhraseCheck _veiksmasGrizti;
-    private readonly PhraseCheck[] _veiksmasTuscias;
+    private readonly PhraseCheck _backPhrase;
+    private readonly PhraseCheck[] _cancelPhrases;
 
     public JetAimDialog()
     {
@@ -48,8 +48,8 @@ public partial class JetAimDialog : Window
         Width = SystemParameters.VirtualScreenWidth;
         Height = SystemParameters.VirtualScreenHeight;
         Display(new int[0]);
-        _veiksmasGrizti = new PhraseCheck(ResourceExtensions.GetResource("_Back"), _Back);
-        _veiksmasTuscias = WordVariationStore.ExpandWordVariations(ResourceExtensions.GetResource("_Close"))
+        _backPhrase = new PhraseCheck(ResourceExtensions.GetResource("_Back"), OnBack);
+        _cancelPhrases = WordVariationStore.ExpandWordVariations(ResourceExtensions.GetResource("_Close"))
             .Union(WordVariationStore.ExpandWordVariations(ResourceExtensions.GetResource("_Cancel")))
             .Select(CreateCancelPhrase)
             .ToArray();
@@ -59,40 +59,40 @@ public partial class JetAimDialog : Window
         base.OnSourceInitialized(e);
         MouseWindowInfo.ExcludeFromAltTab(new WindowInteropHelper(this).Handle);
     }
-    internal void BindInputSource(PhraseMatcher veiksmasBand, string commandLine)
+    internal void BindInputSource(PhraseMatcher phraseMatcher, string commandLine)
     {
-        _veiksmasBand = veiksmasBand;
+        _phraseMatcher = phraseMatcher;
         _commandLine = commandLine;
-        _veiksmasBand.AddMatcher(DoubleClickCheck);
-        _veiksmasBand.AddPhrase(_veiksmasGrizti);
-        foreach (var veiksmas in _veiksmasTuscias)
+        _phraseMatcher.AddMatcher(DoubleClickCheck);
+        _phraseMatcher.AddPhrase(_backPhrase);
+        foreach (var phrase in _cancelPhrases)
         {
-            _veiksmasBand.AddPhrase(veiksmas);
+            _phraseMatcher.AddPhrase(phrase);
         }
     }
     private void Jetaim_OnClosed(object sender, EventArgs e)
     {
-        if (_veiksmasBand != null)
+        if (_phraseMatcher != null)
         {
-            _veiksmasBand.RemoveMatcher(DoubleClickCheck);
-            _veiksmasBand.RemovePhrase(_veiksmasGrizti);
-            foreach (var veiksmas in _veiksmasTuscias)
+            _phraseMatcher.RemoveMatcher(DoubleClickCheck);
+            _phraseMatcher.RemovePhrase(_backPhrase);
+            foreach (var phrase in _cancelPhrases)
             {
-                _veiksmasBand.RemovePhrase(veiksmas);
+                _phraseMatcher.RemovePhrase(phrase);
             }
         }
     }
     private PhraseCheck CreateCancelPhrase(string phrase)
     {
-        return new PhraseCheck(phrase, _CancelPress);
+        return new PhraseCheck(phrase, OnCancel);
     }
-    private bool _CancelPress()
+    private bool OnCancel()
     {
         // Speech callbacks arrive off the UI thread, so Close and Redisplay are marshalled to it.
         AppEnvironment.RunOnUiThread(new Action(Close), DispatcherPriority.Normal);
         return true;
     }
-    private bool _Back()
+    private bool OnBack()
     {
         if (_path.Count == 0)
         {
@@ -110,21 +110,21 @@ public partial class JetAimDialog : Window
     /// one step; a larger number such as 53 is taken digit by digit, and a 0 inside it stops and
     /// clicks. Text that is not a number or is negative returns false so other matchers can try it.
     /// </summary>
-    private bool DoubleClickCheck(string lytis)
+    private bool DoubleClickCheck(string text)
     {
-        int rod;
-        if (!int.TryParse(lytis.Replace(" ", "").Replace(",", ""), out rod) || rod < 0)
+        int number;
+        if (!int.TryParse(text.Replace(" ", "").Replace(",", ""), out number) || number < 0)
         {
             return false;
         }
-        if (rod == 0)
+        if (number == 0)
         {
             Click(_path);
             AppEnvironment.RunOnUiThread(new Action(Close), DispatcherPriority.Normal);
         }
-        else if (rod < 10)
+        else if (number < 10)
         {
-            _path.Add(rod);
+            _path.Add(number);
             if (_path.Count >= MaxDigits)
             {
                 Click(_path);
@@ -137,18 +137,18 @@ public partial class JetAimDialog : Window
         }
         else
         {
-            var values = rod.ToString();
+            var values = number.ToString();
             for (int i = 0; i < values.Length; i++)
             {
                 char value = values[i];
-                int valuforint = int.Parse(value.ToString());
-                if (valuforint == 0)
+                int digit = int.Parse(value.ToString());
+                if (digit == 0)
                 {
                     Click(_path);
                     AppEnvironment.RunOnUiThread(new Action(Close), DispatcherPriority.Normal);
                     return true;
                 }
-                _path.Add(valuforint);
+                _path.Add(digit);
                 if (_path.Count >= MaxDigits)
                 {
                     Click(_path);
@@ -164,20 +164,20 @@ public partial class JetAimDialog : Window
     /// w and h are in device pixels. On a 1920x1080 screen, path [5] gives a 640x360 cell at
     /// (640,360) and a target point of (960,540).
     /// </summary>
-    private void Click(IEnumerable<int> lytys)
+    private void Click(IEnumerable<int> path)
     {
         double y = 0;
         double x = 0;
-        var w_ = w;
-        var h_ = h;
-        foreach (var lytis in lytys)
+        var cellWidth = w;
+        var cellHeight = h;
+        foreach (var digit in path)
         {
-            w_ /= 3;
-            h_ /= 3;
-            y += ((lytis - 1) / 3) * h_;
-            x += ((lytis - 1) % 3) * w_;
+            cellWidth /= 3;
+            cellHeight /= 3;
+            y += ((digit - 1) / 3) * cellHeight;
+            x += ((digit - 1) % 3) * cellWidth;
         }
-        InputSimulator.MoveMouse((int)(x + w_ / 2), (int)(y + h_ / 2), MouseMoveType.Absolute, MouseMoveTranslation.None);
+        InputSimulator.MoveMouse((int)(x + cellWidth / 2), (int)(y + cellHeight / 2), MouseMoveType.Absolute, MouseMoveTranslation.None);
     }
     private void Redisplay()
     {
@@ -188,15 +188,15 @@ public partial class JetAimDialog : Window
     /// by 3, and the first row and column take up the offset. Text scales with the cell, and the
     /// shadow blur halves per level after the first.
     /// </summary>
-    private void Display(IEnumerable<int> lytys)
+    private void Display(IEnumerable<int> path)
     {
         double top = Top;
         double left = Left;
         double width = Width;
         double height = Height;
 
-        var count = lytys.Count();
-        foreach (int v in lytys)
+        var count = path.Count();
+        foreach (int v in path)
         {
             width /= 3;
             height /= 3;
