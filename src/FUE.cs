@@ -43,15 +43,15 @@ internal class BrowserFueViewModel : FueStepViewModel
 
     public BrowserFueViewModel() : base(ResourceExtensions.GetResource("_FUE_Browser_Skip"), () => AppBootstrap.SettingsRoot.User.IsBrowserFueCompleted = true)
     {
-        Tiles.Add(new BrowserTile(Comand, "o9czyf28mE2wL57xLfR19g".ParseGuid(), "Chrome", ResourceExtensions.GetResource("_Chrome"),
+        Tiles.Add(new BrowserTile(CloseAfterDelay, "o9czyf28mE2wL57xLfR19g".ParseGuid(), "Chrome", ResourceExtensions.GetResource("_Chrome"),
             "https://chrome.google.com/webstore/detail/ixrelio-chromium-extension/kkfnfemdemphdadfolkmoimpeibeiadc"));
-        Tiles.Add(new BrowserTile(Comand, "XXQRhKlFgk2orum2b91qPA".ParseGuid(), "Opera", ResourceExtensions.GetResource("_Opera"),
+        Tiles.Add(new BrowserTile(CloseAfterDelay, "XXQRhKlFgk2orum2b91qPA".ParseGuid(), "Opera", ResourceExtensions.GetResource("_Opera"),
             "https://addons.opera.com/ru/extensions/details/ixrelio-chromium-extension/"));
-        Tiles.Add(new BrowserTile(Comand, "fJWxGc0zYUuspbfNuvhzWg".ParseGuid(), "Firefox", ResourceExtensions.GetResource("_FireFox"),
+        Tiles.Add(new BrowserTile(CloseAfterDelay, "fJWxGc0zYUuspbfNuvhzWg".ParseGuid(), "Firefox", ResourceExtensions.GetResource("_FireFox"),
             "https://addons.mozilla.org/ru/firefox/addon/ixrelio-browser-extension/"));
-        Tiles.Add(new BrowserTile(Comand, "u1FQcla-r0WuVfxn2DKQ4A".ParseGuid(), "Yandex", ResourceExtensions.GetResource("_Yandex"),
+        Tiles.Add(new BrowserTile(CloseAfterDelay, "u1FQcla-r0WuVfxn2DKQ4A".ParseGuid(), "Yandex", ResourceExtensions.GetResource("_Yandex"),
             "https://chrome.google.com/webstore/detail/ixrelio-chromium-extension/kkfnfemdemphdadfolkmoimpeibeiadc"));
-        Tiles.Add(new BrowserTile(Comand, "0xgbrzJ3bUCvNkUirX1FxQ".ParseGuid(), "Vivaldi", ResourceExtensions.GetResource("_Vivaldi"),
+        Tiles.Add(new BrowserTile(CloseAfterDelay, "0xgbrzJ3bUCvNkUirX1FxQ".ParseGuid(), "Vivaldi", ResourceExtensions.GetResource("_Vivaldi"),
             "https://chrome.google.com/webstore/detail/ixrelio-chromium-extension/kkfnfemdemphdadfolkmoimpeibeiadc"));
     }
 
@@ -63,9 +63,9 @@ internal class BrowserFueViewModel : FueStepViewModel
     {
         IsControlsVisible = false;
         IsAnimationVisible = true;
-        // Each tile gets Comand as its post action, so opening any extension page also closes the
+        // Each tile gets CloseAfterDelay as its post action, so opening any extension page also closes the
         // whole step after the delay.
-        Comand();
+        CloseAfterDelay();
         return true;
     }
 
@@ -73,7 +73,7 @@ internal class BrowserFueViewModel : FueStepViewModel
     /// async void, so the close flow does not wait; CleanUp here also runs the skip action that
     /// marks the browser step completed.
     /// </summary>
-    private async void Comand()
+    private async void CloseAfterDelay()
     {
         await Task.Delay(1000);
         CleanUp();
@@ -190,7 +190,7 @@ internal class AcceptRulesViewModel : FueStepViewModel
 
     public AcceptRulesViewModel() : base(ResourceExtensions.GetResource("_IAcceptThisRules"), () => AppBootstrap.SettingsRoot.User.IsPublisherFUECompleted = true)
     {
-        _cancelCommand = new RelayCommand(Cansel);
+        _cancelCommand = new RelayCommand(Cancel);
         _speechCommand = new PhraseCheck(ResourceExtensions.GetResource("_Back"), OnBack);
         actionHub.AddPhrase(_speechCommand);
     }
@@ -209,7 +209,7 @@ internal class AcceptRulesViewModel : FueStepViewModel
         base.CleanUp();
     }
 
-    private void Cansel()
+    private void Cancel()
     {
         // Nulling completeAction means a later CleanUp will not set IsPublisherFUECompleted;
         // cancelling leaves the step unfinished.
@@ -326,11 +326,11 @@ internal class HelloStepViewModel : FueStepViewModel
     {
         IsControlsVisible = false;
         IsAnimationVisible = true;
-        Comand();
+        CloseAfterDelay();
         return true;
     }
 
-    private async void Comand()
+    private async void CloseAfterDelay()
     {
         await Task.Delay(1000);
         CleanUp();
