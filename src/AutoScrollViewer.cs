@@ -15,8 +15,8 @@ public class AutoScrollViewer : FlowScrollViewer
         DependencyProperty.Register("ContentMargin", typeof(Thickness), typeof(AutoScrollViewer),
             new PropertyMetadata(new Thickness(0, 2000, 0, 0)));
 
-    private int itemHeight = 100;
-    private int itemWidth = 4;
+    private int scrollStep = 100;
+    private int contentLeftInset = 4;
 
     public Thickness ContentMargin
     {
@@ -24,12 +24,8 @@ public class AutoScrollViewer : FlowScrollViewer
         set => SetValue(ContentMarginProperty, value);
     }
 
-    /// <summary>
-    /// ScrollStep is stored in itemHeight and ContentLeftInset in itemWidth; the field names do not
-    /// match the properties.
-    /// </summary>
-    public int ScrollStep { get => itemHeight; set => itemHeight = value; }
-    public int ContentLeftInset { get => itemWidth; set => itemWidth = value; }
+    public int ScrollStep { get => scrollStep; set => scrollStep = value; }
+    public int ContentLeftInset { get => contentLeftInset; set => contentLeftInset = value; }
 
     public AutoScrollViewer()
     {

@@ -15,7 +15,7 @@ public partial class MainWindow : ShadowWindow
     public static DrawingImage StopIcon { get; private set; }
     public static DrawingImage PauseIconLarge { get; private set; }
 
-    private WorkspacePanel Contain;
+    private WorkspacePanel workspacePanel;
 
     private TaskbarProgressViewModel ViewModel => DataContext as TaskbarProgressViewModel;
 
@@ -48,16 +48,16 @@ public partial class MainWindow : ShadowWindow
         // The replaced workspace's users-online view model (the Community tab's) lets go of the
         // messenger, so the market's button reaches the new one.
         ((UsersOnlineViewModel)AppState2.Instance.Tabs[2].Page.DataContext).CleanUp();
-        Contain = new WorkspacePanel();
+        workspacePanel = new WorkspacePanel();
         // Inserted at index 0 so that any later children, such as the splash, draw above the
         // workspace.
-        RootGrid.Children.Insert(0, Contain);
+        RootGrid.Children.Insert(0, workspacePanel);
     }
 
     public void AddContentPanel()
     {
-        Contain = new WorkspacePanel();
-        RootGrid.Children.Insert(0, Contain);
+        workspacePanel = new WorkspacePanel();
+        RootGrid.Children.Insert(0, workspacePanel);
     }
 
     public void RemoveSplash()
@@ -67,9 +67,9 @@ public partial class MainWindow : ShadowWindow
         // scope would fail.
         UnregisterName("SplashView");
         SplashView = null;
-        // Contain must already exist here, so AddContentPanel or ReloadContent has to run before
+        // workspacePanel must already exist here, so AddContentPanel or ReloadContent has to run before
         // this method.
-        Contain.StartIdleAnimation();
+        workspacePanel.StartIdleAnimation();
     }
 
     public void InitializeTaskbar()
