@@ -145,8 +145,8 @@ public partial class HelpPage : Div
         // A count above 5 means the section already holds content, so a second first-page load
         // would duplicate the version line and releases.
         if (DocumentViewer == null || changeLogHaveLoad || changeLogIsOver || LoadingOverlay.Visibility == Visibility.Visible || !(DocumentViewer.Document.Blocks.ElementAt(ChangeLogSectionIndex) is Section sect) || sect.Blocks.Count > 5) return;
-        string _sections = ResourceExtensions.GetResource("_ApplicationVersion") + ": " + AppEnvironment.Version + (AppEnvironment.IsAdministrator ? " (Administrator)" : "");
-        sect.Blocks.Add(new Paragraph(new Run(_sections)));
+        string versionLine = ResourceExtensions.GetResource("_ApplicationVersion") + ": " + AppEnvironment.Version + (AppEnvironment.IsAdministrator ? " (Administrator)" : "");
+        sect.Blocks.Add(new Paragraph(new Run(versionLine)));
         // This check only re-tests the count after one paragraph was added; the section still had
         // at most 5 blocks before it.
         if (sect.Blocks.Count > 5) return;

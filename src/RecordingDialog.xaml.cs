@@ -8,7 +8,7 @@ public partial class RecordingDialog
     /// <summary>
     /// Length of one countdown tick; the display shows tenths of a second.
     /// </summary>
-    private static readonly TimeSpan Time = TimeSpan.FromMilliseconds(100);
+    private static readonly TimeSpan Tick = TimeSpan.FromMilliseconds(100);
 
     private TimeSpan _remainingTime;
 
@@ -40,8 +40,8 @@ public partial class RecordingDialog
             // Shows seconds and tenths, e.g. 1.5 s shows "1.5", then "1.4", down to "0.1". Once
             // the time reaches zero the dialog closes with true.
             countdownText.Text = _remainingTime.Seconds + "." + _remainingTime.Milliseconds / 100;
-            _remainingTime = _remainingTime.Add(-Time);
-            await Task.Delay(Time);
+            _remainingTime = _remainingTime.Add(-Tick);
+            await Task.Delay(Tick);
         }
 
         DialogResult = true;

@@ -64,12 +64,12 @@ class UpdateDialogViewModel : ViewModelBase
     public async Task<RecoveryAction> ShowDialogAsync()
     {
         // A fresh source per call, so a result from an earlier dialog cannot complete this one.
-        var CS = new TaskCompletionSource<RecoveryAction>();
-        this._resultSource = CS;
+        var source = new TaskCompletionSource<RecoveryAction>();
+        this._resultSource = source;
         this.IsSettingsDialogVisible = true;
-        var Result = await CS.Task;
+        var result = await source.Task;
         this.IsSettingsDialogVisible = false;
-        return Result;
+        return result;
     }
     private void OnResult(RecoveryAction result)
     {
