@@ -192,13 +192,12 @@ public class ScheduleParser {
         }
 
         for (int i = 0; i < NumberWords.Length; i++) {
-          var j = i;
           // Matches on the first two letters only, so inflected or misheard number words still map
           // to their index; words starting like a unit word are skipped.
-          if (word.Take(2).SequenceEqual(NumberWords[j].Take(2))) {
+          if (word.Take(2).SequenceEqual(NumberWords[i].Take(2))) {
             if (!UnitWords.Any(k => k.Any(word.StartsWith))) {
-              text = text.Replace("0 " + word, j.ToString());
-              text = text.Replace(word, j.ToString());
+              text = text.Replace("0 " + word, i.ToString());
+              text = text.Replace(word, i.ToString());
             }
           }
         }
