@@ -126,7 +126,7 @@ internal class PackChanges : ModelRemovalViewModel<Pack>
 			// Category fields fall back to the server values when only commands were ticked, so a
 			// category listed just for its commands goes out unchanged apart from those commands; a
 			// new category has no server values, so it goes out with its own.
-			var r = new Ixrelio.Common.Requests.PublishRequest.PublishRequestCategory()
+			return new Ixrelio.Common.Requests.PublishRequest.PublishRequestCategory()
 			{
 				ID = q.Model.ID,
 				Name = q.ServerModel == null || q.IsSelected && q.IsNameDifferent ? q.Model.Name : q.ServerModel.Name,
@@ -135,7 +135,6 @@ internal class PackChanges : ModelRemovalViewModel<Pack>
 				OldOrder = q.IsSelected && q.IsOrderDifferent ? q.ServerModel?.Order : null,
 				Commands = GetCommandsToUpdate(q.Commands.Where(c => c.IsSelected))
 			};
-			return r;
 		}).ToArray();
 	}
 	Ixrelio.Common.Requests.PublishRequest.PublishRequestCommand[] GetCommandsToUpdate(IEnumerable<CommandDiffViewModel> Commands)
