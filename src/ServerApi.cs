@@ -87,8 +87,8 @@ class ServerApi
 
 	public void Vote(RatingObject target, int value)
 		{
-		if (target is MarketPack) DownloadString("vote?actionType=1&value=" + value.ToString() + "&objectID=" + ((MarketPack)target).ID.ToString() + "&" + GetAuthQuery());
-		if (target is Publication) DownloadString("vote?actionType=2&value=" + value.ToString() + "&objectID=" + ((Publication)target).ID.ToString() + "&" + GetAuthQuery());
+		if (target is MarketPack) DownloadString("vote?actionType=1&value=" + value.ToString() + "&objectID=" + target.ID.ToString() + "&" + GetAuthQuery());
+		if (target is Publication) DownloadString("vote?actionType=2&value=" + value.ToString() + "&objectID=" + target.ID.ToString() + "&" + GetAuthQuery());
 		}
 
 	public string GetProfilePublications(Guid profileUserId, int skip = 0, int take = 10) => DownloadString("ProfilePublications?profileUserID=" + profileUserId.ToString() + "&skip=" + skip.ToString() + "&take=" + take.ToString() + "&" + GetAuthQuery());

@@ -9,7 +9,7 @@ internal class AchievementViewModel : Jaldenex.ModelViewModelBase<Ixrelio.Common
             // The brush key is "br_" plus the enum member name of Color, e.g. a Color named Gold
             // looks up "br_Gold"; a value with no named member makes GetName return null and the
             // key is just "br_".
-            return ResourceExtensions.GetResource<System.Windows.Media.SolidColorBrush>("br_" + System.Enum.GetName( typeof( Ixrelio.Common.Enums.AchievementColor ) , ( Ixrelio.Common.Enums.AchievementColor ) base.Model.Color ) );
+            return ResourceExtensions.GetResource<System.Windows.Media.SolidColorBrush>("br_" + System.Enum.GetName( typeof( Ixrelio.Common.Enums.AchievementColor ) , base.Model.Color ) );
         }
     }
     public string Name {
@@ -229,7 +229,7 @@ internal class PublicationViewModel : RatingViewModelBase<Ixrelio.Common.Model.P
         this.logger = AppBootstrap.HttpService;
         this.clickCommand = new Jaldenex.RelayCommand( new System.Action( this.Open ) );
         this.closeCommand = new Jaldenex.RelayCommand( new System.Action( this.Close ) );
-        this.user = new UserViewModel( ( (Ixrelio.Common.Model.RatingObject) model ).CreatedBy );
+        this.user = new UserViewModel( model.CreatedBy );
         // The pack must be loaded before the image, because LoadImageAsync reads RequestPack.ID
         // and returns at once when the pack is null.
         this.LoadRequestPack();
@@ -324,7 +324,7 @@ internal class UserViewModel : Jaldenex.ModelViewModelBase<Ixrelio.Common.Model.
         this.IsAvatarLoading = true;
         // The avatar field is assigned directly rather than through a setter, so a view only
         // learns of it through the notification below.
-        this.avatar = await this.imageLoader.GetImageAsync( new ImageKey( Ixrelio.Common.Enums.ImageCategory.User , Ixrelio.Common.Enums.ImageSize.Small , ( (Ixrelio.Common.Model.Interface.IIdentificationObject) base.Model ).ID ) );
+        this.avatar = await this.imageLoader.GetImageAsync( new ImageKey( Ixrelio.Common.Enums.ImageCategory.User , Ixrelio.Common.Enums.ImageSize.Small , base.Model.ID ) );
         this.IsAvatarLoading = false;
         // A null result raises nothing, so IsAvatarVisible stays false, and the next read of
         // Avatar starts another load because the loading flag is cleared.
@@ -338,6 +338,6 @@ internal class UserViewModel : Jaldenex.ModelViewModelBase<Ixrelio.Common.Model.
     }
     private void Navigate() {
         // Navigation is skipped when transport is null, and ShowPublications is passed the user ID.
-        this.transport?.ShowPublications( ( (Ixrelio.Common.Model.Interface.IIdentificationObject) base.Model ).ID , null );
+        this.transport?.ShowPublications( base.Model.ID , null );
     }
 }
