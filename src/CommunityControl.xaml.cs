@@ -24,10 +24,10 @@ public partial class CommunityView : ViewModelGrid
     /// </summary>
     public void RefreshContent()
     {
-        var lazy = this.ContentHost.Child as AuthorizationPage;
+        var page = this.ContentHost.Child as AuthorizationPage;
 
-        if (lazy != null)
-            lazy.RegisterPasswordSetter();
+        if (page != null)
+            page.RegisterPasswordSetter();
     }
 
     private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
@@ -63,7 +63,7 @@ public partial class CommunityView : ViewModelGrid
     {
         if (e.AddedItems.Count == 0 || !(e.AddedItems[0] is UserViewModel user))
             return;
-        var userId = ((IIdentificationObject)user.Model).ID;
+        var userId = user.Model.ID;
         try
         {
             var profile = await Task.Run(() => JsonConvert.DeserializeObject<UserProfile>(AppBootstrap.ApiClient.GetUserProfile(userId)));

@@ -16,7 +16,7 @@ class ImageKey
     public Guid ID { get { return _id; } }
     public ImageSize Size { get { return _size; } }
     public ImageCategory Category { get { return _category; } }
-    public string LocalPath { get { return _uri; } set { _uri = value; } }
+    public string Url { get { return _uri; } set { _uri = value; } }
 
     public ImageKey(ImageCategory category, ImageSize size, Guid id)
     {
@@ -33,7 +33,7 @@ class ImageKey
     }
 
     /// <summary>
-    /// Identity is ID, size and category; LocalPath is ignored, matching GetHashCode.
+    /// Identity is ID, size and category; Url is ignored, matching GetHashCode.
     /// </summary>
     public bool IsSameImage(ImageKey other)
     {
@@ -63,11 +63,11 @@ class ImageLoader
     private readonly AsyncMemo<ImageKey, BitmapImage> _imagesCache = new AsyncMemo<ImageKey, BitmapImage>();
     private string _localCachePath;
     private Logger _errors;
-    private ServerApi _localUriProvider;
+    private ServerApi _server;
 
-    public void Initialize(ServerApi localUriProvider, Logger errors, string localCachePath)
+    public void Initialize(ServerApi server, Logger errors, string localCachePath)
     {
-        _localUriProvider = localUriProvider;
+        _server = server;
         _errors = errors;
         _localCachePath = localCachePath;
 
@@ -84,15 +84,15 @@ class ImageLoader
 
     public Task<BitmapImage> GetImageAsync(ImageKey imageData)
     {
-        // LocalPath is refreshed before the cache lookup, but it takes no part in equality, so the
+        // Url is refreshed before the cache lookup, but it takes no part in equality, so the
         // key still matches an earlier entry.
-        imageData.LocalPath = _localUriProvider.GetImageUrl(imageData);
+        imageData.Url = _server.GetImageUrl(imageData);
         return _imagesCache.GetOrCreateAsync(imageData, LoadImage);
     }
 
     public void SaveImage(ImageKey imageData, byte[] imageSourceData)
     {
-        imageData.LocalPath = _localUriProvider.GetImageUrl(imageData);
+        imageData.Url = _server.GetImageUrl(imageData);
         try
         {
             var localPath = imageData.BuildFilePath(_localCachePath);
@@ -150,9 +150,9 @@ class ImageLoader
                 }
                 return await GetLocalCopy(localPath).ConfigureAwait(false);
             }
-            // LocalPath holds the server URL set in GetImageAsync, despite its name.
+            // Url holds the server URL set in GetImageAsync.
             using var client = new WebClientEx(10);
-            var image = await client.DownloadDataTaskAsync(imageData.LocalPath).ConfigureAwait(false);
+            var image = await client.DownloadDataTaskAsync(imageData.Url).ConfigureAwait(false);
             SaveLocalCopy(localPath, image);
             return image;
         }

@@ -65,7 +65,7 @@ internal class MarketPackViewModel : RatingViewModelBase<MarketPack>
             "IsDownloadVisible",
             "DownloadsString" );
 
-        var dc = notifier.Notify(
+        var notification = notifier.Notify(
             $"`{Model.Name}` {ResourceExtensions.GetResource( "_DownloadStarted" )}",
             NotificationType.Normal,
             30,
@@ -79,7 +79,7 @@ internal class MarketPackViewModel : RatingViewModelBase<MarketPack>
             // null when the load failed and then nothing is added to the collection.
             if ( packTask.IsCompleted && LoadedPack != null )
             {
-                var c = new Pack
+                var pack = new Pack
                 {
                     ID = Model.ID,
                     Name = Model.Name,
@@ -88,18 +88,18 @@ internal class MarketPackViewModel : RatingViewModelBase<MarketPack>
                     IsEnabled = true
                 };
 
-                c.Categories.AddRange(
+                pack.Categories.AddRange(
                     LoadedPack.Categories );
-                c.Answers.AddRange(
+                pack.Answers.AddRange(
                     LoadedPack.Answers );
-                c.Questions.AddRange(
+                pack.Questions.AddRange(
                     LoadedPack.Questions );
-                c.Rules.AddRange(
+                pack.Rules.AddRange(
                     LoadedPack.Rules );
-                c.Variables.AddRange(
+                pack.Variables.AddRange(
                     LoadedPack.Variables );
 
-                settings.Data.Packs.Add( c );
+                settings.Data.Packs.Add( pack );
 
                 // The displayed count is bumped locally; DownloadsString is refreshed in the
                 // finally block.
@@ -113,9 +113,9 @@ internal class MarketPackViewModel : RatingViewModelBase<MarketPack>
         }
         finally
         {
-            dc.Text = $"`{Model.Name}` {ResourceExtensions.GetResource( "_DownloadCompleted" )}";
-            dc.Type = NotificationType.Success;
-            dc.DisplaySeconds = 3;
+            notification.Text = $"`{Model.Name}` {ResourceExtensions.GetResource( "_DownloadCompleted" )}";
+            notification.Type = NotificationType.Success;
+            notification.DisplaySeconds = 3;
             isDownloading = false;
 
             RaisePropertyChanged(
@@ -198,9 +198,9 @@ internal class MarketPackViewModel : RatingViewModelBase<MarketPack>
 
             // Commands inside each category, and then the categories themselves, are ordered by
             // their Order value before the pack is used.
-            foreach (var _ in pack.Categories)
+            foreach (var category in pack.Categories)
             {
-                _.Commands.Sort(
+                category.Commands.Sort(
                     b => b.Order );
             }
 

@@ -46,7 +46,7 @@ class MarketplaceViewModel : ViewModelBase
         settings_.Data.Packs.CollectionChanged += Packs_CollectionChanged;
         // These subscriptions are removed in CleanUp; skipping it keeps this view model alive
         // through the store and settings events.
-        packStore_.PacksChanged += SettingsSheet_SettingsChanged;
+        packStore_.PacksChanged += PackStore_PacksChanged;
         // A user's publications asked for (PublicationLoader lists them) are shown on this tab.
         transport_ = AppBootstrap.DialogState;
         transport_.PublicationsChanged += Transport_PublicationsChanged;
@@ -65,7 +65,7 @@ class MarketplaceViewModel : ViewModelBase
         return string.IsNullOrWhiteSpace(searchString) || searchString.Length < 2 || pack.Model.Name.ToLower().Contains(searchString.ToLower());
     }
 
-    void SettingsSheet_SettingsChanged(object sender, EventArgs e)
+    void PackStore_PacksChanged(object sender, EventArgs e)
     {
         RaisePropertyChanged("Culture", "IsUserLoggedIn", "UsersOnline");
     }
@@ -76,7 +76,7 @@ class MarketplaceViewModel : ViewModelBase
     public override void CleanUp()
     {
         settings_.Data.Packs.CollectionChanged -= Packs_CollectionChanged;
-        packStore_.PacksChanged -= SettingsSheet_SettingsChanged;
+        packStore_.PacksChanged -= PackStore_PacksChanged;
         transport_.PublicationsChanged -= Transport_PublicationsChanged;
         Packs.Dispose();
         Publications.Dispose();

@@ -270,14 +270,14 @@ internal class PublicationLoader
         isLoading = true;
         try
         {
-            Publication[] array = await Task.Run(() => LoadFirstPage());
+            Publication[] page = await Task.Run(() => LoadFirstPage());
             // A failed (null) first page leaves the current list and the refresh time as they are,
             // so the next call tries again at once; an empty one empties the list.
-            if (array != null)
+            if (page != null)
             {
                 Publications.Clear();
                 allLoaded = false;
-                foreach (Publication item in array)
+                foreach (Publication item in page)
                 {
                     Publications.Add(item);
                 }
@@ -307,23 +307,23 @@ internal class PublicationLoader
         isLoading = true;
         try
         {
-            Publication[] obj = await Task.Run(() => LoadNextPage());
+            Publication[] page = await Task.Run(() => LoadNextPage());
             // A failed load returns without setting allLoaded, so a later call retries the same
             // offset.
-            if (obj == null)
+            if (page == null)
             {
                 return;
             }
 
             // Only an empty page marks the end, so a short final page costs one more empty request
             // before paging stops.
-            if (obj.Length == 0)
+            if (page.Length == 0)
             {
                 allLoaded = true;
                 return;
             }
 
-            foreach (Publication item in obj)
+            foreach (Publication item in page)
             {
                 Publications.Add(item);
             }

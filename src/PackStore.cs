@@ -173,7 +173,7 @@ class PackStore
 			{
 				try
 				{
-					AddLocalPack(LocalPack);
+					MergeServerCopy(LocalPack);
 					// The version is raised only if the merge did not throw, so a failed merge is
 					// retried on a later refresh, with no download recorded and no notice.
 					LocalPack.Version=ServerPack.Version;
@@ -201,7 +201,7 @@ class PackStore
 		}
 	}
 
-	void AddLocalPack(Pack localPack)
+	void MergeServerCopy(Pack localPack)
 	{
 		try
 		{
@@ -287,7 +287,7 @@ class PackStore
 					}
 			}
 			// Inserting at Order throws if Order exceeds the current category count; the exception
-			// is logged and AddLocalPack raises the failed merge to its caller.
+			// is logged and MergeServerCopy raises the failed merge to its caller.
 			localPack.Categories.Insert(category.Order, category);
 		}
 		else

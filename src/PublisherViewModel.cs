@@ -82,11 +82,11 @@ class PublisherViewModel : ViewModelBase
 			IsVisible = true;
 			IsLoadingVisible = true;
 
-			Pack newBundleToPublish;
+			Pack serverCopy;
 
 			try
 			{
-				newBundleToPublish = await Task.Run(() =>
+				serverCopy = await Task.Run(() =>
 				{
 					string serverPackJson = AppBootstrap.ApiClient.GetPack(currentPack.ID);
 
@@ -111,13 +111,13 @@ class PublisherViewModel : ViewModelBase
 					}
 				});
 
-				var changesGetter = new PackChanges(currentPack, newBundleToPublish);
+				var changes = new PackChanges(currentPack, serverCopy);
 
-				await Task.Run(() => changesGetter.CalculateChanges());
+				await Task.Run(() => changes.CalculateChanges());
 
 				IsLoadingVisible = false;
 
-				if (changesGetter.ContainsZeroChanges)
+				if (changes.ContainsZeroChanges)
 				{
 					IsVisible = false;
 					// The task may already have completed (an earlier hide), so TrySetResult, as in
@@ -129,14 +129,14 @@ class PublisherViewModel : ViewModelBase
 
 				// Above 1000 changes the review panel is skipped and everything is published at
 				// once. False tells the caller nothing is shown.
-				if (changesGetter.ChangesCount > 1000)
+				if (changes.ChangesCount > 1000)
 				{
-					changesGetter.SelectAllToRemove();
-					Publish(changesGetter.ToPublishRequest());
+					changes.SelectAllToRemove();
+					Publish(changes.ToPublishRequest());
 					return false;
 				}
 
-				Pack = changesGetter;
+				Pack = changes;
 				// HeaderText is computed from Pack, so its change must be raised by hand.
 				RaisePropertyChangedExplicit("HeaderText");
 				return true;
@@ -184,7 +184,7 @@ class PublisherViewModel : ViewModelBase
 				return;
 			}
 
-			Publication[] arrayForSending = await Task.Run(() =>
+			Publication[] publications = await Task.Run(() =>
 			{
 				try
 				{
@@ -197,7 +197,7 @@ class PublisherViewModel : ViewModelBase
 				}
 			});
 
-			if (arrayForSending == null)
+			if (publications == null)
 				m_notificator.Notify(ResourceExtensions.GetResource("_DataUploadError"), NotificationType.Error, 3, null, false);
 			else
 			{
@@ -215,7 +215,7 @@ class PublisherViewModel : ViewModelBase
 				if (published != null && local != null)
 					local.Version = published.Version;
 
-				m_model.ShowPublications(m_credentials.User.ID, arrayForSending);
+				m_model.ShowPublications(m_credentials.User.ID, publications);
 			}
 		}
 		catch (Exception ex)

@@ -99,10 +99,10 @@ class RatingViewModelBase<T> : ModelViewModelBase<T> where T : RatingObject
         Voted = 1;
         // The vote is sent off the UI thread and the local counts are already updated; a failed
         // call is only logged, never rolled back.
-        ThreadPool.QueueUserWorkItem(SendVoteViaApi);
+        ThreadPool.QueueUserWorkItem(SendLikeViaApi);
     }
 
-    private void SendVoteViaApi(object o)
+    private void SendLikeViaApi(object o)
     {
         try
         {
@@ -129,10 +129,10 @@ class RatingViewModelBase<T> : ModelViewModelBase<T> where T : RatingObject
         ++Dislikes;
         Likes -= Voted == 0 ? 0 : 1;
         Voted = -1;
-        ThreadPool.QueueUserWorkItem(ExecuteVoteViaApi);
+        ThreadPool.QueueUserWorkItem(SendDislikeViaApi);
     }
 
-    private void ExecuteVoteViaApi(object o)
+    private void SendDislikeViaApi(object o)
     {
         try
         {

@@ -66,7 +66,7 @@ internal class UserListViewModel : ViewModelBase
 
             // The server call and the JSON parsing run on a pool thread. After the await, Users is
             // filled on the calling context.
-            var users = await Task.Run(() => GetUsersString());
+            var users = await Task.Run(() => DownloadUsers());
             // Number is the user's place in the list, as the top lists show it.
             Users.AddRange(users.Select((u, i) => new UserViewModel(u) { Number = (i + 1).ToString() }));
         }
@@ -81,7 +81,7 @@ internal class UserListViewModel : ViewModelBase
         IsLoadingVisible = false;
     }
 
-    System.Collections.Generic.List<User> GetUsersString()
+    System.Collections.Generic.List<User> DownloadUsers()
     {
         var users = _source(_requestService);
 

@@ -10,10 +10,10 @@ using System.Windows.Media;
 /// </summary>
 class UserProfileViewModel : ModelViewModelBase<UserProfile>
 {
-  readonly ImageLoader da;
+  readonly ImageLoader imageLoader;
   public UserProfileViewModel(UserProfile model) : base(model)
   {
-    da = AppBootstrap.Clock;
+    imageLoader = AppBootstrap.Clock;
   }
 
   private ImageSource avatarImage;
@@ -57,7 +57,7 @@ class UserProfileViewModel : ModelViewModelBase<UserProfile>
   public async void LoadAvatar()
   {
     IsAvatarLoading = true;
-    avatarImage = await da.GetImageAsync(new ImageKey(ImageCategory.User, ImageSize.Regular, Model.ID));
+    avatarImage = await imageLoader.GetImageAsync(new ImageKey(ImageCategory.User, ImageSize.Regular, Model.ID));
     IsAvatarLoading = false;
     // Nothing is raised when no image was found, so a later read of Avatar will try loading again.
     if (avatarImage != null)
