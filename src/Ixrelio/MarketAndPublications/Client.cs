@@ -28,24 +28,23 @@ namespace Ixrelio.MarketAndPublications
 
 		private string _parameters => "userID=" + ID + "&session=" + Session + "&culture=" + GuiDev.CurrentCulture;
 
-		private string qp(string s)
+		private string DownloadString(string s)
 		{
 			var requestHelper = new WebClientEx(10);
-			var responseString = requestHelper.DownloadString(Site + s);
-			return responseString;
+			return requestHelper.DownloadString(Site + s);
 		}
 
 		public string GetReputationTop()
 		{
-			return qp("getReputationTopUsers");
+			return DownloadString("getReputationTopUsers");
 		}
 		public string GetDonatedTop()
 		{
-			return qp("getDonatedTopUsers");
+			return DownloadString("getDonatedTopUsers");
 		}
 		public string GetSoundsList()
 		{
-			return qp("SoundsList");
+			return DownloadString("SoundsList");
 		}
 
 		public void DownloadSound(string sound)
@@ -57,17 +56,17 @@ namespace Ixrelio.MarketAndPublications
 
 		public string GetIsOnline()
 		{
-			return qp("Online?" + _parameters);
+			return DownloadString("Online?" + _parameters);
 		}
 
 		public void DownloadPack(Guid id)
 		{
-			qp("downloadpack?packID=" + id + "&" + _parameters);
+			DownloadString("downloadpack?packID=" + id + "&" + _parameters);
 		}
 
 		public string GetChangelog(int skip, int take)
 		{
-			return qp(string.Format("getchangelog?skip={0}&take={1}&culture={2}", skip, take, GuiDev.CurrentCulture));
+			return DownloadString(string.Format("getchangelog?skip={0}&take={1}&culture={2}", skip, take, GuiDev.CurrentCulture));
 		}
 
 		public string GetImageSiteId(ChangesGuid ids)
@@ -98,31 +97,30 @@ namespace Ixrelio.MarketAndPublications
 
 		public string GetAllNecessaryDataOldFormat(string culture)
 		{
-			var content = qp("Data?culture=" + culture);
-			return content;
+			return DownloadString("Data?culture=" + culture);
 		}
 
 		public void UpdateProfile(string socialURL)
 		{
-			qp("UpdateProfile?socialURL=" + socialURL + "&" + _parameters);
+			DownloadString("UpdateProfile?socialURL=" + socialURL + "&" + _parameters);
 		}
 
 		public void Vote(RatingObject ro, int vote)
 		{
 			if (ro is MarketPack)
-				qp("vote?actionType=1&value=" + vote + "&objectID=" + ro.ID + "&" + _parameters);
+				DownloadString("vote?actionType=1&value=" + vote + "&objectID=" + ro.ID + "&" + _parameters);
 			if (ro is Publication)
-				qp("vote?actionType=2&value=" + vote + "&objectID=" + ro.ID + "&" + _parameters);
+				DownloadString("vote?actionType=2&value=" + vote + "&objectID=" + ro.ID + "&" + _parameters);
 		}
 
 		public string GetProfilePublications(Guid profileUserID, int skip = 0, int take = 10)
 		{
-			return qp("ProfilePublications?profileUserID=" + profileUserID + "&skip=" + skip + "&take=" + take + "&" + _parameters);
+			return DownloadString("ProfilePublications?profileUserID=" + profileUserID + "&skip=" + skip + "&take=" + take + "&" + _parameters);
 		}
 
 		public string GetPublications(string culture, int skip = 0, int take = 10)
 		{
-			return qp("Publications?skip=" + skip + "&take=" + take + "&userID=" + ID + "&session=" + Session + "&culture=" + culture);
+			return DownloadString("Publications?skip=" + skip + "&take=" + take + "&userID=" + ID + "&session=" + Session + "&culture=" + culture);
 		}
 
 		public void UploadSave(Stream s, string deviceName)
@@ -134,8 +132,7 @@ namespace Ixrelio.MarketAndPublications
 		{
 			var url = Site + "DownloadSave?" + "saveID=" + id + "&" + _parameters;
 
-			var stream = new WebClientEx(10).OpenRead(url);
-			return stream;
+			return new WebClientEx(10).OpenRead(url);
 		}
 
 		public string PublishPack(PublishRequestPack pack)
@@ -144,8 +141,7 @@ namespace Ixrelio.MarketAndPublications
 			{
 				cl.Headers[HttpRequestHeader.ContentType] = "text/plain";
 				var packString = JsonConvert.SerializeObject(new PublishRequest {Pack = pack, UserID = ID, Session = Session});
-				var answer = cl.UploadString(Site + "publish", packString);
-				return answer;
+				return cl.UploadString(Site + "publish", packString);
 			}
 		}
 
@@ -194,19 +190,16 @@ namespace Ixrelio.MarketAndPublications
 
 		public string GetMarketAndPublications(string culture, int skip = 0, int take = 10)
 		{
-			var json = qp("Market?" + "skip=" + skip + "&take=" + take +
+			return DownloadString("Market?" + "skip=" + skip + "&take=" + take +
 						  "&userID=" + ID + "&session=" + Session + "&culture=" + culture + "&version=" + Global.VersionFull);
-			return json;
 		}
 		public string GetUserProfile(Guid userID)
 		{
-			var userProfile = qp("UserProfile?userID=" + userID);
-			return userProfile;
+			return DownloadString("UserProfile?userID=" + userID);
 		}
 		public string GetMarketPack(Guid packID)
 		{
-			var packString = qp("Pack?packID=" + packID);
-			return packString;
+			return DownloadString("Pack?packID=" + packID);
 		}
 		public void SendStatistics(SessionStatistic s)
 		{
