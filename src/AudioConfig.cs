@@ -3,7 +3,7 @@ internal interface AudioConfig
     /// <summary>
     /// Takes a plain int, and this interface sets no range for progress.
     /// </summary>
-    void SetProgress(int p0);
+    void SetProgress(int progress);
     void Cancel();
 
     /// <summary>The capture format: samples per second, bits per sample and channels.</summary>

@@ -6,8 +6,8 @@ internal static class CommandStatusExtensions
 	/// True for end states only, failure ones included, so a connection error also counts as
 	/// finished.
 	/// </summary>
-	public static bool IsFinished(this CommandStatus b) {
-		return b == CommandStatus.CommandExecuted || b == CommandStatus.NoCommandsFound || b == CommandStatus.SettingsConditionsFailed || b == CommandStatus.TextTyped || b == CommandStatus.NothingDone || b == CommandStatus.TalkDone
-			|| b == CommandStatus.ErrorConnectingToServer;
+	public static bool IsFinished(this CommandStatus status) {
+		return status == CommandStatus.CommandExecuted || status == CommandStatus.NoCommandsFound || status == CommandStatus.SettingsConditionsFailed || status == CommandStatus.TextTyped || status == CommandStatus.NothingDone || status == CommandStatus.TalkDone
+			|| status == CommandStatus.ErrorConnectingToServer;
 	}
 }

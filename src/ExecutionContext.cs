@@ -4,16 +4,16 @@ using System.Collections.Generic;
 
 internal interface ExecutionContext
 {
-    CommandAction Execute(CommandAction p0, List<StaticVariable> p1);
-    string Resolve(string p0);
-    void Run(string[] p0, List<StaticVariable> p1);
-    void Run(string p0, string p1, List<StaticVariable> p2);
-    void RunScript(string p0, string p1, List<StaticVariable> p2);
+    CommandAction Execute(CommandAction action, List<StaticVariable> scope);
+    string Resolve(string text);
+    void Run(string[] parameters, List<StaticVariable> scope);
+    void Run(string key, string value, List<StaticVariable> scope);
+    void RunScript(string script, string key, List<StaticVariable> scope);
     /// <summary>
     /// TryRun reports its outcome as a bool, where the array Run overload returns nothing.
     /// </summary>
-    bool TryRun(string[] p0, List<StaticVariable> p1);
-    void Reset(string[] p0);
+    bool TryRun(string[] parameters, List<StaticVariable> scope);
+    void Reset(string[] keys);
     /// <summary>
     /// The command being matched or run.
     /// </summary>

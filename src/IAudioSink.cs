@@ -5,8 +5,8 @@ using System;
 /// </summary>
 internal interface IAudioSink : IDisposable
 {
-    void Start(RecordingSession p0);
-    void Write(byte[] p0);
+    void Start(RecordingSession session);
+    void Write(byte[] bytes);
     void Complete();
     void Stop();
     void SendSilence();

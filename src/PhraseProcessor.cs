@@ -26,39 +26,39 @@ internal class PhraseProcessor : IStateStore
         queue = new AsyncQueue<PendingPhrase>(HandleQueued);
     }
 
-    public void Initialize(INotifier b, PhraseMatcher c, params ITaskRunner[] d)
+    public void Initialize(INotifier notifier, PhraseMatcher matcher, params ITaskRunner[] runners)
     {
-        notifier = b;
-        runners = d;
-        matcher = c;
+        this.notifier = notifier;
+        this.runners = runners;
+        this.matcher = matcher;
     }
 
-    public void Save(PendingPhrase b)
+    public void Save(PendingPhrase phrase)
     {
-        b.CommandInfo.Phrase = b.Text;
-        if (b.CommandInfo.CommandStatus == CommandStatus.ReceivedResponse)
+        phrase.CommandInfo.Phrase = phrase.Text;
+        if (phrase.CommandInfo.CommandStatus == CommandStatus.ReceivedResponse)
         {
-            b.CommandInfo.SetCommandStatus(CommandStatus.ReceivedPhrase);
+            phrase.CommandInfo.SetCommandStatus(CommandStatus.ReceivedPhrase);
         }
 
-        if (b.IsFinal)
+        if (phrase.IsFinal)
         {
             // Copied to a local so the null check and id compare use the same tuple.
             Tuple<Guid, string> last = this.lastHandled;
-            if (last == null || last.Item1 != b.Id)
+            if (last == null || last.Item1 != phrase.Id)
             {
                 // A final "done" phrase ends the command: the notification stops typing, queued
                 // phrases are dropped and this phrase is remembered so it is not handled again.
-                if (matcher.Matches(b.Text))
+                if (matcher.Matches(phrase.Text))
                 {
-                    b.CommandInfo.Log(ResourceExtensions.GetResource("_CommandDone") + ": " + b.Text, NotificationType.Success, LogLevel.Normal);
-                    IntentRequest c = GetNotification(b);
+                    phrase.CommandInfo.Log(ResourceExtensions.GetResource("_CommandDone") + ": " + phrase.Text, NotificationType.Success, LogLevel.Normal);
+                    IntentRequest notification = GetNotification(phrase);
                     AppEnvironment.RunOnUiThread(delegate
                     {
-                        c.Type = NotificationType.Normal;
+                        notification.Type = NotificationType.Normal;
                     }, DispatcherPriority.Normal);
                     queue.Clear();
-                    lastHandled = new Tuple<Guid, string>(b.Id, b.Text);
+                    lastHandled = new Tuple<Guid, string>(phrase.Id, phrase.Text);
                     return;
                 }
                 // When done phrases are configured, a final phrase that matches none is dropped,
@@ -66,72 +66,72 @@ internal class PhraseProcessor : IStateStore
                 if (matcher.HasMatchers)
                 {
                     queue.Clear();
-                    lastHandled = new Tuple<Guid, string>(b.Id, b.Text);
+                    lastHandled = new Tuple<Guid, string>(phrase.Id, phrase.Text);
                     return;
                 }
             }
         }
 
         // Repeats of a final phrase with the same id and text are ignored.
-        if (lastHandled != null && lastHandled.Item1 == b.Id && lastHandled.Item2 == b.Text && b.IsFinal)
+        if (lastHandled != null && lastHandled.Item1 == phrase.Id && lastHandled.Item2 == phrase.Text && phrase.IsFinal)
         {
             return;
         }
 
-        b.CommandInfo.Notification = GetNotification(b);
-        if (b.IsFinal)
+        phrase.CommandInfo.Notification = GetNotification(phrase);
+        if (phrase.IsFinal)
         {
             // A caller waiting in LoadAsync gets the final phrase instead of the queue, and the
             // wait is cleared so the next phrase is queued again.
             if (pendingLoad != null)
             {
-                pendingLoad.TrySetResult(b);
+                pendingLoad.TrySetResult(phrase);
                 pendingLoad = null;
             }
             else
             {
-                queue.Enqueue(b);
+                queue.Enqueue(phrase);
             }
         }
     }
 
-    private void HandleQueued(PendingPhrase b)
+    private void HandleQueued(PendingPhrase phrase)
     {
         // Runners are tried in order and the first that returns true stops the rest; if none acts
         // the command is marked NothingDone.
-        if (!runners.Any((ITaskRunner a) => a.Run(b, b.CommandInfo.Notification, false, null)))
+        if (!runners.Any((ITaskRunner a) => a.Run(phrase, phrase.CommandInfo.Notification, false, null)))
         {
-            b.CommandInfo.SetCommandStatus(CommandStatus.NothingDone);
+            phrase.CommandInfo.SetCommandStatus(CommandStatus.NothingDone);
         }
 
-        lastHandled = new Tuple<Guid, string>(b.Id, b.Text);
+        lastHandled = new Tuple<Guid, string>(phrase.Id, phrase.Text);
     }
 
-    private IntentRequest GetNotification(PendingPhrase b)
+    private IntentRequest GetNotification(PendingPhrase phrase)
     {
-        IntentRequest wE = currentNotification;
+        IntentRequest notification = currentNotification;
         // Partial phrases share one notification; each update adds a second to its duration, so
         // three partials give 3 + 2 = 5 seconds.
-        if (wE == null)
+        if (notification == null)
         {
-            IntentRequest result = notifier.Notify(b.Text, NotificationType.Typing, 3.0, null, false);
+            IntentRequest result = notifier.Notify(phrase.Text, NotificationType.Typing, 3.0, null, false);
             currentNotification = result;
-            wE = result;
+            notification = result;
         }
         else
         {
-            wE.Text = b.Text;
-            wE.Type = NotificationType.Typing;
-            wE.DisplaySeconds += 1.0;
+            notification.Text = phrase.Text;
+            notification.Type = NotificationType.Typing;
+            notification.DisplaySeconds += 1.0;
         }
 
         // After a final phrase the next phrase starts a new notification.
-        if (b.IsFinal)
+        if (phrase.IsFinal)
         {
             currentNotification = null;
         }
 
-        return wE;
+        return notification;
     }
 
     public Task<PendingPhrase> LoadAsync()

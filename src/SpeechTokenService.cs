@@ -39,12 +39,12 @@ public static class SpeechTokenService {
     /// POSTs an empty body to the endpoint path plus "/issueToken" and returns the UTF-8 response
     /// body as the token.
     /// </summary>
-    private static async Task<string> IssueTokenAsync(string b, string c) {
+    private static async Task<string> IssueTokenAsync(string endpoint, string subscriptionKey) {
         string result;
         using (var client = new Jaldenex.WebClientEx(10)) {
-            client.Headers.Add("Ocp-Apim-Subscription-Key", c);
+            client.Headers.Add("Ocp-Apim-Subscription-Key", subscriptionKey);
 
-            UriBuilder uriBuilder = new UriBuilder(b);
+            UriBuilder uriBuilder = new UriBuilder(endpoint);
             uriBuilder.Path += "/issueToken";
 
             var responseBytes =

@@ -20,42 +20,42 @@ class PhraseMatcher
     private readonly List<Func<string, bool>> FunctionCheckFuncList = new List<Func<string, bool>>();
 
 
-    public void AddMatcher(Func<string, bool> b)
+    public void AddMatcher(Func<string, bool> matcher)
     {
         try
         {
-            FunctionCheckFuncList.Add(b);
+            FunctionCheckFuncList.Add(matcher);
         }
         catch { }
     }
 
 
-    public void RemoveMatcher(Func<string, bool> b)
+    public void RemoveMatcher(Func<string, bool> matcher)
     {
         try
         {
-            FunctionCheckFuncList.Remove(b);
+            FunctionCheckFuncList.Remove(matcher);
         }
         catch { }
     }
 
 
 
-    public void AddPhrase(PhraseCheck b)
+    public void AddPhrase(PhraseCheck phrase)
     {
         try
         {
-            PhraseCheckFuncList.Add(b);
+            PhraseCheckFuncList.Add(phrase);
         }
         catch { }
     }
 
 
-    public void RemovePhrase(PhraseCheck b)
+    public void RemovePhrase(PhraseCheck phrase)
     {
         try
         {
-            PhraseCheckFuncList.Remove(b);
+            PhraseCheckFuncList.Remove(phrase);
         }
         catch { }
     }
@@ -70,15 +70,15 @@ class PhraseMatcher
     /// Any custom matcher returning true wins; otherwise a phrase must equal the input ignoring
     /// case and its Check must also return true. Any exception counts as no match.
     /// </summary>
-    public bool Matches(string b)
+    public bool Matches(string phrase)
     {
         try
         {
             //Check these first as this is a quick check
-            if (FunctionCheckFuncList.Any(a => a(b)))
+            if (FunctionCheckFuncList.Any(a => a(phrase)))
                 return true;
 
-            return PhraseCheckFuncList.Any(a => a.Phrase.Equals(b, StringComparison.OrdinalIgnoreCase) && a.Check());
+            return PhraseCheckFuncList.Any(a => a.Phrase.Equals(phrase, StringComparison.OrdinalIgnoreCase) && a.Check());
         }
         catch
         {
@@ -220,9 +220,9 @@ internal class SpeechLevelViewModel : Jaldenex.ViewModelBase
         _timer.Tick += DispatcherTimerTick;
         _timer.Start();
     }
-    public void SetTimerEnabled(bool b)
+    public void SetTimerEnabled(bool enabled)
     {
-        _timer.IsEnabled = b;
+        _timer.IsEnabled = enabled;
     }
 
     void DispatcherTimerTick(object sender, EventArgs e)

@@ -24,13 +24,13 @@ internal class VariableCommandMatcher
         pattern = PatternHelper.ToWildcardPattern(variableCommand);
     }
 
-    public bool IsMatch(string b) => PatternHelper.IsRegexMatch(b, pattern);
+    public bool IsMatch(string phrase) => PatternHelper.IsRegexMatch(phrase, pattern);
 
-    public StaticVariable[] GetStaticVariables(string b) => PatternHelper.ExtractVariablesFromMatch(b, pattern, VariableText);
+    public StaticVariable[] GetStaticVariables(string phrase) => PatternHelper.ExtractVariablesFromMatch(phrase, pattern, VariableText);
 
     /// <summary>
     /// This overload does no pattern matching. It needs the exact template text and the same
     /// command instance, compared by reference.
     /// </summary>
-    public bool IsMatch(string b, IIxrelioCommand c) => b == VariableText && (object)Command == c;
+    public bool IsMatch(string phrase, IIxrelioCommand command) => phrase == VariableText && (object)Command == command;
 }
