@@ -29,20 +29,20 @@ internal class CommandProcessor : ITaskRunner
     public bool SkipKeywordCheck;
     public long LastElapsedMs;
 
-    private string SomePhrase;
+    private string phrase;
 
     public string Phrase
     {
-        get { return SomePhrase; }
-        set { SomePhrase = value; }
+        get { return phrase; }
+        set { phrase = value; }
     }
 
-    private string SomePhraseBackup;
+    private string previousPhrase;
 
-    public string PreviousPhrase2
+    public string PreviousPhrase
     {
-        get { return SomePhraseBackup; }
-        set { SomePhraseBackup = value; }
+        get { return previousPhrase; }
+        set { previousPhrase = value; }
     }
 
     private string PhraseStatus;
@@ -73,7 +73,7 @@ internal class CommandProcessor : ITaskRunner
         List<StaticVariable> scope = null)
     {
         Status = "OK";
-        PreviousPhrase2 = Phrase;
+        PreviousPhrase = Phrase;
 
         var result = Phrase = data.Text;
 
@@ -258,14 +258,14 @@ internal class CommandProcessor : ITaskRunner
         return false;
     }
 
-    public bool TryStripKeyword(ref string result, RecordingSession sl)
+    public bool TryStripKeyword(ref string result, RecordingSession session)
     {
         var mode = settings.Speech.VoiceCommandMode;
         var starter = settings.Speech.CommandStarter;
 
         // The keyword is required only in mode 1 with a non-empty starter; every other mode
         // accepts the phrase unchanged.
-        if (mode == 1 && starter.NotVoid())
+        if (mode == (int)VoiceCommandMode.UseKeyword && starter.NotVoid())
         {
             var keywords = starter.Split("/");
 
@@ -283,7 +283,7 @@ internal class CommandProcessor : ITaskRunner
                 }
             }
 
-            sl.Log(
+            session.Log(
                 ResourceExtensions.GetResource("_PhraseNotStartedWithKeyword") + " " + settings.Speech.CommandStarter,
                 NotificationType.Error, LogLevel.Normal);
             return false;
@@ -293,10 +293,10 @@ internal class CommandProcessor : ITaskRunner
     }
 
     private bool GetSpecifiedCommand(CommandAction[] actions, IntentRequest speechCallback, bool isTest,
-        RecordingSession sl)
+        RecordingSession session)
     {
-        sl.SetCommandStatus(CommandStatus.ExecutingCommand);
-        sl.Log(ResourceExtensions.GetResource("_CommandDone") + ": " + CommandExtensions.JoinParameters(actions),
+        session.SetCommandStatus(CommandStatus.ExecutingCommand);
+        session.Log(ResourceExtensions.GetResource("_CommandDone") + ": " + CommandExtensions.JoinParameters(actions),
             NotificationType.Message, LogLevel.Normal);
 
         // The callback's type is set on the UI thread since it is a UI-bound object; it is set to
@@ -315,8 +315,8 @@ internal class CommandProcessor : ITaskRunner
         // In test mode actions are tested instead of executed, but statistics are still
         // incremented above.
         var executed = !isTest
-            ? commandRunner.ExecuteCommands(actions, sl)
-            : commandRunner.TestCommands(actions, sl);
+            ? commandRunner.ExecuteCommands(actions, session)
+            : commandRunner.TestCommands(actions, session);
 
         if (!executed && speechCallback != null)
         {

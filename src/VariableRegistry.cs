@@ -57,7 +57,7 @@ internal static class VariableRegistry
     public static readonly List<IVariable> SessionVariables = new List<IVariable>()
     {
         new ReadWriteVariable("Phrase", () => AppBootstrap.AnswerRepository.Phrase, s => AppBootstrap.AnswerRepository.Phrase = s, ResourceExtensions.GetResource("_Variables_Phrase")),
-        new ReadWriteVariable("PrevPhrase", () => AppBootstrap.AnswerRepository.PreviousPhrase2, s => AppBootstrap.AnswerRepository.PreviousPhrase2 = s, ResourceExtensions.GetResource("_Variables_PrevPhrase")),
+        new ReadWriteVariable("PrevPhrase", () => AppBootstrap.AnswerRepository.PreviousPhrase, s => AppBootstrap.AnswerRepository.PreviousPhrase = s, ResourceExtensions.GetResource("_Variables_PrevPhrase")),
         new ReadWriteVariable("ConnectKey", () => AppBootstrap.SettingsRoot.Main.ConnectKey, s => AppBootstrap.SettingsRoot.Main.ConnectKey = s, ResourceExtensions.GetResource("_Variables_ConnectKey")),
         new ReadWriteVariable("Response", () => AppBootstrap.AnswerRepository.Status, s => AppBootstrap.AnswerRepository.Status = s, ResourceExtensions.GetResource("_Variables_Response")),
         new ReadWriteVariable("Clipboard", () => ClipboardAccess.GetText(), s => ClipboardAccess.SetText(s), ResourceExtensions.GetResource("_Variables_Clipboard")),
