@@ -6,10 +6,10 @@ internal class RecognitionSettings : SettingsSection
 {
     private VoiceService recognitionService;
     /// <summary>
-    /// The text-to-speech service starts at the raw enum value 4 rather than a named member, and
+    /// The text-to-speech service starts as Windows, and
     /// ResetToDefaults does not change it.
     /// </summary>
-    private VoiceService textToSpeechService = (VoiceService)4;
+    private VoiceService textToSpeechService = VoiceService.Windows;
     private string googleRecognitionLanguage;
     private string yandexSpeechKitKey;
     private string windowsRecognitionLanguage;

@@ -28,7 +28,7 @@ internal class VoiceInputSettings : SettingsSection
             textTypingMode = value;
             // Mode 1 forces the status window on through the global settings root, and that change
             // is not reverted when another mode is chosen later.
-            if (textTypingMode == 1)
+            if (textTypingMode == (int)Ixrelio.Common.Enums.TextTypingMode.WordEntry)
                 AppBootstrap.SettingsRoot.Main.UseStatusWindow = true;
             RaisePropertyChanged(nameof(TextTypingMode));
         }
