@@ -4,7 +4,7 @@
 /// </summary>
 internal class DeviceStateTracker
 {
-    public void Initialize(DeviceState2 state)
+    public void Initialize(DeviceViewState state)
     {
     }
 }

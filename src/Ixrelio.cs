@@ -20,7 +20,7 @@ internal class DeviceSettings : ViewModelBase
     }
 
     [JsonProperty(PropertyName = "S")]
-    public DeviceState2 State
+    public DeviceViewState State
     {
         get => state;
         set => state = value;
@@ -58,7 +58,7 @@ internal class DeviceSettings : ViewModelBase
     }
 
     MainData main = new MainData();
-    DeviceState2 state = new DeviceState2();
+    DeviceViewState state = new DeviceViewState();
     EditorData editorState = new EditorData();
     AudioData audio = new AudioData();
     /// <summary>

@@ -91,7 +91,7 @@ class LogViewModel : ViewModelBase
   public FlowDocumentScrollViewer FlowDocument { set; get; }
   public ScrollViewer Scroll { set; get; }
 
-  public DeviceState2 State => state;
+  public DeviceViewState State => state;
 
   public bool IsExtendedModeEnabled
   {
@@ -153,7 +153,7 @@ class LogViewModel : ViewModelBase
 
   readonly bool areVerboseNotificationsEnabled;
 
-  readonly DeviceState2 state;
+  readonly DeviceViewState state;
 
   Logger helpLog;
 

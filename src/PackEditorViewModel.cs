@@ -24,7 +24,7 @@ class PackEditorViewModel : ViewModelBase
     private readonly Action<CommandViewModel> onUpdateCommand;
     private readonly Action<PackCategory> onAddCommand;
     private readonly Logger logger;
-    private readonly DeviceState2 deviceState;
+    private readonly DeviceViewState deviceState;
     private ModelToViewModelCollection<PackCategory, PackCategoryViewModel2> packCategoryViewModels;
     private CommandViewModel selectedCommandViewModel;
     public static DateTime lastSelectionTime;

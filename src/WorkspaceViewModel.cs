@@ -8,7 +8,7 @@ using Jaldenex;
 /// </summary>
 internal class WorkspaceViewModel : ViewModelBase
 {
-    private readonly DeviceState2 state;
+    private readonly DeviceViewState state;
     private readonly UserExperienceSettings user;
     private int selectedTab;
     private bool isGiftsPanelVisible;

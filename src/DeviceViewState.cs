@@ -6,7 +6,7 @@ using NanoJson;
 /// culture filter of the packs list.
 /// </summary>
 [JsonObject(MemberSerialization.OptIn)]
-internal class DeviceState2
+internal class DeviceViewState
 {
     [JsonProperty("T", false)]
     public int SelectedTab { get; set; }
