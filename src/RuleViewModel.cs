@@ -6,7 +6,7 @@ using Jaldenex.WPF.Controls;
 using NanoJson;
 
 [JsonObject(MemberSerialization.OptIn)]
-public class JkA : ModelViewModelBase<Rule>
+public class RuleViewModel : ModelViewModelBase<Rule>
 {
     #region Команды
 
@@ -142,8 +142,8 @@ public class JkA : ModelViewModelBase<Rule>
     /// Every navigation and removal command passes this row to a callback the owner supplies, so
     /// the owning list decides where focus goes and what gets removed.
     /// </summary>
-    public JkA(Rule rule, Action<JkA> removeAction, Action<JkA> selectPrevKeyAction, Action<JkA> selectPrevValueAction,
-                   Action<JkA> selectNextKeyAction, Action<JkA> selectNextValueAction, Action<JkA> selectLastKeyCommand)
+    public RuleViewModel(Rule rule, Action<RuleViewModel> removeAction, Action<RuleViewModel> selectPrevKeyAction, Action<RuleViewModel> selectPrevValueAction,
+                   Action<RuleViewModel> selectNextKeyAction, Action<RuleViewModel> selectNextValueAction, Action<RuleViewModel> selectLastKeyCommand)
         : base(rule)
     {
         removeCommand = new RelayCommand(() => { removeAction(this); });
