@@ -32,5 +32,5 @@ internal class VariableCommandMatcher
     /// This overload does no pattern matching. It needs the exact template text and the same
     /// command instance, compared by reference.
     /// </summary>
-    public bool IsMatch(string phrase, IIxrelioCommand command) => phrase == VariableText && (object)Command == command;
+    public bool IsMatch(string phrase, IIxrelioCommand command) => phrase == VariableText && Command == command;
 }
