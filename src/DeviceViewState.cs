@@ -6,7 +6,7 @@ using Newtonsoft.Json;
 /// culture filter of the packs list.
 /// </summary>
 [JsonObject(MemberSerialization.OptIn)]
-internal class DeviceState2
+internal class DeviceViewState
 {
     [JsonProperty("T")]
     public int SelectedTab { get; set; }
