@@ -26,13 +26,13 @@ internal class ClipboardViewModel : ViewModelBase
         get => this._Settings;
         private set => this._Settings = value;
     }
-    private INotifier _Popup;
-    private Logger _MessageBox;
-    public void Initialize(SettingsManager settings, INotifier vhPopup, Logger lrMessageBox)
+    private INotifier _Notifier;
+    private Logger _Logger;
+    public void Initialize(SettingsManager settings, INotifier notifier, Logger logger)
     {
         Settings = settings;
-        this._Popup = vhPopup;
-        this._MessageBox = lrMessageBox;
+        this._Notifier = notifier;
+        this._Logger = logger;
     }
 
     /// <summary>
@@ -46,8 +46,8 @@ internal class ClipboardViewModel : ViewModelBase
     {
         var strTranslation = ResourceExtensions.GetResource(strResource);
 
-        _Popup.Notify(strTranslation, NotificationType.Normal, 3, null, false);
-        _MessageBox.Log(strTranslation, NotificationType.Information, LogLevel.Normal);
+        _Notifier.Notify(strTranslation, NotificationType.Normal, 3, null, false);
+        _Logger.Log(strTranslation, NotificationType.Information, LogLevel.Normal);
     }
 
 
@@ -245,7 +245,7 @@ internal class ClipboardViewModel : ViewModelBase
         }
         catch (Exception ex)
         {
-            this._MessageBox.Log(ex, LogLevel.Normal);
+            this._Logger.Log(ex, LogLevel.Normal);
         }
 
 
@@ -340,8 +340,8 @@ internal class ClipboardViewModel : ViewModelBase
         catch
         {
             var strTranslation = ResourceExtensions.GetResource("_CommandImportFail");
-            this._Popup.Notify(strTranslation, NotificationType.Normal, 3, null, false);
-            this._MessageBox.Log(strTranslation, NotificationType.Error, LogLevel.Normal);
+            this._Notifier.Notify(strTranslation, NotificationType.Normal, 3, null, false);
+            this._Logger.Log(strTranslation, NotificationType.Error, LogLevel.Normal);
         }
     }
     /// <summary>
@@ -367,8 +367,8 @@ internal class ClipboardViewModel : ViewModelBase
         catch
         {
             var strTranslation = ResourceExtensions.GetResource("_CommandImportFail");
-            this._Popup.Notify(strTranslation, NotificationType.Normal, 3, null, false);
-            this._MessageBox.Log(strTranslation, NotificationType.Error, LogLevel.Normal);
+            this._Notifier.Notify(strTranslation, NotificationType.Normal, 3, null, false);
+            this._Logger.Log(strTranslation, NotificationType.Error, LogLevel.Normal);
         }
     }
 
