@@ -35,11 +35,11 @@ class RuleListViewModel : ViewModelBase {
         _ruleViewModels = new ModelToViewModelCollection<Rule, WordReplacementViewModel>(new ObservableCollection<Rule>(), rule => new WordReplacementViewModel(
                                                                                                             rule,
                                                                                                             OnRemove,
-                                                                                                            OnIncreasePriority,
-                                                                                                            OnWithdrawPriority,
-                                                                                                            OnCheckWordInDictionary,
-                                                                                                            OnCheckReplacementInDictionary,
-                                                                                                            OnCheckDictionary
+                                                                                                            MoveToPreviousWord,
+                                                                                                            MoveToPreviousReplacement,
+                                                                                                            MoveToNextWord,
+                                                                                                            MoveToNextReplacement,
+                                                                                                            MoveToLastWord
                                                                                                             )
         );
     }
@@ -83,7 +83,7 @@ class RuleListViewModel : ViewModelBase {
     /// Only moves word focus to the row above; the rule order is not changed. The first row has
     /// nowhere to go.
     /// </summary>
-    void OnIncreasePriority(WordReplacementViewModel vm) {
+    void MoveToPreviousWord(WordReplacementViewModel vm) {
         int idx = _ruleViewModels.IndexOf(vm);
         if (idx > 0) {
             _ruleViewModels[idx-1].IsWordFocused = FocusType.Force;
@@ -91,7 +91,7 @@ class RuleListViewModel : ViewModelBase {
     }
 
 
-    void OnWithdrawPriority(WordReplacementViewModel vm) {
+    void MoveToPreviousReplacement(WordReplacementViewModel vm) {
         int idx = _ruleViewModels.IndexOf(vm);
         if (idx > 0) {
             _ruleViewModels[idx-1].IsReplacementFocused = FocusType.Force;
@@ -99,7 +99,7 @@ class RuleListViewModel : ViewModelBase {
     }
 
 
-    void OnCheckWordInDictionary(WordReplacementViewModel vm) {
+    void MoveToNextWord(WordReplacementViewModel vm) {
         int idx = _ruleViewModels.IndexOf(vm);
         // The last row has no row below, so focus stays put.
         if (idx < _ruleViewModels.Count - 1) {
@@ -108,7 +108,7 @@ class RuleListViewModel : ViewModelBase {
     }
 
 
-    void OnCheckReplacementInDictionary(WordReplacementViewModel vm) {
+    void MoveToNextReplacement(WordReplacementViewModel vm) {
         // Runs before the index lookup so a new blank row exists and can receive focus.
         SetupFocus();
         int idx = _ruleViewModels.IndexOf(vm);
@@ -118,7 +118,7 @@ class RuleListViewModel : ViewModelBase {
     }
 
 
-    async void OnCheckDictionary(WordReplacementViewModel vm) {
+    async void MoveToLastWord(WordReplacementViewModel vm) {
         SetupFocus();
         // The short delay lets the collection change settle before the last row takes focus.
         await Task.Delay(10);

@@ -52,7 +52,7 @@ internal class StaticVariablesViewModel : ViewModelBase
                                                     selectPrevValueAction: MoveToPreviousValue,
                                                     selectNextKeyAction: MoveToNextKey,
                                                     selectNextValueAction: MoveToNextValue,
-                                                    selectLastKeyCommand: ExchangeKeyValue);
+                                                    selectLastKeyCommand: MoveToLastKey);
                            });
     }
 
@@ -113,7 +113,7 @@ internal class StaticVariablesViewModel : ViewModelBase
         if (index < VariableViewModels.Count - 1)
             VariableViewModels[index + 1].IsValueFocused = FocusType.Keyboard;
     }
-    async void ExchangeKeyValue(StaticVariableViewModel mover)
+    async void MoveToLastKey(StaticVariableViewModel mover)
     {
         CheckViewWhetherEmpty();
         // The short delay lets the view build the row just added before focus is sent to it.
