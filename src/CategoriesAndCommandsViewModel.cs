@@ -9,11 +9,11 @@ using System.Linq;
 /// Shows the total number of commands summed over every category, kept live as categories and their
 /// command lists change.
 /// </summary>
-internal class PackCategoryViewModel : NamedCountViewModel
+internal class CategoriesAndCommandsViewModel : NamedCountViewModel
 {
     ObservableCollection<PackCategory> Source;
 
-    public PackCategoryViewModel(string nameCode, ObservableCollection<PackCategory> collection) 
+    public CategoriesAndCommandsViewModel(string nameCode, ObservableCollection<PackCategory> collection) 
         : base(nameCode)
     {
         Source = collection;

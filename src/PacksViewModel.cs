@@ -685,7 +685,7 @@ internal sealed class PacksViewModel : ViewModelBase
         }
         else if (this.Tabs.Count == 0)
         {
-            this.Tabs.Add(new PackCategoryViewModel("_Commands", this.SelectedPack?.Categories));
+            this.Tabs.Add(new CategoriesAndCommandsViewModel("_Commands", this.SelectedPack?.Categories));
             this.Tabs.Add(new QuestionsAndAnswersViewModel("_Communication", this.SelectedPack?.Questions, this.SelectedPack?.Answers));
             this.Tabs.Add(new RulesAndVariablesViewModel("_Other", this.SelectedPack?.Rules, this.SelectedPack?.Variables));
             // SelectedTab is raised again after the tabs are created, so the bound control picks
@@ -694,7 +694,7 @@ internal sealed class PacksViewModel : ViewModelBase
         }
         else
         {
-            ((PackCategoryViewModel) this.Tabs[0]).SetCategories(this.SelectedPack?.Categories);
+            ((CategoriesAndCommandsViewModel) this.Tabs[0]).SetCategories(this.SelectedPack?.Categories);
             ((QuestionsAndAnswersViewModel) this.Tabs[1]).SetSources(this.SelectedPack?.Questions, this.SelectedPack?.Answers);
             ((RulesAndVariablesViewModel) this.Tabs[2]).SetSources(this.SelectedPack?.Rules, this.SelectedPack?.Variables);
         }
