@@ -20,7 +20,7 @@ public partial class CommandsView : Grid
 	void OnCategoryDrop(object sender, DragEventArgs e)
 	{
 		var element = (FrameworkElement)sender;
-		((PackCategoryViewModel2)element.DataContext).DragCategory(element, e);
+		((PackCategoryViewModel)element.DataContext).DragCategory(element, e);
 	}
 
 	void OnCommandDrop(object sender, DragEventArgs e)

@@ -46,7 +46,7 @@ public static class DragDropHandlers
 			var data = new DataObject(parent.DataContext);
 			if (parent.DataContext is CommandViewModel command)
 				data.SetData(typeof(IxrelioCommand), command.Model);
-			if (parent.DataContext is PackCategoryViewModel2 category)
+			if (parent.DataContext is PackCategoryViewModel category)
 				data.SetData(typeof(PackCategory), category.Model);
 			DragDrop.DoDragDrop(parent, data, DragDropEffects.Move);
 		}

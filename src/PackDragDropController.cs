@@ -32,7 +32,7 @@ internal class PackDragDropController
     {
         IxrelioCommand targetCommand = (element.DataContext as CommandViewModel)?.Model;
         IxrelioCommand draggedCommand = (e.Data.GetData(typeof(CommandViewModel)) as CommandViewModel)?.Model;
-        PackCategory draggedCategory = (e.Data.GetData(typeof(PackCategoryViewModel2)) as PackCategoryViewModel2)?.Model;
+        PackCategory draggedCategory = (e.Data.GetData(typeof(PackCategoryViewModel)) as PackCategoryViewModel)?.Model;
         if (targetCommand == null || ActivePack == null) return;
 
         if (draggedCommand != null)
@@ -73,8 +73,8 @@ internal class PackDragDropController
 
     public void HandleCategoryDrop(FrameworkElement element, DragEventArgs e)
     {
-        PackCategory targetCategory = (element.DataContext as PackCategoryViewModel2)?.Model;
-        PackCategory draggedCategory = (e.Data.GetData(typeof(PackCategoryViewModel2)) as PackCategoryViewModel2)?.Model;
+        PackCategory targetCategory = (element.DataContext as PackCategoryViewModel)?.Model;
+        PackCategory draggedCategory = (e.Data.GetData(typeof(PackCategoryViewModel)) as PackCategoryViewModel)?.Model;
         IxrelioCommand draggedCommand = (e.Data.GetData(typeof(CommandViewModel)) as CommandViewModel)?.Model;
         if (targetCategory == null || ActivePack == null) return;
 

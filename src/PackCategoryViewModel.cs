@@ -11,7 +11,7 @@ using Jaldenex;
 /// <summary>
 /// One category and its commands, with a text filter over them.
 /// </summary>
-class PackCategoryViewModel2 : ModelViewModelBase<PackCategory>
+class PackCategoryViewModel : ModelViewModelBase<PackCategory>
 {
 	readonly Action<CommandViewModel> editCommandAction;
 	readonly Action<CommandViewModel> createSimilarCommandAction;
@@ -58,7 +58,7 @@ class PackCategoryViewModel2 : ModelViewModelBase<PackCategory>
 		}
 	}
 
-	public PackCategoryViewModel2(
+	public PackCategoryViewModel(
 		PackCategory category,
 		Action<CommandViewModel> editCommandAction,
 		Action<CommandViewModel> createSimilarCommandAction,
@@ -69,7 +69,7 @@ class PackCategoryViewModel2 : ModelViewModelBase<PackCategory>
 	)
 		: base(category)
 	{
-		var parent = AppBootstrap.IntentParser;
+		var clipboard = AppBootstrap.IntentParser;
 		var dragDrop = AppBootstrap.ConversationMemory;
 
 		this.editCommandAction = editCommandAction;
@@ -83,10 +83,10 @@ class PackCategoryViewModel2 : ModelViewModelBase<PackCategory>
 		this.commandClicked = commandClicked;
 
 		AddCommand = new RelayCommand(() => addCommandAction(Model));
-		CopyCommand = new RelayCommand(() => parent.CopyCategory(Model));
-		CutCommand = new RelayCommand(() => parent.CutCategory(Model));
-		PasteCommandCommand = new RelayCommand(() => parent.PasteCommandIntoCategory(Model), () => parent.IsCommandCopied);
-		PasteCategoryCommand = new RelayCommand(() => parent.PasteCategoryAfterCategory(Model), () => parent.IsPackCategoryCopied);
+		CopyCommand = new RelayCommand(() => clipboard.CopyCategory(Model));
+		CutCommand = new RelayCommand(() => clipboard.CutCategory(Model));
+		PasteCommandCommand = new RelayCommand(() => clipboard.PasteCommandIntoCategory(Model), () => clipboard.IsCommandCopied);
+		PasteCategoryCommand = new RelayCommand(() => clipboard.PasteCategoryAfterCategory(Model), () => clipboard.IsPackCategoryCopied);
 		DeleteCommand = new RelayCommand<PackCategory>(deletePackCategoryAction);
 		ImportCommand = new RelayCommand(HandleImport);
 
