@@ -20,7 +20,7 @@ using Jaldenex;
 /// </summary>
 class CommandViewModel : ModelViewModelBase<IxrelioCommand>
 {
-	readonly ClipboardViewModel parent;
+	readonly ClipboardViewModel clipboard;
 	readonly ICommandRunner commandRunner;
 
 	// command wrappers
@@ -50,7 +50,7 @@ class CommandViewModel : ModelViewModelBase<IxrelioCommand>
 		Action<CommandViewModel> clickAction)
 		: base(command)
 	{
-		parent = AppBootstrap.IntentParser;
+		clipboard = AppBootstrap.IntentParser;
 		commandRunner = AppBootstrap.ModeManager;
 		var dragDrop = AppBootstrap.ConversationMemory;
 		GiveFeedback = DragDropHandlers.GiveFeedbackAction;
@@ -59,13 +59,13 @@ class CommandViewModel : ModelViewModelBase<IxrelioCommand>
 		// object holds the drop logic for all rows.
 		DragCommand = dragDrop.HandleCommandDrop;
 
-		RemoveCommand = new RelayCommand(() => parent.DeleteCommand(Model));
-		CopyCommand = new RelayCommand(() => parent.CopyCommand(Model));
-		CutCommand = new RelayCommand(() => parent.CutCommand(Model));
-		// Paste stays disabled until the parent reports a copied command. The same pattern applies
+		RemoveCommand = new RelayCommand(() => clipboard.DeleteCommand(Model));
+		CopyCommand = new RelayCommand(() => clipboard.CopyCommand(Model));
+		CutCommand = new RelayCommand(() => clipboard.CutCommand(Model));
+		// Paste stays disabled until the clipboard reports a copied command. The same pattern applies
 		// to the category paste below.
-		PasteCommandCommand = new RelayCommand(() => parent.PasteCommandAfter(Model), () => parent.IsCommandCopied);
-		PasteCategoryCommand = new RelayCommand(() => parent.PasteCategoryAfterCommand((IIxrelioCommand)Model), () => parent.IsPackCategoryCopied);
+		PasteCommandCommand = new RelayCommand(() => clipboard.PasteCommandAfter(Model), () => clipboard.IsCommandCopied);
+		PasteCategoryCommand = new RelayCommand(() => clipboard.PasteCategoryAfterCommand(Model), () => clipboard.IsPackCategoryCopied);
 		EditCommand = new RelayCommand(() => editCommandAction(this));
 		CreateSimilarCommand = new RelayCommand(() => createSimilarCommandAction(this));
 		ExportCommand = new RelayCommand(Export);
@@ -78,9 +78,9 @@ class CommandViewModel : ModelViewModelBase<IxrelioCommand>
 		Color = BrushUtil.GetRandomBrush(200, false);
 	}
 
-	void Export() => parent.ExportCommand(Model);
+	void Export() => clipboard.ExportCommand(Model);
 
-	void Import() => parent.ImportCommandAfter(Model);
+	void Import() => clipboard.ImportCommandAfter(Model);
 
 	/// <summary>
 	/// Runs the command's actions by hand after a short countdown dialog.
