@@ -117,8 +117,8 @@ internal class CommandActionTextBlock : TextBlock
             {
                 Width = fontSize - 2,
                 Height = fontSize - 2,
-                Data = (Geometry)ActionDefinitions.GetIcon(action.Type),
-                Fill = (Brush)ActionDefinitions.GetCategoryBrush(action.Type),
+                Data = ActionDefinitions.GetIcon(action.Type),
+                Fill = ActionDefinitions.GetCategoryBrush(action.Type),
                 Stretch = Stretch.Uniform,
                 Margin = new Thickness(margin, 0, 0, -1),
                 VerticalAlignment = VerticalAlignment.Bottom
@@ -167,14 +167,14 @@ internal class CommandActionTextBlock : TextBlock
                         // Move type 2 shows a scribble glyph and a point count. The count assumes
                         // two separators per point after the first, so "1,2,3,4" has 3 separators,
                         // giving 3/2+1 = 2 points.
-                        if (moveType == 2)
+                        if (moveType == (int)MouseMoveType.Path)
                         {
                             inlines.Add(new Path
                             {
                                 Width = 14,
                                 Height = 14,
                                 Data = "svg_Scribble".GetResource<Geometry>(),
-                                Fill = (Brush)ActionDefinitions.GetCategoryBrush(action.Type),
+                                Fill = ActionDefinitions.GetCategoryBrush(action.Type),
                                 Stretch = Stretch.Uniform,
                                 Margin = new Thickness(0, 0, 0, -2),
                                 VerticalAlignment = VerticalAlignment.Bottom
@@ -184,7 +184,7 @@ internal class CommandActionTextBlock : TextBlock
                         }
                         // Type 0 also names the coordinate translation held in parameter 3; type
                         // 2 holds its point list there, and other move types omit it.
-                        if (moveType == 0)
+                        if (moveType == (int)MouseMoveType.Absolute)
                         {
                             add(" " + "_In".GetResource() + " ", TextGrayBrush);
                             add(ActionDefinitions.EnumLabel<MouseMoveTranslation>(getParameter(3)), TextBlueBrush);

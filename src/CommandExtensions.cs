@@ -11,7 +11,6 @@ public static class CommandExtensions
 	{
 		// Actions that are null or have no parameters are skipped. Aggregate without a seed throws
 		// when nothing is left, so the caller needs at least one action with parameters.
-		var s = actions.Where(a => a?.Parameters != null && a.Parameters.Length != 0).Select(a => ActionDefinitions.ToDisplayText(a)).Aggregate((a, b) => a + ", " + b);
-		return s;
+		return actions.Where(a => a?.Parameters != null && a.Parameters.Length != 0).Select(a => ActionDefinitions.ToDisplayText(a)).Aggregate((a, b) => a + ", " + b);
 	}
 }

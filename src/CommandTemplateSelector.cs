@@ -24,8 +24,8 @@ class CommandTemplateSelector : DataTemplateSelector
 	/// </summary>
 	public override DataTemplate SelectTemplate(object item, DependencyObject container)
 	{
-		var iSetting = (ActionItemViewModel)item;
-		if (iSetting == null)
+		var action = (ActionItemViewModel)item;
+		if (action == null)
 		{
 			return null;
 		}
@@ -34,8 +34,7 @@ class CommandTemplateSelector : DataTemplateSelector
 		{
 			// Single throws on zero or several matches. The error is reported and null is
 			// returned, so the default template is used.
-			var template = DataTemplates.Single(t => t.TemplateActionType == iSetting.Type);
-			return template;
+			return DataTemplates.Single(t => t.TemplateActionType == action.Type);
 		}
 		catch (Exception e)
 		{

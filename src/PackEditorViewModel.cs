@@ -25,7 +25,7 @@ class PackEditorViewModel : ViewModelBase
     private readonly Action<PackCategory> onAddCommand;
     private readonly Logger logger;
     private readonly DeviceState2 deviceState;
-    private ModelToViewModelCollection<PackCategory, PackCategoryViewModel2> packCategoryViewModels;
+    private ModelToViewModelCollection<PackCategory, PackCategoryViewModel> packCategoryViewModels;
     private CommandViewModel selectedCommandViewModel;
     public static DateTime lastSelectionTime;
     private ICommand deleteCommand;
@@ -34,7 +34,7 @@ class PackEditorViewModel : ViewModelBase
     private ICommand newCategoryCommand;
     private Pack selectedPack;
     private string searchString;
-    public ModelToViewModelCollection<PackCategory, PackCategoryViewModel2> PackCategoryViewModels
+    public ModelToViewModelCollection<PackCategory, PackCategoryViewModel> PackCategoryViewModels
     {
         get { return packCategoryViewModels; }
         private set { packCategoryViewModels = value; }
@@ -51,7 +51,7 @@ class PackEditorViewModel : ViewModelBase
             // A null pack gets an empty collection, so bindings always see a non-null category
             // list.
             var packCategories = selectedPack?.Categories ?? new ObservableCollection<PackCategory>();
-            PackCategoryViewModels = new ModelToViewModelCollection<PackCategory, PackCategoryViewModel2>(packCategories, this.CreateCategoryViewModel);
+            PackCategoryViewModels = new ModelToViewModelCollection<PackCategory, PackCategoryViewModel>(packCategories, this.CreateCategoryViewModel);
             foreach (var packCategoryViewModel in PackCategoryViewModels)
             {
                 // New category view models start unfiltered; pushing the current search string
@@ -77,10 +77,9 @@ class PackEditorViewModel : ViewModelBase
         logger = AppBootstrap.HttpService;
         deviceState = AppBootstrap.SettingsRoot.Device.State;
     }
-    private PackCategoryViewModel2 CreateCategoryViewModel(PackCategory category)
+    private PackCategoryViewModel CreateCategoryViewModel(PackCategory category)
     {
-        var viewModel = new PackCategoryViewModel2(category, this.onEditCommand, this.onCreateSameCommand, this.onUpdateCommand, OnCommandSelected, this.onAddCommand, RemoveCategory);
-        return viewModel;
+        return new PackCategoryViewModel(category, this.onEditCommand, this.onCreateSameCommand, this.onUpdateCommand, OnCommandSelected, this.onAddCommand, RemoveCategory);
     }
     private void OnCommandSelected(CommandViewModel command)
     {
@@ -125,7 +124,7 @@ class PackEditorViewModel : ViewModelBase
             // Every category view model gets the new filter; the collection is replaced only
             // through SelectedPack, which is first set when the commands tab is shown and then
             // passes the filter on.
-            foreach (var packCategoryViewModel in PackCategoryViewModels ?? new PackCategoryViewModel2[0].AsEnumerable())
+            foreach (var packCategoryViewModel in PackCategoryViewModels ?? new PackCategoryViewModel[0].AsEnumerable())
             {
                 packCategoryViewModel.CommandsFilterString = value;
             }

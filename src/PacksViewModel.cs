@@ -36,13 +36,13 @@ internal sealed class PacksViewModel : ViewModelBase
         this.rules = new RuleListViewModel();
         this.variables = new StaticVariablesViewModel();
         this.qaTab = new QuestionAnswerViewModel();
-        this.commands = new PackEditorViewModel(new Action<CommandViewModel>(this.CreateFromCommand), new Action<CommandViewModel>(this.EditCommandViewModel), new Action<CommandViewModel>(this.UpdateFromServer), new Action<PackCategory>(this.StartNewCommandInCategory));
+        this.commands = new PackEditorViewModel(this.CreateFromCommand, this.EditCommandViewModel, this.UpdateFromServer, this.StartNewCommandInCategory);
         if (string.IsNullOrWhiteSpace(this.Settings.Device.State.Culture))
         {
             this.Settings.Device.State.Culture = LocalizationManager.CurrentLanguage;
         }
         this.packViewModels = new ModelToViewModelCollection<Pack, PackViewModel>(this.Settings.Data.Packs, this.CreatePackViewModel);
-        this.packsView = CollectionViewSource.GetDefaultView((object) this.PackViewModels);
+        this.packsView = CollectionViewSource.GetDefaultView(this.PackViewModels);
         this.PacksView.Filter = this.FilterPack;
         this.editCommand = new RelayCommand(this.EditSelectedCommand);
         this.createSameCommand = new RelayCommand(this.CreateFromSelectedCommand);
@@ -344,7 +344,7 @@ internal sealed class PacksViewModel : ViewModelBase
             }
             else if (this.clipboard.IsPackCategoryCopied)
             {
-                this.clipboard.PasteCategoryAfterCommand((IIxrelioCommand) this.Commands.SelectedCommand);
+                this.clipboard.PasteCategoryAfterCommand(this.Commands.SelectedCommand);
             }
         }
         catch (Exception ex)
@@ -709,8 +709,7 @@ internal sealed class PacksViewModel : ViewModelBase
 
     private bool IsSelectedCommand(IxrelioCommand command)
     {
-        var id = command.ID;
-        return this.Commands.SelectedCommand?.ID == id;
+        return this.Commands.SelectedCommand?.ID == command.ID;
     }
 
     private readonly SettingsManager settings;

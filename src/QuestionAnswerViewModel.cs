@@ -26,7 +26,7 @@ internal class QuestionAnswerViewModel : ViewModelBase
     private ObservableCollection<Ixrelio.Common.Model.Question> _Questions;
     private ModelToViewModelCollection<Ixrelio.Common.Model.Question, QuestionViewModel> _QuestionViewModels;
     private ModelToViewModelCollection<Ixrelio.Common.Model.Answer, AnswerViewModel> _AnswerViewModels;
-    private PackViewModel _Language;
+    private PackViewModel _Pack;
     private ICollectionView _QuestionsView;
     private ICollectionView _AnswersView;
     private string _SearchString;
@@ -60,12 +60,12 @@ internal class QuestionAnswerViewModel : ViewModelBase
     {
         return new QuestionViewModel(q, UpdateQuestionConnections, UpdateQuestionDisonnections, x => _Questions.Remove(x), AddQuestionConnection);
     }
-    AnswerViewModel GetAnswerViewModel(Ixrelio.Common.Model.Answer questionConnection)
+    AnswerViewModel GetAnswerViewModel(Ixrelio.Common.Model.Answer a)
     {
-        return new AnswerViewModel(questionConnection, UpdateAnswerConnections, UpdateAnswerDisconnections, x => _Answers.Remove(x), AddAnswerConnection);
+        return new AnswerViewModel(a, UpdateAnswerConnections, UpdateAnswerDisconnections, x => _Answers.Remove(x), AddAnswerConnection);
     }
 
-    async public void LoadCollections(PackViewModel language, ObservableCollection<Ixrelio.Common.Model.Question> questions, ObservableCollection<Ixrelio.Common.Model.Answer> answers)
+    async public void LoadCollections(PackViewModel pack, ObservableCollection<Ixrelio.Common.Model.Question> questions, ObservableCollection<Ixrelio.Common.Model.Answer> answers)
     {
         // Reloading the same pair of collections is a no-op, so the views, filters and sort orders
         // set up below are not added a second time. The first load always runs, even with null
@@ -73,7 +73,7 @@ internal class QuestionAnswerViewModel : ViewModelBase
         if(_Questions != null && _Questions == questions && _Answers == answers)
             return;
 
-        _Language = language;
+        _Pack = pack;
         _SelectedAnswerViewModel = null;
         _SelectedViewModel = null;
 
@@ -96,8 +96,8 @@ internal class QuestionAnswerViewModel : ViewModelBase
         
         // The default view is shared by every binding to the same collection, so the filter and
         // sorts set here apply to every list bound to it.
-        QuestionsView = CollectionViewSource.GetDefaultView((object)QuestionViewModels);
-        AnswersView = CollectionViewSource.GetDefaultView((object)AnswerViewModels);
+        QuestionsView = CollectionViewSource.GetDefaultView(QuestionViewModels);
+        AnswersView = CollectionViewSource.GetDefaultView(AnswerViewModels);
          
         QuestionsView.Filter = FilterQuestionView;
         AnswersView.Filter = FilterAnswerView;
@@ -349,13 +349,12 @@ internal class QuestionAnswerViewModel : ViewModelBase
     /// </summary>
     async void AddRootQuestion()
     {
-        var q = new Ixrelio.Common.Model.Question() { IsRoot = true, IsEnabled = _Language.IsEnabled };
+        var q = new Ixrelio.Common.Model.Question() { IsRoot = true, IsEnabled = _Pack.IsEnabled };
         _Questions.Add(q);
         // Yields so the view-model collection can pick up the added model before it is looked up;
         // First throws if it is still missing.
         await Task.Yield();
-        var m = QuestionViewModels.First(vm => vm?.Model == q);
-        SelectedQuestionViewModel = m; 
+        SelectedQuestionViewModel = QuestionViewModels.First(vm => vm?.Model == q);
     }
 
     /// <summary>
@@ -363,15 +362,14 @@ internal class QuestionAnswerViewModel : ViewModelBase
     /// </summary>
     async void AddQuestionConnection(Ixrelio.Common.Model.Question q)
     {
-        var a = new Ixrelio.Common.Model.Answer() { IsEnabled = _Language.IsEnabled };
+        var a = new Ixrelio.Common.Model.Answer() { IsEnabled = _Pack.IsEnabled };
         _Answers.Add(a);
         // The link is added to the question's own Connections, so the new answer shows as linked
         // to the question.
         q.Connections = q.Connections.GetGuids().Union(new Guid[] { a.ID }).ToArray().GetString();
 
         await Task.Yield();
-        var m = AnswerViewModels.First(vm => vm.Model == a);
-        SelectedAnswerViewModel = m;
+        SelectedAnswerViewModel = AnswerViewModels.First(vm => vm.Model == a);
     }
     /// <summary>
     /// Mirror of AddQuestionConnection: a new question linked from the given answer, which then
@@ -379,13 +377,12 @@ internal class QuestionAnswerViewModel : ViewModelBase
     /// </summary>
     async void AddAnswerConnection(Ixrelio.Common.Model.Answer a)
     {
-        var q = new Ixrelio.Common.Model.Question() { IsEnabled = _Language.IsEnabled };
+        var q = new Ixrelio.Common.Model.Question() { IsEnabled = _Pack.IsEnabled };
         _Questions.Add(q);
         a.Connections = a.Connections.GetGuids().Union(new Guid[] { q.ID }).ToArray().GetString();
 
         await Task.Yield();
-        var m = QuestionViewModels.First(vm => vm.Model == q);
-        SelectedQuestionViewModel = m;
+        SelectedQuestionViewModel = QuestionViewModels.First(vm => vm.Model == q);
     }
     #endregion
 

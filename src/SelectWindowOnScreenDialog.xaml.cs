@@ -22,7 +22,7 @@ public partial class SelectWindowOnScreenDialog : Window
     public Task<bool> Result => _tcs.Task;
     private readonly TaskCompletionSource<bool> _tcs = new TaskCompletionSource<bool>();
 
-    private MouseWindowInfo.ScreenPoint? _lastRectangle;
+    private MouseWindowInfo.ScreenPoint? _lastCursor;
 
     private string _selectedElementName = "";
     private string _selectedElementAction = "";
@@ -57,7 +57,7 @@ public partial class SelectWindowOnScreenDialog : Window
         while (IsVisible)
         {
             await System.Threading.Tasks.Task.Delay(1000);
-            var result = await Recalc_Async();
+            await Recalc_Async();
         }
     }
 
@@ -66,8 +66,8 @@ public partial class SelectWindowOnScreenDialog : Window
         MouseWindowInfo.GetCursorPosition(out MouseWindowInfo.ScreenPoint mouse);
         // Skips the probe when the cursor has not moved since the last pass, so a still mouse does
         // not repeat the automation query.
-        if (_lastRectangle.HasValue && _lastRectangle.Value.X == mouse.X && _lastRectangle.Value.Y == mouse.Y) return false;
-        _lastRectangle = mouse;
+        if (_lastCursor.HasValue && _lastCursor.Value.X == mouse.X && _lastCursor.Value.Y == mouse.Y) return false;
+        _lastCursor = mouse;
         // Parks a 20x20 box just below and right of the cursor before probing, so the overlay is
         // not over the point being probed.
         PlaceOver(new Rect(mouse.X + 20, mouse.Y + 20, 20, 20));
