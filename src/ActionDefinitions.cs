@@ -125,7 +125,7 @@ public static class ActionDefinitions
 
                 // The "in" translation suffix applies only to move type 0. Other move types ignore
                 // p[3].
-                if (moveType == 0)
+                if (moveType == (int)MouseMoveType.Absolute)
                     if (p.HasParameter(3)) sb.AppendAll(ResourceExtensions.GetResource("_In"), " ", p[3].EnumLabel<MouseMoveTranslation>());
                 break;
             case ActionType.Say:
@@ -148,7 +148,7 @@ public static class ActionDefinitions
                 // which appends the millisecond count.
                 var pauses = action.Parameters.HasParameter(1) ? action.Parameters[1].ParseInt() : 0;
                 sb.Append(pauses.EnumLabel<PauseType>());
-                if (pauses == 0) sb.AppendAll(" ", p[0], " ", ResourceExtensions.GetResource("_Ms"));
+                if (pauses == (int)PauseType.Milliseconds) sb.AppendAll(" ", p[0], " ", ResourceExtensions.GetResource("_Ms"));
                 break;
             case ActionType.ProcessActive:
                 sb.AppendAll(ResourceExtensions.GetResource("_IfProcessActive"), " ", p[0]);
@@ -264,50 +264,50 @@ public static class ActionDefinitions
     /// Unparseable, null or empty input yields 0, because TryParse leaves the out value at 0. "12a"
     /// gives 0, not 12.
     /// </summary>
-    public static int ParseInt(this string b)
+    public static int ParseInt(this string text)
     {
-        int iV;
-        int.TryParse(b, out iV);
-        return iV;
+        int value;
+        int.TryParse(text, out value);
+        return value;
     }
     /// <summary>
     /// Whitespace-only counts as absent, and an index past the end returns false instead of
     /// throwing.
     /// </summary>
-    public static bool HasParameter(this string[] b, int a)
+    public static bool HasParameter(this string[] parameters, int index)
     {
-        return a < b.Length && !string.IsNullOrWhiteSpace(b[a]);
+        return index < parameters.Length && !string.IsNullOrWhiteSpace(parameters[index]);
     }
-    public static string GetParameterOrNull(this string[] b, int a)
+    public static string GetParameterOrNull(this string[] parameters, int index)
     {
-        if (!b.HasParameter(a)) return null;
-        return b[a];
+        if (!parameters.HasParameter(index)) return null;
+        return parameters[index];
     }
     /// <summary>
     /// An absent value maps to 0, so EnumLabel falls back to the enum's first member.
     /// </summary>
-    public static int GetIntParameter(this string[] b, int a)
+    public static int GetIntParameter(this string[] parameters, int index)
     {
-        if (!b.HasParameter(a)) return 0;
-        return b[a].ParseInt();
+        if (!parameters.HasParameter(index)) return 0;
+        return parameters[index].ParseInt();
     }
-    public static string EnumLabel<T0>(this string[] b, int a)
+    public static string EnumLabel<TEnum>(this string[] parameters, int index)
     {
-        return b.GetIntParameter(a).EnumLabel<T0>();
+        return parameters.GetIntParameter(index).EnumLabel<TEnum>();
     }
-    public static string EnumLabel<T0>(this string b)
+    public static string EnumLabel<TEnum>(this string text)
     {
-        return b.ParseInt().EnumLabel<T0>();
+        return text.ParseInt().EnumLabel<TEnum>();
     }
     /// <summary>
-    /// Maps an integer to the enum's b-th declared field by position, not by numeric value, and
+    /// Maps an integer to the enum's index-th declared field by position, not by numeric value, and
     /// looks up resource "_&lt;Enum&gt;_&lt;Field&gt;". Enums with gaps or reordered members give
-    /// the wrong label, and a negative or too-large b throws IndexOutOfRangeException.
+    /// the wrong label, and a negative or too-large index throws IndexOutOfRangeException.
     /// </summary>
-    public static string EnumLabel<T0>(this int b)
+    public static string EnumLabel<TEnum>(this int index)
     {
-        Type enumType = typeof(T0);
-        return ResourceExtensions.GetResource("_" + enumType.Name + "_" + enumType.GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)[b].Name);
+        Type enumType = typeof(TEnum);
+        return ResourceExtensions.GetResource("_" + enumType.Name + "_" + enumType.GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)[index].Name);
     }
     public static bool IsConditionAction(this ActionType t)
     {
@@ -372,12 +372,12 @@ public static class ActionDefinitions
     /// Later edits to those steps' arrays therefore change the defaults too. If a type appears more
     /// than once, the last one wins. Null input does nothing.
     /// </summary>
-    public static void ApplyDefaultParameters(IEnumerable<CommandAction> ca)
+    public static void ApplyDefaultParameters(IEnumerable<CommandAction> actions)
     {
-        if (ca != null)
-            foreach (var u in ca)
+        if (actions != null)
+            foreach (var action in actions)
             {
-                _actionDefinitions[u.Type].DefaultParameters = u.Parameters;
+                _actionDefinitions[action.Type].DefaultParameters = action.Parameters;
             }
     }
     /// <summary>

@@ -168,11 +168,10 @@ internal class ActionItemViewModel : ModelViewModelBase<Ixrelio.Common.Model.Com
       }
       if (Type == ActionType.DateTimeCalculations && index == 0)
       {
-        const int i = 1;
         // Index 0 of a date/time calculation step picks the output kind: "0" seeds index 1 with
         // the current date and time as a sample format, any other value seeds it with a zero time
         // span.
-        this[i] = value == "0" //Формат вывода / форматирование
+        this[1] = value == "0" //Формат вывода / форматирование
           ? DateTime.Now.ToString()
           : TimeSpan.Zero.ToString();
       }
@@ -333,7 +332,7 @@ internal class ActionItemViewModel : ModelViewModelBase<Ixrelio.Common.Model.Com
     {
       // The count is shown only for a mouse move of kind 2 (a drawn path) that has a non-empty
       // point list.
-      if (Type != ActionType.MouseMove || !int.TryParse(Model.Parameters[2], out int screenshot) || screenshot != 2 || Model.Parameters.Length <= 3 || string.IsNullOrWhiteSpace(Model.Parameters[3]))
+      if (Type != ActionType.MouseMove || !int.TryParse(Model.Parameters[2], out int moveType) || moveType != (int)MouseMoveType.Path || Model.Parameters.Length <= 3 || string.IsNullOrWhiteSpace(Model.Parameters[3]))
         return null;
       // Parameter 3 holds a flat list of coordinates, two numbers per point. Three commas mean
       // four numbers, so (3 + 1) / 2 gives two points.
@@ -446,7 +445,7 @@ internal class ActionItemViewModel : ModelViewModelBase<Ixrelio.Common.Model.Com
         }
         // This case must stay ahead of the plain MouseMove case, because the guard is what sends
         // kind-2 moves to the scribble editor.
-        case ActionType.MouseMove when ActionDefinitions.GetIntParameter(Model.Parameters, 2) == 2:
+        case ActionType.MouseMove when ActionDefinitions.GetIntParameter(Model.Parameters, 2) == (int)MouseMoveType.Path:
         {
           int.TryParse(this[0], out var startX);
           int.TryParse(this[1], out var startY);
