@@ -10,14 +10,14 @@ public static class CommandActionExtensions {
     /// action copies only Type and Parameters.
     /// </summary>
     public static CommandAction ResolveVariables(
-        this CommandAction b, IEnumerable<IVariable> c) {
-        if (c == null ||
-            !b.Parameters.Any(PatternHelper.ContainsPlaceholder)) return b;
+        this CommandAction action, IEnumerable<IVariable> variables) {
+        if (variables == null ||
+            !action.Parameters.Any(PatternHelper.ContainsPlaceholder)) return action;
 
         return new CommandAction {
-            Type = b.Type,
-            Parameters = b.Parameters.Select(
-                    nn => PatternHelper.ApplyVariables(nn, c))
+            Type = action.Type,
+            Parameters = action.Parameters.Select(
+                    parameter => PatternHelper.ApplyVariables(parameter, variables))
                 .ToArray()
         };
     }
@@ -26,12 +26,11 @@ public static class CommandActionExtensions {
     /// Each parameter array is copied, so editing a clone leaves the originals untouched.
     /// </summary>
     public static ObservableCollection<CommandAction>
-        CloneAll(this ObservableCollection<CommandAction> b) {
-        var c =
+        CloneAll(this ObservableCollection<CommandAction> actions) {
+        return
             new ObservableCollection<CommandAction>(
-                from m in b
-                    select new CommandAction(m.Type,
-                        m.Parameters.ToArray()));
-        return c;
+                from action in actions
+                    select new CommandAction(action.Type,
+                        action.Parameters.ToArray()));
     }
 }
