@@ -20,9 +20,9 @@ internal class AutoCompleteBehavior {
 
     public void RemoveVariableProvider(Func<IEnumerable<IVariable>> getter) => customVariablesGetters.Remove(getter);
 
-    public void Attach(ExecutionContext ixrelioWindow) {
+    public void Attach(ExecutionContext executionContext) {
         instance = this;
-        this.ixrelioWindow = ixrelioWindow;
+        this.executionContext = executionContext;
     }
 
     public static bool GetIsEnabled(DependencyObject d) => (bool)d.GetValue(IsEnabledProperty);
@@ -111,14 +111,14 @@ internal class AutoCompleteBehavior {
     }
 
     private AutoCompletePopup keyListBoxList;
-    private ExecutionContext ixrelioWindow;
+    private ExecutionContext executionContext;
     private static AutoCompleteBehavior instance;
 
     /// <summary>
     /// Providers are queried again on each call, so the list reflects current variables; the
     /// entries from the attached context come last.
     /// </summary>
-    private IEnumerable<IVariable> GetCustomVariables() => customVariablesGetters.SelectMany(getter => getter()).Concat(ixrelioWindow.Variables);
+    private IEnumerable<IVariable> GetCustomVariables() => customVariablesGetters.SelectMany(getter => getter()).Concat(executionContext.Variables);
 
     private void ShowPopup(TextBox textBox) => keyListBoxList = new AutoCompletePopup(this, textBox, GetCustomVariables()) { IsOpen = true};
 

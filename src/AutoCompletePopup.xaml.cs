@@ -44,9 +44,9 @@ internal partial class AutoCompletePopup
     /// Keeps only variables whose Key starts with the current token, ignoring case. A null Key
     /// never matches.
     /// </summary>
-    public bool MatchesPrefix(object tt)
+    public bool MatchesPrefix(object item)
     {
-        var variable = tt as IVariable;
+        var variable = item as IVariable;
         if (variable == null) return false;
         return variable.Key?.StartsWith(_textFragment, StringComparison.OrdinalIgnoreCase) == true;
     }

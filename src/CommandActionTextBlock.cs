@@ -54,8 +54,8 @@ internal class CommandActionTextBlock : TextBlock
         double imageMargin = 0;
         for (int i = 0; i < actionList.Count; i++)
         {
-            double iconWidth = ActionDefinitions.AdjustIndent(actionList[i].Type, ref imageMargin);
-            AddAction(actionList[i], tb.Inlines, iconWidth, tb.FontSize);
+            double margin = ActionDefinitions.AdjustIndent(actionList[i].Type, ref imageMargin);
+            AddAction(actionList[i], tb.Inlines, margin, tb.FontSize);
             // The last step gets no trailing separator.
             if (i < actionList.Count - 1)
             { tb.Inlines.Add(new Run("," + Environment.NewLine) { Foreground = TextGrayBrush }); }
@@ -92,8 +92,8 @@ internal class CommandActionTextBlock : TextBlock
         double imageMargin = 0;
         for (int i = 0; i < actionList.Count; i++)
         {
-            double iconWidth = ActionDefinitions.AdjustIndent(actionList[i].Type, ref imageMargin);
-            AddAction(actionList[i], tb.Inlines, iconWidth, tb.FontSize);
+            double margin = ActionDefinitions.AdjustIndent(actionList[i].Type, ref imageMargin);
+            AddAction(actionList[i], tb.Inlines, margin, tb.FontSize);
             if (i < actionList.Count - 1)
             { tb.Inlines.Add(new Run("," + Environment.NewLine) { Foreground = TextGrayBrush }); }
         }

@@ -55,7 +55,7 @@ public partial class CommandEditor : Div
             return;
         }
 
-        if (!(tb.DataContext is ListItemViewModel editorCommand))
+        if (!(tb.DataContext is ListItemViewModel phrase))
         {
             return;
         }
@@ -65,7 +65,7 @@ public partial class CommandEditor : Div
             return;
         }
 
-        editorCommand.RemoveCommand.Execute(editorCommand);
+        phrase.RemoveCommand.Execute(phrase);
 
         e.Handled = true;
     }
@@ -110,7 +110,7 @@ public partial class CommandEditor : Div
 
         var key = action.Value;
 
-        if (CommandCatalog.CommandsByType.ContainsKey(key) && CommandCatalog.CommandsByType[key].All(e1 => ResourceExtensions.HasResource(e1.TextKey)))
+        if (CommandCatalog.CommandsByType.ContainsKey(key) && CommandCatalog.CommandsByType[key].All(item => ResourceExtensions.HasResource(item.TextKey)))
         {
             Scroller.ScrollToTop();
 
