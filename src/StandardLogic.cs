@@ -281,7 +281,7 @@ internal class SpeechLevelViewModel : Jaldenex.ViewModelBase
 
     public SolidColorBrush StateBrush
     {
-        get { return IconBuilder.GetStateBrush(SpeechState); }
+        get { return StateBrushes.GetStateBrush(SpeechState); }
     }
 
     public double SpeakersLevel

@@ -5,7 +5,7 @@ using System.Windows.Media;
 /// The colour of each listening state, used for the logo and the speech-level meter: blue while
 /// waiting for speech, amber while a loud stretch is checked, red while recording, grey when paused.
 /// </summary>
-internal static class IconBuilder
+internal static class StateBrushes
 {
     private static readonly Dictionary<ProgressEventArgs, SolidColorBrush> brushes = new Dictionary<ProgressEventArgs, SolidColorBrush>();
 

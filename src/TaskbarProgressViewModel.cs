@@ -67,7 +67,7 @@ class TaskbarProgressViewModel : ViewModelBase
 
     public void UpdateTaskbar(ProgressEventArgs e)
     {
-        Application.Current.Resources["LogoBrush"] = IconBuilder.GetStateBrush(e);
+        Application.Current.Resources["LogoBrush"] = StateBrushes.GetStateBrush(e);
         // State, Description and Value have no setters used here, so this only makes bindings read
         // them again.
         RaisePropertyChanged(nameof(State), nameof(Description), nameof(Value));
