@@ -16,10 +16,10 @@ public partial class ScribbleDialog
 	private double dpiX;                //Ekrano skiriamosios gebos plotis
 	private double dpiY;                //Ekrano skiriamosios gebos aukštis
 
-	private double LPos;                //Paskutinės linijos galo X
-	private double TPos;                //Paskutinės linijos galo Y
-	private double LT;                  //Dar nenupieštas poslinkis X
-	private double TT;                  //Dar nenupieštas poslinkis Y
+	private double lineEndX;            //Paskutinės linijos galo X
+	private double lineEndY;            //Paskutinės linijos galo Y
+	private double pendingX;            //Dar nenupieštas poslinkis X
+	private double pendingY;            //Dar nenupieštas poslinkis Y
 
 	private bool isFollowing = true;    //Ar thumb seka pelę
 
@@ -149,8 +149,8 @@ public partial class ScribbleDialog
 	/// </summary>
 	private void Thumb_DragDelta( Object sender, DragDeltaEventArgs e )
 	{
-		LT+= e.HorizontalChange;
-		TT+= e.VerticalChange;
+		pendingX+= e.HorizontalChange;
+		pendingY+= e.VerticalChange;
 
 		Canvas.SetLeft( DragThumb, Canvas.GetLeft( DragThumb )+e.HorizontalChange );
 		Canvas.SetTop( DragThumb, Canvas.GetTop( DragThumb )+e.VerticalChange );
@@ -159,7 +159,7 @@ public partial class ScribbleDialog
 
 		// A segment is drawn after ten drag events or once the pending offset reaches 20 units in
 		// Manhattan distance.
-		if(moveLastPos < 10 && Math.Abs( LT )+Math.Abs( TT ) < 20)
+		if(moveLastPos < 10 && Math.Abs( pendingX )+Math.Abs( pendingY ) < 20)
 		{
 			return;
 		}
@@ -173,32 +173,32 @@ public partial class ScribbleDialog
 	/// </summary>
 	private void AddLine()
 	{
-		// Flooring keeps recorded steps as whole pixels; the fractional remainder stays in LT and
-		// TT for the next segment. With LT 3.7 and scale 1.5, 5.55 gives 5 px, 3.333 units drawn,
+		// Flooring keeps recorded steps as whole pixels; the fractional remainder stays in pendingX and
+		// pendingY for the next segment. With pendingX 3.7 and scale 1.5, 5.55 gives 5 px, 3.333 units drawn,
 		// 0.367 carried.
-		var pairX = (int)Math.Floor( LT*dpiX );
-		var pairY = (int)Math.Floor( TT*dpiY );
+		var pairX = (int)Math.Floor( pendingX*dpiX );
+		var pairY = (int)Math.Floor( pendingY*dpiY );
 
 		var doubleX = pairX/dpiX;
 		var doubleY = pairY/dpiY;
 
 		var line = new Line
 		{
-			X1 = LPos,
-			Y1 = TPos,
-			X2 = LPos+doubleX,
-			Y2 = TPos+doubleY
+			X1 = lineEndX,
+			Y1 = lineEndY,
+			X2 = lineEndX+doubleX,
+			Y2 = lineEndY+doubleY
 		};
 
 		DrawCanvas.Children.Add( line );
 
 		DrawnLines.Add( line );
 
-		LPos += doubleX;
-		TPos+= doubleY;
+		lineEndX += doubleX;
+		lineEndY+= doubleY;
 
-		LT-= doubleX;
-		TT-= doubleY;
+		pendingX-= doubleX;
+		pendingY-= doubleY;
 
 		Points.Add( new MouseWindowInfo.ScreenPoint( pairX, pairY ) );
 	}
@@ -242,15 +242,15 @@ public partial class ScribbleDialog
 		{
 			FirstPoint =p;
 
-			LPos = p.X/dpiX;
-			TPos = p.Y/dpiY;
+			lineEndX = p.X/dpiX;
+			lineEndY = p.Y/dpiY;
 
 			return;
 		}
 
 		//Pridedame atstumą nuo paskutinės linijos galo iki pelės.
-		LT += p.X /dpiX-LPos;
-		TT += p.Y/dpiY-TPos;
+		pendingX += p.X /dpiX-lineEndX;
+		pendingY += p.Y/dpiY-lineEndY;
 
 		AddLine();
 	}
