@@ -724,58 +724,58 @@ internal class CommandEditorViewModel : ViewModelBase
 		}
 	}
 	
-	public void DropPhrase(FrameworkElement b, DragEventArgs c)
+	public void DropPhrase(FrameworkElement element, DragEventArgs e)
 	{
-		ListItemViewModel tp2 = (ListItemViewModel)b.DataContext;
+		ListItemViewModel target = (ListItemViewModel)element.DataContext;
 		
-		if (tp2 == null)
+		if (target == null)
 		{
 			return;
 		}
 		
-		ListItemViewModel tp1 = (ListItemViewModel)c.Data.GetData(typeof(ListItemViewModel));
+		ListItemViewModel dragged = (ListItemViewModel)e.Data.GetData(typeof(ListItemViewModel));
 		
-		if (tp1 == null)
+		if (dragged == null)
 		{
 			return;
 		}
 		
 		// Move
-		c.Effects = DragDropEffects.Move;
+		e.Effects = DragDropEffects.Move;
 
-		if (tp2 == tp1) return;
+		if (target == dragged) return;
 
-		editorData.Phrases.Move(Phrases.IndexOf(tp1), Phrases.IndexOf(tp2));
+		editorData.Phrases.Move(Phrases.IndexOf(dragged), Phrases.IndexOf(target));
 		// Reorder Positions
 		editorData.Phrases.Order();
 	}
 	
-	public void DropAction(FrameworkElement b, DragEventArgs c)
+	public void DropAction(FrameworkElement element, DragEventArgs e)
 	{
-		ActionItemViewModel tp2 = (ActionItemViewModel)b.DataContext;
+		ActionItemViewModel target = (ActionItemViewModel)element.DataContext;
 
-		if (tp2 == null)
+		if (target == null)
 		{
 			return;
 		}
 
-		ActionItemViewModel tp1 = (ActionItemViewModel)c.Data.GetData(typeof(ActionItemViewModel));
+		ActionItemViewModel dragged = (ActionItemViewModel)e.Data.GetData(typeof(ActionItemViewModel));
 
-		if (tp1 == null)
+		if (dragged == null)
 		{
 			return;
 		}
 
-		c.Effects = DragDropEffects.Move;
+		e.Effects = DragDropEffects.Move;
 
-		if (tp2 == tp1)
+		if (target == dragged)
 			return;
 		
 		// The insertion point is moved to just after the dropped item, so the next added action
 		// follows it.
-		SelectedCommand = Actions.IndexOf(tp2);
+		SelectedCommand = Actions.IndexOf(target);
 		
-		editorData.Actions.Move(Actions.IndexOf(tp1), SelectedCommand);
+		editorData.Actions.Move(Actions.IndexOf(dragged), SelectedCommand);
 
 		SelectedCommand++;
 		
