@@ -498,11 +498,11 @@ internal class ClipboardViewModel : ViewModelBase
 
         if (this._IsCut)
         {
-            var copiedPack = Settings.Data.Packs.SelectMany(item => item.Categories).FirstOrDefault(category => category.Commands.Contains(ixrelioCommand));
-            if (copiedPack != null)
+            var commandCategory = Settings.Data.Packs.SelectMany(item => item.Categories).FirstOrDefault(category => category.Commands.Contains(ixrelioCommand));
+            if (commandCategory != null)
             {
                 var pack = Settings.Data.Packs.FirstOrDefault(item => item.Categories.Contains(CopiedCategory));
-                var newPack = Settings.Data.Packs.FirstOrDefault(item => item.Categories.Contains(copiedPack));
+                var newPack = Settings.Data.Packs.FirstOrDefault(item => item.Categories.Contains(commandCategory));
 
                 if (pack != null && newPack != null)
                 {
@@ -511,7 +511,7 @@ internal class ClipboardViewModel : ViewModelBase
                     var newPackCategory = newPack.Categories.FirstOrDefault(category => category != CopiedCategory && category.Name == CopiedCategory.Name);
                     if (newPackCategory == null)
                     {
-                        var indexOfNewPackCategory = newPack.Categories.IndexOf(copiedPack);
+                        var indexOfNewPackCategory = newPack.Categories.IndexOf(commandCategory);
                         newPack.Categories.Insert(indexOfNewPackCategory + 1, CopiedCategory);
                         newPack.Categories.Order();
                     }
@@ -535,13 +535,13 @@ internal class ClipboardViewModel : ViewModelBase
         else
         {
             var pack = Settings.Data.Packs.FirstOrDefault(item => item.Categories.SelectMany(category => category.Commands).Contains(ixrelioCommand));
-            var copiedPack = Settings.Data.Packs.SelectMany(item => item.Categories).FirstOrDefault(category => category.Commands.Contains(ixrelioCommand));
-            if (pack != null && copiedPack != null)
+            var commandCategory = Settings.Data.Packs.SelectMany(item => item.Categories).FirstOrDefault(category => category.Commands.Contains(ixrelioCommand));
+            if (pack != null && commandCategory != null)
             {
                 var newPackCategory = pack.Categories.FirstOrDefault(category => category.Name == CopiedCategory.Name);
                 if (newPackCategory == null)
                 {
-                    var indexOfNewPackCategory = pack.Categories.IndexOf(copiedPack);
+                    var indexOfNewPackCategory = pack.Categories.IndexOf(commandCategory);
                     pack.Categories.Insert(indexOfNewPackCategory + 1, CopiedCategory);
                     pack.Categories.Order();
                 }
@@ -566,16 +566,16 @@ internal class ClipboardViewModel : ViewModelBase
         if (this._IsCut)
         {
             var pack = Settings.Data.Packs.FirstOrDefault(item => item.Categories.Contains(CopiedCategory));
-            var copiedPack = Settings.Data.Packs.FirstOrDefault(item => item.Categories.Contains(packCategory));
+            var targetPack = Settings.Data.Packs.FirstOrDefault(item => item.Categories.Contains(packCategory));
 
-            if (pack != null && copiedPack != null)
+            if (pack != null && targetPack != null)
             {
-                var newPackCategory = copiedPack.Categories.FirstOrDefault(category => category != CopiedCategory && category.Name == CopiedCategory.Name);
+                var newPackCategory = targetPack.Categories.FirstOrDefault(category => category != CopiedCategory && category.Name == CopiedCategory.Name);
                 if (newPackCategory == null)
                 {
-                    var indexOfNewPackCategory = copiedPack.Categories.IndexOf(packCategory);
-                    copiedPack.Categories.Insert(indexOfNewPackCategory + 1, CopiedCategory);
-                    copiedPack.Categories.Order();
+                    var indexOfNewPackCategory = targetPack.Categories.IndexOf(packCategory);
+                    targetPack.Categories.Insert(indexOfNewPackCategory + 1, CopiedCategory);
+                    targetPack.Categories.Order();
                 }
                 else
                 {
