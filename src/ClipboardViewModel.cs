@@ -26,13 +26,13 @@ internal class ClipboardViewModel : ViewModelBase
         get => this._Settings;
         private set => this._Settings = value;
     }
-    private INotifier _Popup;
-    private Logger _MessageBox;
-    public void Initialize(SettingsManager settings, INotifier vhPopup, Logger lrMessageBox)
+    private INotifier _Notifier;
+    private Logger _Logger;
+    public void Initialize(SettingsManager settings, INotifier notifier, Logger logger)
     {
         Settings = settings;
-        this._Popup = vhPopup;
-        this._MessageBox = lrMessageBox;
+        this._Notifier = notifier;
+        this._Logger = logger;
     }
 
     /// <summary>
@@ -46,8 +46,8 @@ internal class ClipboardViewModel : ViewModelBase
     {
         var strTranslation = ResourceExtensions.GetResource(strResource);
 
-        _Popup.Notify(strTranslation, NotificationType.Normal, 3, null, false);
-        _MessageBox.Log(strTranslation, NotificationType.Information, LogLevel.Normal);
+        _Notifier.Notify(strTranslation, NotificationType.Normal, 3, null, false);
+        _Logger.Log(strTranslation, NotificationType.Information, LogLevel.Normal);
     }
 
 
@@ -245,7 +245,7 @@ internal class ClipboardViewModel : ViewModelBase
         }
         catch (Exception ex)
         {
-            this._MessageBox.Log(ex, LogLevel.Normal);
+            this._Logger.Log(ex, LogLevel.Normal);
         }
 
 
@@ -340,8 +340,8 @@ internal class ClipboardViewModel : ViewModelBase
         catch
         {
             var strTranslation = ResourceExtensions.GetResource("_CommandImportFail");
-            this._Popup.Notify(strTranslation, NotificationType.Normal, 3, null, false);
-            this._MessageBox.Log(strTranslation, NotificationType.Error, LogLevel.Normal);
+            this._Notifier.Notify(strTranslation, NotificationType.Normal, 3, null, false);
+            this._Logger.Log(strTranslation, NotificationType.Error, LogLevel.Normal);
         }
     }
     /// <summary>
@@ -367,8 +367,8 @@ internal class ClipboardViewModel : ViewModelBase
         catch
         {
             var strTranslation = ResourceExtensions.GetResource("_CommandImportFail");
-            this._Popup.Notify(strTranslation, NotificationType.Normal, 3, null, false);
-            this._MessageBox.Log(strTranslation, NotificationType.Error, LogLevel.Normal);
+            this._Notifier.Notify(strTranslation, NotificationType.Normal, 3, null, false);
+            this._Logger.Log(strTranslation, NotificationType.Error, LogLevel.Normal);
         }
     }
 
@@ -498,11 +498,11 @@ internal class ClipboardViewModel : ViewModelBase
 
         if (this._IsCut)
         {
-            var copiedPack = Settings.Data.Packs.SelectMany(item => item.Categories).FirstOrDefault(category => category.Commands.Contains(ixrelioCommand));
-            if (copiedPack != null)
+            var commandCategory = Settings.Data.Packs.SelectMany(item => item.Categories).FirstOrDefault(category => category.Commands.Contains(ixrelioCommand));
+            if (commandCategory != null)
             {
                 var pack = Settings.Data.Packs.FirstOrDefault(item => item.Categories.Contains(CopiedCategory));
-                var newPack = Settings.Data.Packs.FirstOrDefault(item => item.Categories.Contains(copiedPack));
+                var newPack = Settings.Data.Packs.FirstOrDefault(item => item.Categories.Contains(commandCategory));
 
                 if (pack != null && newPack != null)
                 {
@@ -511,7 +511,7 @@ internal class ClipboardViewModel : ViewModelBase
                     var newPackCategory = newPack.Categories.FirstOrDefault(category => category != CopiedCategory && category.Name == CopiedCategory.Name);
                     if (newPackCategory == null)
                     {
-                        var indexOfNewPackCategory = newPack.Categories.IndexOf(copiedPack);
+                        var indexOfNewPackCategory = newPack.Categories.IndexOf(commandCategory);
                         newPack.Categories.Insert(indexOfNewPackCategory + 1, CopiedCategory);
                         newPack.Categories.Order();
                     }
@@ -535,13 +535,13 @@ internal class ClipboardViewModel : ViewModelBase
         else
         {
             var pack = Settings.Data.Packs.FirstOrDefault(item => item.Categories.SelectMany(category => category.Commands).Contains(ixrelioCommand));
-            var copiedPack = Settings.Data.Packs.SelectMany(item => item.Categories).FirstOrDefault(category => category.Commands.Contains(ixrelioCommand));
-            if (pack != null && copiedPack != null)
+            var commandCategory = Settings.Data.Packs.SelectMany(item => item.Categories).FirstOrDefault(category => category.Commands.Contains(ixrelioCommand));
+            if (pack != null && commandCategory != null)
             {
                 var newPackCategory = pack.Categories.FirstOrDefault(category => category.Name == CopiedCategory.Name);
                 if (newPackCategory == null)
                 {
-                    var indexOfNewPackCategory = pack.Categories.IndexOf(copiedPack);
+                    var indexOfNewPackCategory = pack.Categories.IndexOf(commandCategory);
                     pack.Categories.Insert(indexOfNewPackCategory + 1, CopiedCategory);
                     pack.Categories.Order();
                 }
@@ -566,16 +566,16 @@ internal class ClipboardViewModel : ViewModelBase
         if (this._IsCut)
         {
             var pack = Settings.Data.Packs.FirstOrDefault(item => item.Categories.Contains(CopiedCategory));
-            var copiedPack = Settings.Data.Packs.FirstOrDefault(item => item.Categories.Contains(packCategory));
+            var targetPack = Settings.Data.Packs.FirstOrDefault(item => item.Categories.Contains(packCategory));
 
-            if (pack != null && copiedPack != null)
+            if (pack != null && targetPack != null)
             {
-                var newPackCategory = copiedPack.Categories.FirstOrDefault(category => category != CopiedCategory && category.Name == CopiedCategory.Name);
+                var newPackCategory = targetPack.Categories.FirstOrDefault(category => category != CopiedCategory && category.Name == CopiedCategory.Name);
                 if (newPackCategory == null)
                 {
-                    var indexOfNewPackCategory = copiedPack.Categories.IndexOf(packCategory);
-                    copiedPack.Categories.Insert(indexOfNewPackCategory + 1, CopiedCategory);
-                    copiedPack.Categories.Order();
+                    var indexOfNewPackCategory = targetPack.Categories.IndexOf(packCategory);
+                    targetPack.Categories.Insert(indexOfNewPackCategory + 1, CopiedCategory);
+                    targetPack.Categories.Order();
                 }
                 else
                 {

@@ -1,90 +1,160 @@
+using System;
+using System.Collections.Specialized;
+using System.ComponentModel;
+using System.Linq;
+using System.Windows;
+using System.Windows.Data;
+using System.Windows.Input;
 using Ixrelio.Common.Model;
 using Jaldenex;
-using System;
-using System.Collections.ObjectModel;
-using System.Collections.Specialized;
-using System.Linq;
 
 /// <summary>
-/// Shows the total number of commands summed over every category, kept live as categories and their
-/// command lists change.
+/// One category and its commands, with a text filter over them.
 /// </summary>
-internal class PackCategoryViewModel : NamedCountViewModel
+class PackCategoryViewModel : ModelViewModelBase<PackCategory>
 {
-    ObservableCollection<PackCategory> Source;
+	readonly Action<CommandViewModel> editCommandAction;
+	readonly Action<CommandViewModel> createSimilarCommandAction;
+	readonly Action<CommandViewModel> updateCommandAction;
+	readonly Action<CommandViewModel> commandClicked;
 
-    public PackCategoryViewModel(string nameCode, ObservableCollection<PackCategory> collection) 
-        : base(nameCode)
-    {
-        Source = collection;
-        Source.CollectionChanged += Categories_CollectionChanged;
-        foreach (var item in Source)
-            item.Commands.CollectionChanged += Commands_CollectionChanged;
-        // Null arguments are passed because the handler recomputes from Source and never reads
-        // them.
-        Commands_CollectionChanged(null, null);
-    }
+	public Action<FrameworkElement, GiveFeedbackEventArgs> GiveFeedback { get; }
+	public Action<FrameworkElement, MouseButtonEventArgs> StartDragDrop { get; }
+	public Action<FrameworkElement, DragEventArgs> DragCategory { get; }
 
-    public void SetCategories(ObservableCollection<PackCategory> newCollection)
-    {
-        // Handlers are detached from the old collection first so it no longer drives this count
-        // after the swap.
-        foreach (var item in Source)
-            item.Commands.CollectionChanged -= Commands_CollectionChanged;
-        Source.CollectionChanged -= Categories_CollectionChanged;
+	public ICommand CopyCommand { get; }
+	public ICommand CutCommand { get; }
+	public ICommand PasteCommandCommand { get; }
+	public ICommand PasteCategoryCommand { get; }
 
-        Source = newCollection;
+	public ICommand DeleteCommand { get; }
+	public ICommand AddCommand { get; }
+	public ICommand ImportCommand { get; }
 
-        Source.CollectionChanged += Categories_CollectionChanged;
-        foreach (var item in Source)
-            item.Commands.CollectionChanged += Commands_CollectionChanged;
-        Commands_CollectionChanged(null, null);
-    }
+	public ModelToViewModelCollection<IxrelioCommand, CommandViewModel> CommandViewModels { get; }
 
-    private void Categories_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
-    {
-        switch (e.Action)
-        {
-            case NotifyCollectionChangedAction.Add:
-                foreach (PackCategory item in e.NewItems.Cast<PackCategory>())
-                    item.Commands.CollectionChanged += Commands_CollectionChanged;
-                break;
-            case NotifyCollectionChangedAction.Replace:
-                foreach (PackCategory item in e.OldItems.Cast<PackCategory>())
-                    item.Commands.CollectionChanged -= Commands_CollectionChanged;
-                foreach (PackCategory item in e.NewItems.Cast<PackCategory>())
-                    item.Commands.CollectionChanged += Commands_CollectionChanged;
-                break;
-            case NotifyCollectionChangedAction.Remove:
-            // A Reset usually carries no OldItems, so commands of cleared categories stay
-            // subscribed; the null check only avoids a crash.
-            case NotifyCollectionChangedAction.Reset:
-                if (e.OldItems != null)
-                    foreach (PackCategory item in e.OldItems.Cast<PackCategory>())
-                        item.Commands.CollectionChanged -= Commands_CollectionChanged;
-                break;
-            default:
-                break;
-        }
+	public ICollectionView CommandsView { get; }
+	/// <summary>
+	/// A category can be removed only while it has no commands. The handler below re-raises this
+	/// property on each change to the collection.
+	/// </summary>
+	public bool IsRemovable => Model.Commands.Count == 0;
+	string commandsFilterString;
 
-        // Recounts after any category change, since adding or removing a category changes the sum
-        // directly.
-        Commands_CollectionChanged(null, null);
-    }
+	public string CommandsFilterString
+	{
+		get => commandsFilterString;
+		set
+		{
+			if (commandsFilterString != value)
+			{
+				commandsFilterString = value;
+				// The field is set before Refresh so that FilterCommands reads the new text.
+				CommandsView.Refresh();
 
-    private void Commands_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
-    {
-        // For example, categories holding 3, 0 and 5 commands give "8".
-        Count = Source.Sum(x => x.Commands.Count).ToString();
-        RaisePropertyChangedExplicit(nameof(Count));
-    }
 
-    public override void CleanUp()
-    {
-        foreach (var item in Source)
-            item.Commands.CollectionChanged -= Commands_CollectionChanged;
-        Source.CollectionChanged -= Categories_CollectionChanged;
+				RaisePropertyChanged(nameof(CommandsFilterString));
+			}
+		}
+	}
 
-        base.CleanUp();
-    }
+	public PackCategoryViewModel(
+		PackCategory category,
+		Action<CommandViewModel> editCommandAction,
+		Action<CommandViewModel> createSimilarCommandAction,
+		Action<CommandViewModel> updateCommandAction,
+		Action<CommandViewModel> commandClicked,
+		Action<PackCategory> addCommandAction,
+		Action<PackCategory> deletePackCategoryAction
+	)
+		: base(category)
+	{
+		var clipboard = AppBootstrap.IntentParser;
+		var dragDrop = AppBootstrap.ConversationMemory;
+
+		this.editCommandAction = editCommandAction;
+		this.createSimilarCommandAction = createSimilarCommandAction;
+		this.updateCommandAction = updateCommandAction;
+
+		GiveFeedback = DragDropHandlers.GiveFeedbackAction;
+		StartDragDrop = DragDropHandlers.MouseDownAction;
+		DragCategory = dragDrop.HandleCategoryDrop;
+
+		this.commandClicked = commandClicked;
+
+		AddCommand = new RelayCommand(() => addCommandAction(Model));
+		CopyCommand = new RelayCommand(() => clipboard.CopyCategory(Model));
+		CutCommand = new RelayCommand(() => clipboard.CutCategory(Model));
+		PasteCommandCommand = new RelayCommand(() => clipboard.PasteCommandIntoCategory(Model), () => clipboard.IsCommandCopied);
+		PasteCategoryCommand = new RelayCommand(() => clipboard.PasteCategoryAfterCategory(Model), () => clipboard.IsPackCategoryCopied);
+		DeleteCommand = new RelayCommand<PackCategory>(deletePackCategoryAction);
+		ImportCommand = new RelayCommand(HandleImport);
+
+		// The view-model collection follows Model.Commands. CleanUp disposes it, along with
+		// removing the event handler.
+		CommandViewModels = new ModelToViewModelCollection<IxrelioCommand, CommandViewModel>(Model.Commands, CreateCommandViewModel);
+		// The default view is shared by every user of CommandViewModels, so the filter set here
+		// applies to all of them.
+		CommandsView = CollectionViewSource.GetDefaultView(CommandViewModels);
+		CommandsView.Filter = FilterCommands;
+		
+		Model.Commands.CollectionChanged += CommandsOnCollectionChanged;
+	}
+
+	private void HandleImport()
+	{
+		AppBootstrap.IntentParser.ImportCommandIntoCategory(Model);
+	}
+
+	void CommandsOnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e) => RaisePropertyChangedExplicit(nameof(IsRemovable));
+
+	private CommandViewModel CreateCommandViewModel(IxrelioCommand command)
+	{
+		return new CommandViewModel(command, editCommandAction, createSimilarCommandAction, updateCommandAction, commandClicked);
+	}
+
+	private bool FilterCommands(object o)
+	{
+		var command = (CommandViewModel)o;
+
+		// Filters only when the text is non-blank and at least 2 characters long. For example, "a"
+		// shows everything while "ab" matches case-insensitively against action parameters and
+		// phrases.
+		return !string.IsNullOrWhiteSpace(commandsFilterString) && commandsFilterString.Length >= 2
+			? command.Actions.SelectMany(a => a.Parameters).Any(Contains) || command.Phrases.Any(Contains)
+			: true;
+
+		bool Contains(string s) => s.IndexOf(commandsFilterString, StringComparison.OrdinalIgnoreCase) != -1;
+	}
+
+	/// <summary>
+	/// Unhooks from the model collection so the long-lived model does not keep this view model
+	/// alive.
+	/// </summary>
+	public override void CleanUp()
+	{
+		Model.Commands.CollectionChanged -= CommandsOnCollectionChanged;
+		CommandViewModels.Dispose();
+		base.CleanUp();
+	}
+
+	public bool IsOpened
+	{
+		get => Model.IsExpanded;
+		set
+		{
+			Model.IsExpanded = value;
+			RaisePropertyChanged(nameof(IsOpened));
+		}
+	}
+
+	public string Name
+	{
+		get => Model.Name;
+		set
+		{
+			Model.Name = value;
+			RaisePropertyChanged(nameof(Name));
+		}
+	}
 }

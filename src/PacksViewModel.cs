@@ -36,13 +36,13 @@ internal sealed class PacksViewModel : ViewModelBase
         this.rules = new RuleListViewModel();
         this.variables = new StaticVariablesViewModel();
         this.qaTab = new QuestionAnswerViewModel();
-        this.commands = new PackEditorViewModel(new Action<CommandViewModel>(this.CreateFromCommand), new Action<CommandViewModel>(this.EditCommandViewModel), new Action<CommandViewModel>(this.UpdateFromServer), new Action<PackCategory>(this.StartNewCommandInCategory));
+        this.commands = new PackEditorViewModel(this.CreateFromCommand, this.EditCommandViewModel, this.UpdateFromServer, this.StartNewCommandInCategory);
         if (string.IsNullOrWhiteSpace(this.Settings.Device.State.Culture))
         {
             this.Settings.Device.State.Culture = LocalizationManager.CurrentLanguage;
         }
         this.packViewModels = new ModelToViewModelCollection<Pack, PackViewModel>(this.Settings.Data.Packs, this.CreatePackViewModel);
-        this.packsView = CollectionViewSource.GetDefaultView((object) this.PackViewModels);
+        this.packsView = CollectionViewSource.GetDefaultView(this.PackViewModels);
         this.PacksView.Filter = this.FilterPack;
         this.editCommand = new RelayCommand(this.EditSelectedCommand);
         this.createSameCommand = new RelayCommand(this.CreateFromSelectedCommand);
@@ -344,7 +344,7 @@ internal sealed class PacksViewModel : ViewModelBase
             }
             else if (this.clipboard.IsPackCategoryCopied)
             {
-                this.clipboard.PasteCategoryAfterCommand((IIxrelioCommand) this.Commands.SelectedCommand);
+                this.clipboard.PasteCategoryAfterCommand(this.Commands.SelectedCommand);
             }
         }
         catch (Exception ex)
@@ -685,7 +685,7 @@ internal sealed class PacksViewModel : ViewModelBase
         }
         else if (this.Tabs.Count == 0)
         {
-            this.Tabs.Add(new PackCategoryViewModel("_Commands", this.SelectedPack?.Categories));
+            this.Tabs.Add(new CategoriesAndCommandsViewModel("_Commands", this.SelectedPack?.Categories));
             this.Tabs.Add(new QuestionsAndAnswersViewModel("_Communication", this.SelectedPack?.Questions, this.SelectedPack?.Answers));
             this.Tabs.Add(new RulesAndVariablesViewModel("_Other", this.SelectedPack?.Rules, this.SelectedPack?.Variables));
             // SelectedTab is raised again after the tabs are created, so the bound control picks
@@ -694,7 +694,7 @@ internal sealed class PacksViewModel : ViewModelBase
         }
         else
         {
-            ((PackCategoryViewModel) this.Tabs[0]).SetCategories(this.SelectedPack?.Categories);
+            ((CategoriesAndCommandsViewModel) this.Tabs[0]).SetCategories(this.SelectedPack?.Categories);
             ((QuestionsAndAnswersViewModel) this.Tabs[1]).SetSources(this.SelectedPack?.Questions, this.SelectedPack?.Answers);
             ((RulesAndVariablesViewModel) this.Tabs[2]).SetSources(this.SelectedPack?.Rules, this.SelectedPack?.Variables);
         }
@@ -709,8 +709,7 @@ internal sealed class PacksViewModel : ViewModelBase
 
     private bool IsSelectedCommand(IxrelioCommand command)
     {
-        var id = command.ID;
-        return this.Commands.SelectedCommand?.ID == id;
+        return this.Commands.SelectedCommand?.ID == command.ID;
     }
 
     private readonly SettingsManager settings;
