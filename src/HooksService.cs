@@ -13,7 +13,7 @@ internal class HooksService {
     public const string PipeName = "IxrelioHookService";
 
     /// <summary>
-    /// Keys that produce a StartSleep message when they pass through HandleKeyDown; the keys in
+    /// Keys that produce a StartSleep message when they pass through HandleKeyUp; the keys in
     /// endSleepKeys produce EndSleep.
     /// </summary>
     private static readonly Key[] startSleepKeys = { Key.Tab, Key.Return };
@@ -45,14 +45,14 @@ internal class HooksService {
             EnsureSingleInstance();
             keyboardHook = new KeyboardHook();
             // Handled in place on the hook's thread, so each press is gated before its release.
-            keyboardHook.KeyUp += (_, args) => HandleKeyDown(args.Key);
-            keyboardHook.KeyDown += (_, args) => HandleKeyUp(args.Key);
+            keyboardHook.KeyUp += (_, args) => HandleKeyUp(args.Key);
+            keyboardHook.KeyDown += (_, args) => HandleKeyDown(args.Key);
             mouseHook = new MouseHook();
             mouseHook.MouseHookReceived += (_, args) => HandleMouse(args);
             Initialize();
         }
-        catch (Exception lw) {
-            LogError(lw);
+        catch (Exception ex) {
+            LogError(ex);
             Shutdown();
         }
     }
@@ -74,7 +74,7 @@ internal class HooksService {
     /// </summary>
     private static void CheckHealth() {
         try {
-            if (MemoryPipe.MainFile.HaveAccess ||
+            if (MemoryPipe.Main.HaveAccess ||
                 pipe != null && !pipe.IsConnected) {
                 Shutdown();
             }
@@ -86,13 +86,13 @@ internal class HooksService {
     private static void EnsureSingleInstance() {
         // WaitOne(0) does not block: if the handle cannot be taken right away, another instance
         // holds it and this one exits.
-        if (!MemoryPipe.SA.Get().WaitOne(0, true)) {
+        if (!MemoryPipe.Hooks.Get().WaitOne(0, true)) {
             Shutdown();
         }
     }
 
-    private static void LogError(Exception lw) {
-        CrashReporter.Report("HooksRuntime", lw);
+    private static void LogError(Exception ex) {
+        CrashReporter.Report("HooksRuntime", ex);
     }
 
     /// <summary>
@@ -112,8 +112,8 @@ internal class HooksService {
             MemoryHelper.EmptyWorkingSetAsync();
             Dispatcher.Run();
         }
-        catch (Exception lw) {
-            LogError(lw);
+        catch (Exception ex) {
+            LogError(ex);
             Shutdown();
         }
     }
@@ -185,7 +185,7 @@ internal class HooksService {
     /// <summary>
     /// Sends MouseDown only when the key equals the bound trigger key.
     /// </summary>
-    private static void HandleKeyUp(Key key) {
+    private static void HandleKeyDown(Key key) {
         try {
             if (CurrentState.Key.HasValue) {
                 if (CurrentState.Key.Value == key) {
@@ -201,7 +201,7 @@ internal class HooksService {
     /// One key can raise several messages: for example, Tab bound as the trigger sends both
     /// StartSleep and MouseUp. F12, F11 and F10 toggle dictation, commands and communication.
     /// </summary>
-    public static void HandleKeyDown(Key key) {
+    public static void HandleKeyUp(Key key) {
         try {
             if (startSleepKeys.Contains(key)) {
                 Send(HooksMessageType.StartSleep);
