@@ -71,7 +71,7 @@ public class App : AppHost
     /// </summary>
     private static bool TakeInstanceMutex()
     {
-        instanceMutex = MemoryPipe.MainFile.Get();
+        instanceMutex = MemoryPipe.Main.Get();
         try
         {
             return instanceMutex.WaitOne(AppEnvironment.IsLoaded ? RestartWait : TimeSpan.Zero);

@@ -29,7 +29,7 @@ internal class HooksService2
     {
         while (true)
         {
-            if (MemoryPipe.SA.HaveAccess)
+            if (MemoryPipe.Hooks.HaveAccess)
                 StartHooks();
             await Task.Delay(3000);
         }
@@ -41,9 +41,9 @@ internal class HooksService2
         {
             logger.Log("Hooks started", NotificationType.Info, LogLevel.Verbose);
             if (hooksClient == null)
-                hooksClient = new IpcClient<HooksMessageType>("IxrelioHookService", HooksTriggered);
+                hooksClient = new IpcClient<HooksMessageType>(HooksService.PipeName, HooksTriggered);
 
-            Process.Start(new ProcessStartInfo(AppEnvironment.ExecutablePath, "-hooks") { UseShellExecute = false })?.Dispose();
+            Process.Start(new ProcessStartInfo(AppEnvironment.ExecutablePath, AppEnvironment.HooksArgument) { UseShellExecute = false })?.Dispose();
 
             settings.PropertyChanged -= HooksPropChanged;
             settings.PropertyChanged += HooksPropChanged;

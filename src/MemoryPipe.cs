@@ -4,7 +4,7 @@ using Jaldenex;
 internal class MemoryPipe
 {
     private readonly string Name;
-    private System.Threading.Mutex Mutexion;
+    private System.Threading.Mutex mutex;
 
     private MemoryPipe(string name) => Name = name;
 
@@ -14,8 +14,8 @@ internal class MemoryPipe
     /// </summary>
     public System.Threading.Mutex Get()
     {
-        Mutexion = new System.Threading.Mutex(true, Name);
-        return Mutexion;
+        mutex = new System.Threading.Mutex(true, Name);
+        return mutex;
     }
 
     public bool HaveAccess
@@ -39,7 +39,7 @@ internal class MemoryPipe
         }
     }
 
-    public static MemoryPipe MainFile = new MemoryPipe("Ixrelio");
-    public static MemoryPipe SA = new MemoryPipe("IxrelioHooks");
+    public static MemoryPipe Main = new MemoryPipe("Ixrelio");
+    public static MemoryPipe Hooks = new MemoryPipe("IxrelioHooks");
     public static MemoryPipe Handler = new MemoryPipe("IxrelioHandler");
 }

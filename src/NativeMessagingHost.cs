@@ -76,7 +76,7 @@ static class NativeMessagingHost
         {
             // Starts the main app only when it is not running; otherwise the message goes to the
             // pipe like any other, and the app brings up its window.
-            if (message == "{\"Response\":\"LaunchIxrelio\"}" && MemoryPipe.MainFile.HaveAccess)
+            if (message == "{\"Response\":\"LaunchIxrelio\"}" && MemoryPipe.Main.HaveAccess)
             {
                 Try.StartProcess(AppEnvironment.ExecutablePath);
                 return;

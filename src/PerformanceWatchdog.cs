@@ -24,7 +24,7 @@ internal static class PerformanceWatchdog
 	private static AppHost host;
 
 
-	public static void Start(AppHost b)
+	public static void Start(AppHost app)
 	{
 		// localization
 		Bootstrap.InitializeLocalization();
@@ -32,11 +32,11 @@ internal static class PerformanceWatchdog
 		// check args
 		string[] args = Environment.GetCommandLineArgs();
 
-		if (args.Any(c => c == "-cpu"))
+		if (args.Any(arg => arg == AppEnvironment.CpuArgument))
 		{
 			NotifyHighCpu(0);
 		}
-		else if (args.Any(c => c == "-memory"))
+		else if (args.Any(arg => arg == AppEnvironment.MemoryArgument))
 		{
 			NotifyHighRam(0);
 		}
@@ -53,7 +53,7 @@ internal static class PerformanceWatchdog
 			MonitorUsage();
 		}
 
-		host = b;
+		host = app;
 		host.Startup += OnStartup;
 	}
 
@@ -88,7 +88,7 @@ internal static class PerformanceWatchdog
 
 	private static void MonitorUsage()
 	{
-		while (!MemoryPipe.MainFile.HaveAccess || isRunningCommand)
+		while (!MemoryPipe.Main.HaveAccess || isRunningCommand)
 		{
 			System.Threading.Thread.Sleep(1000);
 			CheckUsage();
@@ -98,7 +98,7 @@ internal static class PerformanceWatchdog
 		Shutdown();
 	}
 
-	private static void OnStartup(object b, StartupEventArgs c)
+	private static void OnStartup(object sender, StartupEventArgs e)
 	{
 		startupSource.TrySetResult(true);
 	}
@@ -144,25 +144,25 @@ internal static class PerformanceWatchdog
 		}
 	}
 
-	private static async void NotifyHighRam(double b)
+	private static async void NotifyHighRam(double megabytes)
 	{
 		startupSource = new TaskCompletionSource<bool>();
 		await startupSource.Task;
 
-		await ShowDialogAsync($"{ResourceExtensions.GetResource("_Handler_HighRamUsage")}: {b}MB", CaptureKind.Dump);
+		await ShowDialogAsync($"{ResourceExtensions.GetResource("_Handler_HighRamUsage")}: {megabytes}MB", CaptureKind.Dump);
 	}
 
-	private static async void NotifyHighCpu(double b)
+	private static async void NotifyHighCpu(double percent)
 	{
 		startupSource = new TaskCompletionSource<bool>();
 		await startupSource.Task;
 
-		await ShowDialogAsync($"{ResourceExtensions.GetResource("_Handler_HighCpuUsage")}: {b}%", CaptureKind.EtwLog);
+		await ShowDialogAsync($"{ResourceExtensions.GetResource("_Handler_HighCpuUsage")}: {percent}%", CaptureKind.EtwLog);
 	}
 
-	private static async Task ShowDialogAsync(string b, CaptureKind c)
+	private static async Task ShowDialogAsync(string reason, CaptureKind kind)
 	{
-		DiagnosticCaptureHandler session = new DiagnosticCaptureHandler(b, email, targetProcess, c);
+		DiagnosticCaptureHandler session = new DiagnosticCaptureHandler(reason, email, targetProcess, kind);
 		await host.Dispatcher.InvokeAsync(() => new SessionWindow(session).ShowDialog()).Task;
 		SetupManager.RestartApplication();
 	}
@@ -175,21 +175,21 @@ internal static class PerformanceWatchdog
 		if (!MemoryPipe.Handler.Get().WaitOne(0, true)) Shutdown();
 	}
 
-	private static void OnArgument(string b)
+	private static void OnArgument(string message)
 	{
 		try
 		{
-			if (b.StartsWith(PidPrefix))
+			if (message.StartsWith(PidPrefix))
 			{
-				AttachProcess(Convert.ToInt32(b.Replace(PidPrefix, "")));
+				AttachProcess(Convert.ToInt32(message.Replace(PidPrefix, "")));
 			}
-			else if (b.StartsWith(EmailPrefix))
+			else if (message.StartsWith(EmailPrefix))
 			{
-				email = b.Replace(EmailPrefix, "");
+				email = message.Replace(EmailPrefix, "");
 			}
 			else
 			{
-				RunCommand(b);
+				RunCommand(message);
 			}
 		}
 		catch
@@ -197,15 +197,15 @@ internal static class PerformanceWatchdog
 		}
 	}
 
-	private static void AttachProcess(int b)
+	private static void AttachProcess(int processId)
 	{
-		targetProcess = Process.GetProcessById(b);
+		targetProcess = Process.GetProcessById(processId);
 	}
 
-	public static void RunCommand(string b)
+	public static void RunCommand(string report)
 	{
 		isRunningCommand = true;
-		CrashReporter.Send(b);
+		CrashReporter.Send(report);
 		isRunningCommand = false;
 	}
 }
