@@ -550,7 +550,7 @@ internal class ModeManagerImpl : ICommandRunner
         switch (command)
         {
             case ShowWindowCommandType.Hide:
-                return WindowsManager.TryShowWindowNormal(target);
+                return WindowsManager.TryHideWindow(target);
             case ShowWindowCommandType.Minimize:
                 return WindowsManager.TryMinimizeWindow(target);
             case ShowWindowCommandType.Maximize:

@@ -51,7 +51,7 @@ internal static class NativeWindowHook
         }
 
         var info = new TaskbarNative.TaskbarData();
-        TaskbarNative.GetWindowRect(monitor, info);
+        TaskbarNative.ReadMonitorRects(monitor, info);
         if (info.WorkArea == null)
         {
             return;

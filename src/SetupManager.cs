@@ -36,7 +36,7 @@ internal class SetupManager
                 return;
 
             if (AppEnvironment.IsAdministrator)
-                Go(appPath, programFilesDir);
+                Install(appPath, programFilesDir);
             else if (AppEnvironment.IsInAdminGroup)
             {
                 if (!File.Exists(appPath))
@@ -87,41 +87,41 @@ internal class SetupManager
 
     public static bool ApplyUpdate() // Возвращает true - если перезапуск
     {
-        string newFilePath1 = Path.Combine(AppEnvironment.InstallFolder, OldExeName);
-        string newFilePath2 = Path.Combine(AppEnvironment.DataFolder, UpdateArchiveName);
+        string oldExePath = Path.Combine(AppEnvironment.InstallFolder, OldExeName);
+        string updateArchivePath = Path.Combine(AppEnvironment.DataFolder, UpdateArchiveName);
 
-        if (File.Exists(newFilePath2) && new FileInfo(newFilePath2).Length < 50 * 1024)
+        if (File.Exists(updateArchivePath) && new FileInfo(updateArchivePath).Length < 50 * 1024)
         {
-            Try.DeleteFile(newFilePath2);
+            Try.DeleteFile(updateArchivePath);
 
             return false;
         }
 
         KillRunningInstances();
-        Try.MoveFile(AppEnvironment.ExecutablePath, newFilePath1);
+        Try.MoveFile(AppEnvironment.ExecutablePath, oldExePath);
 
         try
         {
-            Zip.Decompress(newFilePath2, AppEnvironment.ExecutablePath);
-            Try.DeleteFile(newFilePath2);
+            Zip.Decompress(updateArchivePath, AppEnvironment.ExecutablePath);
+            Try.DeleteFile(updateArchivePath);
         }
         catch
         {
-            Try.DeleteFile(newFilePath2);
+            Try.DeleteFile(updateArchivePath);
         }
 
         if (!File.Exists(AppEnvironment.ExecutablePath) || new FileInfo(AppEnvironment.ExecutablePath).Length < 50 * 1024)
         {
             Try.DeleteFile(AppEnvironment.ExecutablePath);
-            Try.MoveFile(newFilePath1, AppEnvironment.ExecutablePath);
+            Try.MoveFile(oldExePath, AppEnvironment.ExecutablePath);
 
             return false;
         }
 
-        return FileVersionInfo.GetVersionInfo(AppEnvironment.ExecutablePath).ProductVersion != FileVersionInfo.GetVersionInfo(newFilePath1).ProductVersion;
+        return FileVersionInfo.GetVersionInfo(AppEnvironment.ExecutablePath).ProductVersion != FileVersionInfo.GetVersionInfo(oldExePath).ProductVersion;
     }
 
-    private static void Go(string appPath, string programFilesDir)
+    private static void Install(string appPath, string programFilesDir)
     {
         try
         {
@@ -184,7 +184,7 @@ internal class SetupManager
     public static void RestartApplication()
     {
         KillRunningInstances();
-        Try.StartProcess(AppEnvironment.ExecutablePath, "-restarted");
+        Try.StartProcess(AppEnvironment.ExecutablePath, AppEnvironment.RestartedArgument);
         AppHost.Close();
     }
 

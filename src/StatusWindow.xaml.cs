@@ -164,7 +164,7 @@ public partial class StatusWindow : Window
             if (handle != IntPtr.Zero)
             {
                 var rect = new TaskbarNative.TaskbarData();
-                TaskbarNative.GetWindowRect(handle, rect);
+                TaskbarNative.ReadMonitorRects(handle, rect);
                 return rect.Resolution;
             }
         }

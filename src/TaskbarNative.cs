@@ -20,7 +20,7 @@ internal static class TaskbarNative
     }
 
     /// <summary>
-    /// Filled by GetWindowRect: Resolution is the whole monitor rectangle (taskbar included),
+    /// Filled by ReadMonitorRects: Resolution is the whole monitor rectangle (taskbar included),
     /// WorkArea the part without the taskbar; both null when the monitor could not be read.
     /// </summary>
     public class TaskbarData
@@ -52,7 +52,7 @@ internal static class TaskbarNative
     /// <summary>
     /// Reads the rectangles of the monitor returned by FindWindow into data.
     /// </summary>
-    public static void GetWindowRect(IntPtr monitor, TaskbarData data)
+    public static void ReadMonitorRects(IntPtr monitor, TaskbarData data)
     {
         var info = new MONITORINFO();
         info.cbSize = Marshal.SizeOf(typeof(MONITORINFO));

@@ -21,9 +21,9 @@ class UpdateManager
     private UpdateDialogViewModel viewmodel;
     private TaskCompletionSource<int> completion;
 
-    private ServerApi ixrelioUpdate;
-    private INotifier augments;
-    private Logger logging;
+    private ServerApi server;
+    private INotifier notifier;
+    private Logger logger;
     private string updatePath;
     private WebClient webClient;
     private MainData settings;
@@ -32,10 +32,10 @@ class UpdateManager
     public void Initialize(MainData data, ServerApi serverApi, INotifier notifier, Logger logger)
     {
         settings = data;
-        ixrelioUpdate = serverApi;
-        augments = notifier;
-        logging = logger;
-        updatePath = Path.Combine(AppEnvironment.DataFolder, "IxrelioUpdate.zip");
+        server = serverApi;
+        this.notifier = notifier;
+        this.logger = logger;
+        updatePath = Path.Combine(AppEnvironment.DataFolder, SetupManager.UpdateArchiveName);
 
         // для обновления в любое время (поиск обновлений каждые 30 минут)
         UpdateLoop();
@@ -64,7 +64,7 @@ class UpdateManager
         }
         catch (Exception ex)
         {
-            logging.Log(ex, LogLevel.Normal);
+            logger.Log(ex, LogLevel.Normal);
             UpdateEnded();
 
             return Task.FromResult(0);
@@ -90,7 +90,7 @@ class UpdateManager
                 return;
             }
 
-            Task<string> task = Task.Run<string>(ixrelioUpdate.CheckForUpdates);
+            Task<string> task = Task.Run<string>(server.CheckForUpdates);
             await Task.WhenAny(task, Task.Delay(1000));
 
             if (!task.IsCompleted)
@@ -113,7 +113,7 @@ class UpdateManager
             webClient.DownloadProgressChanged += WebClientDownloadProgressChanged;
             webClient.DownloadFileCompleted += WebClientDownloadFileCompleted;
 
-            Uri address = new Uri(ixrelioUpdate.SiteUrl + "updates/" + hash);
+            Uri address = new Uri(server.SiteUrl + "updates/" + hash);
             webClient.DownloadFileAsync(address, updatePath);
         }
         catch (WebException)
@@ -192,7 +192,7 @@ class UpdateManager
                 return;
             }
 
-            AppHost.RestartAsync("-restarted", async () =>
+            AppHost.RestartAsync(AppEnvironment.RestartedArgument, async () =>
             {
                 ShowMessage(ResourceExtensions.GetResource("_Update_CancelledByUser"));
                 await Task.Delay(5000);
@@ -214,7 +214,7 @@ class UpdateManager
 
     private void PerformUpdate()
     {
-        logging.Log("Performing update", default(NotificationType), LogLevel.Normal);
+        logger.Log("Performing update", default(NotificationType), LogLevel.Normal);
 
         working = false;
         if (SetupManager.ApplyUpdate())
@@ -224,7 +224,7 @@ class UpdateManager
                 if (AppEnvironment.MainWindow.WindowState == WindowState.Normal &&
                     (AppEnvironment.MainWindow.IsFocused || AppEnvironment.MainWindow.IsActive))
                 {
-                    augments.Notify(ResourceExtensions.GetResource("_Update_IxrelioUpdated"), NotificationType.InformationNotification, 10,
+                    notifier.Notify(ResourceExtensions.GetResource("_Update_IxrelioUpdated"), NotificationType.InformationNotification, 10,
                         new[] { new ActionNotificationButton(ResourceExtensions.GetResource("_Update_LaunchNewVersion"), SetupManager.RestartApplication), }, false);
                     return;
                 }
@@ -237,7 +237,7 @@ class UpdateManager
         }
         else
         {
-            augments.Notify(ResourceExtensions.GetResource("_Update_UpdateFailed"), NotificationType.InformationNotification, 10,
+            notifier.Notify(ResourceExtensions.GetResource("_Update_UpdateFailed"), NotificationType.InformationNotification, 10,
                 new[] { new ActionNotificationButton(ResourceExtensions.GetResource("_Update_DownloadLatestVersion"), OpenLatestVersion), }, false);
             UpdateEnded();
         }
@@ -284,14 +284,14 @@ class UpdateManager
                 string giftMessage = ResourceExtensions.GetResource("_IxrelioDownloadSuccessfullyCompletedFromVersion") +
                                      $" {settings.Version} {ResourceExtensions.GetResource("_ToVersion")} {AppEnvironment.Version}";
                 AddLastVersionGift(giftMessage);
-                logging.Log(giftMessage, default(NotificationType), LogLevel.Normal);
+                logger.Log(giftMessage, default(NotificationType), LogLevel.Normal);
 
                 settings.Version = AppEnvironment.Version;
             }
         }
         catch (Exception exception)
         {
-            logging.Log(exception, LogLevel.Normal);
+            logger.Log(exception, LogLevel.Normal);
         }
     }
 

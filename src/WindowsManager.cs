@@ -47,9 +47,9 @@ public static class WindowsManager {
     }
     
     /// <summary>
-    /// Hides the first matching main window, despite the name.
+    /// Hides the first matching main window.
     /// </summary>
-    public static bool TryShowWindowNormal(string target) {
+    public static bool TryHideWindow(string target) {
         foreach (Process proc in Process.GetProcessesByName(target)) {
             IntPtr hWnd = proc.MainWindowHandle;
 
