@@ -47,7 +47,7 @@ internal class DataCache
         new VersionedName("ChromeManifest.json", 5),
         new VersionedName("FireFoxManifest.json", 5)
     };
-    private KeyValueStore _uwServerMessenger;
+    private KeyValueStore _store;
 
     /// <summary>Ends once both data files are fetched or found current (or their fetch failed).</summary>
     public Task Installed { get; private set; }
@@ -58,9 +58,9 @@ internal class DataCache
     /// fields. Starts InstallAsync in the background, so every start refreshes the data files and
     /// registers the browser hosts; a failure is only logged.
     /// </summary>
-    public void Initialize(KeyValueStore messenger, List<VersionedName> filesToCopy, Logger log)
+    public void Initialize(KeyValueStore store, List<VersionedName> filesToCopy, Logger log)
     {
-        _uwServerMessenger = messenger;
+        _store = store;
         _log = log;
         _filesToCopy = filesToCopy;
 
@@ -81,29 +81,29 @@ internal class DataCache
 
     private async Task EnsureWordVariationsAsync()
     {
-        var wordVariationsFile = _uwServerMessenger.GetFilePath(WordVariationsFileName);
+        var wordVariationsFile = _store.GetFilePath(WordVariationsFileName);
 
         // IsManifestUpToDate runs first and may add or bump the cache entry as a side effect;
         // FileExists is consulted only when the file is already current.
-        bool wordVariationsFileChanged = IsManifestUpToDate(wordVariationsFile) && _uwServerMessenger.FileExists(WordVariationsFileName);
+        bool wordVariationsFileIsCurrent = IsManifestUpToDate(wordVariationsFile) && _store.FileExists(WordVariationsFileName);
 
-        if (wordVariationsFileChanged)
+        if (wordVariationsFileIsCurrent)
             return;
 
-        await _uwServerMessenger.DownloadAsync(WordVariationsFileName);
+        await _store.DownloadAsync(WordVariationsFileName);
     }
 
 
     private async Task EnsureLanguagesAsync()
     {
         //Language file
-        var languagesFile = _uwServerMessenger.GetFilePath(LanguagesFileName);
-        bool languagesFileChanged = IsManifestUpToDate(languagesFile) && _uwServerMessenger.FileExists(LanguagesFileName);
+        var languagesFile = _store.GetFilePath(LanguagesFileName);
+        bool languagesFileIsCurrent = IsManifestUpToDate(languagesFile) && _store.FileExists(LanguagesFileName);
 
-        if (languagesFileChanged)
+        if (languagesFileIsCurrent)
             return;
 
-        await _uwServerMessenger.DownloadAsync(LanguagesFileName);
+        await _store.DownloadAsync(LanguagesFileName);
     }
 
     private async void RegisterNativeHosts()
@@ -193,25 +193,24 @@ internal class DataCache
     }
 
     /// <summary>
-    /// txt1 is the host name, txt2 the registry path ending in a backslash, and txt3 the manifest
-    /// path; the host key is path + name.
+    /// The registry path ends in a backslash; the host key is registryPath + hostName.
     /// </summary>
-    private Task RegisterHostAsync(string txt1, string txt2, string txt3)
+    private Task RegisterHostAsync(string hostName, string registryPath, string manifestPath)
     {
         return Task.Run(() =>
         {
             try
             {
-                string host = txt2 + txt1;
+                string host = registryPath + hostName;
                 // When packaged, the registry value points at the copy under the package
                 // LocalCache folder, keeping only the manifest's file name.
                 if (AppEnvironment.IsPackaged)
-                    txt3 = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
-                        PackageLocalCachePath, Path.GetFileName(txt3));
+                    manifestPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+                        PackageLocalCachePath, Path.GetFileName(manifestPath));
 
                 // An empty value name writes the key's default value, which holds the manifest
                 // path.
-                SetRegistryValue(host, "", txt3);
+                SetRegistryValue(host, "", manifestPath);
             }
             catch (Exception e)
             {
