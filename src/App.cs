@@ -35,8 +35,8 @@ public class App : AppHost
         var switches = new StartSwitches
         {
             LocalSite = AppEnvironment.ResetBaseUrl,
-            Log = () => AppEnvironment.IsReady = true,
-            Restarted = () => AppEnvironment.IsLoaded = true,
+            Log = () => AppEnvironment.IsVerboseLog = true,
+            Restarted = () => AppEnvironment.IsRestarted = true,
             Hooks = HooksService.Start,
             Handler = RunWatchdog,
             Uninstall = SetupManager.Uninstall,
@@ -74,7 +74,7 @@ public class App : AppHost
         instanceMutex = MemoryPipe.Main.Get();
         try
         {
-            return instanceMutex.WaitOne(AppEnvironment.IsLoaded ? RestartWait : TimeSpan.Zero);
+            return instanceMutex.WaitOne(AppEnvironment.IsRestarted ? RestartWait : TimeSpan.Zero);
         }
         catch (AbandonedMutexException)
         {

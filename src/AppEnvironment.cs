@@ -50,10 +50,10 @@ internal static class AppEnvironment
     private static string voiceCacheFolder;
     /// <summary>Каталог ресурсов</summary>
     private static string resourcesFolder;
-    /// <summary>Загружено ли приложение</summary>
-    private static bool isLoaded;
-    /// <summary>Готово ли приложение</summary>
-    private static bool isReady;
+    /// <summary>Перезапущено ли приложение</summary>
+    private static bool isRestarted;
+    /// <summary>Показывать ли подробный журнал</summary>
+    private static bool isVerboseLog;
     ///<summary>Является ли программа упакованным пакетом</summary>
     private static bool isPackaged;
     ///<summary>Запущено ли приложение в режиме администратора</summary>
@@ -243,31 +243,31 @@ internal static class AppEnvironment
         }
     }
     /// <summary>
-    ///     Загружено ли приложение
+    ///     Перезапущено ли приложение
     /// </summary>
-    public static bool IsLoaded
+    public static bool IsRestarted
     {
         get
         {
-            return isLoaded;
+            return isRestarted;
         }
         set
         {
-            isLoaded = value;
+            isRestarted = value;
         }
     }
     /// <summary>
-    ///     Готово ли приложение
+    ///     Показывать ли подробный журнал
     /// </summary>
-    public static bool IsReady
+    public static bool IsVerboseLog
     {
         get
         {
-            return isReady;
+            return isVerboseLog;
         }
         set
         {
-            isReady = value;
+            isVerboseLog = value;
         }
     }
     /// <summary>

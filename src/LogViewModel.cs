@@ -13,7 +13,7 @@ class LogViewModel : ViewModelBase
     isExtendedEnabled = true;
     state = AppBootstrap.SettingsRoot.Device.State;
     helpLog = AppBootstrap.HttpService;
-    areVerboseNotificationsEnabled = AppEnvironment.IsReady;
+    areVerboseNotificationsEnabled = AppEnvironment.IsVerboseLog;
     helpLog.AddedNotification += HelpLog_AddedNotification;
     clearCommand = new RelayCommand(Clear);
   }

@@ -83,7 +83,7 @@ class UpdateManager
             }
 
             // запускаем обновляемую версию
-            if (AppEnvironment.IsAdministrator && AppEnvironment.IsLoaded && File.Exists(updatePath) && new FileInfo(updatePath).Length > 52100L)
+            if (AppEnvironment.IsAdministrator && AppEnvironment.IsRestarted && File.Exists(updatePath) && new FileInfo(updatePath).Length > 52100L)
             {
                 ShowMessage(ResourceExtensions.GetResource("_Update_Performing"));
                 PerformUpdate();
@@ -187,7 +187,7 @@ class UpdateManager
                 return;
             }
 
-            if (AppEnvironment.IsLoaded)
+            if (AppEnvironment.IsRestarted)
             {
                 return;
             }

@@ -12,8 +12,8 @@ public class StartSwitchesTests
         {
             // The same owners App.Main gives for these three; the helper processes are recorded.
             LocalSite = AppEnvironment.ResetBaseUrl,
-            Log = () => AppEnvironment.IsReady = true,
-            Restarted = () => AppEnvironment.IsLoaded = true,
+            Log = () => AppEnvironment.IsVerboseLog = true,
+            Restarted = () => AppEnvironment.IsRestarted = true,
             Hooks = () => reached.Add("hooks"),
             Handler = () => reached.Add("handler"),
             Uninstall = () => reached.Add("uninstall"),
@@ -23,8 +23,8 @@ public class StartSwitchesTests
         var start = Switches();
         Assert.True(start.Run(new[] { "-localSite", "-log", "-restarted", "-phrase", "open notepad" }));
         Assert.Equal(AppEnvironment.LocalSiteUrl, AppEnvironment.BaseUrl);
-        Assert.True(AppEnvironment.IsReady);
-        Assert.True(AppEnvironment.IsLoaded);
+        Assert.True(AppEnvironment.IsVerboseLog);
+        Assert.True(AppEnvironment.IsRestarted);
         Assert.Equal("open notepad", start.Phrase);
         Assert.Empty(reached);
 
