@@ -41,9 +41,9 @@ internal class HooksService2
         {
             logger.Log("Hooks started", NotificationType.Info, LogLevel.Verbose);
             if (hooksClient == null)
-                hooksClient = new IpcClient<HooksMessageType>(HooksService.PipeName, HooksTriggered);
+                hooksClient = new IpcClient<HooksMessageType>("IxrelioHookService", HooksTriggered);
 
-            Process.Start(new ProcessStartInfo(AppEnvironment.ExecutablePath, AppEnvironment.HooksArgument) { UseShellExecute = false })?.Dispose();
+            Process.Start(new ProcessStartInfo(AppEnvironment.ExecutablePath, "-hooks") { UseShellExecute = false })?.Dispose();
 
             settings.PropertyChanged -= HooksPropChanged;
             settings.PropertyChanged += HooksPropChanged;

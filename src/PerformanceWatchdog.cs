@@ -32,11 +32,11 @@ internal static class PerformanceWatchdog
 		// check args
 		string[] args = Environment.GetCommandLineArgs();
 
-		if (args.Any(arg => arg == AppEnvironment.CpuArgument))
+		if (args.Any(c => c == "-cpu"))
 		{
 			NotifyHighCpu(0);
 		}
-		else if (args.Any(arg => arg == AppEnvironment.MemoryArgument))
+		else if (args.Any(c => c == "-memory"))
 		{
 			NotifyHighRam(0);
 		}

@@ -184,7 +184,7 @@ internal class SetupManager
     public static void RestartApplication()
     {
         KillRunningInstances();
-        Try.StartProcess(AppEnvironment.ExecutablePath, AppEnvironment.RestartedArgument);
+        Try.StartProcess(AppEnvironment.ExecutablePath, "-restarted");
         AppHost.Close();
     }
 

@@ -35,7 +35,7 @@ class UpdateManager
         server = serverApi;
         this.notifier = notifier;
         this.logger = logger;
-        updatePath = Path.Combine(AppEnvironment.DataFolder, SetupManager.UpdateArchiveName);
+        updatePath = Path.Combine(AppEnvironment.DataFolder, "IxrelioUpdate.zip");
 
         // для обновления в любое время (поиск обновлений каждые 30 минут)
         UpdateLoop();
@@ -192,7 +192,7 @@ class UpdateManager
                 return;
             }
 
-            AppHost.RestartAsync(AppEnvironment.RestartedArgument, async () =>
+            AppHost.RestartAsync("-restarted", async () =>
             {
                 ShowMessage(ResourceExtensions.GetResource("_Update_CancelledByUser"));
                 await Task.Delay(5000);
