@@ -5,8 +5,8 @@ internal interface Logger {
     /// Optional defaults are compiled into callers, so changing them takes effect only once callers
     /// are rebuilt.
     /// </summary>
-    void Log(System.Exception p0, LogLevel p1 = LogLevel.Normal);
-    void Log(string p0, Ixrelio.Common.Enums.NotificationType p1 = default(Ixrelio.Common.Enums.NotificationType), LogLevel p2 = LogLevel.Normal);
+    void Log(System.Exception exception, LogLevel level = LogLevel.Normal);
+    void Log(string message, Ixrelio.Common.Enums.NotificationType type = default(Ixrelio.Common.Enums.NotificationType), LogLevel level = LogLevel.Normal);
     System.Collections.Concurrent.ConcurrentQueue<NotificationLogEntry> Logs { get; }
     event EventHandler<NotificationLogEntry> AddedNotification;
 }

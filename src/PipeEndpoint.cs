@@ -14,11 +14,11 @@ using StringAction = System.Action<string>;
 public abstract class PipeEndpoint : IDisposable
 {
     public enum ConnectionState { Connecting, Connected, Reconnecting, Disposing, Disposed }
-    private ConnectionState o_state;
-    public ConnectionState State { get => o_state; protected set => o_state = value; }
+    private ConnectionState state;
+    public ConnectionState State { get => state; protected set => state = value; }
     protected bool IsStopping => State == ConnectionState.Disposing || State == ConnectionState.Disposed;
     
-    private readonly bool ReadOnly;
+    private readonly bool isServer;
     private readonly StringAction ActionOnMessageRecieved;
     public Action OnConnect, OnStop;
 
@@ -26,9 +26,9 @@ public abstract class PipeEndpoint : IDisposable
     protected bool StartingReconnect = false;
     protected TaskCompletionSource<bool> ReconnecterLock = new TaskCompletionSource<bool>();
     private readonly ConcurrentQueue<string> MessageQueue = new ConcurrentQueue<string>();
-    protected readonly string sharedValue;
+    protected readonly string name;
     /// <summary>The pipe name both ends open.</summary>
-    protected string ID => sharedValue;
+    protected string ID => name;
     /// <summary>Completed with true once the peer is connected; senders wait on it.</summary>
     protected TaskCompletionSource<bool> ConnectionTask => ReconnecterLock;
     
@@ -39,8 +39,8 @@ public abstract class PipeEndpoint : IDisposable
 
     protected PipeEndpoint(string name, bool isServerPipe, StringAction onMessageRecieved)
     {
-        sharedValue = name;
-        ReadOnly = isServerPipe;
+        this.name = name;
+        isServer = isServerPipe;
         ActionOnMessageRecieved = onMessageRecieved;
     }
 
@@ -154,7 +154,7 @@ public abstract class PipeEndpoint : IDisposable
                 if (IsStopping) return;
                 
                 // Only the client side reconnects on send; the server side waits for a peer instead.
-                if (ReadOnly == false && IsConnected == false)
+                if (isServer == false && IsConnected == false)
                 {
                     //Start reconnecting loop
                     if (await _StartReconnect()) Reconnect();
