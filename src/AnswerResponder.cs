@@ -133,10 +133,10 @@ internal class AnswerResponder : ITaskRunner
         if (string.IsNullOrWhiteSpace(text))
             return false;
 
-        // A command awaiting a response gets the text through AnswerRepository.Status instead of
+        // A command awaiting a response gets the text through CommandProcessor.Status instead of
         // speech. Otherwise this call blocks until synthesis and playback finish.
         if (phrase.CommandInfo.WaitsResponseFromAlice)
-            AppBootstrap.AnswerRepository.Status = text;
+            AppBootstrap.CommandProcessor.Status = text;
         else
             speechQueue.SynthesizeAndPlayAsync(text).Wait();
 

@@ -97,14 +97,14 @@ public class App : AppHost
 
         // The first touch of AppBootstrap builds every service, here on the UI thread (the
         // WorkerPool takes this thread's dispatcher), before the maintenance loop can touch it.
-        CrashReporter.Initialize(AppBootstrap.ResponseBuilder, AppEnvironment.CrashReportsFolder, 10);
+        CrashReporter.Initialize(AppBootstrap.ReportSender, AppEnvironment.CrashReportsFolder, 10);
         AppEnvironment.LogStartup();
-        PerformanceWatchdog.Serve(AppBootstrap.MediaPlayer);
+        PerformanceWatchdog.Serve(AppBootstrap.UserSession);
         Jaldenex.Try.StartProcess(AppEnvironment.ExecutablePath, AppEnvironment.HandlerArgument);
         // The index expands phrases with the word variations kept from the last start.
         WordVariationStore.LoadWordVariationsAsync().Wait();
         // The saved settings are loaded, and their commands indexed, before any window can save them.
-        bool isLoaded = Bootstrap.LoadSettings(AppBootstrap.SettingsRoot, AppBootstrap.QuestionRepository, AppBootstrap.HttpService);
+        bool isLoaded = Bootstrap.LoadSettings(AppBootstrap.SettingsRoot, AppBootstrap.CommandIndex, AppBootstrap.HttpService);
 
         var window = new MainWindow();
         AppEnvironment.MainWindow = window;
@@ -129,7 +129,7 @@ public class App : AppHost
             AppBootstrap.DataStore.Installed.ContinueWith(t =>
             {
                 WordVariationStore.LoadWordVariationsAsync();
-                AppBootstrap.Logger.LoadLanguagesAsync();
+                AppBootstrap.Localization.LoadLanguagesAsync();
             });
             if (phrase != null)
                 HandlePhrase(phrase);

@@ -11,26 +11,26 @@ using Ixrelio.Processing.Engine.Commands.Voice.Text.Service;
 internal static class AppBootstrap
 {
     private static readonly Logger httpService = new NotificationLog();
-    private static readonly ImageLoader clock = new ImageLoader();
+    private static readonly ImageLoader imageLoader = new ImageLoader();
     private static readonly INotifier messenger = new WorkerPool(3);
     private static readonly INotifier notifier = new NotificationSink();
 
     private static readonly DeviceStateTracker deviceState = new DeviceStateTracker();
     private static readonly DataCache dataStore = new DataCache();
 
-    private static readonly LocalizationManager logger = new LocalizationManager();
+    private static readonly LocalizationManager localization = new LocalizationManager();
     private static readonly SettingsManager settingsRoot = new SettingsManager();
 
-    private static readonly SessionStatisticsReporter conversation = new SessionStatisticsReporter();
+    private static readonly SessionStatisticsReporter sessionStatistics = new SessionStatisticsReporter();
     private static readonly ServerApi apiClient = new ServerApi(AppEnvironment.BaseUrl, "http://203.0.113.10/");
 
     private static readonly KeyValueStore keyValueStore = new KeyValueStore();
-    private static readonly UpdateManager userProfile = new UpdateManager();
-    private static readonly UserSession mediaPlayer = new UserSession();
-    private static readonly PackStore speechRecognizer = new PackStore();
+    private static readonly UpdateManager updateManager = new UpdateManager();
+    private static readonly UserSession userSession = new UserSession();
+    private static readonly PackStore packStore = new PackStore();
 
-    private static readonly PublicationLoader audioDevice = new PublicationLoader();
-    private static readonly BrowserTransport dialogState = new BrowserTransport();
+    private static readonly PublicationLoader publicationLoader = new PublicationLoader();
+    private static readonly BrowserTransport browserTransport = new BrowserTransport();
     private static readonly AudioHost audioInput = new AudioHost();
 
     private static readonly AudioConfig audioConfig = new AudioCapture(16000, 16, 1, 40, 4);
@@ -38,14 +38,14 @@ internal static class AppBootstrap
     private static readonly CommandDispatcher commandDispatcher = new CommandDispatcher();
 
     private static readonly SpeechQueue voiceOutput = new SpeechQueue();
-    private static readonly ClipboardViewModel intentParser = new ClipboardViewModel();
+    private static readonly ClipboardViewModel clipboard = new ClipboardViewModel();
 
-    private static readonly PackDragDropController conversationMemory = new PackDragDropController();
+    private static readonly PackDragDropController dragDropController = new PackDragDropController();
 
     private static readonly CommandRegistry commandRegistry = new CommandRegistry();
-    private static readonly CommandIndex questionRepository = new CommandIndex();
-    private static readonly CommandProcessor answerRepository = new CommandProcessor();
-    private static readonly VoiceTextTyper skillRegistry = new VoiceTextTyper();
+    private static readonly CommandIndex commandIndex = new CommandIndex();
+    private static readonly CommandProcessor commandProcessor = new CommandProcessor();
+    private static readonly VoiceTextTyper voiceTextTyper = new VoiceTextTyper();
 
     private static readonly AnswerResponder questionAnswerBot = new AnswerResponder();
     private static readonly PhraseProcessor transcriptRecorder = new PhraseProcessor();
@@ -53,21 +53,21 @@ internal static class AppBootstrap
     private static readonly PhraseMatcher requestProcessor = new PhraseMatcher();
 
     private static readonly ICommandRunner modeManager = new ModeManagerImpl();
-    private static readonly HooksService2 speechFlow = new HooksService2();
+    private static readonly HooksService2 hooks = new HooksService2();
 
-    private static readonly ReportSender responseBuilder = new ReportSender();
+    private static readonly ReportSender reportSender = new ReportSender();
     private static readonly ContextTracker contextTracker = new ContextTracker();
 
-    private static readonly BrowserClient sessionManager = new BrowserClient();
+    private static readonly BrowserClient browserClient = new BrowserClient();
     private static readonly ExecutionContext textFormatter = new PlainTextFormatter();
     private static readonly ReminderService reminderService = new ReminderService();
-    private static readonly AutoCompleteBehavior timerService = new AutoCompleteBehavior();
+    private static readonly AutoCompleteBehavior autoComplete = new AutoCompleteBehavior();
     private static readonly ConfigLoader configLoader = new ConfigLoader();
     private static readonly DiagnosticsLogger diagnosticsLogger = new DiagnosticsLogger();
 
     public static Logger HttpService { get => httpService; }
 
-    public static ImageLoader Clock { get => clock; }
+    public static ImageLoader ImageLoader { get => imageLoader; }
 
     public static INotifier Messenger { get => messenger; }
 
@@ -77,25 +77,25 @@ internal static class AppBootstrap
 
     public static DataCache DataStore { get => dataStore; }
 
-    public static LocalizationManager Logger { get => logger; }
+    public static LocalizationManager Localization { get => localization; }
 
     public static SettingsManager SettingsRoot { get => settingsRoot; }
 
-    public static SessionStatisticsReporter Conversation { get => conversation; }
+    public static SessionStatisticsReporter SessionStatistics { get => sessionStatistics; }
 
     public static ServerApi ApiClient { get => apiClient; }
 
     public static KeyValueStore KeyValueStore { get => keyValueStore; }
 
-    public static UpdateManager UserProfile { get => userProfile; }
+    public static UpdateManager UpdateManager { get => updateManager; }
 
-    public static UserSession MediaPlayer { get => mediaPlayer; }
+    public static UserSession UserSession { get => userSession; }
 
-    public static PackStore SpeechRecognizer { get => speechRecognizer; }
+    public static PackStore PackStore { get => packStore; }
 
-    public static PublicationLoader AudioDevice { get => audioDevice; }
+    public static PublicationLoader PublicationLoader { get => publicationLoader; }
 
-    public static BrowserTransport DialogState { get => dialogState; }
+    public static BrowserTransport BrowserTransport { get => browserTransport; }
 
     public static AudioHost AudioInput { get => audioInput; }
 
@@ -105,17 +105,17 @@ internal static class AppBootstrap
 
     public static SpeechQueue VoiceOutput { get => voiceOutput; }
 
-    public static ClipboardViewModel IntentParser { get => intentParser; }
+    public static ClipboardViewModel Clipboard { get => clipboard; }
 
-    public static PackDragDropController ConversationMemory { get => conversationMemory; }
+    public static PackDragDropController DragDropController { get => dragDropController; }
 
     public static CommandRegistry CommandRegistry { get => commandRegistry; }
 
-    public static CommandIndex QuestionRepository { get => questionRepository; }
+    public static CommandIndex CommandIndex { get => commandIndex; }
 
-    public static CommandProcessor AnswerRepository { get => answerRepository; }
+    public static CommandProcessor CommandProcessor { get => commandProcessor; }
 
-    public static VoiceTextTyper SkillRegistry { get => skillRegistry; }
+    public static VoiceTextTyper VoiceTextTyper { get => voiceTextTyper; }
 
     public static AnswerResponder QuestionAnswerBot { get => questionAnswerBot; }
 
@@ -127,19 +127,19 @@ internal static class AppBootstrap
 
     public static ICommandRunner ModeManager { get => modeManager; }
 
-    public static HooksService2 SpeechFlow { get => speechFlow; }
+    public static HooksService2 Hooks { get => hooks; }
 
-    public static ReportSender ResponseBuilder { get => responseBuilder; }
+    public static ReportSender ReportSender { get => reportSender; }
 
     public static ContextTracker ContextTracker { get => contextTracker; }
 
-    public static BrowserClient SessionManager { get => sessionManager; }
+    public static BrowserClient BrowserClient { get => browserClient; }
 
     public static ExecutionContext TextFormatterProperty { get => textFormatter; }
 
     public static ReminderService ReminderService { get => reminderService; }
 
-    public static AutoCompleteBehavior TimerService { get => timerService; }
+    public static AutoCompleteBehavior AutoComplete { get => autoComplete; }
 
     public static ConfigLoader ConfigLoader { get => configLoader; }
 
@@ -151,7 +151,7 @@ internal static class AppBootstrap
     /// </summary>
     static AppBootstrap()
     {
-        Clock.Initialize(ApiClient, HttpService, AppEnvironment.ImagesFolder);
+        ImageLoader.Initialize(ApiClient, HttpService, AppEnvironment.ImagesFolder);
 
         KeyValueStore.Initialize(AppEnvironment.ResourcesFolder, ApiClient);
 
@@ -159,15 +159,15 @@ internal static class AppBootstrap
         // backups kept in a separate folder.
         SettingsRoot.Initialize(HttpService, Path.Combine(AppEnvironment.DataFolder, "Save.json"), Path.Combine(AppEnvironment.DataFolder, "DeviceSettings.json"), AppEnvironment.SaveBackupsFolder);
 
-        UserProfile.Initialize(SettingsRoot.Device.Main, ApiClient, Messenger, HttpService);
+        UpdateManager.Initialize(SettingsRoot.Device.Main, ApiClient, Messenger, HttpService);
 
-        // MediaPlayer and SpeechRecognizer refer to each other. MediaPlayer receives the
-        // SpeechRecognizer instance before that instance has been initialized on the next line.
-        MediaPlayer.Initialize(Messenger, SettingsRoot, ApiClient, SpeechRecognizer);
+        // UserSession and PackStore refer to each other. UserSession receives the
+        // PackStore instance before that instance has been initialized on the next line.
+        UserSession.Initialize(Messenger, SettingsRoot, ApiClient, PackStore);
 
-        SpeechRecognizer.Initialize(MediaPlayer, Messenger, ApiClient, SettingsRoot, AppEnvironment.RefreshInterval, HttpService);
+        PackStore.Initialize(UserSession, Messenger, ApiClient, SettingsRoot, AppEnvironment.RefreshInterval, HttpService);
 
-        AudioDevice.Configure(MediaPlayer, SpeechRecognizer, Messenger, ApiClient, AppEnvironment.RefreshInterval, HttpService, DialogState);
+        PublicationLoader.Configure(UserSession, PackStore, Messenger, ApiClient, AppEnvironment.RefreshInterval, HttpService, BrowserTransport);
 
         ((NotificationSink)Notifier).Initialize(SettingsRoot, Messenger);
 
@@ -176,9 +176,9 @@ internal static class AppBootstrap
 
         ((PlainTextFormatter)TextFormatterProperty).Initialize(SettingsRoot.Data, VariableRegistry.AllVariables);
 
-        // TimerService attaches to the formatter only after the formatter has been initialized
+        // AutoComplete attaches to the formatter only after the formatter has been initialized
         // with the data settings and variables.
-        TimerService.Attach(TextFormatterProperty);
+        AutoComplete.Attach(TextFormatterProperty);
 
         VoiceOutput.Initialize(ApiClient, SettingsRoot.Recognition, SettingsRoot.Speech, Messenger, Notifier, HttpService);
 
@@ -188,52 +188,52 @@ internal static class AppBootstrap
         // initialized first.
         CommandDispatcher.Initialize(AudioInput, AudioConfig, VoiceOutput, SettingsRoot.Speech, SettingsRoot.Recognition, HttpService);
 
-        QuestionRepository.SetPackSource(SettingsRoot.Data);
+        CommandIndex.SetPackSource(SettingsRoot.Data);
 
-        IntentParser.Initialize(SettingsRoot, Messenger, HttpService);
+        Clipboard.Initialize(SettingsRoot, Messenger, HttpService);
 
-        ConversationMemory.SetSettings(SettingsRoot.Data);
+        DragDropController.SetSettings(SettingsRoot.Data);
 
-        SpeechFlow.Initialize(SettingsRoot.Speech, SettingsRoot.User, SkillRegistry, CommandDispatcher, Notifier, HttpService);
+        Hooks.Initialize(SettingsRoot.Speech, SettingsRoot.User, VoiceTextTyper, CommandDispatcher, Notifier, HttpService);
 
-        ResponseBuilder.Initialize(MediaPlayer, HttpService);
+        ReportSender.Initialize(UserSession, HttpService);
 
         ContextTracker.Initialize(HttpService);
 
 
-        // AnswerRepository receives SkillRegistry and Conversation before either is initialized
+        // CommandProcessor receives VoiceTextTyper and SessionStatistics before either is initialized
         // below. Keep that in mind before moving these lines.
-        AnswerRepository.Initialize(ModeManager, SettingsRoot, Conversation, DialogState, CommandDispatcher, QuestionRepository, TextFormatterProperty, SkillRegistry, CommandRegistry);
+        CommandProcessor.Initialize(ModeManager, SettingsRoot, SessionStatistics, BrowserTransport, CommandDispatcher, CommandIndex, TextFormatterProperty, VoiceTextTyper, CommandRegistry);
 
-        SkillRegistry.Initialize(CommandDispatcher, SettingsRoot, Conversation);
+        VoiceTextTyper.Initialize(CommandDispatcher, SettingsRoot, SessionStatistics);
 
         // AnswerResponder gets the user settings as its experience settings and the shared
         // formatter as its execution context.
-        QuestionAnswerBot.Initialize(Conversation, QuestionRepository, VoiceOutput, SettingsRoot.User, TextFormatterProperty, Notifier);
+        QuestionAnswerBot.Initialize(SessionStatistics, CommandIndex, VoiceOutput, SettingsRoot.User, TextFormatterProperty, Notifier);
 
-        // The runners are passed in this order: AnswerRepository, then QuestionAnswerBot, then
-        // SkillRegistry.
-        TranscriptRecorder.Initialize(Notifier, RequestProcessor, new ITaskRunner[] { AnswerRepository, QuestionAnswerBot, SkillRegistry });
+        // The runners are passed in this order: CommandProcessor, then QuestionAnswerBot, then
+        // VoiceTextTyper.
+        TranscriptRecorder.Initialize(Notifier, RequestProcessor, new ITaskRunner[] { CommandProcessor, QuestionAnswerBot, VoiceTextTyper });
 
-        // Conversation is initialized only after several services already hold a reference to it.
-        Conversation.Initialize(ApiClient, MediaPlayer, SettingsRoot);
+        // SessionStatistics is initialized only after several services already hold a reference to it.
+        SessionStatistics.Initialize(ApiClient, UserSession, SettingsRoot);
 
 
         DataStore.Initialize(KeyValueStore, SettingsRoot.Device.Progress, HttpService);
 
-        SessionManager.Configure(DialogState, VoiceOutput, HttpService);
+        BrowserClient.Configure(BrowserTransport, VoiceOutput, HttpService);
 
         ReminderService.Initialize(ModeManager, SettingsRoot.Data, HttpService);
 
         // IntentRouter receives ModeManager, whose own initialization needs IntentRouter. That
         // cycle is why ModeManager is initialized after this call.
-        IntentRouter.Initialize(SessionManager, SettingsRoot, Conversation, VoiceOutput, AnswerRepository, RequestProcessor, TranscriptRecorder, TextFormatterProperty, Notifier, ModeManager);
+        IntentRouter.Initialize(BrowserClient, SettingsRoot, SessionStatistics, VoiceOutput, CommandProcessor, RequestProcessor, TranscriptRecorder, TextFormatterProperty, Notifier, ModeManager);
 
         ((ModeManagerImpl)ModeManager).Initialize(IntentRouter, TextFormatterProperty, ReminderService);
 
         // ConfigLoader is wired last because it depends on TranscriptRecorder and ModeManager
         // being fully set up.
-        ConfigLoader.Initialize(TranscriptRecorder, Notifier, ModeManager, MediaPlayer, ApiClient, SettingsRoot.Main, HttpService);
+        ConfigLoader.Initialize(TranscriptRecorder, Notifier, ModeManager, UserSession, ApiClient, SettingsRoot.Main, HttpService);
     }
 
     /// <summary>
@@ -246,10 +246,10 @@ internal static class AppBootstrap
     {
         return Task.WhenAll(new[]
         {
-            Task.Run(() => { SpeechFlow.StartHooksAsync(); }),
-            Task.Run(() => { SessionManager.Connect(); }),
+            Task.Run(() => { Hooks.StartHooksAsync(); }),
+            Task.Run(() => { BrowserClient.Connect(); }),
             Task.Run(() => { ConfigLoader.Load(); }),
-            Task.Run(() => { UserProfile.VerifyInstalledVersion(); })
+            Task.Run(() => { UpdateManager.VerifyInstalledVersion(); })
         });
     }
 
@@ -261,7 +261,7 @@ internal static class AppBootstrap
     {
         VoiceOutput.StopAll();
         // Statistics are sent while online only; a failure must not keep the settings from being saved.
-        try { Conversation.SubmitSession(); } catch (System.Exception e) { HttpService.Log(e, LogLevel.Extended); }
+        try { SessionStatistics.SubmitSession(); } catch (System.Exception e) { HttpService.Log(e, LogLevel.Extended); }
         SettingsRoot.SaveDeviceSettings();
         SettingsRoot.SaveGlobalSettings();
     }

@@ -25,7 +25,7 @@ internal class AuthorizationViewModel : ViewModelBase
 
     public AuthorizationViewModel()
     {
-        session = AppBootstrap.MediaPlayer;
+        session = AppBootstrap.UserSession;
         server = AppBootstrap.ApiClient;
         settings = AppBootstrap.SettingsRoot;
         notifier = AppBootstrap.Messenger;

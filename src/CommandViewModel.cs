@@ -50,9 +50,9 @@ class CommandViewModel : ModelViewModelBase<IxrelioCommand>
 		Action<CommandViewModel> clickAction)
 		: base(command)
 	{
-		parent = AppBootstrap.IntentParser;
+		parent = AppBootstrap.Clipboard;
 		commandRunner = AppBootstrap.ModeManager;
-		var dragDrop = AppBootstrap.ConversationMemory;
+		var dragDrop = AppBootstrap.DragDropController;
 		GiveFeedback = DragDropHandlers.GiveFeedbackAction;
 		StartDragDrop = DragDropHandlers.MouseDownAction;
 		// Drops on a command row are handled by the shared conversation-memory object, so that

@@ -131,7 +131,7 @@ internal class BrowserTile : ViewModelBase
     public BrowserTile(Action postAction, Guid id, string name, string voiceCommand, string url)
     {
         _voicer = AppBootstrap.RequestProcessor;
-        _imageLoader = AppBootstrap.Clock;
+        _imageLoader = AppBootstrap.ImageLoader;
         _postAction = postAction;
         _id = id;
         _name = name;
@@ -507,7 +507,7 @@ internal class DonationViewModel : ViewModelBase
 
     public DonationViewModel()
     {
-        _session = AppBootstrap.MediaPlayer;
+        _session = AppBootstrap.UserSession;
         _notifier = AppBootstrap.Messenger;
         _donateCommand = new RelayCommand(Donate);
     }

@@ -58,7 +58,7 @@ class GiftViewModel : ModelViewModelBase<CommandResult>
         switch (Model.Action)
         {
             case ActionKind.OpenChangeLog:
-                AppBootstrap.DialogState.NavigateToChangeLog = true;
+                AppBootstrap.BrowserTransport.NavigateToChangeLog = true;
                 AppState2.Instance.IsHelpPanelVisible = true;
                 // After opening the change log, fall through to the removal so the gift dismisses
                 // itself like any other.

@@ -33,9 +33,9 @@ public partial class HelpPage : Div
     {
         // This is a one-shot request flag, cleared before awaiting so a second visibility change
         // does not load and scroll again.
-        if (AppBootstrap.DialogState.NavigateToChangeLog)
+        if (AppBootstrap.BrowserTransport.NavigateToChangeLog)
         {
-            AppBootstrap.DialogState.NavigateToChangeLog = false;
+            AppBootstrap.BrowserTransport.NavigateToChangeLog = false;
             await LoadChangeLogAsync();
             // Index 1 is the second Section in the XAML; ChangeLogSectionIndex has to match that
             // layout.

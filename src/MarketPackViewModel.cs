@@ -301,12 +301,12 @@ internal class MarketPackViewModel : RatingViewModelBase<MarketPack>
         : base( model )
     {
         serverApi = AppBootstrap.ApiClient;
-        imageLoader = AppBootstrap.Clock;
+        imageLoader = AppBootstrap.ImageLoader;
         settings = AppBootstrap.SettingsRoot;
-        browserTransport = AppBootstrap.DialogState;
+        browserTransport = AppBootstrap.BrowserTransport;
         notifier = AppBootstrap.Messenger;
         logger = AppBootstrap.HttpService;
-        userSession = AppBootstrap.MediaPlayer;
+        userSession = AppBootstrap.UserSession;
         clickCommand = new Jaldenex.RelayCommand( OpenPackAsync );
         closeCommand = new Jaldenex.RelayCommand( ClearSelection );
         user = new UserViewModel( model.CreatedBy );

@@ -30,11 +30,11 @@ class MarketplaceViewModel : ViewModelBase
 
     public MarketplaceViewModel()
     {
-        packStore_ = AppBootstrap.SpeechRecognizer;
-        publicationLoader_ = AppBootstrap.AudioDevice;
+        packStore_ = AppBootstrap.PackStore;
+        publicationLoader_ = AppBootstrap.PublicationLoader;
         settings_ = AppBootstrap.SettingsRoot;
-        userSession_ = AppBootstrap.MediaPlayer;
-        localization_ = AppBootstrap.Logger;
+        userSession_ = AppBootstrap.UserSession;
+        localization_ = AppBootstrap.Localization;
         loadMoreDataCommand_ = new RelayCommand(LoadMoreData);
         packs_ = new Jaldenex.ModelToViewModelCollection<MarketPack, MarketPackViewModel>(packStore_.Packs, a => new MarketPackViewModel(a));
         packsView_ = CollectionViewSource.GetDefaultView(Packs);
@@ -48,7 +48,7 @@ class MarketplaceViewModel : ViewModelBase
         // through the store and settings events.
         packStore_.PacksChanged += SettingsSheet_SettingsChanged;
         // A user's publications asked for (PublicationLoader lists them) are shown on this tab.
-        transport_ = AppBootstrap.DialogState;
+        transport_ = AppBootstrap.BrowserTransport;
         transport_.PublicationsChanged += Transport_PublicationsChanged;
     }
 

@@ -69,8 +69,8 @@ class PackCategoryViewModel2 : ModelViewModelBase<PackCategory>
 	)
 		: base(category)
 	{
-		var parent = AppBootstrap.IntentParser;
-		var dragDrop = AppBootstrap.ConversationMemory;
+		var parent = AppBootstrap.Clipboard;
+		var dragDrop = AppBootstrap.DragDropController;
 
 		this.editCommandAction = editCommandAction;
 		this.createSimilarCommandAction = createSimilarCommandAction;
@@ -103,7 +103,7 @@ class PackCategoryViewModel2 : ModelViewModelBase<PackCategory>
 
 	private void HandleImport()
 	{
-		AppBootstrap.IntentParser.ImportCommandIntoCategory(Model);
+		AppBootstrap.Clipboard.ImportCommandIntoCategory(Model);
 	}
 
 	void CommandsOnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e) => RaisePropertyChangedExplicit(nameof(IsRemovable));

@@ -68,8 +68,8 @@ class PackEditorViewModel : ViewModelBase
     }
     public PackEditorViewModel(Action<CommandViewModel> onCreateSameCommand, Action<CommandViewModel> onEditCommand, Action<CommandViewModel> onUpdateCommand, Action<PackCategory> onAddCommand)
     {
-        clipboard = AppBootstrap.IntentParser;
-        transport = AppBootstrap.DialogState;
+        clipboard = AppBootstrap.Clipboard;
+        transport = AppBootstrap.BrowserTransport;
         this.onCreateSameCommand = onCreateSameCommand;
         this.onEditCommand = onEditCommand;
         this.onUpdateCommand = onUpdateCommand;

@@ -29,7 +29,7 @@ class PackStore
 		Settings=settings;
 		MinTime=min;
 		AppLogger=logger;
-		Index=AppBootstrap.QuestionRepository;
+		Index=AppBootstrap.CommandIndex;
 	}
 
 	private bool _Exhausted;

@@ -17,8 +17,8 @@ class PackViewModel : ModelViewModelBase<Pack>
 
   public PackViewModel(Pack pack, Action<Pack> deletePackAction) : base (pack)
   {
-    var clipboard = AppBootstrap.IntentParser;
-    var dragDropController = AppBootstrap.ConversationMemory;
+    var clipboard = AppBootstrap.Clipboard;
+    var dragDropController = AppBootstrap.DragDropController;
 
     GiveFeedback = DragDropHandlers.GiveFeedbackAction;
     StartDragDrop = DragDropHandlers.MouseDownAction;
@@ -93,7 +93,7 @@ class PackViewModel : ModelViewModelBase<Pack>
   /// </summary>
   public async void RefreshImage()
   {
-    Image = await AppBootstrap.Clock.GetImageAsync(new ImageKey(ImageCategory.Pack, ImageSize.Small, Model.ID));
+    Image = await AppBootstrap.ImageLoader.GetImageAsync(new ImageKey(ImageCategory.Pack, ImageSize.Small, Model.ID));
   }
 
   /// <summary>
@@ -119,7 +119,7 @@ class PackViewModel : ModelViewModelBase<Pack>
             {
               using (var resized = ImageResizeUtil.CropResizeImageStream(imageStream, 64))
               {
-                AppBootstrap.Clock.SaveImage(new ImageKey(ImageCategory.Pack, ImageSize.Small, Model.ID), resized.ToArray());
+                AppBootstrap.ImageLoader.SaveImage(new ImageKey(ImageCategory.Pack, ImageSize.Small, Model.ID), resized.ToArray());
               }
             }
             return true;

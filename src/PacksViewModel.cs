@@ -22,15 +22,15 @@ internal sealed class PacksViewModel : ViewModelBase
     public PacksViewModel()
     {
         this.settings = AppBootstrap.SettingsRoot;
-        this.transport = AppBootstrap.DialogState;
-        this.session = AppBootstrap.MediaPlayer;
+        this.transport = AppBootstrap.BrowserTransport;
+        this.session = AppBootstrap.UserSession;
         this.notifier = AppBootstrap.Messenger;
-        this.autoComplete = AppBootstrap.TimerService;
+        this.autoComplete = AppBootstrap.AutoComplete;
         this.logger = AppBootstrap.HttpService;
-        this.commandIndex = AppBootstrap.QuestionRepository;
-        this.clipboard = AppBootstrap.IntentParser;
-        this.dragDropController = AppBootstrap.ConversationMemory;
-        this.localization = AppBootstrap.Logger;
+        this.commandIndex = AppBootstrap.CommandIndex;
+        this.clipboard = AppBootstrap.Clipboard;
+        this.dragDropController = AppBootstrap.DragDropController;
+        this.localization = AppBootstrap.Localization;
         this.commandRegistry = AppBootstrap.CommandRegistry;
         this.commandRunner = AppBootstrap.ModeManager;
         this.rules = new RuleListViewModel();
@@ -487,13 +487,13 @@ internal sealed class PacksViewModel : ViewModelBase
         // The command is taken out of the index before its phrases are replaced and indexed again
         // afterwards, so the index never holds the old phrases. The server copy is cleared once
         // applied, and the state resets to NotChecked.
-        AppBootstrap.QuestionRepository.UnindexCommand(commandViewModel.Model);
+        AppBootstrap.CommandIndex.UnindexCommand(commandViewModel.Model);
         commandViewModel.Model.Actions = commandViewModel.Model.ServerCommand.Actions;
         commandViewModel.Model.Phrases = commandViewModel.Model.ServerCommand.Phrases;
         commandViewModel.Model.State = CommandState.NotChecked;
         commandViewModel.Model.ServerCommand = null;
         commandViewModel.RefreshDerivedProperties();
-        AppBootstrap.QuestionRepository.IndexCommand(commandViewModel.Model);
+        AppBootstrap.CommandIndex.IndexCommand(commandViewModel.Model);
     }
 
     private void RemovePack(Pack pack)

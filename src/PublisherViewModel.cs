@@ -42,8 +42,8 @@ class PublisherViewModel : ViewModelBase
 
 	public PublisherViewModel()
 	{
-		m_model = AppBootstrap.DialogState;
-		m_credentials = AppBootstrap.MediaPlayer;
+		m_model = AppBootstrap.BrowserTransport;
+		m_credentials = AppBootstrap.UserSession;
 		m_notificator = AppBootstrap.Messenger;
 		m_errorLogger = AppBootstrap.HttpService;
 		m_settings = AppBootstrap.SettingsRoot;

@@ -47,6 +47,6 @@ internal class QuestionViewModel : QaItemViewModel<Question>
     public QuestionViewModel(Question question, Action<QaItemViewModel<Question>> connectToAction, Action<QaItemViewModel<Question>> connectFromAction, Action<Question> removeAction, Action<Question> addChildAction) 
         : base(question, connectToAction, connectFromAction, removeAction, addChildAction)
     {
-        _commandHelper = AppBootstrap.QuestionRepository;
+        _commandHelper = AppBootstrap.CommandIndex;
     }
 }

@@ -189,7 +189,7 @@ internal class SettingsViewModel : ViewModelBase
         _logHelper = AppBootstrap.HttpService;
         _notificationHelper = AppBootstrap.Messenger;
         _settingsHolder = AppBootstrap.SettingsRoot;
-        _localizationHelper = AppBootstrap.Logger;
+        _localizationHelper = AppBootstrap.Localization;
 
         _openKeyboardCommand = new RelayCommand(OpenKeyboard);
         _restoreCommand = new RelayCommand(Restore);

@@ -222,9 +222,9 @@ internal class PublicationViewModel : RatingViewModelBase<Ixrelio.Common.Model.P
     private readonly ImageLoader imageLoader;
     private readonly BrowserTransport transport;
     public PublicationViewModel(Ixrelio.Common.Model.Publication model) : base( model ) {
-        this.imageLoader = AppBootstrap.Clock;
-        this.transport = AppBootstrap.DialogState;
-        this.userSession = AppBootstrap.MediaPlayer;
+        this.imageLoader = AppBootstrap.ImageLoader;
+        this.transport = AppBootstrap.BrowserTransport;
+        this.userSession = AppBootstrap.UserSession;
         this.notifier = AppBootstrap.Messenger;
         this.logger = AppBootstrap.HttpService;
         this.clickCommand = new Jaldenex.RelayCommand( new System.Action( this.Open ) );
@@ -333,8 +333,8 @@ internal class UserViewModel : Jaldenex.ModelViewModelBase<Ixrelio.Common.Model.
         }
     }
     public UserViewModel(Ixrelio.Common.Model.Interface.IUser model) : base( model ) {
-        this.transport = AppBootstrap.DialogState;
-        this.imageLoader = AppBootstrap.Clock;
+        this.transport = AppBootstrap.BrowserTransport;
+        this.imageLoader = AppBootstrap.ImageLoader;
     }
     private void Navigate() {
         // Navigation is skipped when transport is null, and ShowPublications is passed the user ID.

@@ -13,7 +13,7 @@ class UserProfileViewModel : ModelViewModelBase<UserProfile>
   readonly ImageLoader da;
   public UserProfileViewModel(UserProfile model) : base(model)
   {
-    da = AppBootstrap.Clock;
+    da = AppBootstrap.ImageLoader;
   }
 
   private ImageSource avatarImage;

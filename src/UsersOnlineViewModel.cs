@@ -15,8 +15,8 @@ internal class UsersOnlineViewModel : ViewModelBase
 	{
 		// Registrations made here must be undone in CleanUp, or the session and messenger keep
 		// this instance alive.
-		navigationService = AppBootstrap.DialogState;
-		(session = AppBootstrap.MediaPlayer).LoadStateChanged += new EventHandler<AppLoadState>(OnLoadStateChanged);
+		navigationService = AppBootstrap.BrowserTransport;
+		(session = AppBootstrap.UserSession).LoadStateChanged += new EventHandler<AppLoadState>(OnLoadStateChanged);
 		Jaldenex.Messenger.Register<ReservedMarker>(this, OnToggleUsersOnline, false);
 		Jaldenex.Messenger.Register<UnusedMarker>(this, OnHideUsersOnline, false);
 	}

@@ -25,11 +25,11 @@ internal static class VariableRegistry
 
     public static readonly List<IVariable> BrowserVariables = new List<IVariable>()
     {
-        new DelegateVariable("BrowserURL", () => AppBootstrap.SessionManager.CurrentUrl, ResourceExtensions.GetResource("_Variables_BrowserURL")),
-        new DelegateVariable("BrowserCurrentSelector", () => AppBootstrap.SessionManager.CurrentSelector, ResourceExtensions.GetResource("_Variables_BrowserCurrentSelector")),
-        new DelegateVariable("BrowserCurrentSelectorIndex", () => AppBootstrap.SessionManager.CurrentSelectedIndex, ResourceExtensions.GetResource("_Variables_BrowserCurrentSelectorIndex")),
-        new DelegateVariable("BrowserCurrentSelectorText", () => AppBootstrap.SessionManager.CurrentSelectorText, ResourceExtensions.GetResource("_Variables_BrowserCurrentSelectorText")),
-        new DelegateVariable("BrowserSelectedText", () => AppBootstrap.SessionManager.SelectedText, ResourceExtensions.GetResource("_Variables_BrowserSelectedText"))
+        new DelegateVariable("BrowserURL", () => AppBootstrap.BrowserClient.CurrentUrl, ResourceExtensions.GetResource("_Variables_BrowserURL")),
+        new DelegateVariable("BrowserCurrentSelector", () => AppBootstrap.BrowserClient.CurrentSelector, ResourceExtensions.GetResource("_Variables_BrowserCurrentSelector")),
+        new DelegateVariable("BrowserCurrentSelectorIndex", () => AppBootstrap.BrowserClient.CurrentSelectedIndex, ResourceExtensions.GetResource("_Variables_BrowserCurrentSelectorIndex")),
+        new DelegateVariable("BrowserCurrentSelectorText", () => AppBootstrap.BrowserClient.CurrentSelectorText, ResourceExtensions.GetResource("_Variables_BrowserCurrentSelectorText")),
+        new DelegateVariable("BrowserSelectedText", () => AppBootstrap.BrowserClient.SelectedText, ResourceExtensions.GetResource("_Variables_BrowserSelectedText"))
     };
 
     /// <summary>
@@ -56,17 +56,17 @@ internal static class VariableRegistry
     /// </summary>
     public static readonly List<IVariable> SessionVariables = new List<IVariable>()
     {
-        new ReadWriteVariable("Phrase", () => AppBootstrap.AnswerRepository.Phrase, s => AppBootstrap.AnswerRepository.Phrase = s, ResourceExtensions.GetResource("_Variables_Phrase")),
-        new ReadWriteVariable("PrevPhrase", () => AppBootstrap.AnswerRepository.PreviousPhrase2, s => AppBootstrap.AnswerRepository.PreviousPhrase2 = s, ResourceExtensions.GetResource("_Variables_PrevPhrase")),
+        new ReadWriteVariable("Phrase", () => AppBootstrap.CommandProcessor.Phrase, s => AppBootstrap.CommandProcessor.Phrase = s, ResourceExtensions.GetResource("_Variables_Phrase")),
+        new ReadWriteVariable("PrevPhrase", () => AppBootstrap.CommandProcessor.PreviousPhrase2, s => AppBootstrap.CommandProcessor.PreviousPhrase2 = s, ResourceExtensions.GetResource("_Variables_PrevPhrase")),
         new ReadWriteVariable("ConnectKey", () => AppBootstrap.SettingsRoot.Main.ConnectKey, s => AppBootstrap.SettingsRoot.Main.ConnectKey = s, ResourceExtensions.GetResource("_Variables_ConnectKey")),
-        new ReadWriteVariable("Response", () => AppBootstrap.AnswerRepository.Status, s => AppBootstrap.AnswerRepository.Status = s, ResourceExtensions.GetResource("_Variables_Response")),
+        new ReadWriteVariable("Response", () => AppBootstrap.CommandProcessor.Status, s => AppBootstrap.CommandProcessor.Status = s, ResourceExtensions.GetResource("_Variables_Response")),
         new ReadWriteVariable("Clipboard", () => ClipboardAccess.GetText(), s => ClipboardAccess.SetText(s), ResourceExtensions.GetResource("_Variables_Clipboard")),
         new DelegateVariable(ResourceExtensions.GetResource("_Version"), () => AppEnvironment.Version, ResourceExtensions.GetResource("_Variables_Version")),
-        new DelegateVariable(ResourceExtensions.GetResource("_Name"), () => AppBootstrap.MediaPlayer.User?.Name, ResourceExtensions.GetResource("_Variables_Name")),
-        new DelegateVariable(ResourceExtensions.GetResource("_Email"), () => AppBootstrap.MediaPlayer.Email, ResourceExtensions.GetResource("_Variables_Email")),
+        new DelegateVariable(ResourceExtensions.GetResource("_Name"), () => AppBootstrap.UserSession.User?.Name, ResourceExtensions.GetResource("_Variables_Name")),
+        new DelegateVariable(ResourceExtensions.GetResource("_Email"), () => AppBootstrap.UserSession.Email, ResourceExtensions.GetResource("_Variables_Email")),
         new ReadWriteVariable("LastEventDateTime", () => AppBootstrap.SettingsRoot.Data.Events.LastOrDefault()?.ResultDate.ToString(CultureInfo.CurrentCulture) ?? "", s => AppBootstrap.SettingsRoot.Data.Events.LastOrDefault()?.Parse(s), ResourceExtensions.GetResource("_Variables_LastEventDateTime")),
         new ReadWriteVariable("CancelLastEvent", () => "", s => { if (AppBootstrap.SettingsRoot.Data.Events.Count > 0) { AppEnvironment.RunOnUiThread(() => AppBootstrap.SettingsRoot.Data.Events.RemoveAt(AppBootstrap.SettingsRoot.Data.Events.Count - 1), DispatcherPriority.Normal); } }, ResourceExtensions.GetResource("_Variables_CancelLastEvent")),
-        new DelegateVariable("MsAfterPhrase", () => AppBootstrap.AnswerRepository.LastElapsedMs.ToString(), ResourceExtensions.GetResource("_Variables_MsAfterPhrase")),
+        new DelegateVariable("MsAfterPhrase", () => AppBootstrap.CommandProcessor.LastElapsedMs.ToString(), ResourceExtensions.GetResource("_Variables_MsAfterPhrase")),
         new DelegateVariable("ActiveCommandsCount", () => ActiveCommands.Count.ToString(), ResourceExtensions.GetResource("_Variables_ActiveCommandsCount"))
     };
 

@@ -14,14 +14,14 @@ public partial class MarketControl : ViewModelScrollViewer
     public MarketControl()
     {
         InitializeComponent();
-        SelectionPanel.DataContext = AppBootstrap.DialogState;
+        SelectionPanel.DataContext = AppBootstrap.BrowserTransport;
     }
 
     /// <summary>The market list is loaded again when the tab is shown and the list is older than the refresh interval.</summary>
     private void OnIsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
     {
         if (IsVisible)
-            AppBootstrap.SpeechRecognizer.RefreshIfStale();
+            AppBootstrap.PackStore.RefreshIfStale();
     }
 
     /// <summary>
