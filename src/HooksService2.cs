@@ -29,7 +29,7 @@ internal class HooksService2
     {
         while (true)
         {
-            if (MemoryPipe.SA.HaveAccess)
+            if (MemoryPipe.Hooks.HaveAccess)
                 StartHooks();
             await Task.Delay(3000);
         }

@@ -69,8 +69,8 @@ class PackCategoryViewModel : ModelViewModelBase<PackCategory>
 	)
 		: base(category)
 	{
-		var clipboard = AppBootstrap.IntentParser;
-		var dragDrop = AppBootstrap.ConversationMemory;
+		var clipboard = AppBootstrap.Clipboard;
+		var dragDrop = AppBootstrap.DragDropController;
 
 		this.editCommandAction = editCommandAction;
 		this.createSimilarCommandAction = createSimilarCommandAction;
@@ -103,7 +103,7 @@ class PackCategoryViewModel : ModelViewModelBase<PackCategory>
 
 	private void HandleImport()
 	{
-		AppBootstrap.IntentParser.ImportCommandIntoCategory(Model);
+		AppBootstrap.Clipboard.ImportCommandIntoCategory(Model);
 	}
 
 	void CommandsOnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e) => RaisePropertyChangedExplicit(nameof(IsRemovable));

@@ -13,7 +13,7 @@ class UserProfileViewModel : ModelViewModelBase<UserProfile>
   readonly ImageLoader imageLoader;
   public UserProfileViewModel(UserProfile model) : base(model)
   {
-    imageLoader = AppBootstrap.Clock;
+    imageLoader = AppBootstrap.ImageLoader;
   }
 
   private ImageSource avatarImage;
