@@ -337,16 +337,16 @@ public static class ActionDefinitions
     /// Any exception from summary building is logged and replaced by the step's JSON, so one
     /// malformed step never breaks the list.
     /// </summary>
-    public static string ToDisplayText(this CommandAction u)
+    public static string ToDisplayText(this CommandAction action)
     {
         try
         {
-            return ActionParameters(u);
+            return ActionParameters(action);
         }
         catch (Exception ex)
         {
-            AppBootstrap.HttpService.Log(ex + JsonConvert.SerializeObject(u), NotificationType.Error, LogLevel.Extended);
-            return JsonConvert.SerializeObject(u);
+            AppBootstrap.Logger.Log(ex + JsonConvert.SerializeObject(action), NotificationType.Error, LogLevel.Extended);
+            return JsonConvert.SerializeObject(action);
         }
     }
     /// <summary>

@@ -462,7 +462,7 @@ internal class ActionItemViewModel : ModelViewModelBase<Ixrelio.Common.Model.Com
           // hand because it reads the model directly.
           this[3] = RangeExtensions.ToRangeString(scribble.Points.ToArray());
           RaisePropertyChanged(nameof(DotsCount));
-          AppBootstrap.HttpService.Log(this[3], NotificationType.Notify, LogLevel.Extended);
+          AppBootstrap.Logger.Log(this[3], NotificationType.Notify, LogLevel.Extended);
           break;
         }
         case ActionType.MouseMove: //Move
@@ -490,7 +490,7 @@ internal class ActionItemViewModel : ModelViewModelBase<Ixrelio.Common.Model.Com
     {
       // Exceptions from dialogs or input simulation are logged and not rethrown, because an async
       // void method has no caller that could catch them.
-      AppBootstrap.HttpService.Log(ex, LogLevel.Normal);
+      AppBootstrap.Logger.Log(ex, LogLevel.Normal);
     }
   }
   #endregion

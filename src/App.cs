@@ -104,7 +104,7 @@ public class App : AppHost
         // The index expands phrases with the word variations kept from the last start.
         WordVariationStore.LoadWordVariationsAsync().Wait();
         // The saved settings are loaded, and their commands indexed, before any window can save them.
-        bool isLoaded = Bootstrap.LoadSettings(AppBootstrap.SettingsRoot, AppBootstrap.CommandIndex, AppBootstrap.HttpService);
+        bool isLoaded = Bootstrap.LoadSettings(AppBootstrap.SettingsRoot, AppBootstrap.CommandIndex, AppBootstrap.Logger);
 
         var window = new MainWindow();
         AppEnvironment.MainWindow = window;

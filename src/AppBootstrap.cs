@@ -10,7 +10,7 @@ using Ixrelio.Processing.Engine.Commands.Voice.Text.Service;
 /// </summary>
 internal static class AppBootstrap
 {
-    private static readonly Logger httpService = new NotificationLog();
+    private static readonly Logger logger = new NotificationLog();
     private static readonly ImageLoader imageLoader = new ImageLoader();
     private static readonly INotifier messenger = new WorkerPool(3);
     private static readonly INotifier notifier = new NotificationSink();
@@ -65,7 +65,7 @@ internal static class AppBootstrap
     private static readonly ConfigLoader configLoader = new ConfigLoader();
     private static readonly DiagnosticsLogger diagnosticsLogger = new DiagnosticsLogger();
 
-    public static Logger HttpService { get => httpService; }
+    public static Logger Logger { get => logger; }
 
     public static ImageLoader ImageLoader { get => imageLoader; }
 
@@ -151,23 +151,23 @@ internal static class AppBootstrap
     /// </summary>
     static AppBootstrap()
     {
-        ImageLoader.Initialize(ApiClient, HttpService, AppEnvironment.ImagesFolder);
+        ImageLoader.Initialize(ApiClient, Logger, AppEnvironment.ImagesFolder);
 
         KeyValueStore.Initialize(AppEnvironment.ResourcesFolder, ApiClient);
 
         // Main settings and device settings come from two JSON files in the data folder, with
         // backups kept in a separate folder.
-        SettingsRoot.Initialize(HttpService, Path.Combine(AppEnvironment.DataFolder, "Save.json"), Path.Combine(AppEnvironment.DataFolder, "DeviceSettings.json"), AppEnvironment.SaveBackupsFolder);
+        SettingsRoot.Initialize(Logger, Path.Combine(AppEnvironment.DataFolder, "Save.json"), Path.Combine(AppEnvironment.DataFolder, "DeviceSettings.json"), AppEnvironment.SaveBackupsFolder);
 
-        UpdateManager.Initialize(SettingsRoot.Device.Main, ApiClient, Messenger, HttpService);
+        UpdateManager.Initialize(SettingsRoot.Device.Main, ApiClient, Messenger, Logger);
 
         // UserSession and PackStore refer to each other. UserSession receives the
         // PackStore instance before that instance has been initialized on the next line.
         UserSession.Initialize(Messenger, SettingsRoot, ApiClient, PackStore);
 
-        PackStore.Initialize(UserSession, Messenger, ApiClient, SettingsRoot, AppEnvironment.RefreshInterval, HttpService);
+        PackStore.Initialize(UserSession, Messenger, ApiClient, SettingsRoot, AppEnvironment.RefreshInterval, Logger);
 
-        PublicationLoader.Configure(UserSession, PackStore, Messenger, ApiClient, AppEnvironment.RefreshInterval, HttpService, BrowserTransport);
+        PublicationLoader.Configure(UserSession, PackStore, Messenger, ApiClient, AppEnvironment.RefreshInterval, Logger, BrowserTransport);
 
         ((NotificationSink)Notifier).Initialize(SettingsRoot, Messenger);
 
@@ -180,25 +180,25 @@ internal static class AppBootstrap
         // with the data settings and variables.
         AutoComplete.Attach(TextFormatterProperty);
 
-        VoiceOutput.Initialize(ApiClient, SettingsRoot.Recognition, SettingsRoot.Speech, Messenger, Notifier, HttpService);
+        VoiceOutput.Initialize(ApiClient, SettingsRoot.Recognition, SettingsRoot.Speech, Messenger, Notifier, Logger);
 
-        AudioInput.Initialize(AudioConfig, new DeviceMonitor(HttpService), SettingsRoot.Device.Audio, Notifier, HttpService);
+        AudioInput.Initialize(AudioConfig, new DeviceMonitor(Logger), SettingsRoot.Device.Audio, Notifier, Logger);
 
         // CommandDispatcher needs both the audio input and the speech output, so both are
         // initialized first.
-        CommandDispatcher.Initialize(AudioInput, AudioConfig, VoiceOutput, SettingsRoot.Speech, SettingsRoot.Recognition, HttpService);
+        CommandDispatcher.Initialize(AudioInput, AudioConfig, VoiceOutput, SettingsRoot.Speech, SettingsRoot.Recognition, Logger);
 
         CommandIndex.SetPackSource(SettingsRoot.Data);
 
-        Clipboard.Initialize(SettingsRoot, Messenger, HttpService);
+        Clipboard.Initialize(SettingsRoot, Messenger, Logger);
 
         DragDropController.SetSettings(SettingsRoot.Data);
 
-        Hooks.Initialize(SettingsRoot.Speech, SettingsRoot.User, VoiceTextTyper, CommandDispatcher, Notifier, HttpService);
+        Hooks.Initialize(SettingsRoot.Speech, SettingsRoot.User, VoiceTextTyper, CommandDispatcher, Notifier, Logger);
 
-        ReportSender.Initialize(UserSession, HttpService);
+        ReportSender.Initialize(UserSession, Logger);
 
-        ContextTracker.Initialize(HttpService);
+        ContextTracker.Initialize(Logger);
 
 
         // CommandProcessor receives VoiceTextTyper and SessionStatistics before either is initialized
@@ -219,11 +219,11 @@ internal static class AppBootstrap
         SessionStatistics.Initialize(ApiClient, UserSession, SettingsRoot);
 
 
-        DataStore.Initialize(KeyValueStore, SettingsRoot.Device.Progress, HttpService);
+        DataStore.Initialize(KeyValueStore, SettingsRoot.Device.Progress, Logger);
 
-        BrowserClient.Configure(BrowserTransport, VoiceOutput, HttpService);
+        BrowserClient.Configure(BrowserTransport, VoiceOutput, Logger);
 
-        ReminderService.Initialize(ModeManager, SettingsRoot.Data, HttpService);
+        ReminderService.Initialize(ModeManager, SettingsRoot.Data, Logger);
 
         // IntentRouter receives ModeManager, whose own initialization needs IntentRouter. That
         // cycle is why ModeManager is initialized after this call.
@@ -233,7 +233,7 @@ internal static class AppBootstrap
 
         // ConfigLoader is wired last because it depends on TranscriptRecorder and ModeManager
         // being fully set up.
-        ConfigLoader.Initialize(TranscriptRecorder, Notifier, ModeManager, UserSession, ApiClient, SettingsRoot.Main, HttpService);
+        ConfigLoader.Initialize(TranscriptRecorder, Notifier, ModeManager, UserSession, ApiClient, SettingsRoot.Main, Logger);
     }
 
     /// <summary>
@@ -261,7 +261,7 @@ internal static class AppBootstrap
     {
         VoiceOutput.StopAll();
         // Statistics are sent while online only; a failure must not keep the settings from being saved.
-        try { SessionStatistics.SubmitSession(); } catch (System.Exception e) { HttpService.Log(e, LogLevel.Extended); }
+        try { SessionStatistics.SubmitSession(); } catch (System.Exception e) { Logger.Log(e, LogLevel.Extended); }
         SettingsRoot.SaveDeviceSettings();
         SettingsRoot.SaveGlobalSettings();
     }

@@ -462,7 +462,7 @@ internal static class AppEnvironment
         {
             // Failures from the action are logged and swallowed, so callers cannot tell whether
             // the action ran.
-            AppBootstrap.HttpService.Log(ex, LogLevel.Normal);
+            AppBootstrap.Logger.Log(ex, LogLevel.Normal);
         }
     }
     /// <summary>
@@ -485,11 +485,11 @@ internal static class AppEnvironment
         // Maintenance starts before the startup message is written, so its first pass may log
         // before the load message appears.
         AppEnvironment.StartMaintenance();
-        AppBootstrap.HttpService.Log(ResourceExtensions.GetResource("_Ixrelio") + " " + AppEnvironment.Version
+        AppBootstrap.Logger.Log(ResourceExtensions.GetResource("_Ixrelio") + " " + AppEnvironment.Version
             + " " + ResourceExtensions.GetResource("_Load_AppLoaded") + " "
             + (AppEnvironment.IsAdministrator ? ResourceExtensions.GetResource("_Load_AsAdministrator") : ""),
             NotificationType.None, LogLevel.Normal);
-        AppBootstrap.HttpService.Log("IsInAdminGroup: " + AppEnvironment.IsInAdminGroup,
+        AppBootstrap.Logger.Log("IsInAdminGroup: " + AppEnvironment.IsInAdminGroup,
             NotificationType.None, LogLevel.Verbose);
     }
     /// <summary>
@@ -511,7 +511,7 @@ internal static class AppEnvironment
                 }
                 catch (Exception ex)
                 {
-                    AppBootstrap.HttpService.Log(ex, LogLevel.Normal);
+                    AppBootstrap.Logger.Log(ex, LogLevel.Normal);
                 }
                 try
                 {
@@ -519,7 +519,7 @@ internal static class AppEnvironment
                 }
                 catch (Exception ex)
                 {
-                    AppBootstrap.HttpService.Log(ex, LogLevel.Normal);
+                    AppBootstrap.Logger.Log(ex, LogLevel.Normal);
                 }
                 // Awaiting the delay instead of sleeping frees the pool thread between passes; a
                 // pass starts 30 minutes after the previous one finished, so the period drifts by

@@ -106,7 +106,7 @@ internal class AutoCompleteBehavior {
                 if (e.Key == Key.Oem4 && Keyboard.Modifiers == ModifierKeys.Shift) ShowPopup(textBox);
             }
         } catch (Exception ex) {
-            AppBootstrap.HttpService.Log(ex, LogLevel.Normal);
+            AppBootstrap.Logger.Log(ex, LogLevel.Normal);
         }
     }
 

@@ -38,7 +38,7 @@ class CommandTemplateSelector : DataTemplateSelector
 		}
 		catch (Exception e)
 		{
-			AppBootstrap.HttpService.Log(e, LogLevel.Normal);
+			AppBootstrap.Logger.Log(e, LogLevel.Normal);
 		}
 
 		return null;

@@ -71,7 +71,7 @@ public partial class CommunityView : ViewModelGrid
         }
         catch (Exception ex)
         {
-            AppBootstrap.HttpService.Log(ex, LogLevel.Normal);
+            AppBootstrap.Logger.Log(ex, LogLevel.Normal);
             AppBootstrap.Messenger.Notify(ResourceExtensions.GetResource("_ConnectionProblems"), NotificationType.Error, 3, null, false);
         }
     }

@@ -151,7 +151,7 @@ class CrashReporter
         {
         try
             {
-            AppBootstrap.HttpService.Log(ResourceExtensions.GetResource("_UnknownErrorOccuredAndSentToServer") + ": " + error, NotificationType.Error, LogLevel.Normal);
+            AppBootstrap.Logger.Log(ResourceExtensions.GetResource("_UnknownErrorOccuredAndSentToServer") + ": " + error, NotificationType.Error, LogLevel.Normal);
             AppBootstrap.Messenger.Notify(ResourceExtensions.GetResource("_UnknownErrorOccuredAndSentToServer"), NotificationType.Error, 10, null, false);
             }
         catch { }
@@ -242,7 +242,7 @@ class CrashReporter
         try
             {
             string text = Environment.NewLine + "Log:" + Environment.NewLine;
-            foreach (NotificationLogEntry entry in AppBootstrap.HttpService.Logs.TakeLast(50))
+            foreach (NotificationLogEntry entry in AppBootstrap.Logger.Logs.TakeLast(50))
                 text += entry.Text + Environment.NewLine;
             return text;
             }

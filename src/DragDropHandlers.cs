@@ -52,7 +52,7 @@ public static class DragDropHandlers
 		}
 		catch
 		{
-			AppBootstrap.HttpService.Log(ResourceExtensions.GetResource("_DragDropFailed"), NotificationType.Error, LogLevel.Normal);
+			AppBootstrap.Logger.Log(ResourceExtensions.GetResource("_DragDropFailed"), NotificationType.Error, LogLevel.Normal);
 		}
 		// Cursors are restored whether the drag succeeded or failed.
 		element.Cursor = ResourceExtensions.GetResource<Cursor>("cur_Grab");

@@ -649,7 +649,7 @@ public class FormatConverter : System.Windows.Data.IValueConverter
         }
         catch (Exception ex)
         {
-            AppBootstrap.HttpService.Log(ex, LogLevel.Extended);
+            AppBootstrap.Logger.Log(ex, LogLevel.Extended);
             return null;
         }
     }

@@ -80,7 +80,7 @@ public partial class HelpPage : Div
         LoadingOverlay.Visibility = Visibility.Visible;
         // Read here on the UI thread: the document's blocks belong to it.
         int offset = s.Blocks.Count / 2;
-        List<ChangeLog> _result = await Task.Run(() =>
+        List<ChangeLog> changes = await Task.Run(() =>
         {
             try
             {
@@ -88,16 +88,14 @@ public partial class HelpPage : Div
                 // 2 gives the number of releases shown. For example, 1 version paragraph + 10
                 // release blocks = 11, and 11 / 2 = 5 in integer division, so the next page starts
                 // at 5.
-                string _data = AppBootstrap.ApiClient.GetChangelog(offset, 5);
-                List<ChangeLog> _json = JsonConvert.DeserializeObject<List<ChangeLog>>(_data);
-                return _json;
+                return JsonConvert.DeserializeObject<List<ChangeLog>>(AppBootstrap.ApiClient.GetChangelog(offset, 5));
             }
             catch
             {
                 return null;
             }
         });
-        if (_result == null)
+        if (changes == null)
         {
             LoadingOverlay.Visibility = Visibility.Collapsed;
             AppBootstrap.Notifier.Notify(ResourceExtensions.GetResource("_ConnectionProblems"), Ixrelio.Common.Enums.NotificationType.Warning);
@@ -105,7 +103,7 @@ public partial class HelpPage : Div
         }
         // An empty page marks the end of the log, and from then on no more requests are made. A
         // null result (failure) leaves this flag unset, so scrolling can retry.
-        if (_result.Count == 0)
+        if (changes.Count == 0)
         {
             changeLogIsOver = true;
             LoadingOverlay.Visibility = Visibility.Collapsed;
@@ -113,7 +111,7 @@ public partial class HelpPage : Div
         }
         // The order only holds within one page of five, because pages are appended in the order
         // they arrive.
-        foreach (var item in _result.OrderByDescending(c => c.Version))
+        foreach (var item in changes.OrderByDescending(c => c.Version))
         {
             Paragraph p = new Paragraph();
             p.Inlines.Add(new Run(item.Version)
@@ -151,22 +149,20 @@ public partial class HelpPage : Div
         // at most 5 blocks before it.
         if (sect.Blocks.Count > 5) return;
         LoadingOverlay.Visibility = Visibility.Visible;
-        List<ChangeLog> _result = await Task.Run(() =>
+        List<ChangeLog> changes = await Task.Run(() =>
         {
             try
             {
                 // The first page always starts at offset 0, and FillChangeLogSection pages onward
                 // from there.
-                string _data = AppBootstrap.ApiClient.GetChangelog(0, 5);
-                List<ChangeLog> _json = JsonConvert.DeserializeObject<List<ChangeLog>>(_data);
-                return _json;
+                return JsonConvert.DeserializeObject<List<ChangeLog>>(AppBootstrap.ApiClient.GetChangelog(0, 5));
             }
             catch
             {
                 return null;
             }
         });
-        if (_result == null)
+        if (changes == null)
         {
             // The version line goes again, so a retry adds it once.
             sect.Blocks.Remove(sect.Blocks.LastBlock);
@@ -174,7 +170,7 @@ public partial class HelpPage : Div
             AppBootstrap.Notifier.Notify(ResourceExtensions.GetResource("_ConnectionProblems"), Ixrelio.Common.Enums.NotificationType.Warning);
             return;
         }
-        foreach (var item in _result.OrderByDescending(c => c.Version))
+        foreach (var item in changes.OrderByDescending(c => c.Version))
         {
             Paragraph p = new Paragraph();
             p.Inlines.Add(new Run(item.Version)

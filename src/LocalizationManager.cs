@@ -104,7 +104,7 @@ internal class LocalizationManager
         }
         catch (Exception ex)
         {
-            AppBootstrap.HttpService.Log(ex, LogLevel.Normal);
+            AppBootstrap.Logger.Log(ex, LogLevel.Normal);
         }
 
         if (Languages == null || Languages.Acapela.Length == 0)

@@ -12,7 +12,7 @@ class LogViewModel : ViewModelBase
   {
     isExtendedEnabled = true;
     state = AppBootstrap.SettingsRoot.Device.State;
-    helpLog = AppBootstrap.HttpService;
+    helpLog = AppBootstrap.Logger;
     areVerboseNotificationsEnabled = AppEnvironment.IsVerboseLog;
     helpLog.AddedNotification += HelpLog_AddedNotification;
     clearCommand = new RelayCommand(Clear);

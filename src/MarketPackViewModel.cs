@@ -305,7 +305,7 @@ internal class MarketPackViewModel : RatingViewModelBase<MarketPack>
         settings = AppBootstrap.SettingsRoot;
         browserTransport = AppBootstrap.BrowserTransport;
         notifier = AppBootstrap.Messenger;
-        logger = AppBootstrap.HttpService;
+        logger = AppBootstrap.Logger;
         userSession = AppBootstrap.UserSession;
         clickCommand = new Jaldenex.RelayCommand( OpenPackAsync );
         closeCommand = new Jaldenex.RelayCommand( ClearSelection );

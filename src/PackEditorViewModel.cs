@@ -74,7 +74,7 @@ class PackEditorViewModel : ViewModelBase
         this.onEditCommand = onEditCommand;
         this.onUpdateCommand = onUpdateCommand;
         this.onAddCommand = onAddCommand;
-        logger = AppBootstrap.HttpService;
+        logger = AppBootstrap.Logger;
         deviceState = AppBootstrap.SettingsRoot.Device.State;
     }
     private PackCategoryViewModel CreateCategoryViewModel(PackCategory category)

@@ -138,7 +138,7 @@ class PackViewModel : ModelViewModelBase<Pack>
     }
     catch (Exception ex)
     {
-      AppBootstrap.HttpService.Log(ex);
+      AppBootstrap.Logger.Log(ex);
     }
   }
 

@@ -26,7 +26,7 @@ internal sealed class PacksViewModel : ViewModelBase
         this.session = AppBootstrap.UserSession;
         this.notifier = AppBootstrap.Messenger;
         this.autoComplete = AppBootstrap.AutoComplete;
-        this.logger = AppBootstrap.HttpService;
+        this.logger = AppBootstrap.Logger;
         this.commandIndex = AppBootstrap.CommandIndex;
         this.clipboard = AppBootstrap.Clipboard;
         this.dragDropController = AppBootstrap.DragDropController;

@@ -45,7 +45,7 @@ class PublisherViewModel : ViewModelBase
 		m_model = AppBootstrap.BrowserTransport;
 		m_credentials = AppBootstrap.UserSession;
 		m_notificator = AppBootstrap.Messenger;
-		m_errorLogger = AppBootstrap.HttpService;
+		m_errorLogger = AppBootstrap.Logger;
 		m_settings = AppBootstrap.SettingsRoot;
 
 		m_sendCommand = new RelayCommand(SendCurrentPack);
@@ -171,13 +171,13 @@ class PublisherViewModel : ViewModelBase
 	/// <summary>
 	/// async void, so every exception is caught here; none can reach the caller.
 	/// </summary>
-	async void Publish(PublishRequestPack newMessage)
+	async void Publish(PublishRequestPack request)
 	{
 		try
 		{
 			IsLoadingVisible = true;
 
-			if (newMessage.IsEmpty)
+			if (request.IsEmpty)
 			{
 				m_notificator.Notify(ResourceExtensions.GetResource("_NothingSelected"), NotificationType.Error, 3, null, false);
 				// The finally block still hides the loading indicator on this early return.
@@ -188,7 +188,7 @@ class PublisherViewModel : ViewModelBase
 			{
 				try
 				{
-					return JsonConvert.DeserializeObject<Publication[]>(AppBootstrap.ApiClient.PublishPack(newMessage));
+					return JsonConvert.DeserializeObject<Publication[]>(AppBootstrap.ApiClient.PublishPack(request));
 				}
 				catch (Exception ex)
 				{
@@ -210,8 +210,8 @@ class PublisherViewModel : ViewModelBase
 
 				// The author's copy takes the version the server now holds before the publications
 				// are shown, so the market refresh does not merge her own pack back and count a download.
-				Pack published = await Task.Run(() => JsonConvert.DeserializeObject<Pack>(AppBootstrap.ApiClient.GetPack(newMessage.ID)));
-				Pack local = m_settings.Data.Packs.FirstOrDefault(p => p.ID == newMessage.ID);
+				Pack published = await Task.Run(() => JsonConvert.DeserializeObject<Pack>(AppBootstrap.ApiClient.GetPack(request.ID)));
+				Pack local = m_settings.Data.Packs.FirstOrDefault(p => p.ID == request.ID);
 				if (published != null && local != null)
 					local.Version = published.Version;
 

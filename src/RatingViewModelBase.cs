@@ -17,7 +17,7 @@ class RatingViewModelBase<T> : ModelViewModelBase<T> where T : RatingObject
     public RatingViewModelBase(T model) : base(model)
     {
         ratingService = AppBootstrap.ApiClient;
-        errorHandler = AppBootstrap.HttpService;
+        errorHandler = AppBootstrap.Logger;
     }
 
     public int Rank { get { return Model.Rank; } }

@@ -24,7 +24,7 @@ internal class RecognitionSession : IDisposable, IAudioSink
         }
         catch (Exception ex)
         {
-            AppBootstrap.HttpService.Log(ex, LogLevel.Normal);
+            AppBootstrap.Logger.Log(ex, LogLevel.Normal);
         }
     }
 
@@ -51,7 +51,7 @@ internal class RecognitionSession : IDisposable, IAudioSink
         }
         catch (Exception ex)
         {
-            AppBootstrap.HttpService.Log(ex, LogLevel.Normal);
+            AppBootstrap.Logger.Log(ex, LogLevel.Normal);
         }
     }
 

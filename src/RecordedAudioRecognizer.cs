@@ -32,7 +32,7 @@ internal class RecordedAudioRecognizer : IDisposable, IAudioSink
         }
         catch (Exception ex)
         {
-            AppBootstrap.HttpService.Log(ex, LogLevel.Normal);
+            AppBootstrap.Logger.Log(ex, LogLevel.Normal);
         }
     }
 

@@ -100,7 +100,7 @@ public partial class SelectWindowOnScreenDialog : Window
             _tcs.TrySetResult(false);
             Close();
 
-            AppBootstrap.HttpService.Log(ex, LogLevel.Normal);
+            AppBootstrap.Logger.Log(ex, LogLevel.Normal);
         }
         return true;
     }

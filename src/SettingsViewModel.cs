@@ -186,7 +186,7 @@ internal class SettingsViewModel : ViewModelBase
     {
         _soundHelper = AppBootstrap.AudioInput;
         _webHelper = AppBootstrap.ConfigLoader;
-        _logHelper = AppBootstrap.HttpService;
+        _logHelper = AppBootstrap.Logger;
         _notificationHelper = AppBootstrap.Messenger;
         _settingsHolder = AppBootstrap.SettingsRoot;
         _localizationHelper = AppBootstrap.Localization;

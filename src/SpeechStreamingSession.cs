@@ -28,7 +28,7 @@ internal class SpeechStreamingSession : IDisposable, IAudioSink
         }
         catch (Exception ex)
         {
-            AppBootstrap.HttpService.Log(ex, LogLevel.Normal);
+            AppBootstrap.Logger.Log(ex, LogLevel.Normal);
         }
     }
 
@@ -117,15 +117,15 @@ internal class SpeechStreamingSession : IDisposable, IAudioSink
 
             while (!token.IsCancellationRequested)
             {
-                string s = await client.ReceiveTextAsync(token);
+                string message = await client.ReceiveTextAsync(token);
 
                 this.session.SetCommandStatus(CommandStatus.ReceivedResponse);
 
-                string obj;
+                string text;
 
                 try
                 {
-                    obj = JsonConvert.DeserializeObject<ResponseEnvelope>(s)
+                    text = JsonConvert.DeserializeObject<ResponseEnvelope>(message)
                         ?.Data.Text?.Trim();
                 }
                 catch
@@ -134,26 +134,26 @@ internal class SpeechStreamingSession : IDisposable, IAudioSink
                     continue;
                 }
 
-                session.Log(Daa.lN(4) + (obj ?? Daa.lN(5)), NotificationType.Trace, LogLevel.Verbose);
+                session.Log(Daa.lN(4) + (text ?? Daa.lN(5)), NotificationType.Trace, LogLevel.Verbose);
 
                 // An empty text marks the end of a phrase: the last interim text is sent as final,
                 // once only, because lastText is then cleared.
-                if (string.IsNullOrWhiteSpace(obj))
+                if (string.IsNullOrWhiteSpace(text))
                 {
                     if (!string.IsNullOrWhiteSpace(this.lastText))
                     {
-                        obj = this.lastText;
+                        text = this.lastText;
                         this.lastText = null;
 
-                        AppBootstrap.TranscriptRecorder.Save(new PendingPhrase(obj, true, session));
+                        AppBootstrap.TranscriptRecorder.Save(new PendingPhrase(text, true, session));
                     }
                 }
                 // The result might be different from the last one
-                else if (this.lastText != obj && this.isStopped)
+                else if (this.lastText != text && this.isStopped)
                 {
                     this.phraseId = Guid.NewGuid();
 
-                    AppBootstrap.TranscriptRecorder.Save(new PendingPhrase(this.lastText = obj, false, session)
+                    AppBootstrap.TranscriptRecorder.Save(new PendingPhrase(this.lastText = text, false, session)
                     {
                         Id = this.phraseId
                     });

@@ -171,7 +171,7 @@ internal class PublicationViewModel : RatingViewModelBase<Ixrelio.Common.Model.P
                 category.IsRemoved = true;
             }
         } catch(System.Exception e) {
-            AppBootstrap.HttpService.Log( e , LogLevel.Normal );
+            AppBootstrap.Logger.Log( e , LogLevel.Normal );
         }
     }
     public string Title {
@@ -226,7 +226,7 @@ internal class PublicationViewModel : RatingViewModelBase<Ixrelio.Common.Model.P
         this.transport = AppBootstrap.BrowserTransport;
         this.userSession = AppBootstrap.UserSession;
         this.notifier = AppBootstrap.Messenger;
-        this.logger = AppBootstrap.HttpService;
+        this.logger = AppBootstrap.Logger;
         this.clickCommand = new Jaldenex.RelayCommand( new System.Action( this.Open ) );
         this.closeCommand = new Jaldenex.RelayCommand( new System.Action( this.Close ) );
         this.user = new UserViewModel( model.CreatedBy );

@@ -52,7 +52,7 @@ internal class UserListViewModel : ViewModelBase
     {
         _source = source;
         _requestService = AppBootstrap.ApiClient;
-        _logger = AppBootstrap.HttpService;
+        _logger = AppBootstrap.Logger;
         GetUsers();
     }
 

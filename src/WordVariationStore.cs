@@ -31,7 +31,7 @@ internal class WordVariationStore
             catch (Exception err)
             {
                 WordVariations = new string[0][];
-                AppBootstrap.HttpService.Log(err, LogLevel.Normal);
+                AppBootstrap.Logger.Log(err, LogLevel.Normal);
             }
         });
     }

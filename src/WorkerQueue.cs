@@ -41,7 +41,7 @@ internal class WorkerQueue<T0, T1> : IDisposable
         }
         catch (Exception exception)
         {
-            AppBootstrap.HttpService.Log(exception, LogLevel.Extended);
+            AppBootstrap.Logger.Log(exception, LogLevel.Extended);
         }
     }
 

@@ -193,7 +193,7 @@ public class PanelsTests
         log.RefreshDocument();
 
         var text = "Log viewer test " + Guid.NewGuid();
-        AppBootstrap.HttpService.Log(text);
+        AppBootstrap.Logger.Log(text);
         // Other services log as they start, on pool threads here (there is no UI thread), so the
         // document is read from a copy.
         System.Windows.Documents.Run Shown() => viewer.Document.Blocks.ToArray().OfType<System.Windows.Documents.Paragraph>()
