@@ -60,9 +60,9 @@ internal class QuestionAnswerViewModel : ViewModelBase
     {
         return new QuestionViewModel(q, UpdateQuestionConnections, UpdateQuestionDisonnections, x => _Questions.Remove(x), AddQuestionConnection);
     }
-    AnswerViewModel GetAnswerViewModel(Ixrelio.Common.Model.Answer a)
+    AnswerViewModel GetAnswerViewModel(Ixrelio.Common.Model.Answer answer)
     {
-        return new AnswerViewModel(a, UpdateAnswerConnections, UpdateAnswerDisconnections, x => _Answers.Remove(x), AddAnswerConnection);
+        return new AnswerViewModel(answer, UpdateAnswerConnections, UpdateAnswerDisconnections, x => _Answers.Remove(x), AddAnswerConnection);
     }
 
     async public void LoadCollections(PackViewModel pack, ObservableCollection<Ixrelio.Common.Model.Question> questions, ObservableCollection<Ixrelio.Common.Model.Answer> answers)
