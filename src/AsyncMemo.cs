@@ -6,20 +6,20 @@ using System.Threading.Tasks;
 /// <summary>
 /// Caches, per key, the task that produces its value, safe for concurrent access
 /// </summary>
-public class AsyncMemo<T0, T1> {
-    private readonly ConcurrentDictionary<T0, Task<T1>> tasks = new ConcurrentDictionary<T0, Task<T1>>();
+public class AsyncMemo<TKey, TValue> {
+    private readonly ConcurrentDictionary<TKey, Task<TValue>> tasks = new ConcurrentDictionary<TKey, Task<TValue>>();
 
     /// <summary>
-    /// Two concurrent first callers may both run c, and the last AddOrUpdate wins. A failed task
+    /// Two concurrent first callers may both run factory, and the last AddOrUpdate wins. A failed task
     /// surfaces through cb.Result as an AggregateException.
     /// </summary>
-    public Task<T1> GetOrCreateAsync(T0 b, Func<T0, Task<T1>> c) {
-        if (tasks.TryGetValue(b, out Task<T1> task)) return task;
+    public Task<TValue> GetOrCreateAsync(TKey key, Func<TKey, Task<TValue>> factory) {
+        if (tasks.TryGetValue(key, out Task<TValue> task)) return task;
 
-        task = c(b)
-            .ContinueWith(cb => CompleteWith(b, cb.Result));
+        task = factory(key)
+            .ContinueWith(cb => CompleteWith(key, cb.Result));
 
-        tasks.AddOrUpdate(b, task, (key, valueTask) => task);
+        tasks.AddOrUpdate(key, task, (existingKey, valueTask) => task);
 
         return task;
     }
@@ -27,8 +27,8 @@ public class AsyncMemo<T0, T1> {
     /// <summary>
     /// Swaps in a completed task only if the stored task is still the one read here.
     /// </summary>
-    public T1 CompleteWith(T0 b, T1 c) {
-        if (tasks.TryGetValue(b, out var taskValue)) tasks.TryUpdate(b, Task.FromResult(c), taskValue);
-        return c;
+    public TValue CompleteWith(TKey key, TValue value) {
+        if (tasks.TryGetValue(key, out var taskValue)) tasks.TryUpdate(key, Task.FromResult(value), taskValue);
+        return value;
     }
 }

@@ -9,17 +9,17 @@ using System.Threading.Tasks;
 /// Holds items in a concurrent queue and signals their count with a semaphore; an optional single
 /// consumer applies the action to each item in order.
 /// </summary>
-public class AsyncQueue<T0> : IDisposable {
+public class AsyncQueue<T> : IDisposable {
     private readonly SemaphoreSlim signal;
-    private readonly ConcurrentQueue<T0> queue;
-    private readonly Action<T0> action;
+    private readonly ConcurrentQueue<T> queue;
+    private readonly Action<T> action;
     private readonly CancellationTokenSource cancellation;
 
     public bool IsEmpty => queue.IsEmpty;
 
     public AsyncQueue() {
         signal = new SemaphoreSlim(initialCount: 0);
-        queue = new ConcurrentQueue<T0>();
+        queue = new ConcurrentQueue<T>();
         cancellation = new CancellationTokenSource();
     }
 
@@ -27,14 +27,14 @@ public class AsyncQueue<T0> : IDisposable {
     /// Only this constructor starts the consumer; with the parameterless one, callers must use
     /// DequeueAsync themselves.
     /// </summary>
-    public AsyncQueue(Action<T0> action) : this() {
+    public AsyncQueue(Action<T> action) : this() {
         this.action = action;
         RunConsumer();
     }
 
 
-    public void Enqueue(T0 b) {
-        queue.Enqueue(b);
+    public void Enqueue(T item) {
+        queue.Enqueue(item);
         signal.Release();
     }
 
@@ -42,25 +42,25 @@ public class AsyncQueue<T0> : IDisposable {
     /// Releases once for the whole batch; an empty sequence skips the release, since Release(0)
     /// throws.
     /// </summary>
-    public void EnqueueAll(IEnumerable<T0> b) {
-        int c = 0;
-        foreach (T0 item in b) {
+    public void EnqueueAll(IEnumerable<T> items) {
+        int count = 0;
+        foreach (T item in items) {
             queue.Enqueue(item);
-            c++;
+            count++;
         }
 
-        if (c > 0) signal.Release(c);
+        if (count > 0) signal.Release(count);
     }
 
     /// <summary>
-    /// A null token falls back to the queue's own one. Returns default(T0) when canceled, and waits
+    /// A null token falls back to the queue's own one. Returns default(T) when canceled, and waits
     /// again if the signal fires on an empty queue.
     /// </summary>
-    public async Task<T0> DequeueAsync(CancellationToken? b) {
+    public async Task<T> DequeueAsync(CancellationToken? token) {
         while (!cancellation.IsCancellationRequested) {
             try {
-                await signal.WaitAsync(b ?? cancellation.Token).ConfigureAwait(false);
-                if (queue.TryDequeue(out T0 item)) {
+                await signal.WaitAsync(token ?? cancellation.Token).ConfigureAwait(false);
+                if (queue.TryDequeue(out T item)) {
                     return item;
                 }
             }
@@ -72,7 +72,7 @@ public class AsyncQueue<T0> : IDisposable {
             }
         }
 
-        return default(T0);
+        return default(T);
     }
 
     public void Dispose() {

@@ -8,17 +8,17 @@ internal static class RangeExtensions {
     /// <summary>
     /// Turns a ScreenPoint[] array to string
     /// </summary>
-    /// <param name="b"></param>
+    /// <param name="points"></param>
     /// <returns></returns>
-    public static string ToRangeString(this MouseWindowInfo.ScreenPoint[] b) {
+    public static string ToRangeString(this MouseWindowInfo.ScreenPoint[] points) {
         // Fewer than two points yields an empty string; otherwise coordinates are joined with
         // IxrelioConst.Coma as x,y,x,y.
-        if (b == null || b.Length < 2) return "";
+        if (points == null || points.Length < 2) return "";
 
         System.Text.StringBuilder sb = new System.Text.StringBuilder();
-        for (int i = 0; i < b.Length; i++) {
-            sb.AppendAll(b[i].X.ToString(), IxrelioConst.Coma, b[i].Y.ToString());
-            if (i != b.Length - 1) sb.Append(IxrelioConst.Coma);
+        for (int i = 0; i < points.Length; i++) {
+            sb.AppendAll(points[i].X.ToString(), IxrelioConst.Coma, points[i].Y.ToString());
+            if (i != points.Length - 1) sb.Append(IxrelioConst.Coma);
         }
 
         return sb.ToString();
@@ -27,12 +27,12 @@ internal static class RangeExtensions {
     /// <summary>
     /// Transforms a simple string into a ScreenPoint array
     /// </summary>
-    /// <param name="b"></param>
+    /// <param name="text"></param>
     /// <returns></returns>
-    public static MouseWindowInfo.ScreenPoint[] ParseRanges(this string b) {
+    public static MouseWindowInfo.ScreenPoint[] ParseRanges(this string text) {
         // Pairs consecutive parts into points: an odd trailing part is ignored, text that is not a
         // number becomes 0, and fewer than two parts gives null.
-        var splitted = b.Split(new[] { IxrelioConst.Coma });
+        var splitted = text.Split(new[] { IxrelioConst.Coma });
 
         if (splitted.Length < 2) return null;
 

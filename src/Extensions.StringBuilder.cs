@@ -7,10 +7,10 @@ public static class StringBuilderExtensions {
     /// <summary>
     /// Appends multiple strings from a simple array
     /// </summary>
-    /// <param name="b"></param>
-    /// <param name="c"></param>
-    public static void AppendAll(this StringBuilder b, params string[] c) {
+    /// <param name="builder"></param>
+    /// <param name="values"></param>
+    public static void AppendAll(this StringBuilder builder, params string[] values) {
         // Values are appended back to back with no separator.
-        foreach (string value in c) b.Append(value);
+        foreach (string value in values) builder.Append(value);
     }
 }

@@ -3,14 +3,14 @@ using System.Collections.Concurrent;
 using System.Threading;
 using System.Threading.Tasks;
 
-internal class WorkerQueue<T0, T1> : IDisposable
+internal class WorkerQueue<TArgument, TResult> : IDisposable
 {
-    private readonly Func<T0, T1> action;
+    private readonly Func<TArgument, TResult> action;
     private bool disposed;
-    private readonly ConcurrentQueue<PendingRequest<T0, T1>> queue = new ConcurrentQueue<PendingRequest<T0, T1>>();
+    private readonly ConcurrentQueue<PendingRequest<TArgument, TResult>> queue = new ConcurrentQueue<PendingRequest<TArgument, TResult>>();
     private readonly SemaphoreSlim signal = new SemaphoreSlim(0);
 
-    public WorkerQueue(string threadName, Func<T0, T1> action)
+    public WorkerQueue(string threadName, Func<TArgument, TResult> action)
     {
         this.action = action;
         var thread = new Thread(ProcessLoop);
@@ -48,43 +48,43 @@ internal class WorkerQueue<T0, T1> : IDisposable
     private void ProcessNext()
     {
         // Dispose may have taken the last request since the count was checked.
-        if (!queue.TryDequeue(out PendingRequest<T0, T1> deal)) return;
+        if (!queue.TryDequeue(out PendingRequest<TArgument, TResult> request)) return;
 
         try
         {
-            T1 result = action(deal.Argument);
-            deal.SetResult(result);
+            TResult result = action(request.Argument);
+            request.SetResult(result);
         }
         catch
         {
-            deal.SetResult(default(T1));
+            request.SetResult(default(TResult));
             throw;
         }
     }
 
-    public T1 Run(T0 args)
+    public TResult Run(TArgument args)
     {
-        PendingRequest<T0, T1> deal = new PendingRequest<T0, T1>(args);
-        queue.Enqueue(deal);
+        PendingRequest<TArgument, TResult> request = new PendingRequest<TArgument, TResult>(args);
+        queue.Enqueue(request);
         signal.Release();
 
-        return deal.ResultTask.Result;
+        return request.ResultTask.Result;
     }
 
     public void Dispose()
     {
         disposed = true;
         // Pending requests end with the default result, as a failed one does, so no caller waits forever.
-        while (queue.TryDequeue(out PendingRequest<T0, T1> deal))
-            deal.SetResult(default(T1));
+        while (queue.TryDequeue(out PendingRequest<TArgument, TResult> request))
+            request.SetResult(default(TResult));
     }
 }
 
-internal class PendingRequest<T0, T1>
+internal class PendingRequest<TArgument, TResult>
 {
-    private readonly T0 argument;
+    private readonly TArgument argument;
 
-    public Task<T1> ResultTask
+    public Task<TResult> ResultTask
     {
         get
         {
@@ -92,7 +92,7 @@ internal class PendingRequest<T0, T1>
         }
     }
 
-    public T0 Argument
+    public TArgument Argument
     {
         get
         {
@@ -100,14 +100,14 @@ internal class PendingRequest<T0, T1>
         }
     }
 
-    private readonly TaskCompletionSource<T1> completion = new TaskCompletionSource<T1>();
+    private readonly TaskCompletionSource<TResult> completion = new TaskCompletionSource<TResult>();
 
-    public PendingRequest(T0 argument)
+    public PendingRequest(TArgument argument)
     {
         this.argument = argument;
     }
 
-    public void SetResult(T1 result)
+    public void SetResult(TResult result)
     {
         completion.SetResult(result);
     }
