@@ -23,33 +23,33 @@ static class WindowsHelper {
     /// </summary>
     public static void UpdateForegroundProcess() {
         try {
-            Process pro = Process.GetProcessById(User32.GetProcessId(User32.GetForegroundWindow()));
+            Process process = Process.GetProcessById(User32.GetProcessId(User32.GetForegroundWindow()));
             // Store apps run inside a shared host window, so the host's name is swapped for the
             // app process hosted in its child windows.
-            if (pro.ProcessName == UWPHost) {
-                pro = GetRealProcess_UWP_Core(pro);
+            if (process.ProcessName == UWPHost) {
+                process = GetRealProcess_UWP_Core(process);
             }
 
             // MainModule can throw for processes the caller may not read, so the name then falls
             // back to ProcessName with .exe appended.
             try {
-                ForegroundProcessName = Path.GetFileName(pro.MainModule.FileName);
+                ForegroundProcessName = Path.GetFileName(process.MainModule.FileName);
                 ForegroundProcessBaseName = RemoveExtension(ForegroundProcessName);
             } catch {
-                ForegroundProcessName = $"{pro.ProcessName}.exe";
-                ForegroundProcessBaseName = pro.ProcessName;
+                ForegroundProcessName = $"{process.ProcessName}.exe";
+                ForegroundProcessBaseName = process.ProcessName;
             }
         } catch {
             ForegroundProcessName = null;
         }
     }
 
-    public static Process GetRealProcess_UWP_Core(Process pro) {
+    public static Process GetRealProcess_UWP_Core(Process hostProcess) {
         try {
             Process realProcess = null;
             // Takes the last child window not owned by the host; returns null if none, which makes
             // the caller fall back to the null name.
-            User32.EnumChildWindows(pro.MainWindowHandle, delegate (IntPtr hwnd, IntPtr param) {
+            User32.EnumChildWindows(hostProcess.MainWindowHandle, delegate (IntPtr hwnd, IntPtr param) {
                 Process c = Process.GetProcessById(User32.GetProcessId(hwnd));
                 if (c.ProcessName != UWPHost) {
                     realProcess = c;
@@ -72,12 +72,12 @@ static class WindowsHelper {
     }
 
     // Typical input: "processname.exe" and "processname", not "processname.app" or similar.
-    public static bool RunningProcessEquals(string process, string sth) {
+    public static bool RunningProcessEquals(string process, string otherProcess) {
         // A null on either side, for example before the first foreground update, is never a match.
-        if (process == null || sth == null) return false;
+        if (process == null || otherProcess == null) return false;
 
         string a = RemoveExtension(process);
-        string b = RemoveExtension(sth);
+        string b = RemoveExtension(otherProcess);
 
         return a.Equals(b, System.StringComparison.OrdinalIgnoreCase);
     }
