@@ -53,7 +53,7 @@ internal static class AppBootstrap
     private static readonly PhraseMatcher requestProcessor = new PhraseMatcher();
 
     private static readonly ICommandRunner modeManager = new ModeManagerImpl();
-    private static readonly HooksService2 hooks = new HooksService2();
+    private static readonly HooksServiceClient hooks = new HooksServiceClient();
 
     private static readonly ReportSender reportSender = new ReportSender();
     private static readonly ContextTracker contextTracker = new ContextTracker();
@@ -127,7 +127,7 @@ internal static class AppBootstrap
 
     public static ICommandRunner ModeManager { get => modeManager; }
 
-    public static HooksService2 Hooks { get => hooks; }
+    public static HooksServiceClient Hooks { get => hooks; }
 
     public static ReportSender ReportSender { get => reportSender; }
 

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 /// <summary>
 /// The app's end of a typed pipe to a helper process: it serves the pipe, waits for the helper
 /// (an ArgumentPipe) to connect, and after the helper closes waits for the next one. Received
-/// lines reach the handler as T; sends wait until a helper is connected. Used by HooksService2
+/// lines reach the handler as T; sends wait until a helper is connected. Used by HooksServiceClient
 /// with the "-hooks" process on pipe IxrelioHookService.
 /// </summary>
 internal class IpcClient<T> : PipeEndpoint

@@ -1,7 +1,7 @@
 namespace Ixrelio.Common.Enums
 {
     /// <summary>
-    /// Message the "-hooks" process (HooksService) sends to the app (HooksService2) over the pipe
+    /// Message the "-hooks" process (HooksService) sends to the app (HooksServiceClient) over the pipe
     /// IxrelioHookService.
     /// </summary>
     public enum HooksMessageType

@@ -69,7 +69,7 @@ public class BridgeTests
         binding.MouseButtonCode = (int)System.Windows.Input.MouseButton.Middle;
 
         IpcClient<HooksMessageType> app = null;
-        // As HooksService2: the process's announcement is answered with the trigger binding.
+        // As HooksServiceClient: the process's announcement is answered with the trigger binding.
         app = new IpcClient<HooksMessageType>(name, type =>
         {
             appReceived.Add(type);

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using Ixrelio.Common.Enums;
 using Ixrelio.Processing.Engine.Commands.Voice.Text.Service;
 
-internal class HooksService2
+internal class HooksServiceClient
 {
     private IpcClient<HooksMessageType> hooksClient;
     private VoiceInputSettings settings;
