@@ -233,7 +233,7 @@ class akA : RK
 
         // маркер предупреждения является временным и должен обнуляться тогда, когда команда была выполнена
         if (notification != null)
-            PkA.DKA(() => { notification.Type = NotificationType.Information; }, DispatcherPriority.Normal);
+            ApplicationEnvironment.DKA(() => { notification.Type = NotificationType.Information; }, DispatcherPriority.Normal);
 
         recognitionState.kG();
         commandBuffer.lQ();
@@ -245,7 +245,7 @@ class akA : RK
         if (!result && notification != null)
         {
             // A failed run sets the marker to Normal instead of Information.
-            PkA.DKA(() => { notification.Type = NotificationType.Normal; }, DispatcherPriority.Normal);
+            ApplicationEnvironment.DKA(() => { notification.Type = NotificationType.Normal; }, DispatcherPriority.Normal);
         }
 
         return result;

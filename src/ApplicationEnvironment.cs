@@ -10,7 +10,7 @@ using Jaldenex;
 using Ixrelio.Common.Enums;
 using Ixrelio.Common.Model;
 
-static class PkA
+static class ApplicationEnvironment
 {
     #region Константы
 
