@@ -54,7 +54,7 @@ public partial class CommunityView : ViewModelGrid
         UsersOnlineHost.Child = new UsersOnlineView { DataContext = new UserListViewModel() };
         ReputationTopHost.Child = new UsersOnlineView { DataContext = new UserListViewModel(api => api.GetReputationTopUsers()) };
         DonatedTopHost.Child = new UsersOnlineView { DataContext = new UserListViewModel(api => api.GetDonatedTopUsers()) };
-        var workspace = AppState2.Instance;
+        var workspace = MainWorkspace.Instance;
         workspace.SelectedTab = workspace.Tabs.IndexOf(workspace.Tabs.First(t => t.Page == this));
     }
 

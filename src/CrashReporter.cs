@@ -191,7 +191,7 @@ class CrashReporter
             {
             string focused = GetFocusedElementInfo();
             int selectedTab = AppBootstrap.SettingsRoot.Device.State.SelectedTab;
-            return (AppBootstrap.UserSession.User != null ? (AppBootstrap.UserSession.Email ?? "") : "") + "; SelectedTab: " + selectedTab + "(" + ResourceExtensions.GetResource(AppState2.Instance.Tabs[selectedTab].Text) + ")" + (focused != null ? "; FocusedElement: " + focused : "");
+            return (AppBootstrap.UserSession.User != null ? (AppBootstrap.UserSession.Email ?? "") : "") + "; SelectedTab: " + selectedTab + "(" + ResourceExtensions.GetResource(MainWorkspace.Instance.Tabs[selectedTab].Text) + ")" + (focused != null ? "; FocusedElement: " + focused : "");
             }
         catch { return ""; }
         }

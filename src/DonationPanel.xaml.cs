@@ -19,7 +19,7 @@ public partial class DonationPanel
     {
         base.OnMouseLeave(e);
         await Task.Delay(500);
-        if (!IsMouseOver) AppState2.Instance.IsDonationPanelVisible = false;
+        if (!IsMouseOver) MainWorkspace.Instance.IsDonationPanelVisible = false;
     }
 
     /// <summary>

@@ -18,7 +18,7 @@ public partial class EventsPanel : Div
 		await Task.Delay(1000);
 
 		if (!IsMouseOver) {
-			AppState2.Instance.IsEventsPanelVisible = false;
+			MainWorkspace.Instance.IsEventsPanelVisible = false;
 		}
 	}
 }

@@ -214,7 +214,7 @@ internal class AcceptRulesViewModel : FueStepViewModel
         // Nulling completeAction means a later CleanUp will not set IsPublisherFUECompleted;
         // cancelling leaves the step unfinished.
         completeAction = null;
-        AppState2.Instance.FinishPublisherDiscriminationFUE();
+        MainWorkspace.Instance.FinishPublisherDiscriminationFUE();
     }
 }
 // ReSharper disable once CheckNamespace

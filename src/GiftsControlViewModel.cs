@@ -59,7 +59,7 @@ class GiftViewModel : ModelViewModelBase<CommandResult>
         {
             case ActionKind.OpenChangeLog:
                 AppBootstrap.BrowserTransport.NavigateToChangeLog = true;
-                AppState2.Instance.IsHelpPanelVisible = true;
+                MainWorkspace.Instance.IsHelpPanelVisible = true;
                 // After opening the change log, fall through to the removal so the gift dismisses
                 // itself like any other.
                 goto case ActionKind.None;
@@ -74,7 +74,7 @@ class GiftViewModel : ModelViewModelBase<CommandResult>
                 AppBootstrap.SettingsRoot.Device.Gifts.Remove(Model);
                 if (AppBootstrap.SettingsRoot.Device.Gifts.Count == 0)
                 {
-                    AppState2.Instance.IsGiftsPanelVisible = false;
+                    MainWorkspace.Instance.IsGiftsPanelVisible = false;
                 }
                 break;
             default:

@@ -17,7 +17,7 @@ public partial class GiftsPanel : Div
 		await Task.Delay(1000);
 
 		if (!IsMouseOver) {
-			AppState2.Instance.IsGiftsPanelVisible = false;
+			MainWorkspace.Instance.IsGiftsPanelVisible = false;
 		}
 	}
 }

@@ -47,7 +47,7 @@ public partial class MainWindow : ShadowWindow
         Application.Current.Resources.MergedDictionaries.OfType<ThemeDictionary>().First().Load();
         // The replaced workspace's users-online view model (the Community tab's) lets go of the
         // messenger, so the market's button reaches the new one.
-        ((UsersOnlineViewModel)AppState2.Instance.Tabs[2].Page.DataContext).CleanUp();
+        ((UsersOnlineViewModel)MainWorkspace.Instance.Tabs[2].Page.DataContext).CleanUp();
         workspacePanel = new WorkspacePanel();
         // Inserted at index 0 so that any later children, such as the splash, draw above the
         // workspace.

@@ -54,7 +54,7 @@ class MarketplaceViewModel : ViewModelBase
 
     void Transport_PublicationsChanged(object sender, PublicationsChangedEventArgs e)
     {
-        AppState2.Instance.SelectedTab = 0;
+        MainWorkspace.Instance.SelectedTab = 0;
     }
 
     bool FilterPacks(object b)

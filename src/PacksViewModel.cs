@@ -360,7 +360,7 @@ internal sealed class PacksViewModel : ViewModelBase
         // The opened flag is saved with the device state, so RestoreEditor can reopen the editor
         // at the next start.
         this.Settings.Device.EditorState.IsOpened = true;
-        AppState2.Instance.Tabs[1].Text = "_Editor";
+        MainWorkspace.Instance.Tabs[1].Text = "_Editor";
         return new CommandEditorViewModel(this.Settings.Device.EditorState, this.SelectedPack, onClosed, this.commandIndex, this.commandRegistry, this.commandRunner, this.autoComplete,
             this.logger);
     }
@@ -370,7 +370,7 @@ internal sealed class PacksViewModel : ViewModelBase
         this.RaisePropertyChangedExplicit("IsFocused");
         this.Editor = null;
         this.Settings.Device.EditorState.IsOpened = false;
-        AppState2.Instance.Tabs[1].Text = "_Commands";
+        MainWorkspace.Instance.Tabs[1].Text = "_Commands";
     }
 
     public ICommand CreateSameCommand => this.createSameCommand;

@@ -236,7 +236,7 @@ class PublisherViewModel : ViewModelBase
 			m_isVisible = value;
 
 			// The second tab's title follows the panel's visibility.
-			AppState2.Instance.Tabs[1].Text = m_isVisible ? "_Publisher" : "_Commands";
+			MainWorkspace.Instance.Tabs[1].Text = m_isVisible ? "_Publisher" : "_Commands";
 
 			RaisePropertyChanged("IsVisible");
 		}

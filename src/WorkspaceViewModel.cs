@@ -22,7 +22,7 @@ internal class WorkspaceViewModel : ViewModelBase
         state = AppBootstrap.SettingsRoot.Device.State;
         user = AppBootstrap.SettingsRoot.User;
         // Set first: the pages built below reach the tabs through it.
-        AppState2.Instance = this;
+        MainWorkspace.Instance = this;
 
         var community = new CommunityView { DataContext = new UsersOnlineViewModel() };
         community.ContentHost.Child = new AuthorizationPage { DataContext = new AuthorizationViewModel() };
