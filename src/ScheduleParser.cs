@@ -90,25 +90,25 @@ public class ScheduleParser {
     // Removals leave runs of spaces. Two passes shrink a run of up to eight spaces to one.
     text = text.Replace("  ", " ").Replace("  ", " ").Trim();
     if (LongOffsetWords.Any(text.StartsWith)) {
-      if (UnitWords[3-1].Any(text.Contains)) {
+      if (UnitWords[2].Any(text.Contains)) {
         // These long and short offset phrases use fixed values: 90 or 30 minutes, or 90 or 30
         // seconds.
         ResultDate = now.AddMinutes(90);
         return;
       }
 
-      if (UnitWords[2-1].Any(text.Contains)) {
+      if (UnitWords[1].Any(text.Contains)) {
         ResultDate = now.AddSeconds(90);
         return;
       }
     }
     if (ShortOffsetWords.Any(text.StartsWith)) {
-      if (UnitWords[3-1].Any(text.Contains)) {
+      if (UnitWords[2].Any(text.Contains)) {
         ResultDate = now.AddMinutes(30);
         return;
       }
 
-      if (UnitWords[2-1].Any(text.Contains)) {
+      if (UnitWords[1].Any(text.Contains)) {
         ResultDate = now.AddSeconds(30);
         return;
       }
@@ -140,42 +140,42 @@ public class ScheduleParser {
       dayPart = DayPart.None;
     }
     tokens = text.Split(new[] { " " });
-    var hasSeconds = tokens.Any(z => UnitWords[1-1].Any(z.StartsWith));
-    var hasMinutes = tokens.Any(z => UnitWords[2-1].Any(z.StartsWith));
-    var hasHours = tokens.Any(z => UnitWords[3-1].Any(z.StartsWith));
-    var hasDays = tokens.Any(z => UnitWords[4-1].Any(z.StartsWith));
-    var hasWeeks = tokens.Any(z => UnitWords[5-1].Any(z.StartsWith));
+    var hasSeconds = tokens.Any(z => UnitWords[0].Any(z.StartsWith));
+    var hasMinutes = tokens.Any(z => UnitWords[1].Any(z.StartsWith));
+    var hasHours = tokens.Any(z => UnitWords[2].Any(z.StartsWith));
+    var hasDays = tokens.Any(z => UnitWords[3].Any(z.StartsWith));
+    var hasWeeks = tokens.Any(z => UnitWords[4].Any(z.StartsWith));
     tokens = text.Split(new[] { "+", " ", ":" });
     foreach (var word in tokens) {
       int num;
       if (!int.TryParse(word, out num)) {
         if (eventType == ScheduleEventType.SchedulableCommand || hasDays || hasWeeks) {
-          if (TimeOfDayWords[1-1].Any(word.Equals)) {
+          if (TimeOfDayWords[0].Any(word.Equals)) {
             text = text.Replace(word, "00:00");
             dayPart = DayPart.None;
           }
 
-          if (TimeOfDayWords[2-1].Any(word.Equals)) {
+          if (TimeOfDayWords[1].Any(word.Equals)) {
             text = text.Replace(word, "07:00");
             dayPart = DayPart.None;
           }
 
-          if (TimeOfDayWords[3-1].Any(word.Equals)) {
+          if (TimeOfDayWords[2].Any(word.Equals)) {
             text = text.Replace(word, "13:00");
             dayPart = DayPart.None;
           }
 
-          if (TimeOfDayWords[4-1].Any(word.Equals)) {
+          if (TimeOfDayWords[3].Any(word.Equals)) {
             text = text.Replace(word, "12:00");
             dayPart = DayPart.None;
           }
 
-          if (TimeOfDayWords[5-1].Any(word.Equals)) {
+          if (TimeOfDayWords[4].Any(word.Equals)) {
             text = text.Replace(word, "18:00");
             dayPart = DayPart.None;
           }
 
-          if (TimeOfDayWords[6-1].Any(word.Equals)) {
+          if (TimeOfDayWords[5].Any(word.Equals)) {
             text = text.Replace(word, "21:00");
             dayPart = DayPart.None;
           }
@@ -207,21 +207,21 @@ public class ScheduleParser {
     tokens = text.Split(new[] { " " });
     if (hasHours && hasMinutes) {
       foreach (var word in tokens) {
-        if (UnitWords[3-1].Any(word.StartsWith)) {
+        if (UnitWords[2].Any(word.StartsWith)) {
           // Hours and minutes become "h:m": "2 hours 15 minutes" turns into "2:15". The hour word
           // needs spaces on both sides to be replaced.
           text = text.Replace(" " + word + " ", ":").Trim();
         }
-        if (UnitWords[2-1].Any(word.StartsWith)) {
+        if (UnitWords[1].Any(word.StartsWith)) {
           text = text.Replace(word, "").Trim();
         }
       }
     } else if (hasMinutes && hasSeconds) {
       foreach (var word in tokens) {
-        if (UnitWords[1-1].Any(word.StartsWith)) {
+        if (UnitWords[0].Any(word.StartsWith)) {
           text = text.Replace(word, "").Trim();
         }
-        if (UnitWords[1-1].Union(UnitWords[2-1]).Any(word.StartsWith)) {
+        if (UnitWords[0].Union(UnitWords[1]).Any(word.StartsWith)) {
           text = text.Replace(word, ":").Trim();
         }
       }
@@ -231,7 +231,7 @@ public class ScheduleParser {
       text = "0:" + text;
     } else if (hasHours && eventType != ScheduleEventType.ScheduledCommand) {
       foreach (var word in tokens) {
-        if (UnitWords[3-1].Any(word.StartsWith)) {
+        if (UnitWords[2].Any(word.StartsWith)) {
           text = text.Replace(word, "").Trim();
         }
       }
@@ -409,7 +409,7 @@ public class ScheduleParser {
       return;
     }
     tokens = text.Split(new[] { " " });
-    if (tokens.Length == 2 && int.TryParse(tokens[0], out hourOfDay) && UnitWords[3-1].Any(z => tokens[1].StartsWith(z))) {
+    if (tokens.Length == 2 && int.TryParse(tokens[0], out hourOfDay) && UnitWords[2].Any(z => tokens[1].StartsWith(z))) {
       date = now.AddMinutes(-now.Minute);
       date = date.AddSeconds(-now.Second);
       ResultDate = date.AddHours(hourOfDay - now.Hour);
@@ -473,32 +473,32 @@ public class ScheduleParser {
 
   public bool TryApplyNamedUnit(string[] tokens) {
     if (tokens.Length == 1) {
-      if (UnitWords[1 - 1].Any(tokens[0].StartsWith)) {
+      if (UnitWords[0].Any(tokens[0].StartsWith)) {
         // A lone unit word means one of that unit from the current clock.
         ResultDate = Clock().AddSeconds(1);
         return true;
       }
-      if (UnitWords[2 - 1].Any(tokens[0].StartsWith)) {
+      if (UnitWords[1].Any(tokens[0].StartsWith)) {
         ResultDate = Clock().AddMinutes(1);
         return true;
       }
-      if (UnitWords[3 - 1].Any(tokens[0].StartsWith)) {
+      if (UnitWords[2].Any(tokens[0].StartsWith)) {
         ResultDate = Clock().AddHours(1);
         return true;
       }
-      if (UnitWords[4 - 1].Any(tokens[0].StartsWith)) {
+      if (UnitWords[3].Any(tokens[0].StartsWith)) {
         ResultDate = Clock().AddDays(1);
         return true;
       }
-      if (UnitWords[5 - 1].Any(tokens[0].StartsWith)) {
+      if (UnitWords[4].Any(tokens[0].StartsWith)) {
         ResultDate = Clock().AddDays(7);
         return true;
       }
-      if (UnitWords[6 - 1].Any(tokens[0].StartsWith)) {
+      if (UnitWords[5].Any(tokens[0].StartsWith)) {
         ResultDate = Clock().AddMonths(1);
         return true;
       }
-      if (UnitWords[7 - 1].Any(tokens[0].StartsWith)) {
+      if (UnitWords[6].Any(tokens[0].StartsWith)) {
         ResultDate = Clock().AddYears(1);
         return true;
       }
@@ -508,31 +508,31 @@ public class ScheduleParser {
   private bool TryApplyCountedUnit(string[] tokens) {
     // Needs exactly "count unit"; a second number means a clock time, not a count.
     if (tokens.Length == 2 && int.TryParse(tokens[0], out int count) && !int.TryParse(tokens[1], out _)) {
-      if (UnitWords[1 - 1].Any(tokens[1].StartsWith)) {
+      if (UnitWords[0].Any(tokens[1].StartsWith)) {
         ResultDate = Clock().AddSeconds(count);
         return true;
       }
-      if (UnitWords[2 - 1].Any(tokens[1].StartsWith)) {
+      if (UnitWords[1].Any(tokens[1].StartsWith)) {
         ResultDate = Clock().AddMinutes(count);
         return true;
       }
-      if (UnitWords[3 - 1].Any(tokens[1].StartsWith)) {
+      if (UnitWords[2].Any(tokens[1].StartsWith)) {
         ResultDate = Clock().AddHours(count);
         return true;
       }
-      if (UnitWords[4 - 1].Any(tokens[1].StartsWith)) {
+      if (UnitWords[3].Any(tokens[1].StartsWith)) {
         ResultDate = Clock().AddDays(count);
         return true;
       }
-      if (UnitWords[5 - 1].Any(z => tokens[1].StartsWith(z))) {
+      if (UnitWords[4].Any(z => tokens[1].StartsWith(z))) {
         ResultDate = Clock().AddDays(count * 7);
         return true;
       }
-      if (UnitWords[6 - 1].Any(tokens[1].StartsWith)) {
+      if (UnitWords[5].Any(tokens[1].StartsWith)) {
         ResultDate = Clock().AddMonths(count);
         return true;
       }
-      if (UnitWords[7 - 1].Any(tokens[1].StartsWith)) {
+      if (UnitWords[6].Any(tokens[1].StartsWith)) {
         ResultDate = Clock().AddYears(count);
         return true;
       }
