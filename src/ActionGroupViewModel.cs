@@ -9,9 +9,9 @@ using Jaldenex;
 /// </summary>
 class ActionGroupViewModel : ViewModelBase
 {
-    private readonly ActionItemViewModel2 action;
+    private readonly ActionTypeViewModel action;
 
-    public ActionGroupViewModel(ActionItemViewModel2 action, Action closeAction)
+    public ActionGroupViewModel(ActionTypeViewModel action, Action closeAction)
     {
         this.action = action;
         Items = CommandCatalog.CommandsByType.TryGetValue(action.Value, out var items) ? items : new ActionItem[0];

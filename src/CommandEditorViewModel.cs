@@ -48,83 +48,83 @@ internal class CommandEditorViewModel : ViewModelBase
 	#region Caches
 	
 	private readonly string defaultCategoryName = ResourceExtensions.GetResource("_Common");
-	private static readonly ObservableCollection<ObservableCollection<ActionItemViewModel2>> actionCategories = new ObservableCollection<ObservableCollection<ActionItemViewModel2>>
+	private static readonly ObservableCollection<ObservableCollection<ActionTypeViewModel>> actionCategories = new ObservableCollection<ObservableCollection<ActionTypeViewModel>>
 	{
-		new ObservableCollection<ActionItemViewModel2>
+		new ObservableCollection<ActionTypeViewModel>
 		{
-			new ActionItemViewModel2(ActionType.DelayEvent, 1),
-			new ActionItemViewModel2(ActionType.KeyPress, 2),
-			new ActionItemViewModel2(ActionType.MouseClick, 3),
-			new ActionItemViewModel2(ActionType.MoveMouse, 4),
-			new ActionItemViewModel2(ActionType.ScrollTop, 5),
-			new ActionItemViewModel2(ActionType.PressKeyDown, 6),
-			new ActionItemViewModel2(ActionType.PressKeyUp, 7),
-			new ActionItemViewModel2(ActionType.DragMouse, 8),
-			new ActionItemViewModel2(ActionType.DropMouse, 9),
-			new ActionItemViewModel2(ActionType.LetterSound, 0),
-			new ActionItemViewModel2(ActionType.VariableWriteString, -1)
+			new ActionTypeViewModel(ActionType.DelayEvent, 1),
+			new ActionTypeViewModel(ActionType.KeyPress, 2),
+			new ActionTypeViewModel(ActionType.MouseClick, 3),
+			new ActionTypeViewModel(ActionType.MoveMouse, 4),
+			new ActionTypeViewModel(ActionType.ScrollTop, 5),
+			new ActionTypeViewModel(ActionType.PressKeyDown, 6),
+			new ActionTypeViewModel(ActionType.PressKeyUp, 7),
+			new ActionTypeViewModel(ActionType.DragMouse, 8),
+			new ActionTypeViewModel(ActionType.DropMouse, 9),
+			new ActionTypeViewModel(ActionType.LetterSound, 0),
+			new ActionTypeViewModel(ActionType.VariableWriteString, -1)
 		},
-		new ObservableCollection<ActionItemViewModel2>
+		new ObservableCollection<ActionTypeViewModel>
 		{
-			new ActionItemViewModel2(ActionType.LaunchNote, 1),
-			new ActionItemViewModel2(ActionType.WriteString, 2),
-			new ActionItemViewModel2(ActionType.LaunchExplorer, 3),
-			new ActionItemViewModel2(ActionType.MouseClickSpecial, 4),
-			new ActionItemViewModel2(ActionType.ProcessHide, 5),
-			new ActionItemViewModel2(ActionType.ShowDesktop, 6),
-			new ActionItemViewModel2(ActionType.RunProgram, 7),
-			new ActionItemViewModel2(ActionType.ShowNotification, 8)
+			new ActionTypeViewModel(ActionType.LaunchNote, 1),
+			new ActionTypeViewModel(ActionType.WriteString, 2),
+			new ActionTypeViewModel(ActionType.LaunchExplorer, 3),
+			new ActionTypeViewModel(ActionType.MouseClickSpecial, 4),
+			new ActionTypeViewModel(ActionType.ProcessHide, 5),
+			new ActionTypeViewModel(ActionType.ShowDesktop, 6),
+			new ActionTypeViewModel(ActionType.RunProgram, 7),
+			new ActionTypeViewModel(ActionType.ShowNotification, 8)
 		},
-		new ObservableCollection<ActionItemViewModel2>
+		new ObservableCollection<ActionTypeViewModel>
 		{
-			new ActionItemViewModel2(ActionType.IfElse, 1),
-			new ActionItemViewModel2(ActionType.GoToCommand, 2),
-			new ActionItemViewModel2(ActionType.ExitCommand, 3),
-			new ActionItemViewModel2(ActionType.CancelRecording, 4),
-			new ActionItemViewModel2(ActionType.ClearAllPhrases, 5),
-			new ActionItemViewModel2(ActionType.OpenActionsCategory, 6),
-			new ActionItemViewModel2(ActionType.DisableSounds, 7)
+			new ActionTypeViewModel(ActionType.IfElse, 1),
+			new ActionTypeViewModel(ActionType.GoToCommand, 2),
+			new ActionTypeViewModel(ActionType.ExitCommand, 3),
+			new ActionTypeViewModel(ActionType.CancelRecording, 4),
+			new ActionTypeViewModel(ActionType.ClearAllPhrases, 5),
+			new ActionTypeViewModel(ActionType.OpenActionsCategory, 6),
+			new ActionTypeViewModel(ActionType.DisableSounds, 7)
 		},
-		new ObservableCollection<ActionItemViewModel2>
+		new ObservableCollection<ActionTypeViewModel>
 		{
-			new ActionItemViewModel2(ActionType.FocusElement, 1),
-			new ActionItemViewModel2(ActionType.ClickElement, 2),
-			new ActionItemViewModel2(ActionType.OpenPage, 3),
-			new ActionItemViewModel2(ActionType.ScrollElement, 4),
-			new ActionItemViewModel2(ActionType.ScrollElementBack, 5),
-			new ActionItemViewModel2(ActionType.InvokePattern, 6),
-			new ActionItemViewModel2(ActionType.PressButton, 7)
+			new ActionTypeViewModel(ActionType.FocusElement, 1),
+			new ActionTypeViewModel(ActionType.ClickElement, 2),
+			new ActionTypeViewModel(ActionType.OpenPage, 3),
+			new ActionTypeViewModel(ActionType.ScrollElement, 4),
+			new ActionTypeViewModel(ActionType.ScrollElementBack, 5),
+			new ActionTypeViewModel(ActionType.InvokePattern, 6),
+			new ActionTypeViewModel(ActionType.PressButton, 7)
 		},
-		new ObservableCollection<ActionItemViewModel2>
+		new ObservableCollection<ActionTypeViewModel>
 		{
-			new ActionItemViewModel2(ActionType.ClearCellValue, 1),
-			new ActionItemViewModel2(ActionType.ClickCell, 2),
-			new ActionItemViewModel2(ActionType.ExecuteMachineLearning, 3),
-			new ActionItemViewModel2(ActionType.WriteStringWithVariables, 4),
-			new ActionItemViewModel2(ActionType.LearnNeuralNetwork, 5),
-			new ActionItemViewModel2(ActionType.SearchTable, 6),
-			new ActionItemViewModel2(ActionType.WriteCellValue, 7),
-			new ActionItemViewModel2(ActionType.WriteDataTable, 8),
-			new ActionItemViewModel2(ActionType.ReadDataTable, 9)
+			new ActionTypeViewModel(ActionType.ClearCellValue, 1),
+			new ActionTypeViewModel(ActionType.ClickCell, 2),
+			new ActionTypeViewModel(ActionType.ExecuteMachineLearning, 3),
+			new ActionTypeViewModel(ActionType.WriteStringWithVariables, 4),
+			new ActionTypeViewModel(ActionType.LearnNeuralNetwork, 5),
+			new ActionTypeViewModel(ActionType.SearchTable, 6),
+			new ActionTypeViewModel(ActionType.WriteCellValue, 7),
+			new ActionTypeViewModel(ActionType.WriteDataTable, 8),
+			new ActionTypeViewModel(ActionType.ReadDataTable, 9)
 		}
 	};
-	private static readonly ObservableCollection<ActionItemViewModel2> predefinedActions = new ObservableCollection<ActionItemViewModel2>
+	private static readonly ObservableCollection<ActionTypeViewModel> predefinedActions = new ObservableCollection<ActionTypeViewModel>
 	{
-		new ActionItemViewModel2(ActionType.LaunchNote, 0),
-		new ActionItemViewModel2(ActionType.WriteString, 0),
-		new ActionItemViewModel2(ActionType.LaunchExplorer, 0),
-		new ActionItemViewModel2(ActionType.ProcessHide, 0),
-		new ActionItemViewModel2(ActionType.ExitCommand, 0),
-		new ActionItemViewModel2(ActionType.FocusElement, 0),
-		new ActionItemViewModel2(ActionType.ScrollElementBack, 0),
-		new ActionItemViewModel2(ActionType.ScrollElement, 0),
-		new ActionItemViewModel2(ActionType.ShowDesktop, 0),
-		new ActionItemViewModel2(ActionType.PressButton, 0),
-		new ActionItemViewModel2(ActionType.ClearCellValue, 0),
-		new ActionItemViewModel2(ActionType.ExecuteMachineLearning, 0),
-		new ActionItemViewModel2(ActionType.WriteStringWithVariables, 0),
-		new ActionItemViewModel2(ActionType.ClickCell, 0),
-		new ActionItemViewModel2(ActionType.WriteDataTable, 0)
+		new ActionTypeViewModel(ActionType.LaunchNote, 0),
+		new ActionTypeViewModel(ActionType.WriteString, 0),
+		new ActionTypeViewModel(ActionType.LaunchExplorer, 0),
+		new ActionTypeViewModel(ActionType.ProcessHide, 0),
+		new ActionTypeViewModel(ActionType.ExitCommand, 0),
+		new ActionTypeViewModel(ActionType.FocusElement, 0),
+		new ActionTypeViewModel(ActionType.ScrollElementBack, 0),
+		new ActionTypeViewModel(ActionType.ScrollElement, 0),
+		new ActionTypeViewModel(ActionType.ShowDesktop, 0),
+		new ActionTypeViewModel(ActionType.PressButton, 0),
+		new ActionTypeViewModel(ActionType.ClearCellValue, 0),
+		new ActionTypeViewModel(ActionType.ExecuteMachineLearning, 0),
+		new ActionTypeViewModel(ActionType.WriteStringWithVariables, 0),
+		new ActionTypeViewModel(ActionType.ClickCell, 0),
+		new ActionTypeViewModel(ActionType.WriteDataTable, 0)
 	};
 	#endregion
 	
@@ -258,8 +258,8 @@ internal class CommandEditorViewModel : ViewModelBase
 
 	#region Actions & Tips
 
-	public static ObservableCollection<ObservableCollection<ActionItemViewModel2>> ActionCategories { get { return actionCategories; } }
-	public static ObservableCollection<ActionItemViewModel2> PredefinedActions { get { return predefinedActions; } }
+	public static ObservableCollection<ObservableCollection<ActionTypeViewModel>> ActionCategories { get { return actionCategories; } }
+	public static ObservableCollection<ActionTypeViewModel> PredefinedActions { get { return predefinedActions; } }
 	
 	#region Actions
 	
@@ -457,7 +457,7 @@ internal class CommandEditorViewModel : ViewModelBase
 			
 			if (SelectedCategoryActions.Count >= index)
 			{
-				ActionItemViewModel2 item = SelectedCategoryActions[index - 1];
+				ActionTypeViewModel item = SelectedCategoryActions[index - 1];
 				InsertAction(item.Value);
 				SelectedActionsCategory = -1;
 				RefreshIndents();
@@ -494,8 +494,8 @@ internal class CommandEditorViewModel : ViewModelBase
 		}
 	}
 	
-	private ObservableCollection<ActionItemViewModel2> selectedCategoryActions;
-	public ObservableCollection<ActionItemViewModel2> SelectedCategoryActions
+	private ObservableCollection<ActionTypeViewModel> selectedCategoryActions;
+	public ObservableCollection<ActionTypeViewModel> SelectedCategoryActions
 	{
 		get { return selectedCategoryActions; }
 		private set { selectedCategoryActions = value; }

@@ -97,7 +97,7 @@ public partial class CommandEditor : Div
     {
         var viewModel = (CommandEditorViewModel)DataContext;
         var element = (FrameworkElement)sender;
-        var action = (ActionItemViewModel2)element.DataContext;
+        var action = (ActionTypeViewModel)element.DataContext;
 
         // A 40 ms delay filters out pointers merely crossing the item. Help is shown only when
         // every command of the type has a text resource; otherwise any open help is cleared.

@@ -2,7 +2,7 @@ using System.Windows.Media;
 using Ixrelio.Common.Enums;
 using Jaldenex;
 
-class ActionItemViewModel2 : ViewModelBase
+class ActionTypeViewModel : ViewModelBase
 {
     private readonly string _name;
     private readonly ActionType _value;
@@ -13,7 +13,7 @@ class ActionItemViewModel2 : ViewModelBase
     /// A hotkey label is set for any non-negative number, including the default 0. Pass a negative
     /// number to show no hotkey.
     /// </summary>
-    public ActionItemViewModel2(ActionType type, int hotkeyNumber = 0)
+    public ActionTypeViewModel(ActionType type, int hotkeyNumber = 0)
     {
         _icon = type.GetIcon();
         _value = type;
