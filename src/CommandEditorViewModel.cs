@@ -213,17 +213,17 @@ internal class CommandEditorViewModel : ViewModelBase
 	
 	#region ModelToViewModelCollection creator 
 
-	private ActionItemViewModel CreateActionViewModel(CommandAction b)
+	private ActionItemViewModel CreateActionViewModel(CommandAction model)
 	{
-		return new ActionItemViewModel(b, RemoveAction, DropAction);
+		return new ActionItemViewModel(model, RemoveAction, DropAction);
 	}
-	private ListItemViewModel CreatePhraseViewModel(ItemModel b)
+	private ListItemViewModel CreatePhraseViewModel(ItemModel model)
 	{
-		return new ListItemViewModel(b, RemovePhrase, CompletePhrase, OnPhraseChanged, DropPhrase);
+		return new ListItemViewModel(model, RemovePhrase, CompletePhrase, OnPhraseChanged, DropPhrase);
 	}
-	private PhraseViewModel CreateFailedPhraseViewModel(FailedPhraseModel b)
+	private PhraseViewModel CreateFailedPhraseViewModel(FailedPhraseModel model)
 	{
-		return new PhraseViewModel(b, commandRegistry, AddFailedPhrase);
+		return new PhraseViewModel(model, commandRegistry, AddFailedPhrase);
 	}
 	#endregion
 	
@@ -263,9 +263,9 @@ internal class CommandEditorViewModel : ViewModelBase
 	
 	#region Actions
 	
-	private void AddAction(ActionType b)
+	private void AddAction(ActionType type)
 	{
-		InsertAction(b);
+		InsertAction(type);
 		SelectedActionsCategory = -1;
 		
 		RefreshIndents();
@@ -275,9 +275,9 @@ internal class CommandEditorViewModel : ViewModelBase
 	/// Some predefined actions are preceded by a helper action. For example, WriteString yields
 	/// KeyPress followed by WriteString, both at the current insertion point.
 	/// </summary>
-	private void AddPredefinedAction(ActionType b)
+	private void AddPredefinedAction(ActionType type)
 	{
-		switch (b)
+		switch (type)
 		{
 			case ActionType.WriteString:
 				InsertAction(ActionType.KeyPress);
@@ -295,7 +295,7 @@ internal class CommandEditorViewModel : ViewModelBase
 				break;
 		}
 
-		InsertAction(b);
+		InsertAction(type);
 		
 		RefreshIndents();
 	}
@@ -304,23 +304,23 @@ internal class CommandEditorViewModel : ViewModelBase
 	/// SelectedCommand is the insertion point. It is clamped into [0, Actions.Count] and then
 	/// advanced, so successive inserts land one after another in call order rather than in reverse.
 	/// </summary>
-	private void InsertAction(ActionType b, string[] c = null)
+	private void InsertAction(ActionType type, string[] parameters = null)
 	{
 		if (SelectedCommand < 0)
 			SelectedCommand = 0;
 		else if (SelectedCommand > Actions.Count)
 			SelectedCommand = Actions.Count;
 
-		c = c ?? ActionDefinitions.GetDefaultParameters(b);
+		parameters = parameters ?? ActionDefinitions.GetDefaultParameters(type);
 
-		editorData.Actions.Insert(SelectedCommand, new CommandAction(b, c));
+		editorData.Actions.Insert(SelectedCommand, new CommandAction(type, parameters));
 
 		SelectedCommand++;
 	}
 	
-	public void RemoveAction(ActionItemViewModel b)
+	public void RemoveAction(ActionItemViewModel action)
 	{
-		int index = editorData.Actions.IndexOf(ca => ca == b.Model);
+		int index = editorData.Actions.IndexOf(ca => ca == action.Model);
 		
 		if (index < 0) 
 			return;
@@ -427,9 +427,9 @@ internal class CommandEditorViewModel : ViewModelBase
 
 	public ICommand OpenActionsCategoryCommand { get { return openActionsCategoryCommand; } }
 	private readonly ICommand openActionsCategoryCommand;
-	private void OpenActionsCategory(string b)
+	private void OpenActionsCategory(string categoryIndex)
 	{
-		int a = int.TryParse(b, out int c) ? c : -1;
+		int a = int.TryParse(categoryIndex, out int value) ? value : -1;
 		
 		SelectedActionsCategory = a;
 	}
@@ -437,9 +437,9 @@ internal class CommandEditorViewModel : ViewModelBase
 	public ICommand CategoryHotkeyCommand { get { return categoryHotkeyCommand; } }
 	private readonly ICommand categoryHotkeyCommand;
 	
-	private void CategoryHotkey(string b)
+	private void CategoryHotkey(string digit)
 	{
-		int index = int.TryParse(b, out int c) ? c : -1;
+		int index = int.TryParse(digit, out int value) ? value : -1;
 		
 		if (SelectedCategoryActions == null)
 		{
@@ -536,14 +536,14 @@ internal class CommandEditorViewModel : ViewModelBase
 	/// The list keeps a blank phrase in last position for typing. A non-blank phrase is inserted
 	/// before that trailing blank, then the order numbers are recomputed.
 	/// </summary>
-	private void AddPhrase(string b, FocusType c = FocusType.None)
+	private void AddPhrase(string phrase, FocusType focus = FocusType.None)
 	{
 		ItemModel tp = new ItemModel
 		{
-			Value = b,
+			Value = phrase,
 			Order = Phrases.Count,
-			State = string.IsNullOrWhiteSpace(b) ? ItemState.New : ItemState.Success,
-			IsFocused = c
+			State = string.IsNullOrWhiteSpace(phrase) ? ItemState.New : ItemState.Success,
+			IsFocused = focus
 		};
 		
 		// New or Empty
@@ -561,15 +561,15 @@ internal class CommandEditorViewModel : ViewModelBase
 	
 	#region Model Commands
 	
-	public void LoadCommand(IIxrelioCommand b, PackCategory c)
+	public void LoadCommand(IIxrelioCommand command, PackCategory packCategory)
 	{
 		editedCommand = null;
-		category = c;
+		category = packCategory;
 		
 		// Phrases
 		editorData.Phrases.Clear();
 		
-		foreach (String phrase in b.Phrases)
+		foreach (String phrase in command.Phrases)
 			AddPhrase(phrase);
 		
 		// Empty
@@ -579,15 +579,15 @@ internal class CommandEditorViewModel : ViewModelBase
 		// Actions
 		editorData.Actions.Clear();
 
-		foreach (CommandAction action in b.Actions)
+		foreach (CommandAction action in command.Actions)
 			InsertAction(action.Type, action.Parameters.ToArray());
 		
 		RefreshIndents();
 	}
 
-	public void LoadEditableCommand(IxrelioCommand b)
+	public void LoadEditableCommand(IxrelioCommand command)
 	{
-		editedCommand = b;
+		editedCommand = command;
 		category = null;
 		
 		// Phrases
@@ -610,11 +610,11 @@ internal class CommandEditorViewModel : ViewModelBase
 	/// <summary>
 	/// Start new command with empty phrases and actions in category
 	/// </summary>
-	/// <param name="b"></param>
-	public void StartNewCommand(PackCategory b)
+	/// <param name="packCategory"></param>
+	public void StartNewCommand(PackCategory packCategory)
 	{
 		editedCommand = null;
-		category = b;
+		category = packCategory;
 		
 		editorData.Actions.Clear();
 		
@@ -628,12 +628,12 @@ internal class CommandEditorViewModel : ViewModelBase
 	/// <summary>
 	/// Edit selected command phrases and actions 
 	/// </summary>
-	/// <param name="b"></param>
-	/// <param name="c"></param>
-	public void SetCommandContext(IxrelioCommand b, PackCategory c)
+	/// <param name="command"></param>
+	/// <param name="packCategory"></param>
+	public void SetCommandContext(IxrelioCommand command, PackCategory packCategory)
 	{
-		editedCommand = b;
-		category = c;
+		editedCommand = command;
+		category = packCategory;
 		
 		RefreshIndents();
 	}
@@ -801,12 +801,12 @@ internal class CommandEditorViewModel : ViewModelBase
 	
 	#region Updaters
 
-	internal bool TryFocusPhrase(string b)
+	internal bool TryFocusPhrase(string phrase)
 	{
 		foreach (ListItemViewModel tp in Phrases)
 		{
 			// Found
-			if (string.Equals(tp.Value, b, StringComparison.OrdinalIgnoreCase))
+			if (string.Equals(tp.Value, phrase, StringComparison.OrdinalIgnoreCase))
 			{
 				// This can be called off the UI thread, so the state change is marshalled to the
 				// dispatcher. Only the first case-insensitive match is marked.
@@ -906,14 +906,14 @@ internal class CommandEditorViewModel : ViewModelBase
 	
 	#region Check Duplicates
 	
-	private bool IsOtherCommand(IxrelioCommand b)
+	private bool IsOtherCommand(IxrelioCommand command)
 	{
-		return !b.Equals(editedCommand);
+		return !command.Equals(editedCommand);
 	}
 
-	private bool IsOtherCommandMatch(VariableCommandMatcher b)
+	private bool IsOtherCommandMatch(VariableCommandMatcher match)
 	{
-		return !b.Command.Equals(editedCommand);
+		return !match.Command.Equals(editedCommand);
 	}
 
 	#endregion
@@ -954,9 +954,9 @@ internal class CommandEditorViewModel : ViewModelBase
 	public ModelToViewModelCollection<FailedPhraseModel, PhraseViewModel> FailedPhrases { get { return failedPhrases; } }
 	private readonly ModelToViewModelCollection<FailedPhraseModel, PhraseViewModel> failedPhrases;
 	
-	private void AddFailedPhrase(string b)
+	private void AddFailedPhrase(string phrase)
 	{
-		AddPhrase(b, FocusType.Begin);
+		AddPhrase(phrase, FocusType.Begin);
 	}
 	#endregion
 	#endregion
