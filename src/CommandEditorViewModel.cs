@@ -642,28 +642,28 @@ internal class CommandEditorViewModel : ViewModelBase
 
 	#region Commands
 
-	public void RemovePhrase(ListItemViewModel b)
+	public void RemovePhrase(ListItemViewModel phrase)
 	{
 		// A blank phrase is never removed when it is the only one. When it is the trailing blank,
 		// it stays and focus moves to the phrase before it.
-		if (string.IsNullOrWhiteSpace(b.Value))
+		if (string.IsNullOrWhiteSpace(phrase.Value))
 		{
 			// First Phrase and focused
 			if (Phrases.Count <= 1)
 				return;
 			
 			// Last phrase
-			if (Phrases.Last() == b)
+			if (Phrases.Last() == phrase)
 			{
 				Phrases[Phrases.Count - 2].IsFocused = FocusType.End;
 				return;
 			}
 		}
 		
-		int index = Phrases.IndexOf(b);
+		int index = Phrases.IndexOf(phrase);
 		bool focused = index == 0;
 		
-		editorData.Phrases.Remove(b.Model);
+		editorData.Phrases.Remove(phrase.Model);
 		
 		editorData.Phrases.Order();
 
@@ -692,12 +692,12 @@ internal class CommandEditorViewModel : ViewModelBase
 		}
 		
 		// Find and mark phrase as error
-		OnPhraseChanged(b);
+		OnPhraseChanged(phrase);
 	}
 	
-	public void CompletePhrase(ListItemViewModel b)
+	public void CompletePhrase(ListItemViewModel phrase)
 	{
-		int index = Phrases.IndexOf(b);
+		int index = Phrases.IndexOf(phrase);
 		
 		// Focus next phrase
 		if (index < Phrases.Count - 1)
@@ -705,20 +705,20 @@ internal class CommandEditorViewModel : ViewModelBase
 			Phrases[index + 1].IsFocused = FocusType.Begin;
 		}
 
-		if (b.Value.NotVoid())
+		if (phrase.Value.NotVoid())
 		{
-			b.State = ItemState.Success;
+			phrase.State = ItemState.Success;
 		}
 
 		ValidatePhrases();
 	}
 	
-	public void OnPhraseChanged(ListItemViewModel b)
+	public void OnPhraseChanged(ListItemViewModel phrase)
 	{
 		ValidatePhrases();
 		
 		// Sayed and empty phrase
-		if (b.Value.NotVoid() && Phrases.Count > 0 && Phrases.Last() == b && Phrases.Count < MaxPhrases)
+		if (phrase.Value.NotVoid() && Phrases.Count > 0 && Phrases.Last() == phrase && Phrases.Count < MaxPhrases)
 		{
 			AddPhrase("", FocusType.None);
 		}
@@ -924,26 +924,26 @@ internal class CommandEditorViewModel : ViewModelBase
 	/// Only the URL's absolute path is stored for the MouseClick step, and new Uri requires an
 	/// absolute URL. An unrecognised Action value adds nothing.
 	/// </summary>
-	public void AddActionFromRequest(ActionResponse b)
+	public void AddActionFromRequest(ActionResponse request)
 	{
-		if (b.Action == "CreatePage")
+		if (request.Action == "CreatePage")
 		{
-			InsertAction(ActionType.ClearCellValue, new[] { b.URL });
+			InsertAction(ActionType.ClearCellValue, new[] { request.URL });
 		}
-		else if (b.Action == "CreateFocus")
+		else if (request.Action == "CreateFocus")
 		{
-			InsertAction(ActionType.MouseClick, new[] { new Uri(b.URL).AbsolutePath });
-			InsertAction(ActionType.WriteStringWithVariables, new[] { b.Selector });
+			InsertAction(ActionType.MouseClick, new[] { new Uri(request.URL).AbsolutePath });
+			InsertAction(ActionType.WriteStringWithVariables, new[] { request.Selector });
 		}
-		else if (b.Action == "CreateClick")
+		else if (request.Action == "CreateClick")
 		{
-			InsertAction(ActionType.MouseClick, new[] { new Uri(b.URL).AbsolutePath });
-			InsertAction(ActionType.ExecuteMachineLearning, new[] { b.Selector });
+			InsertAction(ActionType.MouseClick, new[] { new Uri(request.URL).AbsolutePath });
+			InsertAction(ActionType.ExecuteMachineLearning, new[] { request.Selector });
 		}
-		else if (b.Action == "CreateUrl")
+		else if (request.Action == "CreateUrl")
 		{
-			InsertAction(ActionType.MouseClick, new[] { new Uri(b.URL).AbsolutePath });
-			InsertAction(ActionType.ClearCellValue, new[] { b.Response });
+			InsertAction(ActionType.MouseClick, new[] { new Uri(request.URL).AbsolutePath });
+			InsertAction(ActionType.ClearCellValue, new[] { request.Response });
 		}
 	}
 
