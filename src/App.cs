@@ -141,7 +141,7 @@ public class App : AppHost
     {
         RecordingSession session = AppBootstrap.DiagnosticsLogger.CreateRecordingSession();
         session.SetStatus(RecordingStatus.ReceivedFromCommandLineArgs);
-        AppBootstrap.TranscriptRecorder.Save(new PendingPhrase(text, true, session));
+        AppBootstrap.PhraseProcessor.Save(new PendingPhrase(text, true, session));
     }
 
     protected override void OnExit(ExitEventArgs e)

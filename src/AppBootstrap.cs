@@ -48,9 +48,9 @@ internal static class AppBootstrap
     private static readonly VoiceTextTyper voiceTextTyper = new VoiceTextTyper();
 
     private static readonly AnswerResponder questionAnswerBot = new AnswerResponder();
-    private static readonly PhraseProcessor transcriptRecorder = new PhraseProcessor();
+    private static readonly PhraseProcessor phraseProcessor = new PhraseProcessor();
     private static readonly IntentRouter intentRouter = new IntentRouter();
-    private static readonly PhraseMatcher requestProcessor = new PhraseMatcher();
+    private static readonly PhraseMatcher phraseMatcher = new PhraseMatcher();
 
     private static readonly ICommandRunner modeManager = new ModeManagerImpl();
     private static readonly HooksServiceClient hooks = new HooksServiceClient();
@@ -119,11 +119,11 @@ internal static class AppBootstrap
 
     public static AnswerResponder QuestionAnswerBot { get => questionAnswerBot; }
 
-    public static PhraseProcessor TranscriptRecorder { get => transcriptRecorder; }
+    public static PhraseProcessor PhraseProcessor { get => phraseProcessor; }
 
     public static IntentRouter IntentRouter { get => intentRouter; }
 
-    public static PhraseMatcher RequestProcessor { get => requestProcessor; }
+    public static PhraseMatcher PhraseMatcher { get => phraseMatcher; }
 
     public static ICommandRunner ModeManager { get => modeManager; }
 
@@ -135,7 +135,7 @@ internal static class AppBootstrap
 
     public static BrowserClient BrowserClient { get => browserClient; }
 
-    public static ExecutionContext TextFormatterProperty { get => textFormatter; }
+    public static ExecutionContext TextFormatter { get => textFormatter; }
 
     public static ReminderService ReminderService { get => reminderService; }
 
@@ -174,11 +174,11 @@ internal static class AppBootstrap
         // Device state is taken from settings, so it must follow SettingsRoot.
         DeviceState.Initialize(SettingsRoot.Device.State);
 
-        ((PlainTextFormatter)TextFormatterProperty).Initialize(SettingsRoot.Data, VariableRegistry.AllVariables);
+        ((PlainTextFormatter)TextFormatter).Initialize(SettingsRoot.Data, VariableRegistry.AllVariables);
 
         // AutoComplete attaches to the formatter only after the formatter has been initialized
         // with the data settings and variables.
-        AutoComplete.Attach(TextFormatterProperty);
+        AutoComplete.Attach(TextFormatter);
 
         VoiceOutput.Initialize(ApiClient, SettingsRoot.Recognition, SettingsRoot.Speech, Messenger, Notifier, Logger);
 
@@ -203,17 +203,17 @@ internal static class AppBootstrap
 
         // CommandProcessor receives VoiceTextTyper and SessionStatistics before either is initialized
         // below. Keep that in mind before moving these lines.
-        CommandProcessor.Initialize(ModeManager, SettingsRoot, SessionStatistics, BrowserTransport, CommandDispatcher, CommandIndex, TextFormatterProperty, VoiceTextTyper, CommandRegistry);
+        CommandProcessor.Initialize(ModeManager, SettingsRoot, SessionStatistics, BrowserTransport, CommandDispatcher, CommandIndex, TextFormatter, VoiceTextTyper, CommandRegistry);
 
         VoiceTextTyper.Initialize(CommandDispatcher, SettingsRoot, SessionStatistics);
 
         // AnswerResponder gets the user settings as its experience settings and the shared
         // formatter as its execution context.
-        QuestionAnswerBot.Initialize(SessionStatistics, CommandIndex, VoiceOutput, SettingsRoot.User, TextFormatterProperty, Notifier);
+        QuestionAnswerBot.Initialize(SessionStatistics, CommandIndex, VoiceOutput, SettingsRoot.User, TextFormatter, Notifier);
 
         // The runners are passed in this order: CommandProcessor, then QuestionAnswerBot, then
         // VoiceTextTyper.
-        TranscriptRecorder.Initialize(Notifier, RequestProcessor, new ITaskRunner[] { CommandProcessor, QuestionAnswerBot, VoiceTextTyper });
+        PhraseProcessor.Initialize(Notifier, PhraseMatcher, new ITaskRunner[] { CommandProcessor, QuestionAnswerBot, VoiceTextTyper });
 
         // SessionStatistics is initialized only after several services already hold a reference to it.
         SessionStatistics.Initialize(ApiClient, UserSession, SettingsRoot);
@@ -227,13 +227,13 @@ internal static class AppBootstrap
 
         // IntentRouter receives ModeManager, whose own initialization needs IntentRouter. That
         // cycle is why ModeManager is initialized after this call.
-        IntentRouter.Initialize(BrowserClient, SettingsRoot, SessionStatistics, VoiceOutput, CommandProcessor, RequestProcessor, TranscriptRecorder, TextFormatterProperty, Notifier, ModeManager);
+        IntentRouter.Initialize(BrowserClient, SettingsRoot, SessionStatistics, VoiceOutput, CommandProcessor, PhraseMatcher, PhraseProcessor, TextFormatter, Notifier, ModeManager);
 
-        ((ModeManagerImpl)ModeManager).Initialize(IntentRouter, TextFormatterProperty, ReminderService);
+        ((ModeManagerImpl)ModeManager).Initialize(IntentRouter, TextFormatter, ReminderService);
 
-        // ConfigLoader is wired last because it depends on TranscriptRecorder and ModeManager
+        // ConfigLoader is wired last because it depends on PhraseProcessor and ModeManager
         // being fully set up.
-        ConfigLoader.Initialize(TranscriptRecorder, Notifier, ModeManager, UserSession, ApiClient, SettingsRoot.Main, Logger);
+        ConfigLoader.Initialize(PhraseProcessor, Notifier, ModeManager, UserSession, ApiClient, SettingsRoot.Main, Logger);
     }
 
     /// <summary>

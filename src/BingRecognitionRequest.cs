@@ -84,7 +84,7 @@ internal class BingRecognitionRequest : SpeechRequestBase {
                     string result = new System.IO.StreamReader(responseStream, Encoding.UTF8).ReadToEnd();
                     this.commandInfo_.Log(result, NotificationType.Info, LogLevel.Extended);
                     RecognitionResponse2 recognized = JsonConvert.DeserializeObject<RecognitionResponse2>(result);
-                    AppBootstrap.TranscriptRecorder.Save(new PendingPhrase(recognized.DisplayText, true, this.commandInfo_));
+                    AppBootstrap.PhraseProcessor.Save(new PendingPhrase(recognized.DisplayText, true, this.commandInfo_));
                 }
             }
             catch (TaskCanceledException) {

@@ -130,7 +130,7 @@ internal class BrowserTile : ViewModelBase
     /// </summary>
     public BrowserTile(Action postAction, Guid id, string name, string voiceCommand, string url)
     {
-        _voicer = AppBootstrap.RequestProcessor;
+        _voicer = AppBootstrap.PhraseMatcher;
         _imageLoader = AppBootstrap.ImageLoader;
         _postAction = postAction;
         _id = id;
@@ -236,7 +236,7 @@ internal abstract class FueStepViewModel : ViewModelBase
     /// </summary>
     protected FueStepViewModel(string sayCloseString, Action completeAction)
     {
-        actionHub = AppBootstrap.RequestProcessor;
+        actionHub = AppBootstrap.PhraseMatcher;
         _sayClose = new PhraseCheck(sayCloseString, OnCloseRequested);
         this.completeAction = completeAction;
         actionHub.AddPhrase(_sayClose);

@@ -124,7 +124,7 @@ internal class RecordedAudioRecognizer : IDisposable, IAudioSink
                 if (result == null)
                     return;
 
-                AppBootstrap.TranscriptRecorder.Save(new PendingPhrase(result.Text, true, this.session));
+                AppBootstrap.PhraseProcessor.Save(new PendingPhrase(result.Text, true, this.session));
             }
 
             stream.Dispose();

@@ -145,7 +145,7 @@ internal class SpeechStreamingSession : IDisposable, IAudioSink
                         text = this.lastText;
                         this.lastText = null;
 
-                        AppBootstrap.TranscriptRecorder.Save(new PendingPhrase(text, true, session));
+                        AppBootstrap.PhraseProcessor.Save(new PendingPhrase(text, true, session));
                     }
                 }
                 // The result might be different from the last one
@@ -153,7 +153,7 @@ internal class SpeechStreamingSession : IDisposable, IAudioSink
                 {
                     this.phraseId = Guid.NewGuid();
 
-                    AppBootstrap.TranscriptRecorder.Save(new PendingPhrase(this.lastText = text, false, session)
+                    AppBootstrap.PhraseProcessor.Save(new PendingPhrase(this.lastText = text, false, session)
                     {
                         Id = this.phraseId
                     });
@@ -169,7 +169,7 @@ internal class SpeechStreamingSession : IDisposable, IAudioSink
             // is not lost.
             if (!string.IsNullOrWhiteSpace(this.lastText))
             {
-                AppBootstrap.TranscriptRecorder.Save(new PendingPhrase(this.lastText, true, session));
+                AppBootstrap.PhraseProcessor.Save(new PendingPhrase(this.lastText, true, session));
             }
         }
         catch (Exception ex)
