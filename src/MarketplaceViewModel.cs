@@ -57,9 +57,9 @@ class MarketplaceViewModel : ViewModelBase
         MainWorkspace.Instance.SelectedTab = 0;
     }
 
-    bool FilterPacks(object b)
+    bool FilterPacks(object item)
     {
-        var pack = (MarketPackViewModel)b;
+        var pack = (MarketPackViewModel)item;
         // Search strings shorter than two characters show every pack; matching is case-insensitive
         // on the pack name.
         return string.IsNullOrWhiteSpace(searchString) || searchString.Length < 2 || pack.Model.Name.ToLower().Contains(searchString.ToLower());
