@@ -506,12 +506,15 @@ internal class ClipboardViewModel : ViewModelBase
 
                 if (pack != null && newPack != null)
                 {
-                    // On a merge only the commands move. The cut category object is then removed
-                    // from its old pack, so it is discarded.
+                    // On a merge only the commands move. The cut category object is removed from
+                    // its old pack, so it is discarded. As with commands, the anchor's index is read
+                    // before removal and lowered by one when the cut category sits at or above it.
                     var newPackCategory = newPack.Categories.FirstOrDefault(category => category != CopiedCategory && category.Name == CopiedCategory.Name);
+                    var indexOfNewPackCategory = newPack.Categories.IndexOf(commandCategory);
+                    if (newPack == pack && pack.Categories.IndexOf(CopiedCategory) <= indexOfNewPackCategory) indexOfNewPackCategory--;
+                    pack.Categories.Remove(CopiedCategory);
                     if (newPackCategory == null)
                     {
-                        var indexOfNewPackCategory = newPack.Categories.IndexOf(commandCategory);
                         newPack.Categories.Insert(indexOfNewPackCategory + 1, CopiedCategory);
                         newPack.Categories.Order();
                     }
@@ -520,10 +523,6 @@ internal class ClipboardViewModel : ViewModelBase
                         newPackCategory.Commands.AddRange(CopiedCategory.Commands.ToArray());
                         newPackCategory.Commands.Order();
                     }
-                    // If the cut category is pasted into its own pack next to itself, this removal
-                    // takes away the category that was just inserted. It never merges into itself by
-                    // name, so its commands stay with it.
-                    pack.Categories.Remove(CopiedCategory);
                     pack.Categories.Order();
 
                     this.CopiedCategory = null;
@@ -571,9 +570,11 @@ internal class ClipboardViewModel : ViewModelBase
             if (pack != null && targetPack != null)
             {
                 var newPackCategory = targetPack.Categories.FirstOrDefault(category => category != CopiedCategory && category.Name == CopiedCategory.Name);
+                var indexOfNewPackCategory = targetPack.Categories.IndexOf(packCategory);
+                if (targetPack == pack && pack.Categories.IndexOf(CopiedCategory) <= indexOfNewPackCategory) indexOfNewPackCategory--;
+                pack.Categories.Remove(CopiedCategory);
                 if (newPackCategory == null)
                 {
-                    var indexOfNewPackCategory = targetPack.Categories.IndexOf(packCategory);
                     targetPack.Categories.Insert(indexOfNewPackCategory + 1, CopiedCategory);
                     targetPack.Categories.Order();
                 }
@@ -582,7 +583,6 @@ internal class ClipboardViewModel : ViewModelBase
                     newPackCategory.Commands.AddRange(CopiedCategory.Commands.ToArray());
                     newPackCategory.Commands.Order();
                 }
-                pack.Categories.Remove(CopiedCategory);
                 pack.Categories.Order();
 
                 this.CopiedCategory = null;
@@ -627,6 +627,7 @@ internal class ClipboardViewModel : ViewModelBase
             if (copiedPack != null)
             {
                 var newPackCategory = pack.Categories.FirstOrDefault(category => category != CopiedCategory && category.Name == CopiedCategory.Name);
+                copiedPack.Categories.Remove(CopiedCategory);
                 if (newPackCategory == null)
                 {
                     pack.Categories.Insert(0, CopiedCategory);
@@ -637,7 +638,6 @@ internal class ClipboardViewModel : ViewModelBase
                     newPackCategory.Commands.AddRange(CopiedCategory.Commands.ToArray());
                     newPackCategory.Commands.Order();
                 }
-                copiedPack.Categories.Remove(CopiedCategory);
                 copiedPack.Categories.Order();
 
                 this.CopiedCategory = null;

@@ -188,7 +188,8 @@ public class CommandsTabServiceTests
         settings.Data.Packs.Add(pack);
 
         // After its own command, after the category before it and into its own pack, it does not
-        // merge into itself by name: it stays, once, with its one command.
+        // merge into itself by name: it is kept once, with its one command, and into its own pack
+        // it moves to the top.
         clipboard.CutCategory(cut);
         clipboard.PasteCategoryAfterCommand(command);
         Assert.Equal(new[] { first, cut }, pack.Categories);
@@ -197,9 +198,21 @@ public class CommandsTabServiceTests
         Assert.Equal(new[] { first, cut }, pack.Categories);
         clipboard.CutCategory(cut);
         clipboard.PasteCategoryIntoPack(pack);
-        Assert.Equal(2, pack.Categories.Count);
-        Assert.Contains(cut, pack.Categories);
+        Assert.Equal(new[] { cut, first }, pack.Categories);
         Assert.Same(command, cut.Commands.Single());
+
+        // Moved up in its own pack, a category lands right after its anchor with its commands.
+        var last = new PackCategory { Name = "Last" };
+        last.Commands.Add(new IxrelioCommand());
+        last.Commands.Add(new IxrelioCommand());
+        pack.Categories.Add(last);
+        clipboard.CutCategory(last);
+        clipboard.PasteCategoryAfterCommand(command);
+        Assert.Equal(new[] { cut, last, first }, pack.Categories);
+        Assert.Equal(2, last.Commands.Count);
+        clipboard.CutCategory(first);
+        clipboard.PasteCategoryAfterCategory(cut);
+        Assert.Equal(new[] { cut, first, last }, pack.Categories);
     }
 
     [Fact]
